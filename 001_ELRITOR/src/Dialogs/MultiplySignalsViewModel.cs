@@ -1,0 +1,46 @@
+using DeviceConfiguration.Utils;
+
+namespace ELRITOR.Dialogs
+{
+    /// <summary>
+    /// Holds the start address and the copy count edited in the multiply dialog; both start from
+    /// the caller's values.
+    /// </summary>
+    public class MultiplySignalsViewModel : Notifier
+    {
+        private uint addressAdjust;
+        public MultiplySignalsViewModel (uint address, uint count)
+        {
+            AddressAdjust = address;
+            CountDuplicate = count;
+        }
+        public uint AddressAdjust
+        {
+            get
+            {
+                return addressAdjust;
+            }
+            set
+            {
+                addressAdjust = value;
+                NotifyPropertyChanged(nameof(AddressAdjust));
+            }
+        }
+
+        private uint countDuplicate;
+        public uint CountDuplicate
+        {
+            get
+            {
+                return countDuplicate;
+            }
+            set
+            {
+                countDuplicate = value;
+                // Raises the change for the field name, not the property name, so bindings to
+                // CountDuplicate are not told of the change.
+                NotifyPropertyChanged(nameof(countDuplicate));
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Infrastructure.MemoryMaps.Func0x41;
+using ModbusLib;
+using ModbusLib.Utility;
+using System.Linq;
+using System.Text;
+
+namespace Infrastructure.MemoryMaps.Func0x41
+{
+    internal static class Func_0x1F
+    {
+        internal static MB_ErrorCodes OpenFile(ModbusClient modbus, string pathFile, OpenFileMode mode, out FileInfo_t fileInfo)
+        {
+            fileInfo = null;
+
+            // формируем запрос
+            var op = new byte[] { (byte)mode };
+            var file = Encoding.UTF8.GetBytes(pathFile);
+            var dateTime = new byte[1];        // занулённая дата создания
+            byte[] data = op.Concat(file).Concat(dateTime).ToArray();
+            
+            // запрос
+            byte[] result;
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.OpenFile, data, out result);
+
+            //  создание экземпляра
+            if (err == MB_ErrorCodes.Success)
+            {
+                fileInfo = new FileInfo_t(result);
+            }
+
+            return err;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using ModbusLib;
+using ModbusLib.Utility;
+using System;
+using System.IO;
+
+namespace Infrastructure.MemoryMaps.Func0x41
+{
+    internal static class Func_0x21
+    {
+        internal static MB_ErrorCodes ReadBlockFile(ModbusClient modbus, ref FileFragmentData fileFragmentData)
+        {
+            //  Запрос
+            var req = new byte[] { fileFragmentData.FileId, 0, 0, 0, 0, fileFragmentData.FragmentLength };            
+            ModbusConvert.PutBytes(req, 1, (int)fileFragmentData.ByteOffset);
+
+            //  Ответ
+            byte[] resp;
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.ReadBlockFile, req, out resp);
+            if (err == MB_ErrorCodes.Success)
+            {
+                if (resp == null || resp.Length < 5 || resp.Length - 5 > fileFragmentData.Fragment.Length)
+                    throw new InvalidDataException("Некорректная длина ответа при чтении блока файла");
+                fileFragmentData.FileId = resp[0];
+                fileFragmentData.ByteOffset = ModbusConvert.ToInt32(resp, 1, SwapFormat.ABCD);
+                fileFragmentData.FragmentLength = (byte)(resp.Length - 5);
+                Array.Copy(resp, 5, fileFragmentData.Fragment, 0, fileFragmentData.FragmentLength);
+            }
+            return err;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using ModbusLib;
+
+namespace Infrastructure.MemoryMaps.Func0x41
+{
+    internal static class Func_0x22
+    {
+        internal static MB_ErrorCodes CloseFile(ModbusClient modbus, FileInfo_t fileInfo)
+        {
+            //  Запрос
+            byte[] resp;
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.CloseFile, new byte[] { fileInfo.id }, out resp);
+            return err;
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using ModbusLib;
+using ModbusLib.Utility;
+using System;
+using System.Linq;
+using static ELRITOR.Infrastructure.MemoryMaps.HibiscusMemoryMap;
+using ELRITOR.ModelView.ElritorViewModels;
+using ELRITOR.Model;
+using static ELRITOR.Model.HibiscusModels.DeviceModel;
+using System.Windows.Controls;
+
+namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
+{
+    internal class Func_0x72
+    {
+        internal static MB_ErrorCodes ReadFCandCSettingsValues(ModbusClient modbus, FCandCModel fCandCModel)
+        {
+           
+            byte[] bytesSend = new byte[0];
+            
+            // The request is a big-endian UInt16 count followed by a big-endian Id for each
+            // visible setting, in list order.
+            int countParameters = fCandCModel.FCandCSettingsList.Where(r => r.VisibileInFCandC).Count();
+           
+            bytesSend = bytesSend.Concat(BitConverter.GetBytes((UInt16)countParameters).Reverse()).ToArray();
+           
+            foreach (FCandCModelText FCandCSetting in fCandCModel.FCandCSettingsList)
+            {
+                if (FCandCSetting.VisibileInFCandC)
+                    bytesSend = bytesSend.Concat(BitConverter.GetBytes(FCandCSetting.IdFCandC).Reverse()).ToArray();     
+
+            }
+
+           
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ReadFCandCSettingsValues, bytesSend, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.Success)
+            {
+                int offset = 0;
+                // The reply count is read little-endian, while the request count was sent
+                // big-endian.
+                UInt16 receivedCountSettings = ModbusConvert.ToUInt16(data, offset, SwapFormat.LittleEndian);
+                offset += 2;
+
+                // Values are applied only if the device returns exactly as many as were asked for.
+                // Otherwise every setting keeps its old value, but the call still reports Success.
+                if( receivedCountSettings == countParameters)
+                {
+                    foreach (FCandCModelText FCandCSetting in fCandCModel.FCandCSettingsList)
+                    {
+
+                        if (FCandCSetting.VisibileInFCandC)
+                        {
+                            // Each value is a 4-byte ABCD Int32 in the same order as the visible
+                            // settings in the request.
+                            FCandCSetting.Value = ModbusConvert.ToInt32(data, offset, SwapFormat.ABCD);
+                            offset += 4;
+                        }
+
+                    }
+
+                }
+   
+            }
+
+            return errorCodes;
+
+
+        }
+    }
+}

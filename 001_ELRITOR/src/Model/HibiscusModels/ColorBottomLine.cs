@@ -1,0 +1,8 @@
+namespace ELRITOR.Model.HibiscusModels;
+
+public enum ColorBottomLine
+{
+	Success,
+	Warning,
+	Error
+}

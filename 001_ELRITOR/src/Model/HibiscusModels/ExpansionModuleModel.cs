@@ -1,0 +1,10 @@
+/*
+ * Empty bindable model class deriving from Notifier, with no members.
+ */
+namespace ELRITOR.Model.HibiscusModels
+{
+    public class ExpansionModuleModel : Notifier
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Empty model class deriving from Notifier, with no members of its own.
+ */
+namespace ELRITOR.Model.HibiscusModels
+{
+    public class ModuleDIModel : Notifier
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Plain empty class with no members and no Notifier base.
+ */
+namespace ELRITOR.Model.HibiscusModels
+{
+    public class ModuleDOModel
+    {
+
+    } 
+}

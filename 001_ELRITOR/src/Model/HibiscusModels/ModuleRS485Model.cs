@@ -1,0 +1,9 @@
+namespace ELRITOR.Model.HibiscusModels
+{
+    public class ModuleRS485Model
+    {
+    }
+
+
+  
+}

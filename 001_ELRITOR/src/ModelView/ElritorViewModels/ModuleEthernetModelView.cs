@@ -1,0 +1,179 @@
+using ELRITOR.Model;
+using ELRITOR.Model.HibiscusModels;
+using ModbusLib;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Xml.Serialization;
+using ELRITOR.Command;
+using ELRITOR.DataModel.ConfigObjects;
+using ELRITOR.Dialogs;
+using DataMapping;
+using ELRITOR.DataModel.Generated;
+using ELRITOR.Infrastructure.MemoryMaps;
+using ELRITOR.Infrastructure.MemoryMaps.Func0x41;
+using ELRITOR.Interfaces;
+using ELRITOR.Model.BaseModels;
+using ELRITOR.Model.BaseModels.Checkable;
+using ELRITOR.Model.Checkable;
+using DeviceConfiguration;
+using DeviceConfiguration.BitMapped;
+using DeviceConfiguration.Registers;
+using DeviceConfiguration.Sections;
+using ELRITOR.BitMappedTypeAdapters;
+using ELRITOR.BitMappedTypeAdapters.InputBitMapper;
+using ELRITOR.Model.BaseModels.ModelOfDataTable;
+using ELRITOR.Setting.LedsSetting;
+using Image = System.Windows.Controls.Image;
+using ELRITOR.Dialogs.Windows.DialogWindows;
+
+namespace ELRITOR.ModelView.ElritorViewModels;
+
+/// <summary>
+/// View model for the Ethernet settings screen, which exposes the Ethernet section of the shared
+/// DeviceModel.
+/// </summary>
+public class ModuleEthernetModelView : Notifier
+{
+    #region Settings
+
+    private ObservableCollection<AskCanals> askCanals;
+    private ObservableCollection<CommonSetup> commonSettingLans;
+
+
+    private DeviceModel model
+    {
+        get { return DeviceModel.GetInstans(); }
+    }
+
+    public Ethernet Ethernet1 => model.Ethernet1;
+    public EthernetInterface EthernetInterface=> Ethernet1.EthernetInterface;
+    public ObservableCollection<PollingChannel> PollingChannels => Ethernet1.PollChannel;
+
+    public Sntp Sntp => Ethernet1.Sntp;
+    #endregion
+    public ObservableCollection<AskCanals> AskCanals
+    {
+        get => askCanals;
+        set
+        {
+            askCanals = value;
+            NotifyPropertyChanged(nameof(AskCanals));
+        }
+    }
+
+    public ObservableCollection<CommonSetup> CommonSettingLans
+    {
+        get => commonSettingLans;
+        set
+        {
+            commonSettingLans = value;
+            NotifyPropertyChanged(nameof(CommonSettingLans));
+        }
+    }
+
+
+
+    private string[] modes = new string[2] { "1xLAN", "2xLAN" };
+    public string[] Modes => modes;
+
+    private string mode = "2xLAN";
+    public string Mode
+    {
+        get => mode;
+        set
+        {
+            mode = value;
+            NotifyPropertyChanged(nameof(Mode));
+        }
+    }
+
+    public ICommand AddNewAskCanalCommand { get; set; }
+
+    public void OnAddNewAskCanalCommandExecuted(object p)
+    {
+        // At most 16 polling channels are allowed. A new channel is numbered one past the last one
+        // in the list, not past the highest, so after a middle channel is deleted, numbers can
+        // repeat or skip. For example, with channels 1, 3 and 2, the next one is 3.
+        if (PollingChannels.Count < 16)
+        {
+            // Past 255 the byte cast would wrap, but the count limit of 16 only keeps numbers
+            // small while the list is ordered.
+            byte num = PollingChannels.Count == 0 ? (byte)1 : (byte)(PollingChannels[PollingChannels.Count - 1].ChannelNumber + 1);
+            PollingChannels.Add(new PollingChannel {ChannelNumber= num, ChannelPollName = "Канал - " + num});
+        }
+        else
+        {
+            ErrorModalDialog.ShowErrorMessage("Максимально допустимое\nколличество каналов опроса - 16");
+        }
+    }
+
+    public ICommand DeleteAskChannelCommand { get; set; }
+
+    public void OnDeleteAskChannelCommandExecuted(object p)
+    {
+        
+        if (p is PollingChannel cha)
+        {
+            PollingChannels.Remove(cha);
+        }
+       
+    }
+
+    public byte[] ListLongAdressCanal { get; } = [1, 2];
+
+    public byte[] ListCommonAdressASDU { get; } = [1, 2];
+
+    public byte[] ListLongCOT { get; } = [1, 2];
+
+    public byte[] ListLongIOA { get; } = [2, 3];
+    
+    public ModuleEthernetModelView()
+    {
+
+        #region Common Settings
+
+        CommonSettingLans = new ObservableCollection<CommonSetup>
+        {
+            new CommonSetup(),
+            new CommonSetup("LAN2","192.168.0.11", "255.255.252.0", "192.168.0.1", true, "", "5555", true)
+        };
+
+        #endregion
+
+        #region Ask
+        // These AskCanals and CommonSettingLans entries are fixed sample data and are not taken
+        // from the model.
+        AskCanals = new ObservableCollection<AskCanals>()
+        {
+            new AskCanals(new AskLan("LAN1", "Modbus-TCP", 502, "255.255.255.255", true, 20, true, true, true),
+                new SettingsIEC104( "-", 0, 0, 0, 0, 0),
+                "Канал 1"),
+            new AskCanals(new AskLan("LAN2","IEC-104", 2404, "192.168.1.10", true, 20, true, false, false),
+                new SettingsIEC104( "Сервер №1", 12, 8, 15, 10 ,10),
+                "Канал 2"),
+            new AskCanals(new AskLan("LAN3", "IEC-61850", 2404, "192.168.1.10", true, 20, false, false, false),
+                new SettingsIEC104( "Сервер №2", 12, 8, 15, 10 ,10),
+                "Канал 3"),
+            new AskCanals(new AskLan("LAN4", "Прозрачный канал", 0, "255.255.255.255", false, 20, false, false, false),
+                new SettingsIEC104( "Сервер №3", 12, 8, 15, 10 ,10),
+                "Канал 4")
+        };
+        AddNewAskCanalCommand = new LambdaCommand(OnAddNewAskCanalCommandExecuted);
+        DeleteAskChannelCommand = new LambdaCommand(OnDeleteAskChannelCommandExecuted);
+        #endregion
+
+        model.ParseConfigComplete += Model_ParseConfigComplete;
+    }
+
+    private void Model_ParseConfigComplete()
+    {
+            // A null name tells bindings that every property changed, so the screen rereads the
+            // Ethernet1 sections after a new configuration is parsed.
+            NotifyPropertyChanged(null);
+    }
+}

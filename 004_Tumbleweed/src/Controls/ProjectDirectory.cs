@@ -1,0 +1,9 @@
+/*
+ * Provides a TreeView type that adds no behaviour of its own.
+ */
+using System.Windows.Controls;
+
+namespace Tumbleweed.Controls {
+    public class ProjectDirectory : TreeView {
+    }
+}
