@@ -62,7 +62,7 @@ namespace ELRITOR.Dialogs
             // The empty string is passed as the first argument to ReadUserData; the list that
             // comes back fills the user combo box.
             MB_ErrorCodes error = authWindow.model.ReadUserData("",out var usersData);
-            if (error == MB_ErrorCodes.NoError)
+            if (error == MB_ErrorCodes.NO_ERROR)
             {
                 foreach (var item in usersData)
                 {
@@ -106,7 +106,7 @@ namespace ELRITOR.Dialogs
                         // A single NUL character goes in place of the user name for the
                         // password-only login.
                         MB_ErrorCodes error = model.EnterPasswordForSession("\x00", UserData.Password, out var answerForEnterPass);
-                        if (error == MB_ErrorCodes.NoError)
+                        if (error == MB_ErrorCodes.NO_ERROR)
                         {
                             // A result is checked only when GetAccessLevel() is 0; a nonzero Code
                             // means success, otherwise a nonzero SessionTime means logins are
@@ -130,7 +130,7 @@ namespace ELRITOR.Dialogs
                                 }
                             }
                         }
-                        else if (error == MB_ErrorCodes.UnknownErrorRead)
+                        else if (error == MB_ErrorCodes.BAD_RESPONSE)
                             Error.Text = "Что-то пошло не так, повторите попытку";
                         else
                             Error.Text = MB_ErrorCodesExtensions.ToString(error);
@@ -148,7 +148,7 @@ namespace ELRITOR.Dialogs
                 }
                 MB_ErrorCodes error2 = model.EnterPasswordForSession(this.UserData.Name, UserData.Password, out var answerForEnterPass2);
 
-                if (error2 == MB_ErrorCodes.NoError)
+                if (error2 == MB_ErrorCodes.NO_ERROR)
                 {
                     if (model.GetAccessLevel() == 0)
                     {

@@ -162,7 +162,7 @@ namespace ELRITOR.Dialogs
             int num = ModulesList.Count + 1;
             var module = new ElritorDINModule
             {
-                Type = Mode == EditModulesMode.Analog ? ModuleType.m_4AI_4AO : ModuleType.m_8DI_24W,
+                Type = Mode == EditModulesMode.Analog ? ModuleType.Analog_4AI4AO : ModuleType.Discrete_8DI_24V,
                 Order = (byte)num,
                 DescriptionShort = ModuleSelectList.FirstOrDefault(),
                 Voltage = 24
@@ -235,15 +235,15 @@ namespace ELRITOR.Dialogs
                     switch (module.DescriptionShort)
                     {
                         case "4AI/4AO":
-                            module.Type = ModuleType.m_4AI_4AO;
+                            module.Type = ModuleType.Analog_4AI4AO;
                             break;
 
                         case "4AI/4AO KIS":
-                            module.Type = ModuleType.m_4AI_4AO_KIS;
+                            module.Type = ModuleType.Analog_4AI4AO_KIS;
                             break;
 
                         case "8U":
-                            module.Type = ModuleType.m_8U;
+                            module.Type = ModuleType.Analog_8U;
                             break;
 
                         default:
@@ -256,30 +256,30 @@ namespace ELRITOR.Dialogs
                     {
                         case "8DI":
                             module.Type = module.Voltage == 24
-                                ? ModuleType.m_8DI_24W
-                                : ModuleType.m_8DI_220W;
+                                ? ModuleType.Discrete_8DI_24V
+                                : ModuleType.Discrete_8DI_220V;
                             break;
 
                         case "12DO":
-                            module.Type = ModuleType.m_12DO;
+                            module.Type = ModuleType.Discrete_12DO;
                             module.Voltage = 220;
                             break;
 
                         case "18DO":
-                            module.Type = ModuleType.m_18DO;
+                            module.Type = ModuleType.Discrete_18DO;
                             module.Voltage = 220;
                             break;
 
                         case "16DI":
                             module.Type = module.Voltage == 24
-                                ? ModuleType.m_16DI_24W
-                                : ModuleType.m_16DI_220W;
+                                ? ModuleType.Discrete_16DI_24V
+                                : ModuleType.Discrete_16DI_220V;
                             break;
 
                         case "8DI/4DO":
                             module.Type = module.Voltage == 24
-                                ? ModuleType.m_8DI_4DO_24W
-                                : ModuleType.m_8DI_4DO_220W;
+                                ? ModuleType.Discrete_8DI4DO_24V
+                                : ModuleType.Discrete_8DI4DO_220V;
                             break;
 
                         default:

@@ -243,7 +243,7 @@ namespace ELRITOR.Dialogs
         {
             // The last argument 1 starts the search; the stop command sends the same call with 0.
             var res = model.MMHibiscus.StartSearchSignalsOnDevice(Device.PortNum, Device.DeviceClient.DeviceSettings101.DeviceAddress, Device.DeviceClient.DeviceSettings101.ASDUAddress, TimeSearch, 1);
-            if (res == MB_ErrorCodes.MB_NO_ERR)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 // Previous results are cleared only when the device accepted the start, then
                 // polling begins.
@@ -277,7 +277,7 @@ namespace ELRITOR.Dialogs
                         Thread.Sleep(1000);
                         model.Logger.Trace($"Запрос поиска сигналов");
                         var res = model.MMHibiscus.GetSignals101FromSearchedPorts(Device.PortNum, out byte[] Data);
-                        if (res != MB_ErrorCodes.MB_NO_ERR)
+                        if (res != MB_ErrorCodes.NO_ERROR)
                         {
                             // Writes the field, not the property, so the loop ends without sending
                             // a stop command to the device.

@@ -65,7 +65,7 @@ namespace ELRITOR.Dialogs
                         (Application.Current.MainWindow as MainWindow)?.GoToDeviceSearch();
                         return;
                     }
-                    if (res.Error == MB_ErrorCodes.MB_SUCCESS)
+                    if (res.Error == MB_ErrorCodes.NO_ERROR)
                     {
                         ErrorModalDialog.ShowErrorMessage("Успешно!");
                     }
@@ -104,7 +104,7 @@ namespace ELRITOR.Dialogs
                     MB_ErrorCodes result = model.ReadFile("/BackupCfg/000" + index.ToString() + ".bin", out projectFile, updateProgress, checkCancel);
                     // Cancel is turned into -1 so the caller's "Error < 0" branch treats it as an
                     // abort.
-                    if (result == MB_ErrorCodes.MB_CANCEL)
+                    if (result == MB_ErrorCodes.USER_ABORTED_REQUEST)
                         return -1;
 
                     return (int)result;
@@ -122,7 +122,7 @@ namespace ELRITOR.Dialogs
             // The dialog opens only when the backup list was read; otherwise just the error code
             // is shown.
             var res = dialog.model.GetFullListOfBackUps(out backUpConfigs);
-            if (res == MB_ErrorCodes.MB_SUCCESS)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 dialog.BackUpConfigs.AddRange(backUpConfigs);
                 dialog.ShowDialog();

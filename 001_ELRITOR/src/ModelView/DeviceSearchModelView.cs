@@ -616,7 +616,7 @@ namespace ELRITOR.ModelView {
                         //Проверка на то, что карта USB
                         modbusResult = modbusClient.ReadHoldingRegisters(0xFFFF, 1, out dataStatus);
                         // At least 2 bytes are required because dataStatus[1] is read below.
-                        if (modbusResult != MB_ErrorCodes.ERR_OK || dataStatus == null || dataStatus.Length < 2) {
+                        if (modbusResult != MB_ErrorCodes.NO_ERROR || dataStatus == null || dataStatus.Length < 2) {
                             Logger.Debug(FormattableString.Invariant($"USB:{PortName} Ошибка чтения версии карты, err={modbusResult}"));
                         }
                         else {
@@ -624,14 +624,14 @@ namespace ELRITOR.ModelView {
                             // other value means 0x01FF and 0x0100.
                             addrStatus = dataStatus[1] == 1 ? (ushort)0xFE5A : (ushort)0x01FF;
                             modbusResult = modbusClient.ReadHoldingRegisters(addrStatus, 1, out dataType);
-                            if (modbusResult == MB_ErrorCodes.ERR_OK) {
-                                typeCode = ModbusConvert.ToUInt16(dataType, 0, SwapFormat.BADC);
+                            if (modbusResult == MB_ErrorCodes.NO_ERROR) {
+                                typeCode = ModbusConvert.ToUInt16(dataType, 0, SwapFormat.BigEndianByteSwap);
                                 type = (TypeConnection)typeCode;
 
                                 if (type == TypeConnection.USB) {
                                     addrIdDevice = dataStatus[1] == 1 ? (ushort)0xFDE0 : (ushort)0x0100;
                                     modbusResult = modbusClient.ReadHoldingRegisters(addrIdDevice, 1, out dataId);
-                                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BADC);
+                                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BigEndianByteSwap);
                                     // 0x8200 and 0x24 are the only IDs recognised on the USB path.
                                     // Any other ID falls through to the RS-485 step.
                                     if (id == 0x8200) {
@@ -762,7 +762,7 @@ namespace ELRITOR.ModelView {
                 MB_ErrorCodes modbusResult;
                 byte[] dataStatus;
                 modbusResult = modbusClient.ReadHoldingRegisters(0xFFFF, 1, out dataStatus);
-                if (modbusResult != MB_ErrorCodes.ERR_OK || dataStatus == null || dataStatus.Length < 2) {
+                if (modbusResult != MB_ErrorCodes.NO_ERROR || dataStatus == null || dataStatus.Length < 2) {
                     Logger.Debug(FormattableString.Invariant($"{PortName} Ошибка чтения версии карты по адресу {addrMb}, err={modbusResult}"));
                     return;
                 }
@@ -771,10 +771,10 @@ namespace ELRITOR.ModelView {
                 byte[] dataId;
                 modbusResult = modbusClient.ReadHoldingRegisters(addrIdDevice, 1, out dataId);
                 // The ID must be exactly one 16-bit register (2 bytes) before it is converted.
-                if (modbusResult == MB_ErrorCodes.ERR_OK && dataId != null && dataId.Length == 2) {
+                if (modbusResult == MB_ErrorCodes.NO_ERROR && dataId != null && dataId.Length == 2) {
                     Logger.Debug(FormattableString.Invariant($"{PortName} Что то нашли по адрессу {addrMb}"));
 
-                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BADC);
+                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BigEndianByteSwap);
                     if (id == 0x8200) {
                         int serialNum;
                         string deviceName;
@@ -840,7 +840,7 @@ namespace ELRITOR.ModelView {
                         modbusResult = searchDetailStatusElritorDIN.GetConnectionTypeFromDevice(out var connectionType);
                         // For the DIN module, a failed connection-type read means the device is
                         // not listed. The Hibiscus branch does not check this.
-                        if (modbusResult == MB_ErrorCodes.ERR_OK) {
+                        if (modbusResult == MB_ErrorCodes.NO_ERROR) {
                             type = (TypeConnection)connectionType;
                             switch (type) {
                                 case TypeConnection.ModbusTCP:
@@ -897,16 +897,16 @@ namespace ELRITOR.ModelView {
                     MB_ErrorCodes modbusResult;
                     byte[] dataStatus;
                     modbusResult = modbusClient.ReadHoldingRegisters(0xFFFF, 1, out dataStatus);
-                    if (modbusResult != MB_ErrorCodes.ERR_OK || dataStatus == null || dataStatus.Length < 2) {
+                    if (modbusResult != MB_ErrorCodes.NO_ERROR || dataStatus == null || dataStatus.Length < 2) {
                         Logger.Debug(FormattableString.Invariant($"{IpAddress} Ошибка чтения версии карты, err={modbusResult}"));
                         return;
                     }
                     ushort addrStatus = dataStatus[1] == 1 ? (ushort)0xFDE0 : (ushort)0x0100;
                     byte[] IdDeviceData;
                     modbusResult = modbusClient.ReadHoldingRegisters(addrStatus, 1, out IdDeviceData);
-                    if (modbusResult == MB_ErrorCodes.ERR_OK) {
+                    if (modbusResult == MB_ErrorCodes.NO_ERROR) {
                         Logger.Debug(IpAddress + " Что то нашли");
-                        ushort id = ModbusConvert.ToUInt16(IdDeviceData, 0, SwapFormat.BADC);
+                        ushort id = ModbusConvert.ToUInt16(IdDeviceData, 0, SwapFormat.BigEndianByteSwap);
                         if (id == 0x8200) {
                             // hibiscus
                             int serialNum;

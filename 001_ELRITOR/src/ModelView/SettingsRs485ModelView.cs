@@ -1535,10 +1535,10 @@ namespace ELRITOR.ModelView
                                     {
                                         for (byte i = 0; i < numOfDevices; i++)
                                         {
-                                            ushort addressDevice = ModbusConvert.ToUInt16(data, offset, SwapFormat.ABCD);
-                                            ushort addressDeviceASDU = ModbusConvert.ToUInt16(data, offset + 2, SwapFormat.ABCD);
+                                            ushort addressDevice = ModbusConvert.ToUInt16(data, offset, SwapFormat.BigEndian);
+                                            ushort addressDeviceASDU = ModbusConvert.ToUInt16(data, offset + 2, SwapFormat.BigEndian);
                                             offset += 4;
-                                            ushort deviceId = ModbusConvert.ToUInt16(data, offset, SwapFormat.DCBA);
+                                            ushort deviceId = ModbusConvert.ToUInt16(data, offset, SwapFormat.LittleEndian);
                                             offset += 2;
                                             Application.Current.Dispatcher.Invoke(() =>
                                             {

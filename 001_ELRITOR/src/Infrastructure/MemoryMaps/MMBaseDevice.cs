@@ -20,8 +20,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             devName = "";
             byte sfcDevName = 0x02;
             byte[] data;
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.DeviceSupportFunctions, new byte[] { sfcDevName }, out data);
-            if (err == MB_ErrorCodes.NoError)
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_DEVICE_INFORMATION, new byte[] { sfcDevName }, out data);
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 // Length is read with a byte swap, so 0x05 0x00 gives 5 characters.
                 ushort charCount = ModbusConvert.ToUInt16(data, 1, SwapFormat.LittleEndianByteSwap);
@@ -38,7 +38,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             byte[] data;
             // Reads one register at 0x100; on error the id stays 0.
             MB_ErrorCodes err = modbus.ReadHoldingRegisters(0x100, 1, out data);
-            if (err == MB_ErrorCodes.NoError)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 id = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
             }

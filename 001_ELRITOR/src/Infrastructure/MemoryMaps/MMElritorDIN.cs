@@ -98,7 +98,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             {
                 // The serial number comes from one 16-bit register at 0x0101, so this path covers
                 // values up to 65535 only.
-                serialNum = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                serialNum = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -126,7 +126,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(0xFE18, 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR && buffer != null)
             {
-                ushort content = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                ushort content = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
                 switch (content)
                 {
                     case 0x00:
@@ -153,7 +153,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(0xFE1D, 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR && buffer != null)
             {
-                cpuUsageP = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                cpuUsageP = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -169,7 +169,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(0xFE1E, 2, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR && buffer != null)
             {
-                uint occupiedMemory = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.CDAB);
+                uint occupiedMemory = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.LittleEndianByteSwap);
 
                 // The clamp keeps the subtraction from going below zero, so the result stays
                 // within 0–100.
@@ -262,7 +262,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             var result = modbus.ReadHoldingRegisters(0xFE1D, 1, out var buffer);
             if (result == MB_ErrorCodes.NO_ERROR && buffer != null)
             {
-                status = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                status = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return result;
         }
@@ -313,7 +313,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(GetActualAddressCardData(0x01FF), 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR)
             {
-                numInterface = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                numInterface = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -333,25 +333,25 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // default values.
                 if (buffer.Length != 16)
                 {
-                    return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                    return MB_ErrorCodes.BAD_RESPONSE;
                 }
 
-                mM_AboutDevice.Type = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
-                mM_AboutDevice.SerialNum = ModbusConvert.ToUInt16(buffer, 2, SwapFormat.CDAB);
-                ushort productDate = ModbusConvert.ToUInt16(buffer, 4, SwapFormat.CDAB);
+                mM_AboutDevice.Type = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
+                mM_AboutDevice.SerialNum = ModbusConvert.ToUInt16(buffer, 2, SwapFormat.LittleEndianByteSwap);
+                ushort productDate = ModbusConvert.ToUInt16(buffer, 4, SwapFormat.LittleEndianByteSwap);
                 // The production date holds the month in the top 4 bits and the year in the low 12
                 // bits. Example: 0x37E8 gives month 3 and year 0x7E8 = 2024.
                 mM_AboutDevice.ProductDate_M = (ushort)((productDate & 0xF000) >> 12);
                 mM_AboutDevice.ProductDate_Y = (ushort)((productDate & 0x0FFF));
-                mM_AboutDevice.Version_65Func = ModbusConvert.ToUInt16(buffer, 8, SwapFormat.CDAB);
-                mM_AboutDevice.VersionBFPO = ModbusConvert.ToUInt16(buffer, 10, SwapFormat.CDAB);
-                productDate = ModbusConvert.ToUInt16(buffer, 12, SwapFormat.CDAB);
+                mM_AboutDevice.Version_65Func = ModbusConvert.ToUInt16(buffer, 8, SwapFormat.LittleEndianByteSwap);
+                mM_AboutDevice.VersionBFPO = ModbusConvert.ToUInt16(buffer, 10, SwapFormat.LittleEndianByteSwap);
+                productDate = ModbusConvert.ToUInt16(buffer, 12, SwapFormat.LittleEndianByteSwap);
                 // The firmware date is packed as day in 5 bits, month in 4 bits and a 7-bit year.
                 // Example: 0x7B18 gives day 15, month 6, year 24.
                 mM_AboutDevice.PoDate_D = (ushort)((productDate & 0xF800) >> 11);
                 mM_AboutDevice.PoDate_M = (ushort)((productDate & 0x0780) >> 7);
                 mM_AboutDevice.PoDate_Y = (ushort)((productDate & 0x007F));
-                mM_AboutDevice.Sybtype = ModbusConvert.ToUInt16(buffer, 14, SwapFormat.CDAB);
+                mM_AboutDevice.Sybtype = ModbusConvert.ToUInt16(buffer, 14, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -388,7 +388,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(0xFE27, 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR)
             {
-                code = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                code = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -398,7 +398,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(0xFE28, 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR)
             {
-                code = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                code = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -416,7 +416,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             if (result == MB_ErrorCodes.NO_ERROR && buffer != null && buffer.Length == 4)
             {
                 // Объединяем два uint16 в uint32 согласно протоколу
-                timestampSeconds = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.CDAB);
+                timestampSeconds = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
 
             return result;
@@ -446,7 +446,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             byte[] parol = Encoding.UTF8.GetBytes(pass);
             for (int i = 0; i < parol.Length / 2; i++)
             {
-                passAdr[i] = ModbusConvert.ToUInt16(new byte[] { parol[i * 2 + 1], parol[i * 2] }, 0, SwapFormat.CDAB);
+                passAdr[i] = ModbusConvert.ToUInt16(new byte[] { parol[i * 2 + 1], parol[i * 2] }, 0, SwapFormat.LittleEndianByteSwap);
             }
             // Unused registers are zero-filled so that leftovers from a longer previous password
             // are never sent.
@@ -469,7 +469,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retVal = modbus.ReadHoldingRegisters(GetActualAddressCardData(0x0130), 1, out var buffer);
             if (retVal == MB_ErrorCodes.NO_ERROR)
             {
-                accessLevel = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                accessLevel = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
                 return retVal;
             }
             accessLevel = 0;
@@ -725,7 +725,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             if (startRecord >= infoJournal.CountRecord || recordsCount == 0)
             {
                 eventMessageElements = new ObservableCollection<EventMessageElement>();
-                return MB_ErrorCodes.REGISTER_DATA_INVALID;
+                return MB_ErrorCodes.EXTENDED_USER_ERROR;
             }
 
             // 3. Корректируем количество запрашиваемых записей
@@ -780,7 +780,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             if (startRecord >= infoJournal.CountRecord || recordsCount == 0)
             {
                 eventMessageElements = new ObservableCollection<EventSyncJournalElement>();
-                return MB_ErrorCodes.REGISTER_DATA_INVALID;
+                return MB_ErrorCodes.EXTENDED_USER_ERROR;
             }
 
             // 3. Корректируем количество запрашиваемых записей
@@ -833,7 +833,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 {
                     for (int i = 0; i < 16; i++)
                     {
-                        ushort word = ModbusConvert.ToUInt16(buffer, i * 2, SwapFormat.CDAB);
+                        ushort word = ModbusConvert.ToUInt16(buffer, i * 2, SwapFormat.LittleEndianByteSwap);
                         for (int j = 0; j < 16; j++)
                         {
                             if ((word & 1 << j) != 0)
@@ -897,7 +897,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // whenever it reports NO_ERROR.
             if (retCode == MB_ErrorCodes.NO_ERROR && buffer.Length >= 2)
             {
-                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB); // читаем 2 байта
+                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap); // читаем 2 байта
 
                 isFunctionalControlEnabled = (value & 0x0002) != 0;
             }
@@ -916,7 +916,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             if (retCode == MB_ErrorCodes.NO_ERROR && buffer.Length >= 2)
             {
-                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB); // читаем 2 байта
+                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap); // читаем 2 байта
 
                 isFunctionalControlEnabled = (value & 0x80) != 0;
             }
@@ -935,7 +935,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             if (retCode == MB_ErrorCodes.NO_ERROR && buffer.Length >= 2)
             {
-                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB); // читаем 2 байта
+                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap); // читаем 2 байта
 
                 stateEMMCClearing = (value & 0x100) != 0;
             }
@@ -954,7 +954,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             if (retCode == MB_ErrorCodes.NO_ERROR && buffer.Length >= 2)
             {
-                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB); // читаем 2 байта
+                ushort value = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap); // читаем 2 байта
 
                 stateEMMCClearing = (value & 0x200) != 0;
             }
@@ -1012,7 +1012,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                         int bufferOffset = i * 4;
                         if (bufferOffset + 3 < buffer.Length)
                         {
-                            flao[startFloatIndex + i] = ModbusConvert.ToSingle(buffer, bufferOffset, SwapFormat.CDAB);
+                            flao[startFloatIndex + i] = ModbusConvert.ToSingle(buffer, bufferOffset, SwapFormat.LittleEndianByteSwap);
                         }
                     }
 
@@ -1036,15 +1036,15 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return result;
 
             if (buffer.Length != 24)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
             // These counters are read as ABCD, not CDAB like the rest of the map.
-            diagnostics[0].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.ABCD);
-            diagnostics[0].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.ABCD);
-            diagnostics[0].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.ABCD);
-            diagnostics[0].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.ABCD);
-            diagnostics[0].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.ABCD);
-            diagnostics[0].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.ABCD);
+            diagnostics[0].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.BigEndian);
+            diagnostics[0].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.BigEndian);
             diagnostics[0].UpdateData();
 
 
@@ -1053,14 +1053,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return result;
 
             if (buffer.Length != 24)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
-            diagnostics[1].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.ABCD);
-            diagnostics[1].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.ABCD);
-            diagnostics[1].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.ABCD);
-            diagnostics[1].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.ABCD);
-            diagnostics[1].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.ABCD);
-            diagnostics[1].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.ABCD);
+            diagnostics[1].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.BigEndian);
+            diagnostics[1].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.BigEndian);
             diagnostics[1].UpdateData();
 
             result = modbus.ReadHoldingRegisters(0xff20, 12, out buffer);
@@ -1068,14 +1068,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return result;
 
             if (buffer.Length != 24)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
-            diagnostics[2].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.ABCD);
-            diagnostics[2].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.ABCD);
-            diagnostics[2].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.ABCD);
-            diagnostics[2].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.ABCD);
-            diagnostics[2].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.ABCD);
-            diagnostics[2].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.ABCD);
+            diagnostics[2].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.BigEndian);
+            diagnostics[2].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.BigEndian);
             diagnostics[2].UpdateData();
 
 
@@ -1084,14 +1084,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return result;
 
             if (buffer.Length != 24)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
-            diagnostics[3].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.ABCD);
-            diagnostics[3].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.ABCD);
-            diagnostics[3].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.ABCD);
-            diagnostics[3].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.ABCD);
-            diagnostics[3].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.ABCD);
-            diagnostics[3].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.ABCD);
+            diagnostics[3].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.BigEndian);
+            diagnostics[3].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.BigEndian);
             diagnostics[3].UpdateData();
 
 
@@ -1102,14 +1102,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return result;
 
             if (buffer.Length != 24)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
-            diagnostics[4].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.ABCD);
-            diagnostics[4].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.ABCD);
-            diagnostics[4].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.ABCD);
-            diagnostics[4].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.ABCD);
-            diagnostics[4].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.ABCD);
-            diagnostics[4].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.ABCD);
+            diagnostics[4].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.BigEndian);
+            diagnostics[4].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.BigEndian);
             diagnostics[4].UpdateData();
 
 
@@ -1118,14 +1118,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return result;
 
             if (buffer.Length != 24)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
-            diagnostics[5].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.ABCD);
-            diagnostics[5].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.ABCD);
-            diagnostics[5].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.ABCD);
-            diagnostics[5].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.ABCD);
-            diagnostics[5].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.ABCD);
-            diagnostics[5].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.ABCD);
+            diagnostics[5].FrameSent = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.BigEndian);
+            diagnostics[5].FrameReceived = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsTransmit = ModbusConvert.ToUInt32(buffer, 8, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsHAL = ModbusConvert.ToUInt32(buffer, 12, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsFrame = ModbusConvert.ToUInt32(buffer, 16, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsCRC = ModbusConvert.ToUInt32(buffer, 20, SwapFormat.BigEndian);
             diagnostics[5].UpdateData();
 
             return result;
@@ -1145,12 +1145,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return ret;
 
             if (buffer.Length != 8)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
             //Общее время работы устройства
-            InfoDeviceHibiscus.DeviceTimeHours = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.CDAB);
+            InfoDeviceHibiscus.DeviceTimeHours = ModbusConvert.ToUInt32(buffer, 0, SwapFormat.LittleEndianByteSwap);
             //Количество запусков устройства
-            InfoDeviceHibiscus.DeviceActivationCount = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.CDAB);
+            InfoDeviceHibiscus.DeviceActivationCount = ModbusConvert.ToUInt32(buffer, 4, SwapFormat.LittleEndianByteSwap);
 
             InfoDeviceHibiscus.UpdateData();
             return ret;
@@ -1182,16 +1182,16 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             {
                 if (buffer.Length != 16)
                 {
-                    return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                    return MB_ErrorCodes.BAD_RESPONSE;
                 }
 
-                int Milliseconds = ModbusConvert.ToInt16(buffer, 0, SwapFormat.CDAB);
-                int Second = ModbusConvert.ToInt16(buffer, 2, SwapFormat.CDAB);
-                int Minute = ModbusConvert.ToInt16(buffer, 4, SwapFormat.CDAB);
-                int Hour = ModbusConvert.ToInt16(buffer, 6, SwapFormat.CDAB);
-                int Day = ModbusConvert.ToInt16(buffer, 10, SwapFormat.CDAB);
-                int Month = ModbusConvert.ToInt16(buffer, 12, SwapFormat.CDAB);
-                int Year = ModbusConvert.ToInt16(buffer, 14, SwapFormat.CDAB);
+                int Milliseconds = ModbusConvert.ToInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
+                int Second = ModbusConvert.ToInt16(buffer, 2, SwapFormat.LittleEndianByteSwap);
+                int Minute = ModbusConvert.ToInt16(buffer, 4, SwapFormat.LittleEndianByteSwap);
+                int Hour = ModbusConvert.ToInt16(buffer, 6, SwapFormat.LittleEndianByteSwap);
+                int Day = ModbusConvert.ToInt16(buffer, 10, SwapFormat.LittleEndianByteSwap);
+                int Month = ModbusConvert.ToInt16(buffer, 12, SwapFormat.LittleEndianByteSwap);
+                int Year = ModbusConvert.ToInt16(buffer, 14, SwapFormat.LittleEndianByteSwap);
 
                 // An impossible date from the device leaves DateTime.MinValue while still
                 // returning NO_ERROR, so callers must check for MinValue.
@@ -1216,7 +1216,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             {
                 // This register is read with NoSwap rather than CDAB. On a single register the two
                 // have so far given the same value here.
-                int tmp = ModbusConvert.ToInt16(buffer, 0, SwapFormat.NoSwap);
+                int tmp = ModbusConvert.ToInt16(buffer, 0, SwapFormat.BigEndian);
 
                 // The offset in minutes is split into hours and minutes with truncation toward
                 // zero. Example: -330 gives -5 and -30, so both parts carry the sign.
@@ -1236,7 +1236,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(GetActualAddressCardData(0x0118), 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR)
             {
-                timeZone = ModbusConvert.ToInt16(buffer, 0, SwapFormat.NoSwap);
+                timeZone = ModbusConvert.ToInt16(buffer, 0, SwapFormat.BigEndian);
             }
             return ret;
         }
@@ -1246,7 +1246,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes ret = modbus.ReadHoldingRegisters(GetActualAddressCardData(0x0102), 1, out var buffer);
             if (ret == MB_ErrorCodes.NO_ERROR)
             {
-                ushort dt = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                ushort dt = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
                 ushort month = (ushort)((dt >> 12) & 0x000F);
                 ushort year = (ushort)(dt & 0x0FFF);
                 // Formatted as year.month with no padding. Example: 0x37E8 gives "2024.3".
@@ -1290,10 +1290,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             {
                 if (buffer.Length != 14)
                 {
-                    return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                    return MB_ErrorCodes.BAD_RESPONSE;
                 }
 
-                timeTransition.DSTStartMonth = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                timeTransition.DSTStartMonth = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
                 // A day-of-week code of 0 means a fixed day of the month is in byte 3. Any other
                 // code means byte 3 is the week of the month.
                 if (buffer[2] == 0)
@@ -1308,7 +1308,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 timeTransition.DSTStartTimeMinute = buffer[4];
                 timeTransition.DSTStartTimeHour = buffer[5];
 
-                timeTransition.DSTEndMonth = ModbusConvert.ToUInt16(buffer, 6, SwapFormat.CDAB);
+                timeTransition.DSTEndMonth = ModbusConvert.ToUInt16(buffer, 6, SwapFormat.LittleEndianByteSwap);
                 if (buffer[8] == 0)
                 {
                     timeTransition.DSTEndDay = buffer[9];
@@ -1321,7 +1321,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 timeTransition.DSTEndTimeMinute = buffer[10];
                 timeTransition.DSTEndTimeHour = buffer[11];
 
-                timeTransition.DSTMinuteDifference = ModbusConvert.ToInt16(buffer, 12, SwapFormat.CDAB);
+                timeTransition.DSTMinuteDifference = ModbusConvert.ToInt16(buffer, 12, SwapFormat.LittleEndianByteSwap);
             }
             return ret;
         }
@@ -1337,7 +1337,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(0xFE59, 1, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR)
             {
-                ushort newSyncCounter = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                ushort newSyncCounter = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
 
                 if (newSyncCounter != oldSyncCounter)
                 {
@@ -1359,7 +1359,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(0xFE58, 1, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR)
             {
-                ushort tmp = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                ushort tmp = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
                 // Codes above 11 are not mapped and keep TIME_SOURCE_DEFAULT.
                 if (tmp <= 11)
                 {
@@ -1379,7 +1379,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(GetActualAddressCardData(0x01FD), 1, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR)
             {
-                channelSync = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                channelSync = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
             }
             return retCode;
         }
@@ -1423,12 +1423,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             ushort[] lineValues = new ushort[7];
             lineValues[0] = timeTransition.DSTStartMonth;
-            lineValues[1] = ModbusConvert.ToUInt16(buffer, 2, SwapFormat.CDAB);
-            lineValues[2] = ModbusConvert.ToUInt16(buffer, 4, SwapFormat.CDAB);
+            lineValues[1] = ModbusConvert.ToUInt16(buffer, 2, SwapFormat.LittleEndianByteSwap);
+            lineValues[2] = ModbusConvert.ToUInt16(buffer, 4, SwapFormat.LittleEndianByteSwap);
             lineValues[3] = timeTransition.DSTEndMonth;
-            lineValues[4] = ModbusConvert.ToUInt16(buffer, 8, SwapFormat.CDAB);
-            lineValues[5] = ModbusConvert.ToUInt16(buffer, 10, SwapFormat.CDAB);
-            lineValues[6] = ModbusConvert.ToUInt16(buffer, 12, SwapFormat.CDAB);
+            lineValues[4] = ModbusConvert.ToUInt16(buffer, 8, SwapFormat.LittleEndianByteSwap);
+            lineValues[5] = ModbusConvert.ToUInt16(buffer, 10, SwapFormat.LittleEndianByteSwap);
+            lineValues[6] = ModbusConvert.ToUInt16(buffer, 12, SwapFormat.LittleEndianByteSwap);
             return modbus.WriteMultipleRegisters(GetActualAddressCardData(0x0119), lineValues);
         }
         /// <summary>
@@ -1498,10 +1498,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(0x0EA0, 4, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR && buffer.Length == 8)
             {
-                fkikModel[0].Value = (byte)ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
-                fkikModel[1].Value = (byte)ModbusConvert.ToUInt16(buffer, 2, SwapFormat.CDAB);
-                fkikModel[2].Value = (byte)ModbusConvert.ToUInt16(buffer, 4, SwapFormat.CDAB);
-                fkikModel[3].Value = (byte)ModbusConvert.ToUInt16(buffer, 6, SwapFormat.CDAB);
+                fkikModel[0].Value = (byte)ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
+                fkikModel[1].Value = (byte)ModbusConvert.ToUInt16(buffer, 2, SwapFormat.LittleEndianByteSwap);
+                fkikModel[2].Value = (byte)ModbusConvert.ToUInt16(buffer, 4, SwapFormat.LittleEndianByteSwap);
+                fkikModel[3].Value = (byte)ModbusConvert.ToUInt16(buffer, 6, SwapFormat.LittleEndianByteSwap);
             }
             return retCode;
         }
@@ -1600,7 +1600,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(GetActualAddressCardData(0x0127), 1, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR)
             {
-                ushort fldo = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
+                ushort fldo = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
                 for (int i = 0; i < 6; i++)
                 {
                     if ((fldo & (1 << i)) != 0)
@@ -1674,11 +1674,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 return retCode;
 
             if (buffer == null || buffer.Length != 4)
-                return MB_ErrorCodes.INCORRECT_RESPONSE_CONTENT;
+                return MB_ErrorCodes.BAD_RESPONSE;
 
             Logger.Trace("Запрос диагностики 0xFE1B-0xFE1C без ошибок");
-            ushort w0 = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.CDAB);
-            ushort w1 = ModbusConvert.ToUInt16(buffer, 2, SwapFormat.CDAB);
+            ushort w0 = ModbusConvert.ToUInt16(buffer, 0, SwapFormat.LittleEndianByteSwap);
+            ushort w1 = ModbusConvert.ToUInt16(buffer, 2, SwapFormat.LittleEndianByteSwap);
 
             // Регистр FE1B (WORD0)
             diagnostics.FreeStackError = (w0 & (1 << 0)) != 0;
@@ -1717,8 +1717,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             MB_ErrorCodes retCodeDido = modbus.ReadHoldingRegisters(0xFE33, 2, out var bufferDido);
             if (retCodeDido == MB_ErrorCodes.NO_ERROR && bufferDido != null && bufferDido.Length == 4)
             {
-                diagnostics.DidoErrorBaseMask = ModbusConvert.ToUInt16(bufferDido, 0, SwapFormat.CDAB);
-                diagnostics.DidoErrorCabinetMask = ModbusConvert.ToUInt16(bufferDido, 2, SwapFormat.CDAB);
+                diagnostics.DidoErrorBaseMask = ModbusConvert.ToUInt16(bufferDido, 0, SwapFormat.LittleEndianByteSwap);
+                diagnostics.DidoErrorCabinetMask = ModbusConvert.ToUInt16(bufferDido, 2, SwapFormat.LittleEndianByteSwap);
             }
 
             diagnostics.UpdateData();

@@ -37,14 +37,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             serialNum = 0;
             MB_ErrorCodes res = modbus.ReadHoldingRegisters(0X0101, 1, out var data);
-            if (res == MB_ErrorCodes.OK)
-                serialNum = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+            if (res == MB_ErrorCodes.NO_ERROR)
+                serialNum = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
             return res;
         }
         public MB_ErrorCodes DisconectModbus()
         {
             modbus.Disconnect();
-            return MB_ErrorCodes.OK;
+            return MB_ErrorCodes.NO_ERROR;
         }
         public MB_ErrorCodes GetVersionPO(out VersionPo version)
         {
@@ -54,8 +54,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             code = 0;
             var err = modbus.ReadHoldingRegisters(0X011B, 1, out var data);
-            if (err == MB_ErrorCodes.OK)
-                code = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+            if (err == MB_ErrorCodes.NO_ERROR)
+                code = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
             return err;
         }
         public MB_ErrorCodes GetRSConfig(out RsConfig rsConfig)
@@ -81,9 +81,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             dateOfManufacture = "";
             var err = modbus.ReadHoldingRegisters(0x0102, 1, out var data);
-            if (err == MB_ErrorCodes.OK)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
-                ushort date = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                ushort date = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 // Packed date: the top 4 bits hold the month and the low 12 bits the year. 0x37E8
                 // gives month 3 and year 2024, and the result is formatted "2024.3".
                 ushort month = (ushort)((date >> 12) & 0xF);
@@ -97,27 +97,27 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             mM_AboutDevice = default(MM_AboutDevice);
             //читаем 16 байт
             var err = modbus.ReadHoldingRegisters(0X0100, 8, out var data);
-            if (err == MB_ErrorCodes.OK)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 // Eight registers must come back as 16 bytes. Any other length is reported instead
                 // of decoding shifted fields.
-                if (data.Length != 16) return MB_ErrorCodes.IncorrectLength;
-                mM_AboutDevice.Type = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
-                mM_AboutDevice.SerialNum = ModbusConvert.ToUInt16(data, 2, SwapFormat.ABCD);
-                ushort tmp = ModbusConvert.ToUInt16(data, 4, SwapFormat.ABCD);
+                if (data.Length != 16) return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+                mM_AboutDevice.Type = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
+                mM_AboutDevice.SerialNum = ModbusConvert.ToUInt16(data, 2, SwapFormat.BigEndian);
+                ushort tmp = ModbusConvert.ToUInt16(data, 4, SwapFormat.BigEndian);
                 mM_AboutDevice.ProductDate_M = (ushort)((tmp & 0xF000) >> 12);
                 mM_AboutDevice.ProductDate_Y = (ushort)((ushort)(tmp) & 0xFFF);
                 // Bytes 6-7 (register 0x0103) are not decoded.
-                mM_AboutDevice.Version_65Func = ModbusConvert.ToUInt16(data, 8, SwapFormat.ABCD);
-                mM_AboutDevice.VersionBFPO = ModbusConvert.ToUInt16(data, 10, SwapFormat.ABCD);
-                tmp = ModbusConvert.ToUInt16(data, 12, SwapFormat.ABCD);
+                mM_AboutDevice.Version_65Func = ModbusConvert.ToUInt16(data, 8, SwapFormat.BigEndian);
+                mM_AboutDevice.VersionBFPO = ModbusConvert.ToUInt16(data, 10, SwapFormat.BigEndian);
+                tmp = ModbusConvert.ToUInt16(data, 12, SwapFormat.BigEndian);
                 // The software date packs the day into bits 15-11, the month into bits 10-7 and
                 // the year into bits 6-0. The year is two-digit, so 0x61D8 gives day 12, month 3,
                 // year 88.
                 mM_AboutDevice.PoDate_D = (ushort)((tmp & 0xF800) >> 11);
                 mM_AboutDevice.PoDate_M = (ushort)((tmp & 0x780) >> 7);
                 mM_AboutDevice.PoDate_Y = (ushort)((ushort)(tmp) & 0x7F);
-                mM_AboutDevice.Sybtype = ModbusConvert.ToUInt16(data, 14, SwapFormat.ABCD);
+                mM_AboutDevice.Sybtype = ModbusConvert.ToUInt16(data, 14, SwapFormat.BigEndian);
             }
             return err;
         }
@@ -129,7 +129,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             byte[] pasByteArray = Encoding.UTF8.GetBytes(pass);
 
             for (int i = 0; i < pasByteArray.Length / 2; ++i)
-                pasArray[i] = ModbusConvert.ToUInt16(new byte[] { pasByteArray[i * 2 + 1], pasByteArray[i * 2] }, 0, SwapFormat.ABCD);
+                pasArray[i] = ModbusConvert.ToUInt16(new byte[] { pasByteArray[i * 2 + 1], pasByteArray[i * 2] }, 0, SwapFormat.BigEndian);
 
             for (int i = pasByteArray.Length / 2; i < 7; ++i)
                 pasArray[i] = 0;
@@ -139,9 +139,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         public MB_ErrorCodes GetAccessLevel(out ushort accessLevel)
         {
             MB_ErrorCodes command = modbus.ReadHoldingRegisters(0x200, 1, out var data);
-            if (command == MB_ErrorCodes.OK)
+            if (command == MB_ErrorCodes.NO_ERROR)
             {
-                accessLevel = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                accessLevel = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 return command;
             }
             accessLevel = default;
@@ -151,7 +151,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             versionBFPO = new byte[2];
             var err = modbus.ReadHoldingRegisters(0x0105, 1, out var data);
-            if (err == MB_ErrorCodes.OK)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 versionBFPO[0] = data[0];
                 versionBFPO[1] = data[1];
@@ -163,18 +163,18 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             dateTime = DateTime.MinValue;
             //читаем 16 байт
             var err = modbus.ReadHoldingRegisters(0x0108, 8, out var data);
-            if (err == MB_ErrorCodes.OK)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
-                if (data.Length != 16) return MB_ErrorCodes.IncorrectLength;
+                if (data.Length != 16) return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
                 // Bytes 8-9 (register 0x010C) are skipped. SetDateTime writes the day of week
                 // there, and it is not needed to build the DateTime.
-                Int32 mSec = ModbusConvert.ToInt16(data, 0, SwapFormat.ABCD); 
-                Int32 sec = ModbusConvert.ToInt16(data, 2, SwapFormat.ABCD);
-                Int32 min = ModbusConvert.ToInt16(data, 4, SwapFormat.ABCD);
-                Int32 hour = ModbusConvert.ToInt16(data, 6, SwapFormat.ABCD);
-                Int32 day = ModbusConvert.ToInt16(data, 10, SwapFormat.ABCD);
-                Int32 month = ModbusConvert.ToInt16(data, 12, SwapFormat.ABCD);
-                Int32 year = ModbusConvert.ToInt16(data, 14, SwapFormat.ABCD);
+                Int32 mSec = ModbusConvert.ToInt16(data, 0, SwapFormat.BigEndian); 
+                Int32 sec = ModbusConvert.ToInt16(data, 2, SwapFormat.BigEndian);
+                Int32 min = ModbusConvert.ToInt16(data, 4, SwapFormat.BigEndian);
+                Int32 hour = ModbusConvert.ToInt16(data, 6, SwapFormat.BigEndian);
+                Int32 day = ModbusConvert.ToInt16(data, 10, SwapFormat.BigEndian);
+                Int32 month = ModbusConvert.ToInt16(data, 12, SwapFormat.BigEndian);
+                Int32 year = ModbusConvert.ToInt16(data, 14, SwapFormat.BigEndian);
                 try
                 {
                     // Fields out of range (a cleared clock, for example) leave dateTime at
@@ -189,7 +189,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             timeZone = new int[2];
             var err = modbus.ReadHoldingRegisters(0x0110, 1, out var data);
-            if (err == MB_ErrorCodes.OK)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 // Only the low byte of the register is used. Its value in minutes is split into
                 // hours and minutes, so 180 gives {3, 0} and 90 gives {1, 30}.
@@ -209,10 +209,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             timeTransition = new DaylightSavingTimeTransition();
             var err = modbus.ReadHoldingRegisters(0x0111, 8, out var data);
-            if (err == MB_ErrorCodes.OK)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
-                if (data.Length != 16) return MB_ErrorCodes.IncorrectLength;
-                timeTransition.DSTStartMonth = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                if (data.Length != 16) return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+                timeTransition.DSTStartMonth = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 // Start and end blocks are 3 registers each. The month takes a whole register,
                 // followed by day and day-of-week code in one register, then hour and minute in
                 // the next, each high byte first.
@@ -220,13 +220,13 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 timeTransition.DSTStartDayOfWeekCode = data[3];
                 timeTransition.DSTStartTimeHour = data[4];
                 timeTransition.DSTStartTimeMinute = data[5];
-                timeTransition.DSTEndMonth = ModbusConvert.ToUInt16(data, 6, SwapFormat.ABCD);
+                timeTransition.DSTEndMonth = ModbusConvert.ToUInt16(data, 6, SwapFormat.BigEndian);
                 timeTransition.DSTEndDay = data[8];
                 timeTransition.DSTEndDayOfWeekCode = data[9];
                 timeTransition.DSTEndTimeHour = data[10];
                 timeTransition.DSTEndTimeMinute = data[11];
-                timeTransition.DSTMinuteDifference = ModbusConvert.ToInt16(data, 12, SwapFormat.ABCD);
-                timeTransition.LocaltimeDifferenceUTC = ModbusConvert.ToInt16(data, 14, SwapFormat.ABCD);
+                timeTransition.DSTMinuteDifference = ModbusConvert.ToInt16(data, 12, SwapFormat.BigEndian);
+                timeTransition.LocaltimeDifferenceUTC = ModbusConvert.ToInt16(data, 14, SwapFormat.BigEndian);
             }
             return err;
         }
@@ -252,13 +252,13 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             ushort[] data = new ushort[8];
             data[0] = timeTransition.DSTStartMonth;
-            data[1] = ModbusConvert.ToUInt16(tmpData, 2, SwapFormat.ABCD);
-            data[2] = ModbusConvert.ToUInt16(tmpData, 4, SwapFormat.ABCD);
+            data[1] = ModbusConvert.ToUInt16(tmpData, 2, SwapFormat.BigEndian);
+            data[2] = ModbusConvert.ToUInt16(tmpData, 4, SwapFormat.BigEndian);
             data[3] = timeTransition.DSTEndMonth;
-            data[4] = ModbusConvert.ToUInt16(tmpData, 8, SwapFormat.ABCD);
-            data[5] = ModbusConvert.ToUInt16(tmpData, 10, SwapFormat.ABCD);
-            data[6] = ModbusConvert.ToUInt16(tmpData, 12, SwapFormat.ABCD);
-            data[7] = ModbusConvert.ToUInt16(tmpData, 14, SwapFormat.ABCD);
+            data[4] = ModbusConvert.ToUInt16(tmpData, 8, SwapFormat.BigEndian);
+            data[5] = ModbusConvert.ToUInt16(tmpData, 10, SwapFormat.BigEndian);
+            data[6] = ModbusConvert.ToUInt16(tmpData, 12, SwapFormat.BigEndian);
+            data[7] = ModbusConvert.ToUInt16(tmpData, 14, SwapFormat.BigEndian);
             return modbus.WriteMultipleRegisters(0x0111, data);
         }
         public bool SetDateTime(DateTimeOffset dateTime)
@@ -277,16 +277,16 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // time also overwrites the time zone with the offset in minutes. A +03:00 offset
             // writes 180.
             data[8] = (ushort)(dateTime.Offset.TotalMinutes);
-            return modbus.WriteMultipleRegisters(0x0108, data) == MB_ErrorCodes.OK;
+            return modbus.WriteMultipleRegisters(0x0108, data) == MB_ErrorCodes.NO_ERROR;
         }
         public bool[] GetDO()
         {
             bool[] DOstate = new bool[COUNT_DO];
             int addr = 0x0134;
-            if (modbus.ReadHoldingRegisters((ushort)addr, 1, out var data) == MB_ErrorCodes.OK)
+            if (modbus.ReadHoldingRegisters((ushort)addr, 1, out var data) == MB_ErrorCodes.NO_ERROR)
             {
                 if (data.Length != 2) return null;
-                ushort state = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                ushort state = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 for (int i = 0; i < COUNT_DO; i++)
                 {
                     // Bit i of the register is output i. Only the low 9 bits are used, and higher
@@ -301,10 +301,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             bool[] DIstate = new bool[COUNT_DI];
             int addr = 0x0130;
-            if (modbus.ReadHoldingRegisters((ushort)addr, 1, out var data) == MB_ErrorCodes.OK)
+            if (modbus.ReadHoldingRegisters((ushort)addr, 1, out var data) == MB_ErrorCodes.NO_ERROR)
             {
                 if (data.Length != 2) return null;
-                ushort state = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                ushort state = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 for (int i = 0; i < COUNT_DI; i++)
                 {
                     // Bit i is input i. Only the low 10 bits are used.
@@ -321,7 +321,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             var addr = 0x0C00;
             ushort valuesPerRead = 2;
             ushort valuesReadCount = (ushort)(AOstate.Length * valuesPerRead);
-            if (modbus.ReadHoldingRegisters((ushort)addr, valuesReadCount, out var data) != MB_ErrorCodes.OK)
+            if (modbus.ReadHoldingRegisters((ushort)addr, valuesReadCount, out var data) != MB_ErrorCodes.NO_ERROR)
             {
                 return null;
             }
@@ -330,7 +330,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             {
                 // Each value is a 4-byte float over two registers. 4 outputs need 8 registers (16
                 // bytes); the 6 inputs in GetAI need 12 registers (24 bytes).
-                AOstate[i] = ModbusConvert.ToSingle(data, i * 4, SwapFormat.ABCD);
+                AOstate[i] = ModbusConvert.ToSingle(data, i * 4, SwapFormat.BigEndian);
             }
             return AOstate;
         }
@@ -341,14 +341,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             var addr = 0x0C80;
             ushort valuesPerRead = 2;
             ushort valuesReadCount = (ushort)(AIstate.Length * valuesPerRead);
-            if (modbus.ReadHoldingRegisters((ushort)addr, valuesReadCount, out var data) != MB_ErrorCodes.OK)
+            if (modbus.ReadHoldingRegisters((ushort)addr, valuesReadCount, out var data) != MB_ErrorCodes.NO_ERROR)
             {
                 return null;
             }
             if (data.Length != 24) return null;
             for (int i = 0; i < AIstate.Length; i++)
             {
-                AIstate[i] = ModbusConvert.ToSingle(data, i * 4, SwapFormat.ABCD);
+                AIstate[i] = ModbusConvert.ToSingle(data, i * 4, SwapFormat.BigEndian);
             }
             return AIstate;
         }
@@ -360,7 +360,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort values = 16;
             // On a failed read the method returns an all-false array, not null. Only a reply of
             // the wrong length gives null.
-            if (modbus.ReadHoldingRegisters(addr, values, out var data) == MB_ErrorCodes.OK && data != null)
+            if (modbus.ReadHoldingRegisters(addr, values, out var data) == MB_ErrorCodes.NO_ERROR && data != null)
             {
                 if (data.Length != 32)
                 {
@@ -370,7 +370,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // + j, so bit 3 of the third register is output 35.
                 for (int i = 0; i < 16; i++)
                 {
-                    ushort state = ModbusConvert.ToUInt16(data, i * 2, SwapFormat.ABCD);
+                    ushort state = ModbusConvert.ToUInt16(data, i * 2, SwapFormat.BigEndian);
                     for (int j = 0; j < 16; j++)
                     {
                         DOstate[i * 16 + j] = (state & (1 << j)) != 0;
@@ -392,7 +392,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // fills AOstate[124..185].
                 ushort startAddr = (ushort)(41472 + i * 124);
                 ushort valuesToRead = (ushort)((i == numReads - 1) ? (512 - i * 124) : 124);
-                if (modbus.ReadHoldingRegisters(startAddr, valuesToRead, out var data) == MB_ErrorCodes.OK && data != null)
+                if (modbus.ReadHoldingRegisters(startAddr, valuesToRead, out var data) == MB_ErrorCodes.NO_ERROR && data != null)
                 {
                     // A short reply returns null and discards anything read so far. A failed read
                     // is skipped, and its slots stay 0.
@@ -408,7 +408,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                         {
                             // i * 62 is the float index where read i begins, because each full
                             // read of 124 registers carries 62 four-byte floats.
-                            AOstate[i * 62 + j] = ModbusConvert.ToSingle(data, byteIndex, SwapFormat.ABCD);
+                            AOstate[i * 62 + j] = ModbusConvert.ToSingle(data, byteIndex, SwapFormat.BigEndian);
                         }
                     }
                 }
@@ -421,12 +421,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // numbers start at 1, so channel 3 starts at 0x1520 + 8 = 0x1528.
             ushort addr = (ushort)(0x1520 + (channel - 1) * 4);
             var res = modbus.ReadHoldingRegisters(addr, 4, out var data);
-            if (res == MB_ErrorCodes.OK && data.Length >= 8)
+            if (res == MB_ErrorCodes.NO_ERROR && data.Length >= 8)
             {
                 // The offset is stored on the device as a float and is truncated to int here.
                 // WriteFKIKAInputs converts it back to float.
-                input.AdcOffsetRange1 = (int)ModbusConvert.ToSingle(data, 0, SwapFormat.ABCD);
-                input.GainFactorRange1 = ModbusConvert.ToSingle(data, 4, SwapFormat.ABCD);
+                input.AdcOffsetRange1 = (int)ModbusConvert.ToSingle(data, 0, SwapFormat.BigEndian);
+                input.GainFactorRange1 = ModbusConvert.ToSingle(data, 4, SwapFormat.BigEndian);
             }
             return res;
         }
@@ -435,10 +435,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // Output channels use the same 4-register layout starting at 0x1600.
             ushort addr = (ushort)(0x1600 + (channel - 1) * 4);
             var res = modbus.ReadHoldingRegisters(addr, 4, out var data);
-            if (res == MB_ErrorCodes.OK && data.Length >= 8)
+            if (res == MB_ErrorCodes.NO_ERROR && data.Length >= 8)
             {
-                output.AdcOffsetRange1 = ModbusConvert.ToSingle(data, 0, SwapFormat.ABCD);
-                output.GainFactorRange1 = ModbusConvert.ToSingle(data, 4, SwapFormat.ABCD);
+                output.AdcOffsetRange1 = ModbusConvert.ToSingle(data, 0, SwapFormat.BigEndian);
+                output.GainFactorRange1 = ModbusConvert.ToSingle(data, 4, SwapFormat.BigEndian);
             }
             return res;
         }
@@ -446,9 +446,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             stateEMMCClearing = false;
             var res = modbus.ReadHoldingRegisters(0x393, 1, out var data);
-            if (res == MB_ErrorCodes.OK && data.Length >= 2)
+            if (res == MB_ErrorCodes.NO_ERROR && data.Length >= 2)
             {
-                ushort System = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                ushort System = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 // Bit 8 of the state register at 0x393 is the eMMC clearing flag. Bit 1 of the
                 // same register is read by GetStateFKIK.
                 stateEMMCClearing = (System & 0x100) != 0 ? true : false;
@@ -530,7 +530,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         }
         public AnalogValue[] GetAnalogValues(AnalogParameterType type, ushort[] pars)
         {
-            if (Func0x41.GetAnalogValues(type, pars, out var values) == MB_ErrorCodes.OK)
+            if (Func0x41.GetAnalogValues(type, pars, out var values) == MB_ErrorCodes.NO_ERROR)
             {
                 return values;
             }
@@ -611,7 +611,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             eventMessageElements = null;
             // Nothing is downloaded if the journal info cannot be read; the info status is
             // returned as is.
-            if (res != MB_ErrorCodes.OK || infoJournal == null) return res;
+            if (res != MB_ErrorCodes.NO_ERROR || infoJournal == null) return res;
 
             uint MAXCOUNTRECORDS = 50;
             // The count is rounded up to whole requests of 50. 120 records give 3 requests, and 0
@@ -624,14 +624,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // dropped when Cancel is returned.
                 if (checkCancel())
                 {
-                    return MB_ErrorCodes.Cancel;
+                    return MB_ErrorCodes.USER_ABORTED_REQUEST;
                 }
                 // Only the last request is partial. With 120 records it asks for (120 - 1) % 50 +
                 // 1 = 20. With 100 records the same formula gives 50, so it never asks for 0.
                 uint count = (i == reqCount - 1) ? (infoJournal.CountRecord - 1) % MAXCOUNTRECORDS + 1 : MAXCOUNTRECORDS;
                 res = Func0x41.GetEventLog(typeJournal, i * MAXCOUNTRECORDS, count, ulong.MaxValue, out var newMessages);
 
-                if (res != MB_ErrorCodes.OK)
+                if (res != MB_ErrorCodes.NO_ERROR)
                 {
                     // Any failed chunk discards the whole download rather than returning a partial
                     // log.
@@ -647,19 +647,19 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // After the last request the two are equal.
                 updateProgress(i * MAXCOUNTRECORDS + count, infoJournal.CountRecord);
             }
-            return MB_ErrorCodes.OK;
+            return MB_ErrorCodes.NO_ERROR;
         }
         public MB_ErrorCodes DownloadLogsInRange(Func0x41.UserTypes.TypeJournal typeJournal, uint startRecord, uint recordsCount, out ObservableCollection<Func0x41.UserTypes.EventMessageElement> eventMessageElements)
         {
             eventMessageElements = null;
             var res = Func0x41.GetEventLogInfo(modbus, typeJournal, out var infoJournal);
-            if (res != MB_ErrorCodes.OK || infoJournal == null) return res;
+            if (res != MB_ErrorCodes.NO_ERROR || infoJournal == null) return res;
             // A start at or beyond the journal end, or a zero count, returns an empty collection
             // together with the out-of-bounds code, not null.
             if (startRecord >= infoJournal.CountRecord || recordsCount == 0)
             {
                 eventMessageElements = new ObservableCollection<Func0x41.UserTypes.EventMessageElement>();
-                return MB_ErrorCodes.RequestedNumberIsOutOfTableBounds;
+                return MB_ErrorCodes.EXTENDED_USER_ERROR;
             }
             // The range is clipped to the journal end. With 300 records, start 250 and count 100,
             // only 50 are fetched.
@@ -677,7 +677,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 uint count = Math.Min(MAXCOUNTRECORDS, recordsCount - i * MAXCOUNTRECORDS);
 
                 res = Func0x41.GetEventLog(typeJournal, currentStart, count, ulong.MaxValue, out var newMessages);
-                if (res != MB_ErrorCodes.OK)
+                if (res != MB_ErrorCodes.NO_ERROR)
                 {
                     eventMessageElements = null;
                     return res;
@@ -688,7 +688,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                     eventMessageElements.Add(message);
                 }
             }
-            return MB_ErrorCodes.OK;
+            return MB_ErrorCodes.NO_ERROR;
         }
         #endregion
 
@@ -699,14 +699,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // The four registers at 0x390 hold bit flags: warning word 1, warning word 2, error
             // word and sensor/check word.
             var res = modbus.ReadHoldingRegisters(0x390, 4, out var data);
-            if (res != MB_ErrorCodes.OK)
+            if (res != MB_ErrorCodes.NO_ERROR)
                 return res;
             if (data.Length != 8)
-                return MB_ErrorCodes.IncorrectLength;
-            ushort codeWarning1_old = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
-            ushort codeWarning2_old = ModbusConvert.ToUInt16(data, 2, SwapFormat.ABCD);
-            ushort errorCode_old = ModbusConvert.ToUInt16(data, 4, SwapFormat.ABCD);
-            ushort codeSensor_old = ModbusConvert.ToUInt16(data, 6, SwapFormat.ABCD);
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+            ushort codeWarning1_old = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
+            ushort codeWarning2_old = ModbusConvert.ToUInt16(data, 2, SwapFormat.BigEndian);
+            ushort errorCode_old = ModbusConvert.ToUInt16(data, 4, SwapFormat.BigEndian);
+            ushort codeSensor_old = ModbusConvert.ToUInt16(data, 6, SwapFormat.BigEndian);
             diagnostics.StateReserve = (codeWarning1_old & (1 << 0)) != 0;
             diagnostics.AdcMkFault = (codeWarning1_old & (1 << 1)) != 0;
             diagnostics.ExternalAdc1Fault = (codeWarning1_old & (1 << 2)) != 0;
@@ -736,36 +736,36 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // At 0x3A0 the first register is not used. The next two are the error counters for the
             // MCU ADC and external ADC 1.
             res = modbus.ReadHoldingRegisters(0x3A0, 3, out data);
-            if (res != MB_ErrorCodes.OK)
+            if (res != MB_ErrorCodes.NO_ERROR)
                 return res;
             if (data.Length != 6)
-                return MB_ErrorCodes.IncorrectLength;
-            diagnostics.AdcMkErrorCount = ModbusConvert.ToUInt16(data, 2, SwapFormat.ABCD);
-            diagnostics.ExternalAdc1ErrorCount = ModbusConvert.ToUInt16(data, 4, SwapFormat.ABCD);
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+            diagnostics.AdcMkErrorCount = ModbusConvert.ToUInt16(data, 2, SwapFormat.BigEndian);
+            diagnostics.ExternalAdc1ErrorCount = ModbusConvert.ToUInt16(data, 4, SwapFormat.BigEndian);
             // The 20 counters at 0x3AB are read at fixed byte offsets. Offsets 8, 14, 26 and 36-39
             // are not mapped.
             res = modbus.ReadHoldingRegisters(0x3AB, 20, out data);
             // Any failed block returns at once. The diagnostics object then holds fields from
             // earlier blocks, and UpdateData is not called.
-            if (res != MB_ErrorCodes.OK)
+            if (res != MB_ErrorCodes.NO_ERROR)
                 return res;
             if (data.Length != 40)
-                return MB_ErrorCodes.IncorrectLength;
-            diagnostics.MasterCrystalOscillatorErrorCount = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
-            diagnostics.EmmcWriteProtectionErrorCount = ModbusConvert.ToUInt16(data, 2, SwapFormat.ABCD);
-            diagnostics.NandMmcChipErrorCount = ModbusConvert.ToUInt16(data, 4, SwapFormat.ABCD);
-            diagnostics.RealTimeClockErrorCount = ModbusConvert.ToUInt16(data, 6, SwapFormat.ABCD);
-            diagnostics.CalibrationParamsNotSetCount = ModbusConvert.ToUInt16(data, 10, SwapFormat.ABCD);
-            diagnostics.IncorrectDateTimeErrorCount = ModbusConvert.ToUInt16(data, 12, SwapFormat.ABCD);
-            diagnostics.SettingsStorageStructureMismatchCount = ModbusConvert.ToUInt16(data, 16, SwapFormat.ABCD);
-            diagnostics.CounterStorageErrorCount = ModbusConvert.ToUInt16(data, 18, SwapFormat.ABCD);
-            diagnostics.FactorySettingsNotSetByUserCount = ModbusConvert.ToUInt16(data, 20, SwapFormat.ABCD);
-            diagnostics.McuTemperatureSensorErrorCount = ModbusConvert.ToUInt16(data, 22, SwapFormat.ABCD);
-            diagnostics.UserPanelErrorCount = ModbusConvert.ToUInt16(data, 24, SwapFormat.ABCD);
-            diagnostics.NorChipErrorCount = ModbusConvert.ToUInt16(data, 28, SwapFormat.ABCD);
-            diagnostics.SdramChipErrorCount = ModbusConvert.ToUInt16(data, 30, SwapFormat.ABCD);
-            diagnostics.EepromChipErrorCount = ModbusConvert.ToUInt16(data, 32, SwapFormat.ABCD);
-            diagnostics.HardwareConfigErrorCount = ModbusConvert.ToUInt16(data, 34, SwapFormat.ABCD);
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+            diagnostics.MasterCrystalOscillatorErrorCount = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
+            diagnostics.EmmcWriteProtectionErrorCount = ModbusConvert.ToUInt16(data, 2, SwapFormat.BigEndian);
+            diagnostics.NandMmcChipErrorCount = ModbusConvert.ToUInt16(data, 4, SwapFormat.BigEndian);
+            diagnostics.RealTimeClockErrorCount = ModbusConvert.ToUInt16(data, 6, SwapFormat.BigEndian);
+            diagnostics.CalibrationParamsNotSetCount = ModbusConvert.ToUInt16(data, 10, SwapFormat.BigEndian);
+            diagnostics.IncorrectDateTimeErrorCount = ModbusConvert.ToUInt16(data, 12, SwapFormat.BigEndian);
+            diagnostics.SettingsStorageStructureMismatchCount = ModbusConvert.ToUInt16(data, 16, SwapFormat.BigEndian);
+            diagnostics.CounterStorageErrorCount = ModbusConvert.ToUInt16(data, 18, SwapFormat.BigEndian);
+            diagnostics.FactorySettingsNotSetByUserCount = ModbusConvert.ToUInt16(data, 20, SwapFormat.BigEndian);
+            diagnostics.McuTemperatureSensorErrorCount = ModbusConvert.ToUInt16(data, 22, SwapFormat.BigEndian);
+            diagnostics.UserPanelErrorCount = ModbusConvert.ToUInt16(data, 24, SwapFormat.BigEndian);
+            diagnostics.NorChipErrorCount = ModbusConvert.ToUInt16(data, 28, SwapFormat.BigEndian);
+            diagnostics.SdramChipErrorCount = ModbusConvert.ToUInt16(data, 30, SwapFormat.BigEndian);
+            diagnostics.EepromChipErrorCount = ModbusConvert.ToUInt16(data, 32, SwapFormat.BigEndian);
+            diagnostics.HardwareConfigErrorCount = ModbusConvert.ToUInt16(data, 34, SwapFormat.BigEndian);
 
             // UpdateData runs only after all three blocks have been read.
             diagnostics.UpdateData();
@@ -773,13 +773,13 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         }
         public MB_ErrorCodes ReadCommunicationDiagnostics(ObservableCollection<CommunicationDiagnosticsElement> diagnostics)
         {
-            MB_ErrorCodes result = MB_ErrorCodes.OK;
+            MB_ErrorCodes result = MB_ErrorCodes.NO_ERROR;
 
             result = modbus.ReadHoldingRegisters(0xA020, 12, out var data);
-            if (result != MB_ErrorCodes.OK)
+            if (result != MB_ErrorCodes.NO_ERROR)
                 return result;
             if (data.Length != 24)
-                return MB_ErrorCodes.IncorrectLength;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             // The diagnostics collection must already hold at least four elements, one per
             // communication port block at 0xA020, 0xA030, 0xA080 and 0xA090.
             diagnostics[0].FrameSent = ModbusConvert.ToUInt32(data, 0);
@@ -793,10 +793,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             diagnostics[0].ErrorsCRC = ModbusConvert.ToUInt32(data, 20);
             diagnostics[0].UpdateData();
             result = modbus.ReadHoldingRegisters(0xA030, 12, out data);
-            if (result != MB_ErrorCodes.OK)
+            if (result != MB_ErrorCodes.NO_ERROR)
                 return result;
             if (data.Length != 24)
-                return MB_ErrorCodes.IncorrectLength;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             diagnostics[1].FrameSent = ModbusConvert.ToUInt32(data, 0);
             diagnostics[1].FrameReceived = ModbusConvert.ToUInt32(data, 4);
             diagnostics[1].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8);
@@ -805,10 +805,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             diagnostics[1].ErrorsCRC = ModbusConvert.ToUInt32(data, 20);
             diagnostics[1].UpdateData();
             result = modbus.ReadHoldingRegisters(0xA080, 12, out data);
-            if (result != MB_ErrorCodes.OK)
+            if (result != MB_ErrorCodes.NO_ERROR)
                 return result;
             if (data.Length != 24)
-                return MB_ErrorCodes.IncorrectLength;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             diagnostics[2].FrameSent = ModbusConvert.ToUInt32(data, 0);
             diagnostics[2].FrameReceived = ModbusConvert.ToUInt32(data, 4);
             diagnostics[2].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8);
@@ -817,10 +817,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             diagnostics[2].ErrorsCRC = ModbusConvert.ToUInt32(data, 20);
             diagnostics[2].UpdateData();
             result = modbus.ReadHoldingRegisters(0xA090, 12, out data);
-            if (result != MB_ErrorCodes.OK)
+            if (result != MB_ErrorCodes.NO_ERROR)
                 return result;
             if (data.Length != 24)
-                return MB_ErrorCodes.IncorrectLength;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             diagnostics[3].FrameSent = ModbusConvert.ToUInt32(data, 0);
             diagnostics[3].FrameReceived = ModbusConvert.ToUInt32(data, 4);
             diagnostics[3].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8);
@@ -833,11 +833,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
         public MB_ErrorCodes ReadInfoAboutDevice(InfoDeviceHibiscus InfoDeviceHibiscus)
         {
-            MB_ErrorCodes err_ = MB_ErrorCodes.OK;
+            MB_ErrorCodes err_ = MB_ErrorCodes.NO_ERROR;
 
             err_ = modbus.ReadHoldingRegisters(0x3D0, 4, out var data);
 
-            if (err_ != MB_ErrorCodes.OK)
+            if (err_ != MB_ErrorCodes.NO_ERROR)
             {
                 return err_;
             }
@@ -848,8 +848,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             }
 
             // Two 32-bit counters: operating hours, then activation count.
-            InfoDeviceHibiscus.DeviceTimeHours = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            InfoDeviceHibiscus.DeviceActivationCount = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
+            InfoDeviceHibiscus.DeviceTimeHours = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            InfoDeviceHibiscus.DeviceActivationCount = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
 
             InfoDeviceHibiscus.UpdateData();
 
@@ -869,9 +869,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             isFunctionalControlEnabled = false;
             var res = modbus.ReadHoldingRegisters(0x393, 1, out var data);
-            if (res == MB_ErrorCodes.OK && data.Length >= 2)
+            if (res == MB_ErrorCodes.NO_ERROR && data.Length >= 2)
             {
-                ushort System = ModbusConvert.ToUInt16(data, 0, SwapFormat.ABCD);
+                ushort System = ModbusConvert.ToUInt16(data, 0, SwapFormat.BigEndian);
                 // Bit 1 of the state register at 0x393 is the functional-control flag.
                 isFunctionalControlEnabled = (System & 0x2) != 0 ? true : false;
             }
@@ -893,7 +893,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // The parameters are applied before the exit command. If applying fails, the module
             // stays in functional-check mode and nothing is exited.
             MB_ErrorCodes res = modbus.WriteSingleRegisters(0x0001, 0xA0B6);
-            if (res != MB_ErrorCodes.OK) return res;
+            if (res != MB_ErrorCodes.NO_ERROR) return res;
             res = modbus.WriteSingleRegisters(0x0001, 0xA0A0);
             return res;
         }
@@ -907,7 +907,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // The count is read first so that the list request covers every backup from index 0.
             // If counting fails, backUpConfigs stays null.
             var result = Func0x41.GetCountBackUps(out var count);
-            if (result == MB_ErrorCodes.OK)
+            if (result == MB_ErrorCodes.NO_ERROR)
                 result = Func0x41.GetListBackUps(0, count, out backUpConfigs);
 
             return result;

@@ -47,9 +47,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 1;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                type = (TypeDevice)ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                type = (TypeDevice)ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
             }
             return mb_error;
         }
@@ -65,12 +65,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort startAddress = 0x0124; // 292
             ushort countRegisters = 2;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
-            if (mb_error != MB_ErrorCodes.ForamtError_0 || data == null || data.Length < 4)
+            if (mb_error != MB_ErrorCodes.NO_ERROR || data == null || data.Length < 4)
             {
                 return false;
             }
-            ushort word1 = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB); // 0x0124
-            ushort word2 = ModbusConvert.ToUInt16(data, 2, SwapFormat.CDAB); // 0x0125
+            ushort word1 = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap); // 0x0124
+            ushort word2 = ModbusConvert.ToUInt16(data, 2, SwapFormat.LittleEndianByteSwap); // 0x0125
 
             // Bit numbers count from the least significant bit of the word after the CDAB
             // conversion.
@@ -141,9 +141,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 1;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                serialNum = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                serialNum = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
             }
 
             return mb_error;
@@ -152,7 +152,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         public MB_ErrorCodes DisconectModbus()
         {
             modbus.Disconnect();
-            return MB_ErrorCodes.ForamtError_0;
+            return MB_ErrorCodes.NO_ERROR;
         }
 
         public MB_ErrorCodes GetConnectionTypeFromDevice(out ushort numInterface)
@@ -162,16 +162,16 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 1;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                numInterface = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                numInterface = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
             }
             return mb_error;
         }
 
         /// <summary>
         /// Reads eight registers at 0x0100. A reply that is not exactly 16 bytes returns
-        /// ForamtError_11, and mM_AboutDevice is left at its defaults.
+        /// ILLEGAL_DATA_LENGTH, and mM_AboutDevice is left at its defaults.
         /// </summary>
         public MB_ErrorCodes ReadInfoAboutDevice(out MM_AboutDevice mM_AboutDevice)
         {
@@ -180,30 +180,30 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort startAddress = 0x0100;
             ushort countRegisters = 8;
             MB_ErrorCodes modbusError = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
-            if (modbusError == MB_ErrorCodes.ForamtError_0)
+            if (modbusError == MB_ErrorCodes.NO_ERROR)
             {
                 if (data.Length != 16)
                 {
-                    return MB_ErrorCodes.ForamtError_11;
+                    return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
                 }
 
-                mM_AboutDevice.Type = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
-                mM_AboutDevice.SerialNum = ModbusConvert.ToUInt16(data, 2, SwapFormat.CDAB);
+                mM_AboutDevice.Type = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
+                mM_AboutDevice.SerialNum = ModbusConvert.ToUInt16(data, 2, SwapFormat.LittleEndianByteSwap);
                 // The production date packs the month in bits 12..15 and the year in bits 0..11.
                 // Example: 0x37E8 gives month 3 and year 2024.
-                ushort date = ModbusConvert.ToUInt16(data, 4, SwapFormat.CDAB);
+                ushort date = ModbusConvert.ToUInt16(data, 4, SwapFormat.LittleEndianByteSwap);
                 mM_AboutDevice.ProductDate_M = ((ushort)((date & 0xF000) >> 12));
                 mM_AboutDevice.ProductDate_Y = ((ushort)(date & 0x0FFF));
                 // Bytes 6..7 (register 0x0103) are skipped and not decoded.
-                mM_AboutDevice.Version_65Func = ModbusConvert.ToUInt16(data, 8, SwapFormat.CDAB);
-                mM_AboutDevice.VersionBFPO = ModbusConvert.ToUInt16(data, 10, SwapFormat.CDAB);
+                mM_AboutDevice.Version_65Func = ModbusConvert.ToUInt16(data, 8, SwapFormat.LittleEndianByteSwap);
+                mM_AboutDevice.VersionBFPO = ModbusConvert.ToUInt16(data, 10, SwapFormat.LittleEndianByteSwap);
                 // The software date packs the day in bits 11..15, the month in bits 7..10 and the
                 // year in bits 0..6. Example: 0x7A98 gives day 15, month 5, year 24.
-                date = ModbusConvert.ToUInt16(data, 12, SwapFormat.CDAB);
+                date = ModbusConvert.ToUInt16(data, 12, SwapFormat.LittleEndianByteSwap);
                 mM_AboutDevice.PoDate_D = ((ushort)((date & 0xF800) >> 11));
                 mM_AboutDevice.PoDate_M = ((ushort)((date & 0x0780) >> 7));
                 mM_AboutDevice.PoDate_Y = ((ushort)(date & 0x007F));
-                mM_AboutDevice.Sybtype = ModbusConvert.ToUInt16(data, 14, SwapFormat.CDAB);
+                mM_AboutDevice.Sybtype = ModbusConvert.ToUInt16(data, 14, SwapFormat.LittleEndianByteSwap);
             }
             return modbusError;
 
@@ -246,7 +246,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // bytes would overrun regs and throw.
             for (int i = 0; i < arrayByte.Length / 2; i++)
             {
-                regs[i] = ModbusConvert.ToUInt16(new byte[] { arrayByte[i * 2 + 1], arrayByte[i * 2] }, 0, SwapFormat.CDAB);
+                regs[i] = ModbusConvert.ToUInt16(new byte[] { arrayByte[i * 2 + 1], arrayByte[i * 2] }, 0, SwapFormat.LittleEndianByteSwap);
             }
 
             // Pads the remaining registers with zeros so the full seven-register block is always
@@ -266,9 +266,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                accessLevel = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                accessLevel = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
                 return mb_error;
             }
             accessLevel = 0;
@@ -285,9 +285,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                codeRestart = (RestartCode)ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                codeRestart = (RestartCode)ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
             }
 
             return mb_error;
@@ -408,7 +408,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             // Получаем информацию о журнале
             MB_ErrorCodes result = Func0x41.GetEventLogInfo(modbus, typeJournal, out InfoJournal infoJournal);
-            if (result != MB_ErrorCodes.ForamtError_0 || infoJournal == null)
+            if (result != MB_ErrorCodes.NO_ERROR || infoJournal == null)
             {
                 return result;
             }
@@ -417,7 +417,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             if (startRecord >= infoJournal.CountRecord || recordsCount == 0)
             {
                 eventMessageElements = new ObservableCollection<EventMessageElement>();
-                return MB_ErrorCodes.FormanErrorMessageMaxSize_200;
+                return MB_ErrorCodes.EXTENDED_USER_ERROR;
             }
 
             // Ограничиваем количество записей, если запрошено больше чем доступно
@@ -434,7 +434,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
                 result = Func0x41.GetEventLog(typeJournal, recordNumber, countNumbers, lastRecordNum, out ObservableCollection<EventMessageElement> partElements);
 
-                if (result != MB_ErrorCodes.ForamtError_0)
+                if (result != MB_ErrorCodes.NO_ERROR)
                 {
                     eventMessageElements = null;
                     return result;
@@ -446,7 +446,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 }
             }
 
-            return MB_ErrorCodes.ForamtError_0;
+            return MB_ErrorCodes.NO_ERROR;
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             // Получаем информацию о журнале
             MB_ErrorCodes result = Func0x41.GetEventLogInfo(modbus, typeJournal, out InfoJournal infoJournal);
-            if (result != MB_ErrorCodes.ForamtError_0 || infoJournal == null)
+            if (result != MB_ErrorCodes.NO_ERROR || infoJournal == null)
             {
                 return result;
             }
@@ -467,7 +467,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             if (startRecord >= infoJournal.CountRecord || recordsCount == 0)
             {
                 eventMessageElements = new ObservableCollection<EventSyncJournalElement>();
-                return MB_ErrorCodes.FormanErrorMessageMaxSize_200;
+                return MB_ErrorCodes.EXTENDED_USER_ERROR;
             }
 
             // Ограничиваем количество записей, если запрошено больше чем доступно
@@ -484,7 +484,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
                 result = Func0x41.GetEventSyncLog(modbus, typeJournal, recordNumber, countNumbers, lastRecordNum, out ObservableCollection<EventSyncJournalElement> partElements);
 
-                if (result != MB_ErrorCodes.ForamtError_0)
+                if (result != MB_ErrorCodes.NO_ERROR)
                 {
                     eventMessageElements = null;
                     return result;
@@ -496,7 +496,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 }
             }
 
-            return MB_ErrorCodes.ForamtError_0;
+            return MB_ErrorCodes.NO_ERROR;
         }
 
         /// <summary>
@@ -512,22 +512,22 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes modbusError = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 8)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
             Logger.Trace("Запрос 390-393 без ошибок");
             // Each word is named for its byte offset in data: word01 is 0x0123, word23 is 0x0124,
             // and word45 is 0x0125. word67 (0x0126) is read but not decoded.
-            ushort word01 = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
-            ushort word23 = ModbusConvert.ToUInt16(data, 2, SwapFormat.CDAB);
-            ushort word45 = ModbusConvert.ToUInt16(data, 4, SwapFormat.CDAB);
-            ushort word67 = ModbusConvert.ToUInt16(data, 6, SwapFormat.CDAB);
+            ushort word01 = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
+            ushort word23 = ModbusConvert.ToUInt16(data, 2, SwapFormat.LittleEndianByteSwap);
+            ushort word45 = ModbusConvert.ToUInt16(data, 4, SwapFormat.LittleEndianByteSwap);
+            ushort word67 = ModbusConvert.ToUInt16(data, 6, SwapFormat.LittleEndianByteSwap);
 
             diagnostics.MasterCrystalOscillatorFault = (word01 & (1 << 11)) != 0;
             diagnostics.EmmcWriteProtection = (word01 & (1 << 12)) != 0;
@@ -558,39 +558,39 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             countRegisters = 0x002B;
             modbusError = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 86)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
             Logger.Trace("Запрос 0x03A0-0x03С9 без ошибок");
 
             // The counters use ABCD byte order, unlike the CDAB status words. Offsets are bytes
             // from 0x0140, so offset 22 is register 0x014B.
-            diagnostics.MasterCrystalOscillatorErrorCount = ModbusConvert.ToUInt16(data, 22, SwapFormat.ABCD);
-            diagnostics.EmmcWriteProtectionErrorCount = ModbusConvert.ToUInt16(data, 24, SwapFormat.ABCD);
-            diagnostics.NandMmcChipErrorCount = ModbusConvert.ToUInt16(data, 26, SwapFormat.ABCD);
-            diagnostics.RealTimeClockErrorCount = ModbusConvert.ToUInt16(data, 28, SwapFormat.ABCD);
-            diagnostics.ConfigFileVersionMismatchCount = ModbusConvert.ToUInt16(data, 30, SwapFormat.ABCD);
-            diagnostics.CalibrationParamsNotSetCount = ModbusConvert.ToUInt16(data, 32, SwapFormat.ABCD);
-            diagnostics.QuartzResonatorAuxFaultCount = ModbusConvert.ToUInt16(data, 36, SwapFormat.ABCD);
-            diagnostics.IncorrectDateTimeErrorCount = ModbusConvert.ToUInt16(data, 44, SwapFormat.ABCD);
-            diagnostics.VersionSettingsIncorrectCount = ModbusConvert.ToUInt16(data, 48, SwapFormat.ABCD);
-            diagnostics.NonVolatileMemoryFaultCount = ModbusConvert.ToUInt16(data, 50, SwapFormat.ABCD);
-            diagnostics.ConfigFileFaultCount = ModbusConvert.ToUInt16(data, 52, SwapFormat.ABCD);
-            diagnostics.InputLineErrorCount = ModbusConvert.ToUInt16(data, 60, SwapFormat.ABCD);
-            diagnostics.FaultExtModuleCount = ModbusConvert.ToUInt16(data, 62, SwapFormat.ABCD);
-            diagnostics.FailureExtModuleCount = ModbusConvert.ToUInt16(data, 64, SwapFormat.ABCD);
-            diagnostics.MasterAuxCommErrorMasterSideCount = ModbusConvert.ToUInt16(data, 68, SwapFormat.ABCD);
-            diagnostics.MasterAuxCommErrorAuxSideCount = ModbusConvert.ToUInt16(data, 70, SwapFormat.ABCD);
-            diagnostics.SdramChipErrorCount = ModbusConvert.ToUInt16(data, 74, SwapFormat.ABCD);
-            diagnostics.HardwareConfigErrorCount = ModbusConvert.ToUInt16(data, 80, SwapFormat.ABCD);
-            diagnostics.T113CommFaultCount = ModbusConvert.ToUInt16(data, 82, SwapFormat.ABCD);
-            diagnostics.ConfigDifferentCount = ModbusConvert.ToUInt16(data, 84, SwapFormat.ABCD);
+            diagnostics.MasterCrystalOscillatorErrorCount = ModbusConvert.ToUInt16(data, 22, SwapFormat.BigEndian);
+            diagnostics.EmmcWriteProtectionErrorCount = ModbusConvert.ToUInt16(data, 24, SwapFormat.BigEndian);
+            diagnostics.NandMmcChipErrorCount = ModbusConvert.ToUInt16(data, 26, SwapFormat.BigEndian);
+            diagnostics.RealTimeClockErrorCount = ModbusConvert.ToUInt16(data, 28, SwapFormat.BigEndian);
+            diagnostics.ConfigFileVersionMismatchCount = ModbusConvert.ToUInt16(data, 30, SwapFormat.BigEndian);
+            diagnostics.CalibrationParamsNotSetCount = ModbusConvert.ToUInt16(data, 32, SwapFormat.BigEndian);
+            diagnostics.QuartzResonatorAuxFaultCount = ModbusConvert.ToUInt16(data, 36, SwapFormat.BigEndian);
+            diagnostics.IncorrectDateTimeErrorCount = ModbusConvert.ToUInt16(data, 44, SwapFormat.BigEndian);
+            diagnostics.VersionSettingsIncorrectCount = ModbusConvert.ToUInt16(data, 48, SwapFormat.BigEndian);
+            diagnostics.NonVolatileMemoryFaultCount = ModbusConvert.ToUInt16(data, 50, SwapFormat.BigEndian);
+            diagnostics.ConfigFileFaultCount = ModbusConvert.ToUInt16(data, 52, SwapFormat.BigEndian);
+            diagnostics.InputLineErrorCount = ModbusConvert.ToUInt16(data, 60, SwapFormat.BigEndian);
+            diagnostics.FaultExtModuleCount = ModbusConvert.ToUInt16(data, 62, SwapFormat.BigEndian);
+            diagnostics.FailureExtModuleCount = ModbusConvert.ToUInt16(data, 64, SwapFormat.BigEndian);
+            diagnostics.MasterAuxCommErrorMasterSideCount = ModbusConvert.ToUInt16(data, 68, SwapFormat.BigEndian);
+            diagnostics.MasterAuxCommErrorAuxSideCount = ModbusConvert.ToUInt16(data, 70, SwapFormat.BigEndian);
+            diagnostics.SdramChipErrorCount = ModbusConvert.ToUInt16(data, 74, SwapFormat.BigEndian);
+            diagnostics.HardwareConfigErrorCount = ModbusConvert.ToUInt16(data, 80, SwapFormat.BigEndian);
+            diagnostics.T113CommFaultCount = ModbusConvert.ToUInt16(data, 82, SwapFormat.BigEndian);
+            diagnostics.ConfigDifferentCount = ModbusConvert.ToUInt16(data, 84, SwapFormat.BigEndian);
 
 
             diagnostics.UpdateData();
@@ -613,11 +613,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort doStateAddress = 0xA401;
             ushort doStateCount = 16;
 
-            if (modbus.ReadHoldingRegisters(GetActualAddressCardData(doStateAddress), doStateCount, out byte[] doStateResponse) == MB_ErrorCodes.ForamtError_0 && doStateResponse != null)
+            if (modbus.ReadHoldingRegisters(GetActualAddressCardData(doStateAddress), doStateCount, out byte[] doStateResponse) == MB_ErrorCodes.NO_ERROR && doStateResponse != null)
             {
                 for (int i = 0; i < 16; i++)
                 {
-                    ushort word = ModbusConvert.ToUInt16(doStateResponse, i * 2, SwapFormat.CDAB);
+                    ushort word = ModbusConvert.ToUInt16(doStateResponse, i * 2, SwapFormat.LittleEndianByteSwap);
                     for (int j = 0; j < 16; j++)
                     {
                         fLDO[i * 16 + j] = (word & (1 << j)) != 0;
@@ -652,7 +652,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort address = 0x0001;
             ushort cmd = 0xA0B3;
             var resExitFKIK = modbus.WriteSingleRegisters(GetActualAddressCardData(address), cmd);
-            if (resExitFKIK != MB_ErrorCodes.ForamtError_0)
+            if (resExitFKIK != MB_ErrorCodes.NO_ERROR)
             {
                 return resExitFKIK;
             }
@@ -673,11 +673,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort faultStatusCount = 1;
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(faultStatusAddress), faultStatusCount, out byte[] statusBytes);
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 if (statusBytes.Length >= 2)
                 {
-                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.CDAB);
+                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.LittleEndianByteSwap);
                     isFunctionalControlEnabled = (word & 0x0002) != 0; // 1 бит
                 }
             }
@@ -692,11 +692,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort faultStatusCount = 1;
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(faultStatusAddress), faultStatusCount, out byte[] statusBytes);
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 if (statusBytes.Length >= 2)
                 {
-                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.CDAB);
+                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.LittleEndianByteSwap);
                     isFunctionalControlEnabled = (word & 0x0080) != 0; // 7 бит
                 }
             }
@@ -711,11 +711,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort faultStatusCount = 1;
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(faultStatusAddress), faultStatusCount, out byte[] statusBytes);
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 if (statusBytes.Length >= 2)
                 {
-                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.CDAB);
+                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.LittleEndianByteSwap);
                     stateEMMCClearing = (word & 0x0100) != 0; // 8 бит
                 }
             }
@@ -730,11 +730,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort faultStatusCount = 1;
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(faultStatusAddress), faultStatusCount, out byte[] statusBytes);
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 if (statusBytes.Length >= 2)
                 {
-                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.CDAB);
+                    ushort word = ModbusConvert.ToUInt16(statusBytes, 0, SwapFormat.LittleEndianByteSwap);
                     stateEMMCClearing = (word & 0x0200) != 0; // 9 бит
                 }
             }
@@ -777,7 +777,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 }
                 ushort countRegisters = dataShift;
                 ushort faultStatusAddress = (ushort)(FLAOStateAddress + numRequest * 125);
-                if (modbus.ReadHoldingRegisters(faultStatusAddress, countRegisters, out byte[] statusBytes) == MB_ErrorCodes.ForamtError_0)
+                if (modbus.ReadHoldingRegisters(faultStatusAddress, countRegisters, out byte[] statusBytes) == MB_ErrorCodes.NO_ERROR)
                 {
                     if (statusBytes.Length == countRegisters * 2)
                     {
@@ -794,7 +794,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                                 // Chunk n fills indexes n*62 onward, so the full read covers
                                 // indexes 0..250 only. The last chunk supplies 3 floats, at
                                 // 248..250.
-                                fLAO[numRequest * 62 + j] = ModbusConvert.ToSingle(statusBytes, firstAddressByte, SwapFormat.CDAB);
+                                fLAO[numRequest * 62 + j] = ModbusConvert.ToSingle(statusBytes, firstAddressByte, SwapFormat.LittleEndianByteSwap);
                             }
                         }
                     }
@@ -810,28 +810,28 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         /// </summary>
         public MB_ErrorCodes ReadCommunicationDiagnostics(ObservableCollection<CommunicationDiagnosticsElement> diagnostics)
         {
-            MB_ErrorCodes modbusError = MB_ErrorCodes.ForamtError_0;
+            MB_ErrorCodes modbusError = MB_ErrorCodes.NO_ERROR;
             ushort startAddress = 0xFF00;
             ushort countRegisters = 0x000C;
             modbusError = modbus.ReadHoldingRegisters(startAddress, countRegisters, out byte[] data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 24)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
             // Each block holds six 32-bit counters in ABCD order, at byte offsets 0, 4, 8, 12, 16
             // and 20.
-            diagnostics[0].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            diagnostics[0].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
-            diagnostics[0].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.ABCD);
-            diagnostics[0].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.ABCD);
-            diagnostics[0].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.ABCD);
-            diagnostics[0].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.ABCD);
+            diagnostics[0].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            diagnostics[0].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.BigEndian);
+            diagnostics[0].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.BigEndian);
             diagnostics[0].UpdateData();
 
 
@@ -839,21 +839,21 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             countRegisters = 0x000C;
             modbusError = modbus.ReadHoldingRegisters(startAddress, countRegisters, out data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 24)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
-            diagnostics[1].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            diagnostics[1].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
-            diagnostics[1].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.ABCD);
-            diagnostics[1].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.ABCD);
-            diagnostics[1].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.ABCD);
-            diagnostics[1].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.ABCD);
+            diagnostics[1].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            diagnostics[1].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.BigEndian);
+            diagnostics[1].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.BigEndian);
             diagnostics[1].UpdateData();
 
 
@@ -861,21 +861,21 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             countRegisters = 0x000C;
             modbusError = modbus.ReadHoldingRegisters(startAddress, countRegisters, out data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 24)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
-            diagnostics[2].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            diagnostics[2].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
-            diagnostics[2].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.ABCD);
-            diagnostics[2].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.ABCD);
-            diagnostics[2].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.ABCD);
-            diagnostics[2].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.ABCD);
+            diagnostics[2].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            diagnostics[2].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.BigEndian);
+            diagnostics[2].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.BigEndian);
             diagnostics[2].UpdateData();
 
 
@@ -883,21 +883,21 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             countRegisters = 0x000C;
             modbusError = modbus.ReadHoldingRegisters(startAddress, countRegisters, out data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 24)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
-            diagnostics[3].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            diagnostics[3].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
-            diagnostics[3].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.ABCD);
-            diagnostics[3].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.ABCD);
-            diagnostics[3].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.ABCD);
-            diagnostics[3].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.ABCD);
+            diagnostics[3].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            diagnostics[3].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.BigEndian);
+            diagnostics[3].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.BigEndian);
             diagnostics[3].UpdateData();
 
 
@@ -906,21 +906,21 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             countRegisters = 0x000C;
             modbusError = modbus.ReadHoldingRegisters(startAddress, countRegisters, out data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 24)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
-            diagnostics[4].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            diagnostics[4].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
-            diagnostics[4].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.ABCD);
-            diagnostics[4].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.ABCD);
-            diagnostics[4].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.ABCD);
-            diagnostics[4].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.ABCD);
+            diagnostics[4].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            diagnostics[4].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.BigEndian);
+            diagnostics[4].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.BigEndian);
             diagnostics[4].UpdateData();
 
 
@@ -928,21 +928,21 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             countRegisters = 0x000C;
             modbusError = modbus.ReadHoldingRegisters(startAddress, countRegisters, out data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 24)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
-            diagnostics[5].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.ABCD);
-            diagnostics[5].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.ABCD);
-            diagnostics[5].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.ABCD);
-            diagnostics[5].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.ABCD);
-            diagnostics[5].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.ABCD);
-            diagnostics[5].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.ABCD);
+            diagnostics[5].FrameSent = ModbusConvert.ToUInt32(data, 0, SwapFormat.BigEndian);
+            diagnostics[5].FrameReceived = ModbusConvert.ToUInt32(data, 4, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsTransmit = ModbusConvert.ToUInt32(data, 8, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsHAL = ModbusConvert.ToUInt32(data, 12, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsFrame = ModbusConvert.ToUInt32(data, 16, SwapFormat.BigEndian);
+            diagnostics[5].ErrorsCRC = ModbusConvert.ToUInt32(data, 20, SwapFormat.BigEndian);
             diagnostics[5].UpdateData();
             return modbusError;
         }
@@ -958,19 +958,19 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes modbusError = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (modbusError != MB_ErrorCodes.ForamtError_0)
+            if (modbusError != MB_ErrorCodes.NO_ERROR)
             {
                 return modbusError;
             }
 
             if (data.Length != 8)
             {
-                return MB_ErrorCodes.ForamtError_11;
+                return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
 
            
-            InfoDeviceHibiscus.DeviceTimeHours = ModbusConvert.ToUInt32(data, 0, SwapFormat.CDAB);
-            InfoDeviceHibiscus.DeviceActivationCount = ModbusConvert.ToUInt32(data, 4, SwapFormat.CDAB);
+            InfoDeviceHibiscus.DeviceTimeHours = ModbusConvert.ToUInt32(data, 0, SwapFormat.LittleEndianByteSwap);
+            InfoDeviceHibiscus.DeviceActivationCount = ModbusConvert.ToUInt32(data, 4, SwapFormat.LittleEndianByteSwap);
             InfoDeviceHibiscus.UpdateData();
            
 
@@ -998,22 +998,22 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 if (data.Length != 16)
                 {
-                    return MB_ErrorCodes.ForamtError_11;
+                    return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
                 }
 
-                int mS = ModbusConvert.ToInt16(data, 0, SwapFormat.CDAB);
-                int S = ModbusConvert.ToInt16(data, 2, SwapFormat.CDAB);
-                int Mn = ModbusConvert.ToInt16(data, 4, SwapFormat.CDAB);
-                int H = ModbusConvert.ToInt16(data, 6, SwapFormat.CDAB);
+                int mS = ModbusConvert.ToInt16(data, 0, SwapFormat.LittleEndianByteSwap);
+                int S = ModbusConvert.ToInt16(data, 2, SwapFormat.LittleEndianByteSwap);
+                int Mn = ModbusConvert.ToInt16(data, 4, SwapFormat.LittleEndianByteSwap);
+                int H = ModbusConvert.ToInt16(data, 6, SwapFormat.LittleEndianByteSwap);
 
-                int wd = ModbusConvert.ToInt16(data, 8, SwapFormat.CDAB);
-                int D = ModbusConvert.ToInt16(data, 10, SwapFormat.CDAB);
-                int M = ModbusConvert.ToInt16(data, 12, SwapFormat.CDAB);
-                int Y = ModbusConvert.ToInt16(data, 14, SwapFormat.CDAB);
+                int wd = ModbusConvert.ToInt16(data, 8, SwapFormat.LittleEndianByteSwap);
+                int D = ModbusConvert.ToInt16(data, 10, SwapFormat.LittleEndianByteSwap);
+                int M = ModbusConvert.ToInt16(data, 12, SwapFormat.LittleEndianByteSwap);
+                int Y = ModbusConvert.ToInt16(data, 14, SwapFormat.LittleEndianByteSwap);
 
                 try
                 {
@@ -1038,11 +1038,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 // The time zone is a signed count of minutes. C# division truncates toward zero,
                 // so -330 gives -5 hours and -30 minutes, both with the sign.
-                int totalMinutes = ModbusConvert.ToInt16(data, 0, SwapFormat.ABCD);
+                int totalMinutes = ModbusConvert.ToInt16(data, 0, SwapFormat.BigEndian);
 
                 timeZone[0] = totalMinutes / 60; // дельта часов
                 timeZone[1] = totalMinutes % 60; // дельта минут
@@ -1059,9 +1059,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                timeZone = ModbusConvert.ToInt16(data, 0, SwapFormat.ABCD);
+                timeZone = ModbusConvert.ToInt16(data, 0, SwapFormat.BigEndian);
             }
             return mb_error;
         }
@@ -1074,9 +1074,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 1;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                ushort date = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                ushort date = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
                 ushort m = (ushort)((date >> 12) & 0xF);
                 ushort y = ((ushort)((date) & 0xFFF));
 
@@ -1098,14 +1098,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 0x0007;
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 if (data.Length != 14)
                 {
-                    return MB_ErrorCodes.ForamtError_11;
+                    return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
                 }
 
-                timeTransition.DSTStartMonth = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                timeTransition.DSTStartMonth = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
 
                 // The first byte of each transition's second register selects the mode. 0 means
                 // the second byte is a day of the month; any other value is the day-of-week code,
@@ -1122,7 +1122,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 timeTransition.DSTStartTimeMinute = data[4];
                 timeTransition.DSTStartTimeHour = data[5];
 
-                timeTransition.DSTEndMonth = ModbusConvert.ToUInt16(data, 6, SwapFormat.CDAB);
+                timeTransition.DSTEndMonth = ModbusConvert.ToUInt16(data, 6, SwapFormat.LittleEndianByteSwap);
                 if (data[8] == 0)//по дню месяца
                 {
                     timeTransition.DSTEndDay = data[9];
@@ -1137,7 +1137,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
                 // The signed minute shift is read in CDAB and written back as high byte first, and
                 // the two orders must stay paired to round-trip.
-                timeTransition.DSTMinuteDifference = ModbusConvert.ToInt16(data, 12, SwapFormat.CDAB);
+                timeTransition.DSTMinuteDifference = ModbusConvert.ToInt16(data, 12, SwapFormat.LittleEndianByteSwap);
             }
             return mb_error;
         }
@@ -1151,9 +1151,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                isNeed = (ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB) != 0);
+                isNeed = (ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap) != 0);
             }
             return mb_error;
         }
@@ -1174,9 +1174,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                channelSync = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                channelSync = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
             }
             return mb_error;
         }
@@ -1217,13 +1217,13 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             //Создаём массив регистров
             ushort[] registers = new ushort[7];
             registers[0] = (ushort)timeTransition.DSTStartMonth;
-            registers[1] = ModbusConvert.ToUInt16(regBytes, 2, SwapFormat.CDAB);
-            registers[2] = ModbusConvert.ToUInt16(regBytes, 4, SwapFormat.CDAB);
+            registers[1] = ModbusConvert.ToUInt16(regBytes, 2, SwapFormat.LittleEndianByteSwap);
+            registers[2] = ModbusConvert.ToUInt16(regBytes, 4, SwapFormat.LittleEndianByteSwap);
             registers[3] = (ushort)timeTransition.DSTEndMonth;
 
-            registers[4] = ModbusConvert.ToUInt16(regBytes, 8, SwapFormat.CDAB);
-            registers[5] = ModbusConvert.ToUInt16(regBytes, 10, SwapFormat.CDAB);
-            registers[6] = ModbusConvert.ToUInt16(regBytes, 12, SwapFormat.CDAB);
+            registers[4] = ModbusConvert.ToUInt16(regBytes, 8, SwapFormat.LittleEndianByteSwap);
+            registers[5] = ModbusConvert.ToUInt16(regBytes, 10, SwapFormat.LittleEndianByteSwap);
+            registers[6] = ModbusConvert.ToUInt16(regBytes, 12, SwapFormat.LittleEndianByteSwap);
 
             ushort startAddress = 0x0111;
             return modbus.WriteMultipleRegisters(GetActualAddressCardData(startAddress), registers);
@@ -1255,7 +1255,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort[] numRegsForWrite = {(ushort)dateTime.Millisecond, (ushort)dateTime.Second, (ushort)dateTime.Minute,
                 (ushort)dateTime.Hour, (ushort)dateTime.DayOfWeek, (ushort)dateTime.Day,
                 (ushort)dateTime.Month, (ushort)dateTime.Year };
-            return modbus.WriteMultipleRegisters(GetActualAddressCardData(startAddress), numRegsForWrite) == MB_ErrorCodes.ForamtError_0;
+            return modbus.WriteMultipleRegisters(GetActualAddressCardData(startAddress), numRegsForWrite) == MB_ErrorCodes.NO_ERROR;
         }
 
         /// <summary>
@@ -1268,7 +1268,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // получим колво конфигураций
             MB_ErrorCodes mb_error = Func0x41.GetCountBackUps(out ushort countBackUps);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
                 mb_error = Func0x41.GetListBackUps(0, countBackUps, out backUpConfigs);
             }
@@ -1287,12 +1287,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 0x04;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(startAddress, countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0 && data.Length == 8)
+            if (mb_error == MB_ErrorCodes.NO_ERROR && data.Length == 8)
             {
-                fkikModel[0].Value = (byte)ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
-                fkikModel[1].Value = (byte)ModbusConvert.ToUInt16(data, 2, SwapFormat.CDAB);
-                fkikModel[2].Value = (byte)ModbusConvert.ToUInt16(data, 4, SwapFormat.CDAB);
-                fkikModel[3].Value = (byte)ModbusConvert.ToUInt16(data, 6, SwapFormat.CDAB);
+                fkikModel[0].Value = (byte)ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
+                fkikModel[1].Value = (byte)ModbusConvert.ToUInt16(data, 2, SwapFormat.LittleEndianByteSwap);
+                fkikModel[2].Value = (byte)ModbusConvert.ToUInt16(data, 4, SwapFormat.LittleEndianByteSwap);
+                fkikModel[3].Value = (byte)ModbusConvert.ToUInt16(data, 6, SwapFormat.LittleEndianByteSwap);
             }
             return mb_error;
         }
@@ -1358,9 +1358,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             ushort countRegisters = 1;
             MB_ErrorCodes mb_error = modbus.ReadHoldingRegisters(GetActualAddressCardData(startAddress), countRegisters, out byte[] data);
 
-            if (mb_error == MB_ErrorCodes.ForamtError_0)
+            if (mb_error == MB_ErrorCodes.NO_ERROR)
             {
-                ushort word = ModbusConvert.ToUInt16(data, 0, SwapFormat.CDAB);
+                ushort word = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
 
                 for (int i = 0; i < 6; i++)
                 {

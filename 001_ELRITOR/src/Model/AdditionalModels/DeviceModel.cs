@@ -79,7 +79,7 @@ namespace ELRITOR.Model.AdditionalModels
                 return true;
             if (authSaved)
             {
-                if (MMExtensionModule.EnterPasswordForSession(userName_Saved, password_Saved, out _) == MB_ErrorCodes.OK)
+                if (MMExtensionModule.EnterPasswordForSession(userName_Saved, password_Saved, out _) == MB_ErrorCodes.NO_ERROR)
                 {
                     return true;
                 }
@@ -98,7 +98,7 @@ namespace ELRITOR.Model.AdditionalModels
         {
             if (authSaved)
             {
-                if (MMExtensionModule.EnterPasswordForSession(userName_Saved, password_Saved, out _) == MB_ErrorCodes.OK)
+                if (MMExtensionModule.EnterPasswordForSession(userName_Saved, password_Saved, out _) == MB_ErrorCodes.NO_ERROR)
                 {
                     return true;
                 }
@@ -625,7 +625,7 @@ namespace ELRITOR.Model.AdditionalModels
             // AccessLevel is updated only when the read succeeds. A failed read keeps the previous
             // level.
             MB_ErrorCodes AnswerResponse = MMExtensionModule.GetAccessLevel(out ushort accessLevel);
-            if (AnswerResponse == MB_ErrorCodes.OK)
+            if (AnswerResponse == MB_ErrorCodes.NO_ERROR)
             {
                 AccessLevel = accessLevel;
             }
@@ -689,7 +689,7 @@ namespace ELRITOR.Model.AdditionalModels
         /// </summary>
         public void GetFKIKState()
         {
-            if (MMExtensionModule.GetStateFKIK(out bool stateFkik) == MB_ErrorCodes.OK)
+            if (MMExtensionModule.GetStateFKIK(out bool stateFkik) == MB_ErrorCodes.NO_ERROR)
             {
                 if (IsFkikEnabled != stateFkik)
                 {
@@ -843,13 +843,13 @@ namespace ELRITOR.Model.AdditionalModels
             {
                 Thread.Sleep(1000);
                 MB_ErrorCodes returnedCode = MMExtensionModule.Func0x41.WriteFile("/PRJ/project.bin", fileStream, update,check);
-                if (returnedCode == MB_ErrorCodes.CANCELED)
+                if (returnedCode == MB_ErrorCodes.USER_ABORTED_REQUEST)
                 {
                     // -1 marks a cancellation. CheckErrors treats any negative result as
                     // non-Modbus and shows only the error text.
                     return -1;
                 }
-                // Zero is MB_ErrorCodes.OK here. The configuration is applied only after the whole
+                // Zero is MB_ErrorCodes.NO_ERROR here. The configuration is applied only after the whole
                 // file was written.
                 if (returnedCode == 0)
                 {
@@ -879,7 +879,7 @@ namespace ELRITOR.Model.AdditionalModels
             ProgressWindowError progressResult = DownloadingModalDialog.ShowProgressDialog("Подождите", "Загрузка файла прошивки в устройство", (update, check) =>
             {
                 MB_ErrorCodes returnedCode = MMExtensionModule.Func0x41.WriteFile($"/FIRMWARE/{FwName}", fileStream, update, check);
-                if (returnedCode == MB_ErrorCodes.CANCELED)
+                if (returnedCode == MB_ErrorCodes.USER_ABORTED_REQUEST)
                 {
                     return -1;
                 }
@@ -917,10 +917,10 @@ namespace ELRITOR.Model.AdditionalModels
                         // for it, not an error code.
                         return -2;
                     }
-                } while (appRes != MB_ErrorCodes.OK);
+                } while (appRes != MB_ErrorCodes.NO_ERROR);
                 // The cancel result of the update command is checked only after the device has
                 // come back, so a cancelled update still waits for the device to answer first.
-                if (returnedCode == MB_ErrorCodes.CANCELED)
+                if (returnedCode == MB_ErrorCodes.USER_ABORTED_REQUEST)
                 {
                     return -1;
                 }
@@ -940,7 +940,7 @@ namespace ELRITOR.Model.AdditionalModels
                     ErrorModalDialog.ShowErrorMessage(progressResult.ErrorStr);
                 return;
             }
-            if (progressResult.Error == MB_ErrorCodes.OK)
+            if (progressResult.Error == MB_ErrorCodes.NO_ERROR)
             {
                 if (withSuccessMessage)
                 {

@@ -94,11 +94,11 @@ namespace ELRITOR.Model.ElritorDIN_Models
 
             switch (module.Type)
             {
-                case ModuleType.DIN_BASE_SK2:
-                case ModuleType.DIN_BASE_SK4:
+                case ModuleType.Analog_4AI4AO:
+                case ModuleType.Analog_4AI4AO_KIS:
                     return Version4AI4AO;
 
-                case ModuleType.DIN_8U_SK2:
+                case ModuleType.Analog_8U:
                     return Version8U;
 
                 default:

@@ -95,7 +95,7 @@ namespace ELRITOR.Model.ElritorDIN_Models {
 
 			// S1 and S2 modules carry discrete signals, kind 1 for inputs and 2 for outputs,
 			// matched in the TS group.
-			if (ElritorDINModule.Side == ModuleSide.S1 || ElritorDINModule.Side == ModuleSide.S2) {
+			if (ElritorDINModule.Side == ModuleSide.Base || ElritorDINModule.Side == ModuleSide.DiscreteRight) {
 				// Rows follow Number order; a signal with no matching server element is skipped.
 				foreach (var di in dInputExt.Where(d => GetZZ(d.Id) == 1 && GetYY(d.Id) == yy).OrderBy(d => d.Number).ToList()) {
 					var tsElem = serverIecTI.TSGroup.FirstOrDefault(e => e.UniqueSignalIdentifier == di.Id);
@@ -111,7 +111,7 @@ namespace ELRITOR.Model.ElritorDIN_Models {
 			}
 			// S3 modules carry analog signals, kind 7 for inputs and 8 for outputs, matched in the
 			// TI group.
-			if (ElritorDINModule.Side == ModuleSide.S3) {
+			if (ElritorDINModule.Side == ModuleSide.AnalogLeft) {
 				foreach (var ai in aInputExt.Where(a => GetZZ(a.Id) == 7 && GetYY(a.Id) == yy).OrderBy(a => a.Number).ToList()) {
 					var tiElem = serverIecTI.TIGroup.FirstOrDefault(e => e.UniqueSignalIdentifier == ai.Id);
 					if (tiElem != null)

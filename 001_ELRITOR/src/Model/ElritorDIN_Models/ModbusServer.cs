@@ -154,7 +154,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             byte yy = GetModuleYY(ElritorDINModule);
 
             // дискретные входы/выходы для Side == _2 (Both) или _0 (Digital)
-            if (ElritorDINModule.Side == ModuleSide._2 || ElritorDINModule.Side == ModuleSide._0)
+            if (ElritorDINModule.Side == ModuleSide.Base || ElritorDINModule.Side == ModuleSide.DiscreteRight)
             {
                 // DI
                 if (model.DInpExt?.DInputs != null)
@@ -188,7 +188,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             }
 
             // аналоговые входы/выходы для Side == Analog
-            if (ElritorDINModule.Side == ModuleSide.Analog)
+            if (ElritorDINModule.Side == ModuleSide.AnalogLeft)
             {
                 // AI
                 if (model.AInpExt?.AInputs != null)

@@ -151,11 +151,11 @@ namespace ELRITOR.Model.ElritorDIN_Models
             var row = new InfoOscFile();
             // The record layout is read in buffer order without swapping: TimeStamp is 8 bytes at
             // 0, Duration 4 at 8, FileSize 4 at 12, UID_OscStarted 4 at 16 and OscNum 2 at 20.
-            row.TimeStamp = ModbusConvert.ToUInt64(bytes, offset + 0, SwapFormat.As_is);
-            row.Duration = ModbusConvert.ToUInt32(bytes, offset + 8, SwapFormat.As_is);
-            row.FileSize = ModbusConvert.ToUInt32(bytes, offset + 12, SwapFormat.As_is);
-            row.UID_OscStarted = ModbusConvert.ToUInt32(bytes, offset + 16, SwapFormat.As_is);
-            row.OscNum = ModbusConvert.ToUInt16(bytes, offset + 20, SwapFormat.As_is);
+            row.TimeStamp = ModbusConvert.ToUInt64(bytes, offset + 0, SwapFormat.BigEndian);
+            row.Duration = ModbusConvert.ToUInt32(bytes, offset + 8, SwapFormat.BigEndian);
+            row.FileSize = ModbusConvert.ToUInt32(bytes, offset + 12, SwapFormat.BigEndian);
+            row.UID_OscStarted = ModbusConvert.ToUInt32(bytes, offset + 16, SwapFormat.BigEndian);
+            row.OscNum = ModbusConvert.ToUInt16(bytes, offset + 20, SwapFormat.BigEndian);
             // Advancing by the record size lets the caller read the next record; for example,
             // offset 0 becomes 22.
             offset += 22;

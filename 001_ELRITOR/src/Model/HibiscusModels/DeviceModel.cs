@@ -202,7 +202,7 @@ namespace ELRITOR.Model.HibiscusModels
             {
                 AnswerForEnterPass answerForEnterPass;
                 var code = MMHibiscus.EnterPasswordForSession(userName_Saved, password_Saved, out answerForEnterPass);
-                if (code == MB_ErrorCodes.ERR_OK_0)
+                if (code == MB_ErrorCodes.NO_ERROR)
                 {
                     return true;
                 }
@@ -225,7 +225,7 @@ namespace ELRITOR.Model.HibiscusModels
             {
                 AnswerForEnterPass answerForEnterPass;
                 var code = MMHibiscus.EnterPasswordForSession(userName_Saved, password_Saved, out answerForEnterPass);
-                if (code == MB_ErrorCodes.ERR_OK_0)
+                if (code == MB_ErrorCodes.NO_ERROR)
                 {
                     return true;
                 }
@@ -1148,7 +1148,7 @@ namespace ELRITOR.Model.HibiscusModels
             // has restarted.
             RestartCode restartCode;
             var code = MMHibiscus.GetCodeRestart(out restartCode);
-            if (code == MB_ErrorCodes.ERR_OK_0)
+            if (code == MB_ErrorCodes.NO_ERROR)
             {
                 if (RestartCodeDevice != restartCode)
                 {
@@ -1228,7 +1228,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             ushort accessLevel;
             var code = MMHibiscus.GetAccessLevel(out accessLevel);
-            if (code == MB_ErrorCodes.ERR_OK_0)
+            if (code == MB_ErrorCodes.NO_ERROR)
             {
                 // дисконект по доступу, выкидываем
                 if (AccessLevel > 0 && accessLevel == 0)
@@ -1403,7 +1403,7 @@ namespace ELRITOR.Model.HibiscusModels
             // succeeds.
             byte[] data;
             ModbusLib.MB_ErrorCodes err = _ModbusClient.ReadHoldingRegisters(0xffff, 1, out data);
-            if (err == MB_ErrorCodes.ERR_OK_0)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 MMHibiscus.versionCardData = data[1];
             }
@@ -1447,20 +1447,20 @@ namespace ELRITOR.Model.HibiscusModels
                 return;
             }
 
-            MB_ErrorCodes err = MB_ErrorCodes.ERR_OK_0;
+            MB_ErrorCodes err = MB_ErrorCodes.NO_ERROR;
             var count = 3;
             do
             {
                 var result = MMHibiscus.GetId(out _);
                 err = result;
                 count--;
-            } while (count > 0 && err != MB_ErrorCodes.ERR_OK_0);
+            } while (count > 0 && err != MB_ErrorCodes.NO_ERROR);
 
 
-            if (err == MB_ErrorCodes.ERR_NO_ECHO_2 ||
-                err == MB_ErrorCodes.ERR_TIMEOUT_5 ||
-                err == MB_ErrorCodes.ERR_CONNECTION_CLOSE_1 ||
-                err == MB_ErrorCodes.ERR_DEVICE_BUSY_12)
+            if (err == MB_ErrorCodes.RX_ERR ||
+                err == MB_ErrorCodes.RX_TIMEOUT ||
+                err == MB_ErrorCodes.CONNECTION_ERROR ||
+                err == MB_ErrorCodes.CONNECTION_CLOSED)
             {
                 // The loss is handled once. Later checks return early until a successful request
                 // restores hasConnection.
@@ -1523,7 +1523,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             ushort type;
             var code = MMHibiscus.GetActiveChannelSync(out type);
-            if (code == MB_ErrorCodes.ERR_OK_0)
+            if (code == MB_ErrorCodes.NO_ERROR)
             {
                 ActiveChannelSyncChanged?.Invoke(type);
             }
@@ -1536,7 +1536,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             bool flag;
             var code = MMHibiscus.GetFlagNeedSyncWithDevice(out flag);
-            if (code == MB_ErrorCodes.ERR_OK_0)
+            if (code == MB_ErrorCodes.NO_ERROR)
             {
                 // надо обновлять время
                 if (flag)
@@ -1583,7 +1583,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             bool state;
             var code = MMHibiscus.GetStateFKIK(out state);
-            if (code == MB_ErrorCodes.ERR_OK_0)
+            if (code == MB_ErrorCodes.NO_ERROR)
             {
                 if (IsFkikEnabled != state)
                 {
@@ -1608,7 +1608,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             bool state;
             var code = MMHibiscus.GetStateExtModule(out state);
-            if (code == MB_ErrorCodes.ERR_OK_0)
+            if (code == MB_ErrorCodes.NO_ERROR)
             {
                 if (IsExtOnConnection != state)
                 {
@@ -1944,7 +1944,7 @@ namespace ELRITOR.Model.HibiscusModels
             var errSvr = MMHibiscus.GetStateSignalsFromDevices(signalsRead, version_Func0x6F);
 
             // обработка успешного чтения
-            if (errSvr == MB_ErrorCodes.ERR_OK_0)
+            if (errSvr == MB_ErrorCodes.NO_ERROR)
             {
                 // signalIndex advances only for groups that were requested, mirroring
                 // GetSignalsFLogic. An empty group leaves no range behind.
@@ -2042,7 +2042,7 @@ namespace ELRITOR.Model.HibiscusModels
                 var errSvr = MMHibiscus.GetStateSignalsFromDevices(signalsRead, version_Func0x6F);
 
                 // обработка успешного чтения
-                if (errSvr == MB_ErrorCodes.ERR_OK_0)
+                if (errSvr == MB_ErrorCodes.NO_ERROR)
                 {
                     // The fixed indexes 0–3 follow the order in which GetSignalsExtensionModule
                     // adds the DI, DO, AI and AO ranges. A range is added only when that section's
@@ -2133,7 +2133,7 @@ namespace ELRITOR.Model.HibiscusModels
             var errSvr = MMHibiscus.GetStateSignalsFromDevices(signalsRead, version_Func0x6F);
 
             // обработка успешного чтения
-            if (errSvr == MB_ErrorCodes.ERR_OK_0)
+            if (errSvr == MB_ErrorCodes.NO_ERROR)
             {
                 var signalIndex = 0;
 
@@ -2249,7 +2249,7 @@ namespace ELRITOR.Model.HibiscusModels
                         // версия платы
                         VersionPo versionAsync;
                         var err = this.MMHibiscus.GetVersionPO(out versionAsync);
-                        if (err == MB_ErrorCodes.ERR_OK_0)
+                        if (err == MB_ErrorCodes.NO_ERROR)
                         {
                             this.Version_CM = versionAsync;
                             CheckSettingsSection(FCandCModel);
@@ -3069,9 +3069,9 @@ namespace ELRITOR.Model.HibiscusModels
                     (updateProgress, checkCancel) =>
                     {
                         MB_ErrorCodes err = MMHibiscus.Func0x41.WriteFile("/PRJ/project.bin", fileStream, updateProgress, checkCancel);
-                        if (err == MB_ErrorCodes.ERR_USER_CANCELED_16) return -1;
+                        if (err == MB_ErrorCodes.USER_ABORTED_REQUEST) return -1;
 
-                        if (err == MB_ErrorCodes.ERR_OK_0)
+                        if (err == MB_ErrorCodes.NO_ERROR)
                         {
                             // Applying the configuration can take much longer than a normal reply,
                             // so the read timeout is raised to 20 s only around that call and then
@@ -3132,7 +3132,7 @@ namespace ELRITOR.Model.HibiscusModels
                         }
 
                         // в случае успешного исполнения необходимо еще получить код перезагрузки
-                        if (err == MB_ErrorCodes.ERR_OK_0)
+                        if (err == MB_ErrorCodes.NO_ERROR)
                         {
                             GetRestartCode();
                         }
@@ -3140,7 +3140,7 @@ namespace ELRITOR.Model.HibiscusModels
                         if (checkCancel())
                             return -1;
 
-                    } while (err != MB_ErrorCodes.ERR_OK_0);
+                    } while (err != MB_ErrorCodes.NO_ERROR);
 
                     if (checkCancel())
                         return -1;

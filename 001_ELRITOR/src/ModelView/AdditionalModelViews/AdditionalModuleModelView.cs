@@ -112,7 +112,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         /// </summary>
         public void OnRebootWithFunctionalControlCommandExecuted(object p)
         {
-            if (model.MMExtensionModule.GetStateFKIK(out bool isFKIK) != MB_ErrorCodes.FUNC_EXEC_OK)
+            if (model.MMExtensionModule.GetStateFKIK(out bool isFKIK) != MB_ErrorCodes.NO_ERROR)
                 return;
 
             if (!isFKIK)
@@ -134,7 +134,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                     model.IsShouldStopForTime = true;
                     // The lambda sends the reboot, pauses 5 s, then polls device info until a read
                     // succeeds. It returns -2 after timeUpdate × 60 × 1100 ms, which is 66 000 ms
-                    // for 1. A PERMISSION_ERR from the reboot is reported as -1 only once the
+                    // for 1. A no-access error from the reboot is reported as -1 only once the
                     // device answers. The dialog's result is not used; success is judged by
                     // re-reading the state afterwards.
                     DownloadingModalDialog.ShowIndeterminateProgressDialog("Подождите", "Идет переход в режим ФКИК", (checkCancel) =>
@@ -152,15 +152,15 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                             if (watch.ElapsedMilliseconds >= (timeUpdate * 60) * 1100)
                                 return -2;
                             result =result1;
-                        } while (result != MB_ErrorCodes.FUNC_EXEC_OK);
-                        if (resultReboot == MB_ErrorCodes.PERMISSION_ERR)
+                        } while (result != MB_ErrorCodes.NO_ERROR);
+                        if (resultReboot == (MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4))
                             return -1;
                         return (int)result;
                     });
                     model.IsShouldStopForTime = false;
                     // Reports failure both when the state cannot be read and when the mode is
                     // still off.
-                    if ((model.MMExtensionModule.GetStateFKIK(out bool state) != MB_ErrorCodes.FUNC_EXEC_OK) || (!state))
+                    if ((model.MMExtensionModule.GetStateFKIK(out bool state) != MB_ErrorCodes.NO_ERROR) || (!state))
                         ErrorModalDialog.ShowErrorMessage("Режим ФКиК не включился");
                 }
             }
@@ -176,7 +176,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         /// </summary>
         private void OnRebootWithoutFunctionalControlCommandExecuted(object p)
         {
-            if (model.MMExtensionModule.GetStateFKIK(out bool isFKIK) != MB_ErrorCodes.FUNC_EXEC_OK)
+            if (model.MMExtensionModule.GetStateFKIK(out bool isFKIK) != MB_ErrorCodes.NO_ERROR)
                 return;
 
             if (isFKIK)
@@ -204,14 +204,14 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                         if (watch.ElapsedMilliseconds >= (timeUpdate * 60) * 1100)
                             return -2;
                         result = result1;
-                    } while (result != MB_ErrorCodes.FUNC_EXEC_OK);
-                    if (resultReboot == MB_ErrorCodes.PERMISSION_ERR)
+                    } while (result != MB_ErrorCodes.NO_ERROR);
+                    if (resultReboot == (MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4))
                         return -1;
                     return (int)result;
                 });
                 model.IsShouldStopForTime = false;
                 // Here a state that is still on counts as failure.
-                if ((model.MMExtensionModule.GetStateFKIK(out bool state) != MB_ErrorCodes.FUNC_EXEC_OK) || (state))
+                if ((model.MMExtensionModule.GetStateFKIK(out bool state) != MB_ErrorCodes.NO_ERROR) || (state))
                     ErrorModalDialog.ShowErrorMessage("Режим ФКиК не выключился");
             }
         }
@@ -296,7 +296,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         }
         /// <summary>
         /// Reads "/PRJ/project.bin" through Func0x41 with the dialog's progress and cancel
-        /// callbacks. The lambda turns PERMISSION_ERR into -1 and otherwise returns the raw error
+        /// callbacks. The lambda turns a no-access error into -1 and otherwise returns the raw error
         /// code. The captured buffer is copied to the out parameter after the dialog returns, and
         /// it may be null when the read failed.
         /// </summary>
@@ -306,7 +306,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
             ProgressWindowError resultOfExcution = DownloadingModalDialog.ShowProgressDialog("Подождите", $"Скачивание файла конфигурации из устройства", (updateProgress, checkCancel) =>
             {
                 MB_ErrorCodes result = model.MMExtensionModule.Func0x41.ReadFile("/PRJ/project.bin", out projectFile, updateProgress, checkCancel);
-                if (result == MB_ErrorCodes.PERMISSION_ERR)
+                if (result == (MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4))
                     return -1;
                 return (int)result;
             });

@@ -46,7 +46,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
 
             var answer = model.MMExtensionModule.ClearCountersDiagnostic();
             // Only success is reported; any other code returns silently with no message.
-            if (answer == MB_ErrorCodes.MB_NO_ERROR)
+            if (answer == MB_ErrorCodes.NO_ERROR)
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
         }
 
@@ -131,11 +131,11 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         private void Model_MessageLogsChanged()
         {
             if (model.MMExtensionModule.GetEventLogInfo(TypeJournal.JournalMessage, out InfoJournal logInfo) ==
-                MB_ErrorCodes.MB_NO_ERROR && logInfo != null && EventMessageElements.Count > 0 &&
+                MB_ErrorCodes.NO_ERROR && logInfo != null && EventMessageElements.Count > 0 &&
                 EventMessageElements[0].RecordNumber != logInfo.IdLastRecord)
             {
                 if (model.MMExtensionModule.GetUpdatedMessageLog(TypeJournal.JournalMessage, 0,
-                        (uint)(logInfo.IdLastRecord - EventMessageElements[0].RecordNumber), ulong.MaxValue, out ObservableCollection<EventMessageElement> eventmessageList) == MB_ErrorCodes.MB_NO_ERROR &&
+                        (uint)(logInfo.IdLastRecord - EventMessageElements[0].RecordNumber), ulong.MaxValue, out ObservableCollection<EventMessageElement> eventmessageList) == MB_ErrorCodes.NO_ERROR &&
                     eventmessageList != null)
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -157,7 +157,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                 {
                     var res = model.MMExtensionModule.DownloadAllLogs(
                         TypeJournal.JournalMessage, updateProgress, checkCancel, out eventElements);
-                    if (res == MB_ErrorCodes.MB_EXCEPTION_USER_CANCEL)
+                    if (res == MB_ErrorCodes.USER_ABORTED_REQUEST)
                         return -1;
                     return (int) res;
                 });
@@ -176,7 +176,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                 int countElements = EventMessageElements.Count;
                 var answer = model.MMExtensionModule.DownloadLogsInRange(
                     TypeJournal.JournalMessage, (uint) countElements, recordsForDownload, out var eventMessageList);
-                if (answer == MB_ErrorCodes.MB_NO_ERROR)
+                if (answer == MB_ErrorCodes.NO_ERROR)
                 {
                     // The collection is bound to the UI, so it is changed only on the dispatcher
                     // thread.

@@ -156,7 +156,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                 algorithmState.Timestamp = DateTime.Now;
                 Logger.Debug($"ГАРА доп модуль Обновление байт-кода начато");
                 var answer = model.MMExtensionModule.Func0x41.ReadFile("/PRJ/flex_logic.bin", out var bytecode, null, null);
-                if (bytecode != null && answer == ModbusLib.MB_ErrorCodes.MB_NO_ERROR)
+                if (bytecode != null && answer == ModbusLib.MB_ErrorCodes.NO_ERROR)
                 {
                     algorithmState.BytecodeData = bytecode;
                     Logger.Debug($"ГАРА доп модуль Обновление байт-кода завершено");

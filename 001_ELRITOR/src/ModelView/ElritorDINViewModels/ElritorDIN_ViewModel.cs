@@ -167,7 +167,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 					var readResult = model.MMElritorDINDevice.Func0x41.ReadFile("/s/cfg.bin", out projectFile, updateProgress, checkCancel);
 					// CANCELED is folded into -1 so callers can tell a user cancel (negative)
 					// apart from a real error code (positive).
-					return (readResult == ModbusLib.MB_ErrorCodes.CANCELED) ? -1 : (int)readResult; // Возвращает код ошибки (0 - ошибок нет)
+					return (readResult == ModbusLib.MB_ErrorCodes.USER_ABORTED_REQUEST) ? -1 : (int)readResult; // Возвращает код ошибки (0 - ошибок нет)
 				});
 
 			// projectFile is assigned inside the lambda, so it is read only after

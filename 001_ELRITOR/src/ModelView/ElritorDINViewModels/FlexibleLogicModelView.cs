@@ -142,12 +142,12 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
             // A failed read, or a value equal to the current one, leaves that figure unchanged and
             // raises no notification.
-            if (model.MMElritorDINDevice.GetCPUUsage(out ushort cpuUsage) == MB_ErrorCodes.MBE_OK && CpuUsagePercent != cpuUsage)
+            if (model.MMElritorDINDevice.GetCPUUsage(out ushort cpuUsage) == MB_ErrorCodes.NO_ERROR && CpuUsagePercent != cpuUsage)
             {
                 newCpuUsage = cpuUsage;
                 cpuChanged = true;
             }
-            if (model.MMElritorDINDevice.GetRAMUsage(out ushort ramUsage) == MB_ErrorCodes.MBE_OK && RamUsagePercent != ramUsage)
+            if (model.MMElritorDINDevice.GetRAMUsage(out ushort ramUsage) == MB_ErrorCodes.NO_ERROR && RamUsagePercent != ramUsage)
             {
                 newRamUsage = ramUsage;
                 ramChanged = true;
@@ -210,7 +210,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 MB_ErrorCodes? err = model.MMElritorDINDevice?.Func0x41.ReadFile("/PRJ/flex_logic.bin", out bytecodeData);
                 // Both conditions are needed: a non-OK code or a null buffer counts as a failed
                 // read. An empty file is accepted but is not passed to the editor.
-                if (bytecodeData != null && err == MB_ErrorCodes.MBE_OK)
+                if (bytecodeData != null && err == MB_ErrorCodes.NO_ERROR)
                 {
 
                     state.BytecodeData = bytecodeData;
@@ -521,7 +521,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 // Discrete inputs are taken from base and discrete-side modules, and analog inputs
                 // only from analog-side modules. A module matches an input only when the input's
                 // YY byte equals the module's prefix from GetModuleYY.
-                if (module.Side == ModuleSide.Base || module.Side == ModuleSide.Discrete)
+                if (module.Side == ModuleSide.Base || module.Side == ModuleSide.DiscreteRight)
                 {
                     var modDInputs = DInpExt.DInputs
                         .Where(d => GetZZ(d.Id) == 0x01 && GetYY(d.Id) == yy)
@@ -539,7 +539,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                     }
                 }
 
-                if (module.Side == ModuleSide.Analog)
+                if (module.Side == ModuleSide.AnalogLeft)
                 {
                     var modAInputs = AInpExt.AInputs
                         .Where(a => GetZZ(a.Id) == 0x07 && GetYY(a.Id) == yy)
@@ -556,7 +556,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                         });
 
                         // Производные величины модуля 8U добавляются как дополнительные аналоговые входы
-                        if (module.Type == ModuleType.Analog8UDiscrete8U)
+                        if (module.Type == ModuleType.Analog_8U)
                         {
                             foreach (var derived in model.Create8UDerivedMeasures(panAI))
                             {

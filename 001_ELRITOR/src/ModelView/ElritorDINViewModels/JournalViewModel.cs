@@ -85,7 +85,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             if (model.AccessLevel != 3 && !model.Authorizaion() )
                 return;
             var res = model.MMElritorDINDevice.ClearCountersDiagnostic();
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
             }
@@ -110,7 +110,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                     if (!string.IsNullOrEmpty(res.ErrorStr))
                         ErrorModalDialog.ShowErrorMessage(res.ErrorStr);
                 }
-                else if (res.Error == MB_ErrorCodes.NoError)
+                else if (res.Error == MB_ErrorCodes.NO_ERROR)
                 {
                     try
                     {
@@ -145,7 +145,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             // Port numbers sent to the device are 1-based; 0 is used by the "all" commands.
             var res = model.MMElritorDINDevice.SendCommandToClearLogs((byte)(selectedRs + 1));
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
                 UpdateInfoLogs();
@@ -158,7 +158,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private void OnONLogsOneCommandExecuted(object p)
         {
             var res = model.MMElritorDINDevice.SendCommandToLogsON((byte)(selectedRs + 1), TimeLogs);
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
                 UpdateInfoLogs();
@@ -172,7 +172,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private void OnOFFLogsOneCommandExecuted(object p)
         {
             var res = model.MMElritorDINDevice.SendCommandToLogsOFF((byte)(selectedRs + 1));
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
                 UpdateInfoLogs();
@@ -186,7 +186,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             // Interface 0 addresses every port at once.
             var res = model.MMElritorDINDevice.SendCommandToClearLogs((byte)0);
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
                 UpdateInfoLogs();
@@ -199,7 +199,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private void OnONLogsAllCommandExecuted(object p)
         {
             var res = model.MMElritorDINDevice.SendCommandToLogsON((byte)0, TimeLogsAll);
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
                 UpdateInfoLogs();
@@ -212,7 +212,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private void OnOFFLogsAllCommandExecuted(object p)
         {
             var res = model.MMElritorDINDevice.SendCommandToLogsOFF((byte)0);
-            if (res == MB_ErrorCodes.NoError)
+            if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
                 UpdateInfoLogs();
@@ -243,7 +243,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                     string str = numFile.ToString("D4");
                     string path = $@"/trafficLog/rs485_{selectedRs}/{str}.log";
                     var res = model.MMElritorDINDevice.Func0x41.ReadFile(path, out projectFile, updateProgress, checkCancel);
-                    if (res == MB_ErrorCodes.Canceled)
+                    if (res == MB_ErrorCodes.USER_ABORTED_REQUEST)
                         return -1;
                     return (int)res;
                 });
@@ -309,20 +309,20 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             // isLogsDownloading is a plain flag, not a lock; it only keeps a second UpdateInfoLogs
             // from starting another download.
             if (isLogsDownloading)
-                return MB_ErrorCodes.Canceled;
-            MB_ErrorCodes res = MB_ErrorCodes.NoError;
+                return MB_ErrorCodes.USER_ABORTED_REQUEST;
+            MB_ErrorCodes res = MB_ErrorCodes.NO_ERROR;
             if (model.HasLiveConnection)
             {
                 isLogsDownloading = true;
                 try
                 {
                     res = model.MMElritorDINDevice.ReadCountLogFileOnRS(numInterface, out var numOfAllFiles);
-                    if (res == MB_ErrorCodes.NoError)
+                    if (res == MB_ErrorCodes.NO_ERROR)
                     {
                         // Equal counts are taken to mean the list is already current.
                         if (LogFileInfoList.Count == numOfAllFiles)
                         {
-                            return MB_ErrorCodes.Canceled;
+                            return MB_ErrorCodes.USER_ABORTED_REQUEST;
                         }
 
 
@@ -340,14 +340,14 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                             {
                                 LogFileInfoList.Clear();
                                 IsAllLogDownloaded = false;
-                                return MB_ErrorCodes.Canceled;
+                                return MB_ErrorCodes.USER_ABORTED_REQUEST;
                             }
 
 
                             
                             if (IsActiveLog)
                             {
-                                return MB_ErrorCodes.Canceled;
+                                return MB_ErrorCodes.USER_ABORTED_REQUEST;
                             }
 
                             // The last block takes only what remains: 23 files are read as 10, 10
@@ -355,7 +355,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                             num = (ushort)Math.Min(10, numOfAllFiles - i);
                             res = model.MMElritorDINDevice.ReadInfoAboutLogFilesOnRS(numInterface, i, num, out var logsFileInfo);
 
-                            if (res == MB_ErrorCodes.NoError)
+                            if (res == MB_ErrorCodes.NO_ERROR)
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
@@ -388,10 +388,10 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         /// </summary>
         public void UpdateActiveLogList(byte numInterface)
         {
-            if (model.MMElritorDINDevice.ReadCountLogFileOnRS(numInterface, out var numOfAllFiles) == MB_ErrorCodes.NoError)
+            if (model.MMElritorDINDevice.ReadCountLogFileOnRS(numInterface, out var numOfAllFiles) == MB_ErrorCodes.NO_ERROR)
             {
                 ushort num = (ushort)Math.Min(10, numOfAllFiles);
-                if (model.MMElritorDINDevice.ReadInfoAboutLogFilesOnRS(numInterface, 0, num, out var logsFileInfo) == MB_ErrorCodes.NoError)
+                if (model.MMElritorDINDevice.ReadInfoAboutLogFilesOnRS(numInterface, 0, num, out var logsFileInfo) == MB_ErrorCodes.NO_ERROR)
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
@@ -409,7 +409,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             if (model.HasLiveConnection)
             {
-                if (model.MMElritorDINDevice.GetStateActiveLogRS(out bool[] isActive) == MB_ErrorCodes.NoError)
+                if (model.MMElritorDINDevice.GetStateActiveLogRS(out bool[] isActive) == MB_ErrorCodes.NO_ERROR)
                 {
                     try
                     {
@@ -630,7 +630,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             if (error.Error == ProgressWindowErrorCode.Canceled)
                 return;
 
-            if (error.Error != MB_ErrorCodes.NoError)
+            if (error.Error != MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage(string.IsNullOrEmpty(error.ErrorStr)
                     ? "Не удалось сохранить журнал"
@@ -663,13 +663,13 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 }
 
                 var ts = model.MMElritorDINDevice.GetLastSavedEventTimestamp(out uint eventTimestamp);
-                if (ts != MB_ErrorCodes.NoError)
+                if (ts != MB_ErrorCodes.NO_ERROR)
                 {
                     return Application.Current.Dispatcher.Invoke(() => EventMessageElements.ToList());
                 }
 
                 var err = model.MMElritorDINDevice.Func0x41.ReadFile("/s/el", out byte[] fileData, (done, total) => { }, checkCancel);
-                if (err != MB_ErrorCodes.NoError || fileData == null || fileData.Length == 0)
+                if (err != MB_ErrorCodes.NO_ERROR || fileData == null || fileData.Length == 0)
                 {
                     return Application.Current.Dispatcher.Invoke(() => EventMessageElements.ToList());
                 }
@@ -711,7 +711,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 {
                     var ts = model.MMElritorDINDevice.GetLastSavedEventTimestamp(out uint eventTimestamp);
 
-                    if (ts != MB_ErrorCodes.NoError)
+                    if (ts != MB_ErrorCodes.NO_ERROR)
                     {
                         return (isDownloaded: false, timestamp: 0u, data: (byte[])null);
                     }
@@ -723,7 +723,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
                     // The background refresh cannot be canceled and reports no progress.
                     var err = model.MMElritorDINDevice.Func0x41.ReadFile("/s/el", out byte[] fileData, (done, total) => { }, () => false);
-                    if (err != MB_ErrorCodes.NoError || fileData == null || fileData.Length == 0)
+                    if (err != MB_ErrorCodes.NO_ERROR || fileData == null || fileData.Length == 0)
                     {
                         return (isDownloaded: false, timestamp: eventTimestamp, data: (byte[])null);
                     }

@@ -52,7 +52,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         /// </summary>
         public bool IsInputTypeVisible => Is4Ai4AoModule && inputTypeSetPoint != null;
 
-        public bool Is4Ai4AoModule => moduleDIN.Type == ModuleType.MODULE_AI4_AO4_TRIM || moduleDIN.Type == ModuleType.MODULE_AI4_AO4_4_20;
+        public bool Is4Ai4AoModule => moduleDIN.Type == ModuleType.Analog_4AI4AO || moduleDIN.Type == ModuleType.Analog_4AI4AO_KIS;
 
         /// <summary>
         /// Группа для RadioButton "4-20" / "Триммер": уникальная для каждого 4AI4AO.
@@ -116,7 +116,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             get
             {
-                if (this.moduleDIN.Type == ModuleType.MODULE_AI_DC_VOLTAGE)
+                if (this.moduleDIN.Type == ModuleType.Analog_8U)
                     return "В";
                 else
                    return "мА";

@@ -428,7 +428,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         /// </summary>
         private static bool Is4Ai4AoModuleType(ModuleType type)
         {
-            return type == ModuleType.MODULE_AI4_AO4_TRIM || type == ModuleType.MODULE_AI4_AO4_4_20;
+            return type == ModuleType.Analog_4AI4AO || type == ModuleType.Analog_4AI4AO_KIS;
         }
 
   

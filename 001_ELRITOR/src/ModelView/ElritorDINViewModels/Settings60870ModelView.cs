@@ -1117,10 +1117,10 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             var moduleNo = GetModuleNoFromSignalId(signalId);
             var type = GetModuleTypeByUid(moduleNo);
 
-            if (type == ModuleType.AI_4AI4AO_KIS)
+            if (type == ModuleType.Analog_4AI4AO_KIS)
                 return AI_4AI4AO_KIS_DEFAULT.Group;
 
-            if (type == ModuleType.AI_8U)
+            if (type == ModuleType.Analog_8U)
                 return AI_8U_DEFAULT.Group;
 
             // An unknown module type, including a null one for a missing module, falls back to the
@@ -1516,7 +1516,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
         private bool IsAoGroupVisible(ServerIec104 server)
         {
-            if (HasAnalogModule(ModuleType.AI_8I_8TC) || HasAnalogModule(ModuleType.AI_4AI4AO_KIS))
+            if (HasAnalogModule(ModuleType.Analog_4AI4AO) || HasAnalogModule(ModuleType.Analog_4AI4AO_KIS))
                 return true;
 
             if (AOutExt?.AOutputs == null || !AOutExt.AOutputs.Any())
@@ -1527,7 +1527,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                     .Where(ao =>
                     {
                         var type = GetModuleTypeBySignalId(ao.SelfId);
-                        return type == ModuleType.AI_8I_8TC || type == ModuleType.AI_4AI4AO_KIS;
+                        return type == ModuleType.Analog_4AI4AO || type == ModuleType.Analog_4AI4AO_KIS;
                     })
                     .Select(ao => ao.SelfId));
 
@@ -1585,7 +1585,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                             break;
 
                         case 4:
-                            isVisible = IsAnalogAiGroupVisible(server, ModuleType.AI_8I_8TC);
+                            isVisible = IsAnalogAiGroupVisible(server, ModuleType.Analog_4AI4AO);
                             break;
 
                         case 5:
@@ -1593,11 +1593,11 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                             break;
 
                         case 6:
-                            isVisible = IsAnalogAiGroupVisible(server, ModuleType.AI_4AI4AO_KIS);
+                            isVisible = IsAnalogAiGroupVisible(server, ModuleType.Analog_4AI4AO_KIS);
                             break;
 
                         case 7:
-                            isVisible = IsAnalogAiGroupVisible(server, ModuleType.AI_8U);
+                            isVisible = IsAnalogAiGroupVisible(server, ModuleType.Analog_8U);
                             break;
 
                         case 8:

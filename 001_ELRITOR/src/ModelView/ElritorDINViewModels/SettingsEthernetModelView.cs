@@ -256,7 +256,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 			if (!model.HasLiveConnection)
 				return;
 
-			if (model.MMElritorDINDevice.GetStateNetInterfaces(NetworkInterface) == ModbusLib.MB_ErrorCodes.OK)
+			if (model.MMElritorDINDevice.GetStateNetInterfaces(NetworkInterface) == ModbusLib.MB_ErrorCodes.NO_ERROR)
 			{
 				try
 				{

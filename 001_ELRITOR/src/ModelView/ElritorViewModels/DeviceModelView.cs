@@ -599,13 +599,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 return;
 
             //узнаем ид последнего сообщения журнала (если он изменился - доскачиваем нужное кол-во записей)
-            if (model.MMHibiscus.GetEventLogInfo(TypeJournal.SyncJournal, out var obj) == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY
+            if (model.MMHibiscus.GetEventLogInfo(TypeJournal.SyncJournal, out var obj) == MB_ErrorCodes.NO_ERROR
                 && obj is not null && EventMessageElements.Count > 0
                 && EventMessageElements[0].RecordNumber != obj.IdLastRecord)
             {
                 model.Logger.Trace($"ЖС: ID в журнале синхронизации обновился: id в конфигураторе - {EventMessageElements[0].RecordNumber}, id в устройстве - {obj.IdLastRecord}");
                 if (model.MMHibiscus.GetUpdatedMessageLog(TypeJournal.SyncJournal, 0,
-                    (uint)(obj.IdLastRecord - EventMessageElements[0].RecordNumber), EventMessageElements.First().RecordNumber, out eventmessageList) == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY
+                    (uint)(obj.IdLastRecord - EventMessageElements[0].RecordNumber), EventMessageElements.First().RecordNumber, out eventmessageList) == MB_ErrorCodes.NO_ERROR
                     && eventmessageList is not null)
                 {
                     try
@@ -649,7 +649,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     ulong lastMessageHash = EventMessageElements.Count > 0 ? EventMessageElements.First().RecordNumber : UInt64.MaxValue;
                     ObservableCollection<ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes.EventSyncJournalElement> eventMessageList;
                     var errorResult = model.MMHibiscus.DownloadSyncLogsInRange(TypeJournal.SyncJournal, (uint)startIndex, recordsForDownload, lastMessageHash, out eventMessageList);
-                    if (errorResult == ModbusLib.MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                    if (errorResult == ModbusLib.MB_ErrorCodes.NO_ERROR)
                     {
                         // Runs on a worker thread, so the bound collection is only changed through
                         // the UI dispatcher.
@@ -880,7 +880,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 GetVersionFromDevice();
                 // The connection type is changed only on a successful read. Otherwise the previous
                 // value stays and GetIdSource uses it.
-                if ((MB_ErrorCodes)model.MMHibiscus.GetConnectionTypeFromDevice(out var id) == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                if ((MB_ErrorCodes)model.MMHibiscus.GetConnectionTypeFromDevice(out var id) == MB_ErrorCodes.NO_ERROR)
                 {
                     TypeConnection = (TypeConnection)id;
                 }
@@ -899,7 +899,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             {
                 MB_ErrorCodes mB;
                 mB = model.MMHibiscus.GetVersionPO(out VersionPo versionCP);
-                if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                if (mB == MB_ErrorCodes.NO_ERROR)
                 {
                     VersionCP = versionCP;
                     Version = versionCP;
@@ -907,13 +907,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     NotifyPropertyChanged("VersionPO");
                 }
                 mB = model.MMHibiscus.GetVersionPO(DeviceIdentificationVersionPo.VersionPO_KM, out VersionPo versionKM);
-                if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                if (mB == MB_ErrorCodes.NO_ERROR)
                 {
                     VersionKM = versionKM;
                     model.VersionKM = versionKM;
                 }
                 mB = model.MMHibiscus.GetVersionPO(DeviceIdentificationVersionPo.VersionPO_AUX, out VersionPo versionAUX);
-                if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                if (mB == MB_ErrorCodes.NO_ERROR)
                 {
                     VersionAUX = versionAUX;
                 }
@@ -922,12 +922,12 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 if (DevInfo.ExtModule > 0)
                 {
                     mB = model.MMHibiscus.GetVersionPO(DeviceIdentificationVersionPo.VersionPO_EXTModule, out VersionPo versionExtModule);
-                    if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                    if (mB == MB_ErrorCodes.NO_ERROR)
                     {
                         VersionExtModule = versionExtModule;
                     }
                     mB = model.MMHibiscus.GetStateExtModule(out var stateExtModule);
-                    if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                    if (mB == MB_ErrorCodes.NO_ERROR)
                     {
                         if (stateExtModule == false)
                             ErrorModalDialog.ShowErrorMessage("С боковым модулем потеряно соединение!");
@@ -985,7 +985,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         MB_ErrorCodes mB;
 
             mB = model.MMHibiscus.GetVersionPO(DeviceIdentificationVersionPo.VersionPO_EXTModule, out VersionPo versionExtModule);
-            if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+            if (mB == MB_ErrorCodes.NO_ERROR)
             {
                 VersionExtModule = versionExtModule;
             }
@@ -1002,7 +1002,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 // settings and rebuilds the engineer list.
                 if (model.AccessLevel == 2)
                 {
-                    if (model.MMHibiscus.ReadCurrentUserData(out var current) == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                    if (model.MMHibiscus.ReadCurrentUserData(out var current) == MB_ErrorCodes.NO_ERROR)
                         CurrentUser.NameUser = current.Name;
                 }
                 if (model.AccessLevel == 3)
@@ -1012,13 +1012,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     // empty.
                     UsersData.Clear();
                     mB = model.MMHibiscus.ReadCurrentUserData(out var current);
-                    if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                    if (mB == MB_ErrorCodes.NO_ERROR)
                     {
                         CurrentUser.NameUser = current.Name;
                         model.MMHibiscus.GetSecuritySettings(out var information);
                         InformationSecurity.SetValues(information);
                         mB = model.MMHibiscus.ReadUserData("", out var userData);
-                        if (mB == MB_ErrorCodes.FC_EXECUTED_SUCCESSFULLY)
+                        if (mB == MB_ErrorCodes.NO_ERROR)
                         {
                             foreach (var user in userData)
                             {

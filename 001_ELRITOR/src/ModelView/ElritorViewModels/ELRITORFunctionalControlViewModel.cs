@@ -96,7 +96,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             {
                 // The values 1 and 13 are passed as they stand to WriteSerialNumAndDate.
                 MB_ErrorCodes err = model.MMHibiscus.WriteSerialNumAndDate(SerialNumber, 1, 13);
-                if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+                if (err == MB_ErrorCodes.NO_ERROR)
                 {
                     ErrorModalDialog.ShowErrorMessage("Успешно!");
                 }
@@ -145,7 +145,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             // The argument 1 selects the RS settings here and 2 the Ethernet settings in the
             // handler below.
             MB_ErrorCodes err = this.model.MMHibiscus.Func0x41.ResetConnectionSettings(1);
-            if (err != MB_ErrorCodes.MB_ERR_NOERROR)
+            if (err != MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Произошла ошибка - " + MB_ErrorCodesExtensions.ToString(err));
                 return;
@@ -164,7 +164,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         public void OnResetSettingsETHToDefaultCommandExecuted(object p)
         {
             MB_ErrorCodes err = this.model.MMHibiscus.Func0x41.ResetConnectionSettings(2);
-            if (err != MB_ErrorCodes.MB_ERR_NOERROR)
+            if (err != MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Произошла ошибка - " + MB_ErrorCodesExtensions.ToString(err));
                 return;
@@ -196,7 +196,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     ErrorModalDialog.ShowErrorMessage(progressResult.ErrorStr);
                 }
             }
-            else if (progressResult.Error == MB_ErrorCodes.MB_ERR_NOERROR)
+            else if (progressResult.Error == MB_ErrorCodes.NO_ERROR)
             {
                 if (withSuccessMessage)
                 {
@@ -227,7 +227,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             {
                 Stopwatch stopwatch = new Stopwatch();
                 MB_ErrorCodes errorCode = model.MMHibiscus.ClearEMMCBase();
-                if (errorCode != MB_ErrorCodes.MB_ERR_NOERROR)
+                if (errorCode != MB_ErrorCodes.NO_ERROR)
                 {
                     // A negative result is shown by CheckErrorsClearEmmcBase only through
                     // ErrorStr; no message text is set here.
@@ -247,10 +247,10 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     {
                         return -2;
                     }
-                } while (errorCode != MB_ErrorCodes.MB_ERR_NOERROR || !isClear);
-                // After the loop errorCode is always MB_ERR_NOERROR, so this branch does not fire
+                } while (errorCode != MB_ErrorCodes.NO_ERROR || !isClear);
+                // After the loop errorCode is always NO_ERROR, so this branch does not fire
                 // and the method returns 0 on success.
-                if (errorCode == MB_ErrorCodes.CRC_ERR)
+                if (errorCode == MB_ErrorCodes.WRONG_CRC)
                 {
                     return -1;
                 }
@@ -277,7 +277,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 }
                 Stopwatch stopwatch = new Stopwatch();
                 MB_ErrorCodes errorCode = model.MMHibiscus.ClearEMMCExtModule();
-                if (errorCode != MB_ErrorCodes.MB_ERR_NOERROR)
+                if (errorCode != MB_ErrorCodes.NO_ERROR)
                 {
                     return -2;
                 }
@@ -292,8 +292,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     {
                         return -2;
                     }
-                } while (errorCode != MB_ErrorCodes.MB_ERR_NOERROR || !isClear);
-                if (errorCode == MB_ErrorCodes.CRC_ERR)
+                } while (errorCode != MB_ErrorCodes.NO_ERROR || !isClear);
+                if (errorCode == MB_ErrorCodes.WRONG_CRC)
                 {
                     return -1;
                 }
@@ -321,7 +321,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         public void OnStartStopAutoTestDiodCommandExecuted(object p)
         {
             MB_ErrorCodes err = model.MMHibiscus.StartAutoTestDiods();
-            if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
             }
@@ -491,7 +491,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 });
                 int sn;
                 var err1 = model.MMHibiscus.GetSerialNum(out sn);
-                if (err1 == MB_ErrorCodes.MB_ERR_NOERROR)
+                if (err1 == MB_ErrorCodes.NO_ERROR)
                 {
                     // The device value is signed and is cast to uint; the field is set directly to
                     // bypass the setter's equality check and notify anyway.
@@ -533,19 +533,19 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 }
                 if (IsExtModuleExist)
                 {
-                    MB_ErrorCodes err = MB_ErrorCodes.MB_ERR_NOERROR;
+                    MB_ErrorCodes err = MB_ErrorCodes.NO_ERROR;
                     // Calibration reading is tried up to three times with one second between
                     // tries; only the last error is reported.
                     for (int i = 0; i < 3; i++)
                     {
                         err = this.model.MMHibiscus.ReadCalibrationFromExtModule(FKIKAInputs, FKIKAOutputs);
-                        if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+                        if (err == MB_ErrorCodes.NO_ERROR)
                         {
                             break;
                         }
                         await Task.Delay(1000);
                     }
-                    if (err != MB_ErrorCodes.MB_ERR_NOERROR)
+                    if (err != MB_ErrorCodes.NO_ERROR)
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -572,7 +572,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         public void OnWriteAnalogParametersToDeviceCommandExecuted(object p)
         {
             MB_ErrorCodes err = WriteAnalogParametersToDevice();
-            if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 this.model.SendMessageToBottomLine("Параметры калибровки AI/AO успешно записаны", false, ColorBottomLine.Success);
                 // After a successful write the calibrations are read back so the screen shows what
@@ -601,7 +601,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         public void OnWriteAnalogOutValuesToDeviceCommandExecuted(object p)
         {
             MB_ErrorCodes err = WriteAnalogOutputsValuesToDevice();
-            if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
             }
@@ -625,13 +625,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public MB_ErrorCodes WriteSettingsFkikOnce(FCandCModelText fCandCModelText)
         {
-            // TERROR is returned when the write is not attempted because the device is offline, a
+            // CONNECTION_ERROR is returned when the write is not attempted because the device is offline, a
             // read is in progress or access is not administrator.
-            MB_ErrorCodes err = MB_ErrorCodes.TERROR; 
+            MB_ErrorCodes err = MB_ErrorCodes.CONNECTION_ERROR; 
             if (!model.IsOffline && !isReading && isAdmin)
             {
                 err = model.MMHibiscus.WriteFkikSetting(fCandCModelText);
-                if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+                if (err == MB_ErrorCodes.NO_ERROR)
                 {
                     model.SendMessageToBottomLine(fCandCModelText.ShortName, true, ColorBottomLine.Success);
                     // Marks that settings changed on the device since the last setup; SetupFKIK
@@ -686,7 +686,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 _debouncerDOValues.Debounce(() =>
                 {
                     MB_ErrorCodes err = model.MMHibiscus.SetStateSignalsFromDevices(GetValuesDOForWrite());
-                    if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+                    if (err == MB_ErrorCodes.NO_ERROR)
                     {
                         model.SendMessageToBottomLine("Значения DO отправлены успешно", false, ColorBottomLine.Success);
                     }
@@ -703,13 +703,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// </summary>
         public MB_ErrorCodes WriteAnalogOutputsValuesToDevice()
         {
-            MB_ErrorCodes err = MB_ErrorCodes.MB_ERR_NOERROR;
+            MB_ErrorCodes err = MB_ErrorCodes.NO_ERROR;
             // The write runs later through the debouncer, so the returned code is the initial
-            // MB_ERR_NOERROR and does not reflect the device reply.
+            // NO_ERROR and does not reflect the device reply.
             _debouncerAOValues.Debounce(() =>
             {
                  err = model.MMHibiscus.SetStateSignalsFromDevices(GetValuesAOForWrite());
-                if (err == MB_ErrorCodes.MB_ERR_NOERROR)
+                if (err == MB_ErrorCodes.NO_ERROR)
                 {
                     model.SendMessageToBottomLine("Значения DO отправлены успешно", false, ColorBottomLine.Success);
                 }

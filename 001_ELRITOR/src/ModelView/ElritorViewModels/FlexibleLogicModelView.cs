@@ -168,7 +168,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 if (model.IsOffline) return;
                 byte[] bytecode;
                 MB_ErrorCodes result = model.MMHibiscus.Func0x41.ReadFile("/PRJ/flex_logic.bin", out bytecode);
-                if (bytecode != null && result == MB_ErrorCodes.SUCCESS)
+                if (bytecode != null && result == MB_ErrorCodes.NO_ERROR)
                 {
                     algorithmState.BytecodeData = bytecode;
                     Logger.Debug("ГАРА Обновление байт-кода завершено");

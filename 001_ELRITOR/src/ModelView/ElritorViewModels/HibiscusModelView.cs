@@ -189,7 +189,7 @@ class HibiscusModelView : Notifier
                 var err = model.MMHibiscus.Func0x41.ReadFile("/PRJ/project.bin", out   projectFile,   updateProgress,      checkCancel);
                 // A user cancel is mapped to -1, so callers treat it like other negative dialog
                 // results rather than as a device error code.
-                if (err == MB_ErrorCodes.mbeUserTerminated)
+                if (err == MB_ErrorCodes.USER_ABORTED_REQUEST)
                     return -1;
                 return (int)err;
             });
@@ -310,7 +310,7 @@ class HibiscusModelView : Notifier
         try
         {
             // If the state cannot be read, the method returns silently without showing a dialog.
-            if (model.MMHibiscus.GetStateFKIK(out bool stateFkik) != MB_ErrorCodes.mbeNoError)
+            if (model.MMHibiscus.GetStateFKIK(out bool stateFkik) != MB_ErrorCodes.NO_ERROR)
             {
                 return;
             }
@@ -333,7 +333,7 @@ class HibiscusModelView : Notifier
                         "Идет переход в режим ФКИК", (checkCancel) =>
                         {
                             var err = model.MMHibiscus.RebootWithFKIK();
-                            if (err != MB_ErrorCodes.mbeNoError)
+                            if (err != MB_ErrorCodes.NO_ERROR)
                                 return (int)err;
                             
                             // The device is rebooting, so polling starts after 5 s. It then runs
@@ -354,7 +354,7 @@ class HibiscusModelView : Notifier
                                     return -2;
                                 }
 
-                                if (err == MB_ErrorCodes.mbeNoError)
+                                if (err == MB_ErrorCodes.NO_ERROR)
                                 {
                                     // The model's FKIK state is refreshed after every successful
                                     // read, and save access is re-entered only when the mode is
@@ -367,7 +367,7 @@ class HibiscusModelView : Notifier
                                 }
                                
 
-                            } while (err != MB_ErrorCodes.mbeNoError);
+                            } while (err != MB_ErrorCodes.NO_ERROR);
 
 
 
@@ -375,7 +375,7 @@ class HibiscusModelView : Notifier
 
                             // The loop only exits on mbeNoError, so this branch never fires and
                             // the lambda returns 0.
-                            if (err == MB_ErrorCodes.mbeUserTerminated)
+                            if (err == MB_ErrorCodes.USER_ABORTED_REQUEST)
                                 return -1;
                             return (int)err;
                         });
@@ -394,7 +394,7 @@ class HibiscusModelView : Notifier
                         // Success from the dialog is not trusted alone: the state is read back,
                         // and a failed read or a false state is reported as the mode not turning
                         // on.
-                        if (model.MMHibiscus.GetStateFKIK(out bool trueFkikState) != MB_ErrorCodes.mbeNoError || !trueFkikState)
+                        if (model.MMHibiscus.GetStateFKIK(out bool trueFkikState) != MB_ErrorCodes.NO_ERROR || !trueFkikState)
                         {
                             ErrorModalDialog.ShowErrorMessage("Режим ФКиК не включился");
                             return;
@@ -439,7 +439,7 @@ class HibiscusModelView : Notifier
     /// </summary>
     private void OnRebootWithoutFunctionalControlCommandExecuted(object p)
     {
-        if (model.MMHibiscus.GetStateFKIK(out bool stateFkik) != MB_ErrorCodes.mbeNoError)
+        if (model.MMHibiscus.GetStateFKIK(out bool stateFkik) != MB_ErrorCodes.NO_ERROR)
         {
             return;
         }
@@ -474,7 +474,7 @@ class HibiscusModelView : Notifier
                             return -2;
                         }
 
-                        if (err == MB_ErrorCodes.mbeNoError)
+                        if (err == MB_ErrorCodes.NO_ERROR)
                         {
                            model.GetFKIKState();
                             if (!model.IsFkikEnabled)
@@ -484,11 +484,11 @@ class HibiscusModelView : Notifier
                         }
 
 
-                    } while (err != MB_ErrorCodes.mbeNoError);
+                    } while (err != MB_ErrorCodes.NO_ERROR);
 
                     // The exit command's error only matters when it is a user cancel. Any other
                     // exit failure is shadowed by the later successful info read.
-                    if (exitErr == MB_ErrorCodes.mbeUserTerminated)
+                    if (exitErr == MB_ErrorCodes.USER_ABORTED_REQUEST)
                         return -1;
                     return (int)err;
                 });
@@ -496,7 +496,7 @@ class HibiscusModelView : Notifier
 
             // The dialog result is not checked. The state read back from the device alone decides
             // whether the exit succeeded.
-            if ((model.MMHibiscus.GetStateFKIK(out bool trueFkikState) != MB_ErrorCodes.mbeNoError) || trueFkikState == true)
+            if ((model.MMHibiscus.GetStateFKIK(out bool trueFkikState) != MB_ErrorCodes.NO_ERROR) || trueFkikState == true)
             {
                 ErrorModalDialog.ShowErrorMessage("Режим ФКиК не выключился");
                 return;
@@ -624,7 +624,7 @@ class HibiscusModelView : Notifier
         model.SendMsgToBottomLineAction += Model_SendMsgToBottomLine;
         if (!model.IsOffline)
         {
-            if (model.MMHibiscus.GetConnectionTypeFromDevice(out ushort typeConnect) == MB_ErrorCodes.mbeNoError)
+            if (model.MMHibiscus.GetConnectionTypeFromDevice(out ushort typeConnect) == MB_ErrorCodes.NO_ERROR)
             {
                 var typeConnection = (TypeConnection) typeConnect;
                 string portOrIp = "";

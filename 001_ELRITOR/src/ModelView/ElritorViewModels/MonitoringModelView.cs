@@ -97,7 +97,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 MB_ErrorCodes err = model.MMHibiscus.GetStateSignalsFromDevices(listFunc, model.version_Func0x6F);
                 // Values are applied only when the whole batch succeeds. On any error code none of
                 // the blocks in that batch is updated, and the previous values stay on screen.
-                if (err == MB_ErrorCodes.E_NO_ERR)
+                if (err == MB_ErrorCodes.NO_ERROR)
                 {
                     foreach (SignalsToRead _func in listFunc)
                     {
@@ -142,7 +142,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             if (listFunc.Count > 0)
             {
                 MB_ErrorCodes err = model.MMHibiscus.GetStateSignalsFromDevices(listFunc, model.version_Func0x6F);
-                if (err == MB_ErrorCodes.E_NO_ERR)
+                if (err == MB_ErrorCodes.NO_ERROR)
                 {
                     foreach (SignalsToRead _func in listFunc)
                     {

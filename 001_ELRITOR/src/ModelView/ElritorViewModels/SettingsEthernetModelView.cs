@@ -355,7 +355,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             if (model.IsOffline)
                 return;
 
-            if (model.MMHibiscus.GetStateNetInterfaces(NetworkInterface) == ModbusLib.MB_ErrorCodes.Ok)
+            if (model.MMHibiscus.GetStateNetInterfaces(NetworkInterface) == ModbusLib.MB_ErrorCodes.NO_ERROR)
             {
                 try
                 {

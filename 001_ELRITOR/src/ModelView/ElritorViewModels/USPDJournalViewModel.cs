@@ -93,7 +93,7 @@ public class USPDJournalViewModel : Notifier
         if (model.AccessLevel != 3
             && !model.Authorizaion()) return;
         var mb_errorCode = model.MMHibiscus.ClearCountersDiagnostic();
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
             ErrorModalDialog.ShowErrorMessage("Успешно!");
     }
     public ICommand DownloadPickedLogCommand { get; }
@@ -150,7 +150,7 @@ public class USPDJournalViewModel : Notifier
         // The device numbers interfaces from 1, while selectedRs is the zero-based combo index.
         // Zero is used below to address all interfaces at once.
         var mb_errorCode = model.MMHibiscus.SendCommandToClearLogs((byte)(selectedRs + 1));
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
         {
             ErrorModalDialog.ShowErrorMessage("Успешно!");
             UpdateInfoLogs();
@@ -162,7 +162,7 @@ public class USPDJournalViewModel : Notifier
     private void OnONLogsOneCommandExecuted(object p)
     {
         var mb_errorCode = model.MMHibiscus.SendCommandToLogsON((byte)(selectedRs + 1), TimeLogs);
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
         {
             ErrorModalDialog.ShowErrorMessage("Успешно!");
             UpdateInfoLogs();
@@ -174,7 +174,7 @@ public class USPDJournalViewModel : Notifier
     private void OnOFFLogsOneCommandExecuted(object p)
     {
         var mb_errorCode = model.MMHibiscus.SendCommandToLogsOFF((byte)(selectedRs + 1));
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
         {
             ErrorModalDialog.ShowErrorMessage("Успешно!");
             UpdateInfoLogs();
@@ -188,7 +188,7 @@ public class USPDJournalViewModel : Notifier
     {
         // Zero addresses every interface in a single command.
         var mb_errorCode = model.MMHibiscus.SendCommandToClearLogs(0);
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
         {
             ErrorModalDialog.ShowErrorMessage("Успешно!");
             UpdateInfoLogs();
@@ -200,7 +200,7 @@ public class USPDJournalViewModel : Notifier
     private void OnONLogsAllCommandExecuted(object p)
     {
         var mb_errorCode = model.MMHibiscus.SendCommandToLogsON(0, TimeLogsAll);
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
         {
             ErrorModalDialog.ShowErrorMessage("Успешно!");
             UpdateInfoLogs();
@@ -212,7 +212,7 @@ public class USPDJournalViewModel : Notifier
     private void OnOFFLogsAllCommandExecuted(object p)
     {
         var mb_errorCode = model.MMHibiscus.SendCommandToLogsOFF(0);
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
         {
             ErrorModalDialog.ShowErrorMessage("Успешно!");
             UpdateInfoLogs();
@@ -246,7 +246,7 @@ public class USPDJournalViewModel : Notifier
 
             // A cancelled read is turned into -1, so callers treat it as a negative result and
             // show only ErrorStr, not a Modbus code dialog.
-            if (errorReadFile == MB_ErrorCodes.MB_ERR_CANT_CANCEL)
+            if (errorReadFile == MB_ErrorCodes.USER_ABORTED_REQUEST)
                 return -1;
 
             return (int)errorReadFile;
@@ -384,9 +384,9 @@ public class USPDJournalViewModel : Notifier
         // A second concurrent call returns at once. The flag is not synchronized, so this only
         // guards against sequential re-entry.
         if (isLogsDownloading)
-            return MB_ErrorCodes.MB_ERR_CANT_CANCEL;
+            return MB_ErrorCodes.USER_ABORTED_REQUEST;
 
-        MB_ErrorCodes errorCode = MB_ErrorCodes.MB_ERR_OK;
+        MB_ErrorCodes errorCode = MB_ErrorCodes.NO_ERROR;
 
         if (!model.IsOffline)
         {
@@ -396,12 +396,12 @@ public class USPDJournalViewModel : Notifier
 
                 errorCode = model.MMHibiscus.ReadCountLogFileOnRS(numInterface, out ushort countLogFiles);
 
-                if (errorCode == MB_ErrorCodes.MB_ERR_OK)
+                if (errorCode == MB_ErrorCodes.NO_ERROR)
                 {
                     // If the count is unchanged the list is assumed current and nothing is
                     // re-read.
                     if (LogFileInfoList.Count == countLogFiles)
-                        return MB_ErrorCodes.MB_ERR_CANT_CANCEL;
+                        return MB_ErrorCodes.USER_ABORTED_REQUEST;
 
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -417,10 +417,10 @@ public class USPDJournalViewModel : Notifier
                         {
                             LogFileInfoList.Clear();
                             IsAllLogDownloaded = false;
-                            return MB_ErrorCodes.MB_ERR_CANT_CANCEL;
+                            return MB_ErrorCodes.USER_ABORTED_REQUEST;
                         }
                         if (IsActiveLog)
-                            return MB_ErrorCodes.MB_ERR_CANT_CANCEL;
+                            return MB_ErrorCodes.USER_ABORTED_REQUEST;
 
                         // Reads at most 10 entries per request. With 23 files the requests are 10,
                         // 10, then 3.
@@ -430,7 +430,7 @@ public class USPDJournalViewModel : Notifier
 
                         // On a failed page readCountBytes does not advance, so the same page is
                         // retried indefinitely until it succeeds or the interface changes.
-                        if (errorCode == MB_ErrorCodes.MB_ERR_OK)
+                        if (errorCode == MB_ErrorCodes.NO_ERROR)
                         {
                             Application.Current.Dispatcher.Invoke(() =>
                             {
@@ -458,14 +458,14 @@ public class USPDJournalViewModel : Notifier
     {
         var errCode = model.MMHibiscus.ReadCountLogFileOnRS(numInterface, out ushort countLogFiles);
 
-        if (errCode == MB_ErrorCodes.MB_ERR_OK)
+        if (errCode == MB_ErrorCodes.NO_ERROR)
         {
 
             // Only the first page of at most 10 entries is shown while logging is active.
             var step = Math.Min((ushort)10, countLogFiles);
             errCode = model.MMHibiscus.ReadInfoAboutLogFilesOnRS(numInterface, 0, step, out List<LogFileInfo> logsFileInfo);
 
-            if (errCode == MB_ErrorCodes.MB_ERR_OK)
+            if (errCode == MB_ErrorCodes.NO_ERROR)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -480,7 +480,7 @@ public class USPDJournalViewModel : Notifier
         if (!model.IsOffline)
         {
             var errorCode = model.MMHibiscus.GetStateActiveLogRS(out bool[] isActive);
-            if (errorCode == MB_ErrorCodes.MB_ERR_OK)
+            if (errorCode == MB_ErrorCodes.NO_ERROR)
             {
                 try
                 {
@@ -625,7 +625,7 @@ public class USPDJournalViewModel : Notifier
         (updateProgress, checkCancel) =>
         {
             var mb_errorCode = model.MMHibiscus.GetEventLogInfo(TypeJournal.JournalMessage, out InfoJournal result);
-            if (mb_errorCode != MB_ErrorCodes.MB_ERR_OK || result == null)
+            if (mb_errorCode != MB_ErrorCodes.NO_ERROR || result == null)
                 return (int)mb_errorCode;
 
             // Records are fetched in chunks of 253 starting after those already held. With 600 new
@@ -643,12 +643,12 @@ public class USPDJournalViewModel : Notifier
             for (uint iteration = 0; iteration < iterations; iteration++)
             {
                 if (checkCancel())
-                    return (int)MB_ErrorCodes.MB_ERR_CANT_CANCEL;
+                    return (int)MB_ErrorCodes.USER_ABORTED_REQUEST;
 
                 uint readRecords = iteration == iterations - 1 ? (count % chunkSize == 0 ? chunkSize : count % chunkSize) : chunkSize;
                 uint startRecord = alreadyDownloaded + iteration * chunkSize;
                 mb_errorCode = model.MMHibiscus.Func0x41.GetEventLog(TypeJournal.JournalMessage, startRecord, readRecords, lastRecord, out var events);
-                if (mb_errorCode != MB_ErrorCodes.MB_ERR_OK)
+                if (mb_errorCode != MB_ErrorCodes.NO_ERROR)
                 {
                     // A failed chunk replaces the collection with null, so later reads of
                     // EventMessageElements throw.
@@ -674,7 +674,7 @@ public class USPDJournalViewModel : Notifier
             return;
 
         var mb_errorCode = model.MMHibiscus.GetEventLogInfo(TypeJournal.JournalMessage, out InfoJournal result);
-        if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK && result != null)
+        if (mb_errorCode == MB_ErrorCodes.NO_ERROR && result != null)
         {
             // New records are detected by comparing the newest held record with the device's last
             // ID. Their difference is the number of records to fetch.
@@ -684,7 +684,7 @@ public class USPDJournalViewModel : Notifier
                     (uint)(result.IdLastRecord - EventMessageElements[0].RecordNumber),
                     EventMessageElements.First().RecordNumber,
                  out ObservableCollection<EventMessageElement> eventmessageList);
-                if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK && eventmessageList != null)
+                if (mb_errorCode == MB_ErrorCodes.NO_ERROR && eventmessageList != null)
                 {
                     try
                     {
@@ -727,7 +727,7 @@ public class USPDJournalViewModel : Notifier
                                        id0Record,
                                        out ObservableCollection<EventMessageElement> eventMessageList);
 
-                if (mb_errorCode == MB_ErrorCodes.MB_ERR_OK)
+                if (mb_errorCode == MB_ErrorCodes.NO_ERROR)
                 {
                     System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -736,7 +736,7 @@ public class USPDJournalViewModel : Notifier
                     isFirstLogsDownloaded = true;
                     return true;
                 }
-                else if (mb_errorCode == MB_ErrorCodes.MB_ERR_DEV_ACK)
+                else if (mb_errorCode == MB_ErrorCodes.EXTENDED_USER_ERROR)
                 {
                     FullLogDownloaded = true;
                     return false;

@@ -29,10 +29,10 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
             foreach (var item in identificatorsProtocolsList)
                 data = [.. data.Concat(item.ToByteArray())];
 
-            var errorCode = modbus.ExecuteUserFunction(MB_SubFunctions.ReadCommunicationInterfacesAndProtocols, data, out byte[] bytes);
+            var errorCode = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_PARAMETERS_OF_COMMUNICATION_INTERFACES_AND_PROTOCOLS, data, out byte[] bytes);
 
             // On any error code the caller's lists keep the identifiers they were passed.
-            if (errorCode == MB_ErrorCodes.NoErrors)
+            if (errorCode == MB_ErrorCodes.NO_ERROR)
             {
                 // The same lists serve as request and result, so their old contents are replaced
                 // by what the device returned.

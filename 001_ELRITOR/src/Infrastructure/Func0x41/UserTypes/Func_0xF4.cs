@@ -24,7 +24,7 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
             foreach (var item in identificatorsProtocolsList)
                 data = [.. data.Concat(item.ToByteArrayForWrite())];
 
-            return modbus.ExecuteUserFunction(MB_SubFunctions.WriteCommunicationInterfacesAndProtocols, data, out byte[] bytes);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_PARAMETERS_OF_COMMUNICATION_INTERFACES_AND_PROTOCOLS, data, out byte[] bytes);
         }
     }
 }

@@ -332,19 +332,19 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
             // Fields are assigned directly, bypassing the setters, so loading does not raise
             // AnyOptionChanged or a notice per property. UpdateData then refreshes the whole view
             // at once. The buffer must hold at least offset + 18 bytes.
-            linkAddress = ModbusConvert.ToUInt16(bytes, offset, ModbusLib.Utility.SwapFormat.DCBA);
-            asduAddress = ModbusConvert.ToUInt16(bytes, offset + 2, ModbusLib.Utility.SwapFormat.DCBA);
+            linkAddress = ModbusConvert.ToUInt16(bytes, offset, ModbusLib.Utility.SwapFormat.LittleEndian);
+            asduAddress = ModbusConvert.ToUInt16(bytes, offset + 2, ModbusLib.Utility.SwapFormat.LittleEndian);
 
-            ackTimeout = ModbusConvert.ToUInt16(bytes, offset + 4, ModbusLib.Utility.SwapFormat.DCBA);
-            retryTimeout = ModbusConvert.ToUInt16(bytes, offset + 6, ModbusLib.Utility.SwapFormat.DCBA);
-            sessionTimeout = ModbusConvert.ToUInt16(bytes, offset + 8, ModbusLib.Utility.SwapFormat.DCBA);
-            tempAperture = ModbusConvert.ToUInt16(bytes, offset + 10, ModbusLib.Utility.SwapFormat.DCBA);
-            scanInterval = ModbusConvert.ToUInt16(bytes, offset + 12, ModbusLib.Utility.SwapFormat.DCBA);
-            syncTime = ModbusConvert.ToUInt16(bytes, offset + 14, ModbusLib.Utility.SwapFormat.DCBA);
+            ackTimeout = ModbusConvert.ToUInt16(bytes, offset + 4, ModbusLib.Utility.SwapFormat.LittleEndian);
+            retryTimeout = ModbusConvert.ToUInt16(bytes, offset + 6, ModbusLib.Utility.SwapFormat.LittleEndian);
+            sessionTimeout = ModbusConvert.ToUInt16(bytes, offset + 8, ModbusLib.Utility.SwapFormat.LittleEndian);
+            tempAperture = ModbusConvert.ToUInt16(bytes, offset + 10, ModbusLib.Utility.SwapFormat.LittleEndian);
+            scanInterval = ModbusConvert.ToUInt16(bytes, offset + 12, ModbusLib.Utility.SwapFormat.LittleEndian);
+            syncTime = ModbusConvert.ToUInt16(bytes, offset + 14, ModbusLib.Utility.SwapFormat.LittleEndian);
 
             // The flag word sits at offset 16, after the eight 16-bit values. Each flag below
             // takes a single bit of it, so every flag property reads back as 0 or 1.
-            var b = ModbusConvert.ToUInt16(bytes, offset + 16, ModbusLib.Utility.SwapFormat.DCBA);
+            var b = ModbusConvert.ToUInt16(bytes, offset + 16, ModbusLib.Utility.SwapFormat.LittleEndian);
 
             linkLayerAddressParam = (byte)(b & 1);
             asduAddressParam = (byte)((b >> 1) & 1);

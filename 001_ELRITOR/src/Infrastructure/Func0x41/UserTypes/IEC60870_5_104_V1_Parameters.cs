@@ -421,29 +421,29 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
         {
             // The server address is the only 32-bit field, taking bytes 0 to 3. Every 16-bit field
             // after it is shifted by 4 bytes compared with the serial variant.
-            serverIP = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.DCBA);
-            tcpPort = ModbusConvert.ToUInt16(bytes, offset + 4, SwapFormat.DCBA);
-            commonAddress = ModbusConvert.ToUInt16(bytes, offset + 6, SwapFormat.DCBA);
-            ackTimeout = ModbusConvert.ToUInt16(bytes, offset + 8, SwapFormat.DCBA);
-            retryTimeout = ModbusConvert.ToUInt16(bytes, offset + 10, SwapFormat.DCBA);
+            serverIP = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
+            tcpPort = ModbusConvert.ToUInt16(bytes, offset + 4, SwapFormat.LittleEndian);
+            commonAddress = ModbusConvert.ToUInt16(bytes, offset + 6, SwapFormat.LittleEndian);
+            ackTimeout = ModbusConvert.ToUInt16(bytes, offset + 8, SwapFormat.LittleEndian);
+            retryTimeout = ModbusConvert.ToUInt16(bytes, offset + 10, SwapFormat.LittleEndian);
             // This goes through the auto-property rather than a backing field, so it takes the
             // same path as a direct assignment.
-            SessionTimeout = ModbusConvert.ToUInt16(bytes, offset + 12, SwapFormat.DCBA);
-            tempAperture = ModbusConvert.ToUInt16(bytes, offset + 14, SwapFormat.DCBA);
-            scanInterval = ModbusConvert.ToUInt16(bytes, offset + 16, SwapFormat.DCBA);
-            syncTime = ModbusConvert.ToUInt16(bytes, offset + 18, SwapFormat.DCBA);
+            SessionTimeout = ModbusConvert.ToUInt16(bytes, offset + 12, SwapFormat.LittleEndian);
+            tempAperture = ModbusConvert.ToUInt16(bytes, offset + 14, SwapFormat.LittleEndian);
+            scanInterval = ModbusConvert.ToUInt16(bytes, offset + 16, SwapFormat.LittleEndian);
+            syncTime = ModbusConvert.ToUInt16(bytes, offset + 18, SwapFormat.LittleEndian);
             // These four timeouts are single bytes at offsets 20 to 23, so they are copied without
             // any byte reordering.
             connectionTimeout = bytes[offset + 20];
             apduSendTimeout = bytes[offset + 21];
             dataConfirmTimeout = bytes[offset + 22];
             testTimeout = bytes[offset + 23];
-            maxApduDifference = ModbusConvert.ToUInt16(bytes, offset + 24, SwapFormat.DCBA);
-            lastApduConfirm = ModbusConvert.ToUInt16(bytes, offset + 26, SwapFormat.DCBA);
+            maxApduDifference = ModbusConvert.ToUInt16(bytes, offset + 24, SwapFormat.LittleEndian);
+            lastApduConfirm = ModbusConvert.ToUInt16(bytes, offset + 26, SwapFormat.LittleEndian);
 
             // The option flag word at offset 28 holds one bit per flag, with asduAddressParam at
             // bit 0 rising in the order of the lines below.
-            var settingsWord = ModbusConvert.ToUInt16(bytes, offset + 28, SwapFormat.DCBA);
+            var settingsWord = ModbusConvert.ToUInt16(bytes, offset + 28, SwapFormat.LittleEndian);
             asduAddressParam = (byte)(settingsWord & 0x1);
             cotLengthParam = (byte)((settingsWord >> 1) & 0x1);
             ioaLengthParam = (byte)((settingsWord >> 2) & 0x1);
@@ -460,7 +460,7 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
                 int clientStart = offset + 30 + i * 5;
 
                 // IP-адрес
-                Clients[i].IPAddress = ModbusConvert.ToUInt32(bytes, clientStart, SwapFormat.BADC);
+                Clients[i].IPAddress = ModbusConvert.ToUInt32(bytes, clientStart, SwapFormat.BigEndianByteSwap);
                 // Права доступа
                 var permission = bytes[clientStart + 4];
                 // Only the lowest three bits of the permission byte are used. Each bit becomes a

@@ -21,13 +21,13 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
         public void FromByteArray(byte[] bytes, int offset)
         {
             // Each uint takes 4 bytes, and offset is moved by hand after each read.
-            IPAddress = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            IPAddress = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
-            SubnetMask = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            SubnetMask = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
-            Gateway = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            Gateway = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
-            DNSServer = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            DNSServer = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
             // Any nonzero byte reads as true; writing always emits 1 or 0.
             FlagDHCP = bytes[offset] != 0;
@@ -57,13 +57,13 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
         public bool FlagDHCP { get; set; }
         public void FromByteArray(byte[] bytes, int offset)
         {
-            IPAddress = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            IPAddress = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
-            SubnetMask = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            SubnetMask = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
-            Gateway = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            Gateway = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
-            DNSServer = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.Dcba);
+            DNSServer = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.LittleEndian);
             offset += 4;
             FlagDHCP = bytes[offset] != 0;
         }

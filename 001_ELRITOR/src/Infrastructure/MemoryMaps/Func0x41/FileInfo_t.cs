@@ -16,8 +16,8 @@ namespace Infrastructure.MemoryMaps.Func0x41
         public FileInfo_t(byte[] data)
         {
             id = data[0];
-            size = ModbusConvert.ToUInt32(data, 1, SwapFormat.ABCD);
-            long value = ModbusConvert.ToInt64(data, 5, SwapFormat.ABCD);               // время в unix формате
+            size = ModbusConvert.ToUInt32(data, 1, SwapFormat.BigEndian);
+            long value = ModbusConvert.ToInt64(data, 5, SwapFormat.BigEndian);               // время в unix формате
             try
             {
                 DateTimeOffset dateTimeOffset = DateTimeOffset.FromUnixTimeSeconds(value);

@@ -23,7 +23,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
 
             byte[] receiveData;
 
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UpdateDeviceSoftware, data, out receiveData);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_UPDATING_DEVICE_SOFTWARE, data, out receiveData);
 
             return err;
         }

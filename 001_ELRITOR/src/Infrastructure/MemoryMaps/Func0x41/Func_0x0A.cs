@@ -23,14 +23,14 @@ namespace Infrastructure.MemoryMaps.Func0x41
             byte[] data;
             err = ReadParametrs(modbus, (byte)type, pars, out data);
 
-            if (err == MB_ErrorCodes.Success && data != null && data.Length != 0)
+            if (err == MB_ErrorCodes.NO_ERROR && data != null && data.Length != 0)
             {
                 // ответ на чтение, если данные накоплены
                 byte attr = data[0];
 
                 if ((attr >= 1 && attr <= 4) || (attr >= 13 && attr <= 16))
                 {
-                    int count = ModbusConvert.ToUInt16(data, 1, SwapFormat.DCBA);
+                    int count = ModbusConvert.ToUInt16(data, 1, SwapFormat.LittleEndian);
 
                     values = new AnalogValue[count];
 
@@ -38,9 +38,9 @@ namespace Infrastructure.MemoryMaps.Func0x41
                     {
                         values[i] = new AnalogValue()
                         {
-                            ID = ModbusConvert.ToUInt16(data, 3 + 7 * i, SwapFormat.DCBA),
+                            ID = ModbusConvert.ToUInt16(data, 3 + 7 * i, SwapFormat.LittleEndian),
                             Units = data[5 + 7 * i],
-                            Value = ModbusConvert.ToSingle(data, 6 + 7 * i, SwapFormat.ABCD),
+                            Value = ModbusConvert.ToSingle(data, 6 + 7 * i, SwapFormat.BigEndian),
                         };
                     }
                 }
@@ -69,7 +69,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
                 ModbusConvert.PutBytes(buff, 3 + 2 * i, pars[i]);
             }
 
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.ReadAnalogValues, buff, out data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_PARAMETERS, buff, out data);
 
             return err;
         }

@@ -20,10 +20,10 @@ namespace Infrastructure.MemoryMaps.Func0x41
             
             // запрос
             byte[] result;
-            var err = modbus.ExecuteUserFunction(MB_SubFunctions.OpenFile, data, out result);
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_OPENING_FILE, data, out result);
 
             //  создание экземпляра
-            if (err == MB_ErrorCodes.Success)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 fileInfo = new FileInfo_t(result);
             }

@@ -17,12 +17,12 @@ namespace Infrastructure.MemoryMaps.Func0x41
 
             //  Send
             byte[] data;
-            var err = modbus.ExecuteUserFunction(MB_SubFunctions.WriteBlockFile, req, out data);
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FILE, req, out data);
             //parse
-            if (err == MB_ErrorCodes.Success)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 fileFragmentData.FileId = data[0];
-                fileFragmentData.ByteOffset = ModbusConvert.ToInt32(data, 1, SwapFormat.ABCD);
+                fileFragmentData.ByteOffset = ModbusConvert.ToInt32(data, 1, SwapFormat.BigEndian);
                 fileFragmentData.FragmentLength = data[5];
             }
 

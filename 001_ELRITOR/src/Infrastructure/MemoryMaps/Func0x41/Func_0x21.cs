@@ -15,13 +15,13 @@ namespace Infrastructure.MemoryMaps.Func0x41
 
             //  Ответ
             byte[] resp;
-            var err = modbus.ExecuteUserFunction(MB_SubFunctions.ReadBlockFile, req, out resp);
-            if (err == MB_ErrorCodes.Success)
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_FILE, req, out resp);
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 if (resp == null || resp.Length < 5 || resp.Length - 5 > fileFragmentData.Fragment.Length)
                     throw new InvalidDataException("Некорректная длина ответа при чтении блока файла");
                 fileFragmentData.FileId = resp[0];
-                fileFragmentData.ByteOffset = ModbusConvert.ToInt32(resp, 1, SwapFormat.ABCD);
+                fileFragmentData.ByteOffset = ModbusConvert.ToInt32(resp, 1, SwapFormat.BigEndian);
                 fileFragmentData.FragmentLength = (byte)(resp.Length - 5);
                 Array.Copy(resp, 5, fileFragmentData.Fragment, 0, fileFragmentData.FragmentLength);
             }

@@ -8,7 +8,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
         {
             //  Запрос
             byte[] resp;
-            var err = modbus.ExecuteUserFunction(MB_SubFunctions.CloseFile, new byte[] { fileInfo.id }, out resp);
+            var err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_CLOSING_FILE, new byte[] { fileInfo.id }, out resp);
             return err;
         }
     }

@@ -11,7 +11,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
         internal static MB_ErrorCodes ApplyFileConfig(ModbusClient modbus, ApplyConfigType typeApply)
         {
             byte[] buf = new byte[1] { (byte)typeApply }; //в буфере передается тип диапозона для установки
-            return modbus.ExecuteUserFunction(MB_SubFunctions.FILE_CONFIGURATION_APPLY, buf, out byte[] bufData);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_APPLYING_CONFIGURATION_FILE, buf, out byte[] bufData);
         }
     }
 

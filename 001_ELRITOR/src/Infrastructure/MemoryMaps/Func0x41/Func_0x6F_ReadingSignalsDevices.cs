@@ -58,14 +58,14 @@ namespace Infrastructure.MemoryMaps.Func0x41
                 {
                     switch (s.SignalValueAndTypeList[idx].TypeData)
                     {
-                        case 0: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToUInt16(buf, offs, SwapFormat.AB); offs += 2; break;
-                        case 1: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToInt16(buf, offs, SwapFormat.AB); offs += 2; break;
-                        case 2: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToUInt32(buf, offs, SwapFormat.AB); offs += 4; break;
-                        case 3: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToInt32(buf, offs, SwapFormat.AB); offs += 4; break;
-                        case 4: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToUInt64(buf, offs, SwapFormat.AB); offs += 8; break;
-                        case 5: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToInt64(buf, offs, SwapFormat.AB); offs += 8; break;
-                        case 6: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToSingle(buf, offs, SwapFormat.AB); offs += 4; break;
-                        case 7: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToDouble(buf, offs, SwapFormat.AB); offs += 8; break;
+                        case 0: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToUInt16(buf, offs, SwapFormat.BigEndian); offs += 2; break;
+                        case 1: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToInt16(buf, offs, SwapFormat.BigEndian); offs += 2; break;
+                        case 2: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToUInt32(buf, offs, SwapFormat.BigEndian); offs += 4; break;
+                        case 3: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToInt32(buf, offs, SwapFormat.BigEndian); offs += 4; break;
+                        case 4: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToUInt64(buf, offs, SwapFormat.BigEndian); offs += 8; break;
+                        case 5: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToInt64(buf, offs, SwapFormat.BigEndian); offs += 8; break;
+                        case 6: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToSingle(buf, offs, SwapFormat.BigEndian); offs += 4; break;
+                        case 7: s.SignalValueAndTypeList[idx].Value = ModbusConvert.ToDouble(buf, offs, SwapFormat.BigEndian); offs += 8; break;
                         default:
                             logger.Error($"[Подф.111] Неизвестный TypeData={s.SignalValueAndTypeList[idx].TypeData}");
                             return false;
@@ -84,8 +84,8 @@ namespace Infrastructure.MemoryMaps.Func0x41
             {
                 try
                 {
-                    s.SignalValueAndTypeList[idx].TimeStampElritor = ModbusConvert.ToUInt64(buf, offs, SwapFormat.AB); offs += 8;
-                    s.SignalValueAndTypeList[idx].TimeStamp101 = ModbusConvert.ToUInt64(buf, offs, SwapFormat.AB); offs += 8;
+                    s.SignalValueAndTypeList[idx].TimeStampElritor = ModbusConvert.ToUInt64(buf, offs, SwapFormat.BigEndian); offs += 8;
+                    s.SignalValueAndTypeList[idx].TimeStamp101 = ModbusConvert.ToUInt64(buf, offs, SwapFormat.BigEndian); offs += 8;
                     s.SignalValueAndTypeList[idx].ReasonCode = buf[offs++];
                     return true;
                 }
@@ -109,7 +109,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
 
                 try
                 {
-                    s.SignalValueAndTypeList[idx].TimeStampElritor = ModbusConvert.ToUInt64(buf, offs, SwapFormat.AB); offs += 8;
+                    s.SignalValueAndTypeList[idx].TimeStampElritor = ModbusConvert.ToUInt64(buf, offs, SwapFormat.BigEndian); offs += 8;
                     s.SignalValueAndTypeList[idx].EventType = buf[offs++];
                     return true;
                 }
@@ -216,7 +216,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
                     ushort rangeByteSize;
                     try
                     {
-                        rangeByteSize = ModbusConvert.ToUInt16(bufDataRet, offs, SwapFormat.AB);
+                        rangeByteSize = ModbusConvert.ToUInt16(bufDataRet, offs, SwapFormat.BigEndian);
                     }
                     catch (Exception ex)
                     {
@@ -300,7 +300,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
                                     if (!NeedInRange(bufDataRet, offs, 5 + minData, rangeEnd, $"диапазон {r}, сигнал {j} (FLOAT/AO)")) { rangeOverflow = true; break; }
 
                                     float fv;
-                                    try { fv = ModbusConvert.ToSingle(bufDataRet, offs, SwapFormat.AB); }
+                                    try { fv = ModbusConvert.ToSingle(bufDataRet, offs, SwapFormat.BigEndian); }
                                     catch (Exception ex)
                                     {
                                         logger.Error($"[Подф.111][Диапазон {r}][Сигнал {j}] Ошибка чтения float: {ex.Message}");
@@ -361,7 +361,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
                                     {
                                         if (!NeedInRange(bufDataRet, offs, 3, rangeEnd, $"диапазон {r}, сигнал {j} (ТС2/ТУ2 v1)")) { rangeOverflow = true; break; }
                                         ushort vv;
-                                        try { vv = ModbusConvert.ToUInt16(bufDataRet, offs, SwapFormat.AB); }
+                                        try { vv = ModbusConvert.ToUInt16(bufDataRet, offs, SwapFormat.BigEndian); }
                                         catch (Exception ex)
                                         {
                                             logger.Error($"[Подф.111][Диапазон {r}][Сигнал {j}] Ошибка чтения UInt16: {ex.Message}");
@@ -379,7 +379,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
                                         if (!NeedInRange(bufDataRet, offs, 3 + minData, rangeEnd, $"диапазон {r}, сигнал {j} (ТС2/ТУ2 v2+)")) { rangeOverflow = true; break; }
 
                                         ushort vv;
-                                        try { vv = ModbusConvert.ToUInt16(bufDataRet, offs, SwapFormat.AB); }
+                                        try { vv = ModbusConvert.ToUInt16(bufDataRet, offs, SwapFormat.BigEndian); }
                                         catch (Exception ex)
                                         {
                                             logger.Error($"[Подф.111][Диапазон {r}][Сигнал {j}] Ошибка чтения UInt16: {ex.Message}");
@@ -411,13 +411,13 @@ namespace Infrastructure.MemoryMaps.Func0x41
                                     {
                                         switch (s.TypeRange)
                                         {
-                                            case 24: { float v = ModbusConvert.ToSingle(bufDataRet, offs, SwapFormat.AB); s.SignalValueAndTypeList[j].Value = v; break; }
-                                            case 23: { uint v = ModbusConvert.ToUInt32(bufDataRet, offs, SwapFormat.AB); s.SignalValueAndTypeList[j].Value = v; break; }
+                                            case 24: { float v = ModbusConvert.ToSingle(bufDataRet, offs, SwapFormat.BigEndian); s.SignalValueAndTypeList[j].Value = v; break; }
+                                            case 23: { uint v = ModbusConvert.ToUInt32(bufDataRet, offs, SwapFormat.BigEndian); s.SignalValueAndTypeList[j].Value = v; break; }
                                             default:
                                                 // A 16-bit value sits in the low two bytes of the
                                                 // 4-byte field, so it is read at offs + 2.
-                                                if (s.SignalValueAndTypeList[j].TypeData == 1) { short v = ModbusConvert.ToInt16(bufDataRet, offs + 2, SwapFormat.AB); s.SignalValueAndTypeList[j].Value = v; }
-                                                else { int v = ModbusConvert.ToInt32(bufDataRet, offs, SwapFormat.AB); s.SignalValueAndTypeList[j].Value = v; }
+                                                if (s.SignalValueAndTypeList[j].TypeData == 1) { short v = ModbusConvert.ToInt16(bufDataRet, offs + 2, SwapFormat.BigEndian); s.SignalValueAndTypeList[j].Value = v; }
+                                                else { int v = ModbusConvert.ToInt32(bufDataRet, offs, SwapFormat.BigEndian); s.SignalValueAndTypeList[j].Value = v; }
                                                 break;
                                         }
                                     }
@@ -447,7 +447,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
                                     if (!NeedInRange(bufDataRet, offs, 5 + minData, rangeEnd, $"диапазон {r}, сигнал {j} (FLTC int)")) { rangeOverflow = true; break; }
 
                                     int iv;
-                                    try { iv = ModbusConvert.ToInt32(bufDataRet, offs, SwapFormat.AB); }
+                                    try { iv = ModbusConvert.ToInt32(bufDataRet, offs, SwapFormat.BigEndian); }
                                     catch (Exception ex)
                                     {
                                         logger.Error($"[Подф.111][Диапазон {r}][Сигнал {j}] Ошибка чтения Int32: {ex.Message}");

@@ -123,7 +123,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
         {
             config = new RsConfig();
             byte[] buf = new byte[1] { n };
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.RS_CONFIG_GET, buf, out byte[] bufRet);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READ_RS_485_INTERFACE_CONFIGURATION, buf, out byte[] bufRet);
             if (err == MB_ErrorCodes.NO_ERROR)
             {
                 // Init throws ArgumentException if the reply is null or shorter than 6 bytes.

@@ -11,7 +11,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
         internal static MB_ErrorCodes SetRsConfig(ModbusClient modbus, RsConfig config)
         {
             byte[] buf = config.GetBytes();
-           return  modbus.ExecuteUserFunction(MB_SubFunctions.RS_CONFIG_SET, buf, out byte[] bufData);
+           return  modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_RS_485_INTERFACE_CONFIGURATION, buf, out byte[] bufData);
         }
     }
 }

@@ -85,14 +85,14 @@ namespace Infrastructure.MemoryMaps.Func0x41
             // transport succeeded.
             if (err == MB_ErrorCodes.NO_ERROR && bufdata.Length == 17)
             {
-                version.Major = ModbusConvert.ToUInt32(bufdata, 1, SwapFormat.AB);
-                version.Minor = ModbusConvert.ToUInt32(bufdata, 5, SwapFormat.AB);
-                version.Patch = ModbusConvert.ToUInt32(bufdata, 9, SwapFormat.AB);
+                version.Major = ModbusConvert.ToUInt32(bufdata, 1, SwapFormat.BigEndian);
+                version.Minor = ModbusConvert.ToUInt32(bufdata, 5, SwapFormat.BigEndian);
+                version.Patch = ModbusConvert.ToUInt32(bufdata, 9, SwapFormat.BigEndian);
                 // The fourth word is shown as uppercase hex without leading zeros.
-                version.Hash = ModbusConvert.ToUInt32(bufdata, 13, SwapFormat.AB).ToString("X");
+                version.Hash = ModbusConvert.ToUInt32(bufdata, 13, SwapFormat.BigEndian).ToString("X");
             }
             else
-                err = MB_ErrorCodes.UNDEFINED_ERROR;
+                err = MB_ErrorCodes.BAD_RESPONSE;
             return err;
         }
         internal static MB_ErrorCodes GetVersionREVPo(ModbusClient modbus, DeviceIdentificationVersionPo device, out VersionPo version)
@@ -103,20 +103,20 @@ namespace Infrastructure.MemoryMaps.Func0x41
             err = GetDevInfo(modbus, (byte)device, out byte[] bufdata);
             if (err == MB_ErrorCodes.NO_ERROR && bufdata.Length == 17)
             {
-                version.Major = ModbusConvert.ToUInt32(bufdata, 1, SwapFormat.AB);
-                version.Minor = ModbusConvert.ToUInt32(bufdata, 5, SwapFormat.AB);
-                version.Patch = ModbusConvert.ToUInt32(bufdata, 9, SwapFormat.AB);
-                version.Revision = ModbusConvert.ToUInt32(bufdata, 13, SwapFormat.AB);
+                version.Major = ModbusConvert.ToUInt32(bufdata, 1, SwapFormat.BigEndian);
+                version.Minor = ModbusConvert.ToUInt32(bufdata, 5, SwapFormat.BigEndian);
+                version.Patch = ModbusConvert.ToUInt32(bufdata, 9, SwapFormat.BigEndian);
+                version.Revision = ModbusConvert.ToUInt32(bufdata, 13, SwapFormat.BigEndian);
             }
             else
-                err = MB_ErrorCodes.UNDEFINED_ERROR;
+                err = MB_ErrorCodes.BAD_RESPONSE;
             return err;
         }
 
         private static MB_ErrorCodes GetDevInfo(ModbusClient modbus, byte param, out byte[] data)
         {
             byte[] buf = { param };
-            return modbus.ExecuteUserFunction(MB_SubFunctions.GET_DEVICE_INFO, buf, out data);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_DEVICE_INFORMATION, buf, out data);
         }
     }
 }

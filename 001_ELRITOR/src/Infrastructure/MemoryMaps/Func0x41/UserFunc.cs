@@ -68,13 +68,13 @@ namespace Infrastructure.MemoryMaps.Func0x41
                     {
                         fileFragmentData.FragmentLength = (byte)((fileInfo.size - fileFragmentData.ByteOffset) > FileFragmentData.MAX_LENGHT_BLOCK ? FileFragmentData.MAX_LENGHT_BLOCK : fileInfo.size - fileFragmentData.ByteOffset);
                         // три попытки на передачу одного блока данных
-                        for (int i = 0; i < 3 && err != MB_ErrorCodes.UserCancel; i++)
+                        for (int i = 0; i < 3 && err != MB_ErrorCodes.USER_ABORTED_REQUEST; i++)
                         {
                             err = ReadBlockFile(ref fileFragmentData);
 
                             if (checkCancel != null && checkCancel.Invoke())
                             {
-                                err = MB_ErrorCodes.UserCancel;
+                                err = MB_ErrorCodes.USER_ABORTED_REQUEST;
                                 break;
                             }
 
@@ -124,13 +124,13 @@ namespace Infrastructure.MemoryMaps.Func0x41
                     int lenRead = file.Read(fileFragmentData.Fragment, 0, FileFragmentData.MAX_LENGHT_BLOCK);
                     fileFragmentData.FragmentLength = (byte)lenRead;
                     // три попытки на передачу одного блока данных
-                    for (int i = 0; i < 3 && err != MB_ErrorCodes.UserCancel; i++)
+                    for (int i = 0; i < 3 && err != MB_ErrorCodes.USER_ABORTED_REQUEST; i++)
                     {
                         err = WriteBlockFile(ref fileFragmentData);
 
                         if (checkCancel != null && checkCancel.Invoke())
                         {
-                            err = MB_ErrorCodes.UserCancel;
+                            err = MB_ErrorCodes.USER_ABORTED_REQUEST;
                             break;
                         }
 

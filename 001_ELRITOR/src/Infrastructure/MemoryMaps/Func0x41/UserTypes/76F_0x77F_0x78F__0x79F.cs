@@ -19,7 +19,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             byte[] bytesSend = new byte[1];
             bytesSend[0] = type;
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ResetConnectionSettings, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.RESET_RS485_ETH_TO_DEFAULT, bytesSend, out byte[] data);
             return errorCodes;
         }
     }
@@ -49,7 +49,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             
 
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.WriteSerialNumAndDate, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.WRITE_SERIALNUM_DATEMANUFACTURE, bytesSend, out byte[] data);
             return errorCodes;
         }
     }
@@ -83,9 +83,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         public void FromByteArray(byte[] bytes,int offset)
         {
            
-            Timestamp = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.ABCD);
+            Timestamp = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.BigEndian);
             offset += 4;
-            SizeOfLog = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.ABCD);
+            SizeOfLog = ModbusConvert.ToUInt32(bytes, offset, SwapFormat.BigEndian);
             offset += 4;
 
             NameOfFile = Encoding.UTF8.GetString(bytes, offset, 25).Split(new char[1]
@@ -104,8 +104,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             countLogFiles = 0;
             byte[] bytesSend = new byte[] { numPort};
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetCountLogFileOnRS, bytesSend, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.READ_COUNT_LOGFILES_FROM_RS485, bytesSend, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 // The count is read little-endian, unlike the ABCD fields used elsewhere.
                 countLogFiles = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndian);
@@ -125,8 +125,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             byte[] bytesSend = new byte[] { numPort};
             bytesSend = bytesSend.Concat(BitConverter.GetBytes(logIndex).Reverse()).ToArray();
             bytesSend = bytesSend.Concat(BitConverter.GetBytes(countLogFiles).Reverse()).ToArray();
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetInfoAboutLogFileOnRS, bytesSend, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.READ_INFO_LOGFILES_FROM_RS485, bytesSend, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 // Records are parsed only when the length is exactly count × 33. For example, 3
                 // files need 99 bytes. On any other length the list is empty, but the result is
@@ -165,7 +165,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 
             bytesSend = bytesSend.Concat(new byte[] { numPort }).ToArray();
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ClearLogsToRS, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SEND_COMMAND_TO_CONROL_RS_LOGS, bytesSend, out byte[] data);
 
             return errorCodes;
         }
@@ -182,7 +182,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             // port byte.
             bytesSend = bytesSend.Concat(BitConverter.GetBytes(timeRunLogs).Reverse()).ToArray();
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ClearLogsToRS, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SEND_COMMAND_TO_CONROL_RS_LOGS, bytesSend, out byte[] data);
 
             return errorCodes;
         }
@@ -196,7 +196,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 
             bytesSend = bytesSend.Concat(new byte[] { numPort }).ToArray();
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ClearLogsToRS, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SEND_COMMAND_TO_CONROL_RS_LOGS, bytesSend, out byte[] data);
 
             return errorCodes;
         }
@@ -214,7 +214,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             bytesSend = bytesSend.Concat(BitConverter.GetBytes(idSource).Reverse()).ToArray();
             bytesSend = bytesSend.Concat(BitConverter.GetBytes(timeMilliseconds).Reverse()).ToArray();
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SetDateTimeELRITOR, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.EXTENSION_SET_DATETIME, bytesSend, out byte[] data);
 
             return errorCodes;
         }

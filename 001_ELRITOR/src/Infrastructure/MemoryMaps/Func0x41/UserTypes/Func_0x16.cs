@@ -16,8 +16,8 @@ internal class Func_0x16
         ModbusConvert.PutBytes(data, 2, countOsc);
         MB_ErrorCodes result;
         // The reply array replaces the request buffer in the same variable.
-        result = modbus.ExecuteUserFunction(MB_SubFunctions.InforamtionOsc1, data, out data);
-        if (result == MB_ErrorCodes.OK && data != null && data.Length != 0)
+        result = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_WAVEFORM_INFORMATION, data, out data);
+        if (result == MB_ErrorCodes.NO_ERROR && data != null && data.Length != 0)
         {
             int offset = 0;
             // Reads countOsc records one after another, with offset moved forward by each parse; a

@@ -23,7 +23,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             Array.Copy(bytesName,bytes, bytesName.Length);
             Array.Copy(bytesPass,0, bytes, bytesName.Length, bytesPass.Length);
 
-            return modbus.ExecuteUserFunction(MB_SubFunctions.SetPasswordForRemoteControl, bytes, out data);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_SET_PASSWORD_FOR_CONTROL_PANEL, bytes, out data);
 
         }
 
@@ -48,9 +48,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             Array.Copy(byteName, bytes, byteName.Length);
             Array.Copy(bytesPass, 0, bytes, byteName.Length, bytesPass.Length);
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.EnterPasswordForSession, bytes, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.MB_OPENING_COMMUNICATION_SESSION, bytes, out byte[] data);
 
-            if (errorCodes == MB_ErrorCodes.Success && data != null)
+            if (errorCodes == MB_ErrorCodes.NO_ERROR && data != null)
             {
                 answerForEnterPass.FromByteArray(data);
             }
@@ -76,7 +76,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             Array.Copy(bytesName, bytes, bytesName.Length);
             Array.Copy(bytesPass, 0, bytes, bytesName.Length, bytesPass.Length);
 
-            return modbus.ExecuteUserFunction(MB_SubFunctions.SetPasswordForKiwi, bytes, out data);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_SET_PASSWORD_FOR_KIWI, bytes, out data);
 
         }
 
@@ -95,7 +95,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             bytes[0] = code;
             Array.Copy(bytesName, 0, bytes, 1, bytesName.Length);
 
-            return modbus.ExecuteUserFunction(MB_SubFunctions.SetCodeAccess, bytes, out data);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_ASSIGN_ACCESS_LEVEL_TO_USER_ACCOUNT, bytes, out data);
 
         }
 
@@ -111,8 +111,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             userData = new UserData0x41();
             // The request has an empty body, and the user is whichever one the current session is
             // logged in as.
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetCurrentUserData, new byte[] {}, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_GET_CURRENT_USER_ACCOUNT, new byte[] {}, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 // A successful response with a null body would throw here, because only the error
                 // code is checked.
@@ -132,8 +132,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             userDataList = new ObservableCollection<UserData0x41>();
             byte[] bytesName = Func_0x35_0x3B.StringToBytes119(nameUser);
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetParametersUser, bytesName, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_GET_USER_ACCOUNT_INFO, bytesName, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 // A non-empty name asks for one user and the reply is parsed as a single record.
                 // An empty name returns every user, packed one after another.
@@ -184,7 +184,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             Array.Copy(bytesName, bytes, bytesName.Length);
             Array.Copy(bytesNewName, 0, bytes, bytesName.Length, bytesNewName.Length);
 
-            return modbus.ExecuteUserFunction(MB_SubFunctions.ChangeNameUser, bytes, out data);
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_CHANGE_USERNAME, bytes, out data);
         }
     }
 
@@ -197,7 +197,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
           
             byte[] bytes = informationSecurity.ToByteArray();
             // The response body is thrown away, and only the error code reaches the caller.
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SetSecuritySettings, bytes, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SECURITY_SETTINGS_WRITING, bytes, out byte[] data);
  
             return errorCodes;
            
@@ -208,8 +208,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         internal static MB_ErrorCodes GetSecuritySettings(ModbusClient modbus, out InformationSecurity informationSecurity)
         {
             informationSecurity = new InformationSecurity();
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetSecuritySettings, new byte[] {}, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SECURITY_SETTINGS_READING, new byte[] {}, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
 
                

@@ -78,7 +78,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 
 
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SearchDevicesOnInterfaces, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.RECORDING_OF_DEVICE_SEARCH_PARAMETERS, bytesSend, out byte[] data);
 
             return errorCodes;
         }
@@ -128,7 +128,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             }
   
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetDevicesFromSearchedPorts, bytesSend, out data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.READING_INFORMATION_ABOUT_FOUND_DEVICES, bytesSend, out data);
 
             return errorCodes;
         }

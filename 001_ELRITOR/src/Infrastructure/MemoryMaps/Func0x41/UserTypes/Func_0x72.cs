@@ -31,8 +31,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             }
 
            
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ReadFCandCSettingsValues, bytesSend, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.READING_FCANDC_SETTINGS_VALUES, bytesSend, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 int offset = 0;
                 // The reply count is read little-endian, while the request count was sent
@@ -51,7 +51,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
                         {
                             // Each value is a 4-byte ABCD Int32 in the same order as the visible
                             // settings in the request.
-                            FCandCSetting.Value = ModbusConvert.ToInt32(data, offset, SwapFormat.ABCD);
+                            FCandCSetting.Value = ModbusConvert.ToInt32(data, offset, SwapFormat.BigEndian);
                             offset += 4;
                         }
 

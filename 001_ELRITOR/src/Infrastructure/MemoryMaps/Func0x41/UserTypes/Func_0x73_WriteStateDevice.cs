@@ -15,7 +15,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             bytesSend[0] = version;
             bytesSend = bytesSend.Concat(signal.ToByteArray()).ToArray();
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.SetStateSignalToRS485, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.WRITE_STATE_SIGNALS_TO_DEVICE, bytesSend, out byte[] data);
 
             return errorCodes;
         }

@@ -21,8 +21,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             // The module number is sent as a big-endian 4-byte uint.
             bytesSend = bytesSend.Concat(BitConverter.GetBytes(numberExtModule).Reverse()).ToArray();
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.ReadCalibrationFromExtModule, bytesSend, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.READ_CALIBRATION_EXT_MODULE, bytesSend, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 int offset = 0;
                
@@ -33,17 +33,17 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
                 {
                     // For inputs the offset is an Int32, but for outputs it is read as a float,
                     // matching the types written back by Func_0x75.
-                    FKIKAInput.AdcOffsetRange1 = ModbusConvert.ToInt32(data, offset, SwapFormat.ABCD);
+                    FKIKAInput.AdcOffsetRange1 = ModbusConvert.ToInt32(data, offset, SwapFormat.BigEndian);
                     offset += 4;
-                    FKIKAInput.GainFactorRange1 = ModbusConvert.ToSingle(data, offset, SwapFormat.ABCD);
+                    FKIKAInput.GainFactorRange1 = ModbusConvert.ToSingle(data, offset, SwapFormat.BigEndian);
                     offset += 4;
                     DeviceModel.GetInstans().Logger.Trace($"AInput {FKIKAInput.AdcOffsetRange1} {FKIKAInput.GainFactorRange1}");
                 }
                 foreach (FKIKAOutput FKIKAOutput in FKIKAOutputs)
                 {
-                    FKIKAOutput.AdcOffsetRange1 = ModbusConvert.ToSingle(data, offset, SwapFormat.ABCD);
+                    FKIKAOutput.AdcOffsetRange1 = ModbusConvert.ToSingle(data, offset, SwapFormat.BigEndian);
                     offset += 4;
-                    FKIKAOutput.GainFactorRange1 = ModbusConvert.ToSingle(data, offset, SwapFormat.ABCD);
+                    FKIKAOutput.GainFactorRange1 = ModbusConvert.ToSingle(data, offset, SwapFormat.BigEndian);
                     offset += 4;
                     DeviceModel.GetInstans().Logger.Trace($"Aoutput {FKIKAOutput.AdcOffsetRange1} {FKIKAOutput.GainFactorRange1}");
                 }

@@ -37,7 +37,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 
             }
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.WriteCalibrationToExtModule, bytesSend, out byte[] data);
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.WRITE_CALIBRATION_EXT_MODULE, bytesSend, out byte[] data);
 
             return errorCodes;
 

@@ -19,46 +19,46 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             // A reply of 72 bytes or more holds two interfaces and one of 144 or more holds four,
             // with each interface block 36 bytes long.
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GetStateNetInterfaces, new byte[] { 1 }, out byte[] data);
-            if (errorCodes == MB_ErrorCodes.Success)
+            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.GET_STATE_NET_INTERFACES, new byte[] { 1 }, out byte[] data);
+            if (errorCodes == MB_ErrorCodes.NO_ERROR)
             {
                 if (data.Length >= 72)
                 {
                     // Byte 0 of the reply is skipped. Each block is IP, mask and gateway (12
                     // bytes), followed by 24 bytes that are not read.
                     int offset = 1;
-                    netInterfaces.Ipaddres_1 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                    netInterfaces.Ipaddres_1 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                     offset += 4;
-                    netInterfaces.Mask_1 =  ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                    netInterfaces.Mask_1 =  ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                     offset += 4;
-                    netInterfaces.GateWay_1 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                    netInterfaces.GateWay_1 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                     // The 28 covers the 4-byte gateway just read plus the 24 bytes skipped, which
                     // moves the offset to the start of the next block.
                     offset += 28;
 
-                    netInterfaces.Ipaddres_2 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                    netInterfaces.Ipaddres_2 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                     offset += 4;
-                    netInterfaces.Mask_2 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                    netInterfaces.Mask_2 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                     offset += 4;
-                    netInterfaces.GateWay_2 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                    netInterfaces.GateWay_2 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
 
                     // With fewer than 144 bytes, interfaces 3 and 4 are left unchanged.
                     if (data.Length >= 144)
                     {
 
                         offset += 28;
-                        netInterfaces.Ipaddres_3 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                        netInterfaces.Ipaddres_3 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                         offset += 4;
-                        netInterfaces.Mask_3 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                        netInterfaces.Mask_3 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                         offset += 4;
-                        netInterfaces.GateWay_3 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                        netInterfaces.GateWay_3 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
 
                         offset += 28;
-                        netInterfaces.Ipaddres_4 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                        netInterfaces.Ipaddres_4 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                         offset += 4;
-                        netInterfaces.Mask_4 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                        netInterfaces.Mask_4 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                         offset += 4;
-                        netInterfaces.GateWay_4 = ModbusConvert.ToUInt32(data, offset, SwapFormat.ABCD);
+                        netInterfaces.GateWay_4 = ModbusConvert.ToUInt32(data, offset, SwapFormat.BigEndian);
                     }
                 }
             }

@@ -14,8 +14,8 @@ public static class Func_0x83
     public static MB_ErrorCodes GetState4G(ModbusClient modbus, StateModule4G stateModule4G)
     {
         MB_ErrorCodes result;
-        result = modbus.ExecuteUserFunction(MB_SubFunctions.ModuleCommand, new byte[0], out byte[] data);
-        if (result == MB_ErrorCodes.OK &&
+        result = modbus.ExecuteUserFunction(MB_SubFunctions.GET_STATE_MODULE_4G, new byte[0], out byte[] data);
+        if (result == MB_ErrorCodes.NO_ERROR &&
             data.Length == 25)
         {
             stateModule4G.FromByteArray(data, 0);

@@ -35,13 +35,13 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             infoJournal = new InfoJournal();
             MB_ErrorCodes err = GetInfoFlashMemory(modbus, code, out byte[] data);
 
-            if (err != MB_ErrorCodes.NoError)
+            if (err != MB_ErrorCodes.NO_ERROR)
             {
                 return err;
             }
             // The info block is fixed at 36 bytes: five 4-byte fields (20) plus two 8-byte fields
             // (16). Any other length counts as a count mismatch before parsing.
-            if (data.Length != 36) return MB_ErrorCodes.ReceivedCountMismatch;
+            if (data.Length != 36) return MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             infoJournal.VesionStructure = ModbusConvert.ToUInt32(data, 0);
             infoJournal.VesionPO = ModbusConvert.ToUInt32(data, 4);
             infoJournal.Size = ModbusConvert.ToUInt32(data, 8);
@@ -61,7 +61,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             // block.
             byte[] request = new byte[1];
             request[0] = (byte)code;
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc23, request, out data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_FLASH_MEMORY_INFORMATION, request, out data);
             return err;
         }
 
@@ -311,7 +311,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             ModbusConvert.PutBytes(request, 0, (byte)code);
             ModbusConvert.PutBytes(request, 1, recordNumber);
             ModbusConvert.PutBytes(request, 5, countNumbers);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc25, request, out data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_LOG_ENTRIES, request, out data);
             return err;
         }
 
@@ -325,18 +325,18 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 
             // A failed first read is retried up to three more times, so four attempts in all; only
             // the error from the last attempt is returned.
-            if (err != MB_ErrorCodes.NoError)
+            if (err != MB_ErrorCodes.NO_ERROR)
             {
                 Logger.Trace("Чтение журнала: Ошибка " + err.ToString() + " повтор запроса");
                 for (int i = 0; i < 3; i++)
                 {
                     err = ReadJournal(modbus, code, recordNumber, countNumbers, out data);
 
-                    if (err == MB_ErrorCodes.NoError)
+                    if (err == MB_ErrorCodes.NO_ERROR)
                     {
                         break;
                     }
-                    else if (err != MB_ErrorCodes.NoError && i == 2)
+                    else if (err != MB_ErrorCodes.NO_ERROR && i == 2)
                     {
                         Logger.Trace("Чтение журнала завершено c ошибкой - " + err.ToString());
                         return err;
@@ -393,18 +393,18 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 
             MB_ErrorCodes err = ReadJournal(modbus, code, recordNumber, countNumbers, out byte[] data);
 
-            if (err != MB_ErrorCodes.NoError)
+            if (err != MB_ErrorCodes.NO_ERROR)
             {
                 Logger.Trace("Чтение журнала: Ошибка " + err.ToString() + " повтор запроса");
                 for (int i = 0; i < 3; i++)
                 {
                     err = ReadJournal(modbus, code, recordNumber, countNumbers, out data);
 
-                    if (err == MB_ErrorCodes.NoError)
+                    if (err == MB_ErrorCodes.NO_ERROR)
                     {
                         break;
                     }
-                    else if (err != MB_ErrorCodes.NoError && i == 2)
+                    else if (err != MB_ErrorCodes.NO_ERROR && i == 2)
                     {
                         Logger.Trace("Чтение журнала завершено c ошибкой - " + err.ToString());
                         return err;
@@ -467,7 +467,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
                 request = request.Concat(BitConverter.GetBytes(item.IdFCandC).Reverse()).ToArray();
                 request = request.Concat(BitConverter.GetBytes(item.Value).Reverse()).ToArray();
             }
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc103, request, out _);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FCiC_SETTINGS, request, out _);
             return err;
         }
 
@@ -479,7 +479,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             request = request.Concat(BitConverter.GetBytes((ushort)1).Reverse()).ToArray();
             request = request.Concat(BitConverter.GetBytes(fkikModel.IdFCandC).Reverse()).ToArray();
             request = request.Concat(BitConverter.GetBytes(fkikModel.Value).Reverse()).ToArray();
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc103, request, out _);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FCiC_SETTINGS, request, out _);
             return err;
         }
     }
@@ -500,7 +500,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             request = request.Concat(BitConverter.GetBytes(deviceAddressASDU).Reverse()).ToArray();
             request = request.Concat(new byte[] { flagScan }).ToArray();
             request = request.Concat(new byte[] { timeSearch }).ToArray();
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc112, request, out _);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.RECORDING_OF_ELEMENTS_101_SEARCH_PARAMETERS, request, out _);
             return err;
         }
     }
@@ -511,7 +511,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             byte[] request = new byte[1];
             request[0] = numInterface;
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc113, request, out data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.READING_INFORMATION_ABOUT_FOUND_ELEMENTS_101, request, out data);
             return err;
         }
     }
@@ -554,10 +554,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             byte[] request = new byte[4];
             ModbusConvert.PutBytes(request, 0, numberBackUp);
             ModbusConvert.PutBytes(request, 2, countBackUp);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc51, request, out byte[] data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_INFORMATION_ABOUT_CONFIGURATION_BACKUPS, request, out byte[] data);
             // When the reply is empty, backUpConfigs stays null even though no error is returned,
             // so callers must check for null.
-            if (err == MB_ErrorCodes.NoError && data.Length != 0)
+            if (err == MB_ErrorCodes.NO_ERROR && data.Length != 0)
             {
                 backUpConfigs = new ObservableCollection<BackUpConfig>();
                 int offset = 0;
@@ -576,12 +576,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             countBackUps = 0;
             byte[] request = new byte[0];
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc50, request, out byte[] data);
-            if (err == MB_ErrorCodes.NoError)
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_NUMBER_OF_CONFIGURATION_BACKUPS, request, out byte[] data);
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 // The count is read with CDAB word order, which differs from the default order
                 // used elsewhere in this file.
-                countBackUps = ModbusConvert.ToUInt16(data, 0, SwapFormat.FormatCDAB);
+                countBackUps = ModbusConvert.ToUInt16(data, 0, SwapFormat.LittleEndianByteSwap);
             }
             return err;
         }
@@ -712,7 +712,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         public void SetSecuritySettings()
         {
             MB_ErrorCodes err = model.SetSecuritySettings(this);
-            if (err == MB_ErrorCodes.NoError)
+            if (err == MB_ErrorCodes.NO_ERROR)
             {
                 model.SendMessageToBottomLine("Настройки безопасности успешно записаны в устройство", false, ColorBottomLine.Success);
                 return;
@@ -767,11 +767,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             int offset = 1;
             // Each string has a CDAB 2-byte length that includes its trailing NUL; length - 1
             // drops the NUL. A length of 0 gives a count of -1 and GetString throws.
-            ushort lengthName = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.FormatCDAB);
+            ushort lengthName = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.LittleEndianByteSwap);
             offset += 2;
             Name = Encoding.UTF8.GetString(bytes, offset, lengthName - 1);
             offset += lengthName;
-            ushort lengthNameGroup = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.FormatCDAB);
+            ushort lengthNameGroup = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.LittleEndianByteSwap);
             offset += 2;
             NameGroup = Encoding.UTF8.GetString(bytes, offset, lengthNameGroup - 1);
             offset += lengthNameGroup;
@@ -785,11 +785,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             Code = bytes[offset];
             offset = offset + 1;
-            ushort lengthName = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.FormatCDAB);
+            ushort lengthName = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.LittleEndianByteSwap);
             offset = offset + 2;
             Name = Encoding.UTF8.GetString(bytes, offset, lengthName - 1);
             offset = offset + lengthName;
-            ushort lengthNameGroup = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.FormatCDAB);
+            ushort lengthNameGroup = ModbusConvert.ToUInt16(bytes, offset, SwapFormat.LittleEndianByteSwap);
             offset = offset + 2;
             NameGroup = Encoding.UTF8.GetString(bytes, offset, lengthNameGroup - 1);
             offset = offset + lengthNameGroup;
@@ -818,7 +818,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             Array.Copy(groupBytes, 0, request, offset, groupBytes.Length);
             offset += groupBytes.Length;
             Array.Copy(passBytes, 0, request, offset, passBytes.Length);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc52, request, out data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_CREATE_USER_ACCOUNT, request, out data);
             return err;
         }
     }
@@ -828,7 +828,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         internal static MB_ErrorCodes DeleteUser(ModbusClient modbus, string nameUser, out byte[] data)
         {
             byte[] request = Func_0x35_0x3B.StringToBytes119(nameUser);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.UserFunc53, request, out data);
+            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_REMOVE_USER_ACCOUNT, request, out data);
             return err;
         }
     }
