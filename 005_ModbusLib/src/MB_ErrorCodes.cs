@@ -93,5 +93,15 @@ namespace ModbusLib
         /// Corresponding status must be read to determine error code.
         /// </summary>
         EXTENDED_USER_ERROR = 200,
+
+        /// <summary>
+        /// Modbus exception returned by server: this offset plus the exception code
+        /// </summary>
+        MODBUS_FUNCTION_ERR_OFFSET = 100,
+
+        /// <summary>
+        /// Negative response of user function 65: this offset plus the response code
+        /// </summary>
+        USER_FUNCTION_ERR_OFFSET = 200,
     }
 }
