@@ -14,7 +14,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Remoting.Contexts;
 using System.Security.Policy;
 using System.Threading;
 using System.Threading.Tasks;
@@ -377,12 +376,13 @@ namespace install.Models
             using (var file = File.Create(fullFileName))
                 fileStream.CopyTo(file);
 
-            // UseShellExecute keeps its .NET Framework default of true, so the .bat resources
-            // start through their shell file association just as the .exe does.
+            // UseShellExecute, the .NET Framework default, starts the .bat resources through
+            // their shell file association just as the .exe.
             var Pr = Process.Start(new ProcessStartInfo()
             {
                 FileName = fullFileName,
                 WorkingDirectory = InstallPath,
+                UseShellExecute = true,
             });
             // Waiting is required because the exit code is read and the file is deleted right
             // after.

@@ -3,6 +3,8 @@
  * reruns the shared install action, and fast install jumps the shared progress value.
  */
 using install.Models;
+using System;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -27,7 +29,8 @@ namespace install.Views
         private void TryAgain_Click(object sender, RoutedEventArgs e)
         {
             // Starts the stored action without waiting for it; if none is set, nothing happens.
-            DeviceModel.GetInstans().InstallProgrammAction?.BeginInvoke(null, null);
+            if (DeviceModel.GetInstans().InstallProgrammAction is Action install)
+                Task.Run(install);
         }
 
         private void FastInstall_Click(object sender, RoutedEventArgs e)

@@ -36,7 +36,7 @@ namespace install.Views
 
                 // Opens the file in its associated viewer; any write or launch failure is caught
                 // below, and the click then does nothing.
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             catch (Exception)
             {
