@@ -134,43 +134,43 @@ namespace DeviceConfiguration
             config.Sections.Add(section);
 
             section = new BaseSection("ModbusSvr");
-            section.Body = DeviceConfiguration.Sections.ModbusSvr.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.ModbusSvr.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("ModbusCli");
-            section.Body = DeviceConfiguration.Sections.ModbusCli.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.ModbusCli.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec104Svr");
-            section.Body = DeviceConfiguration.Sections.Iec104Svr.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.Iec104Svr.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec101Svr");
-            section.Body = DeviceConfiguration.Sections.Iec101Svr.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.Iec101Svr.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec101Cli");
-            section.Body = DeviceConfiguration.Sections.Iec101Cli.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.Iec101Cli.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec61850Cid");
-            section.Body = DeviceConfiguration.Sections.Iec61850Cid.GetDefaultConfigBase(0);
+            section.Body = Configuration.Sections.Iec61850Cid.GetDefaultConfigBase(0);
             config.Sections.Add(section);
 
             section = new BaseSection("FLDiagram");
-            section.Body = new DeviceConfiguration.Sections.FLDiagram();
+            section.Body = new Configuration.Sections.FLDiagram();
             config.Sections.Add(section);
 
             section = new BaseSection("Settings4G");
-            section.Body = new DeviceConfiguration.Sections.Settings4G();
+            section.Body = new Configuration.Sections.Settings4G();
             config.Sections.Add(section);
 
             section = new BaseSection("FtpServer");
-            section.Body = new DeviceConfiguration.Sections.FtpServer();
+            section.Body = new Configuration.Sections.FtpServer();
             config.Sections.Add(section);
             
             section = new BaseSection("FLByteCode");
-            var body = new DeviceConfiguration.Sections.FLByteCode();
+            var body = new Configuration.Sections.FLByteCode();
             section.Body = body;
             if (section.Body != null)
             {
@@ -217,7 +217,7 @@ namespace DeviceConfiguration
             config.Sections.Add(section);
 
             section = new BaseSection("ModbusSvr1");
-            section.Body = DeviceConfiguration.Sections.ModbusSvr.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.ModbusSvr.GetDefaultConfig(1);
             if (section.Body!=null)
             {
                 config.Sections.Add(section);
@@ -251,23 +251,23 @@ namespace DeviceConfiguration
             config.Sections.Add(section);
 
             section = new BaseSection("ModuleDIN");
-            section.Body = DeviceConfiguration.Sections.ModuleDIN.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.ModuleDIN.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec104Svr");
-            section.Body = DeviceConfiguration.Sections.Iec104Svr.GetDefaultConfigDIN(1);
+            section.Body = Configuration.Sections.Iec104Svr.GetDefaultConfigDIN(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec101Svr");
-            section.Body = DeviceConfiguration.Sections.Iec101Svr.GetDefaultDINConfig(1);
+            section.Body = Configuration.Sections.Iec101Svr.GetDefaultDINConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("FLDiagram");
-            section.Body = new DeviceConfiguration.Sections.FLDiagram();
+            section.Body = new Configuration.Sections.FLDiagram();
             config.Sections.Add(section);
 
             section = new BaseSection("FLByteCode");
-            var body = new DeviceConfiguration.Sections.FLByteCode();
+            var body = new Configuration.Sections.FLByteCode();
             section.Body = body;
             config.Sections.Add(section);
 
@@ -292,12 +292,12 @@ namespace DeviceConfiguration
             config.Sections.Add(section);
 
             var sectionOscillograph = new BaseSection("OscSettings");
-            sectionOscillograph.Body = new DeviceConfiguration.Sections.OscSettings(1);
+            sectionOscillograph.Body = new Configuration.Sections.OscSettings(1);
 
             config.Sections.Add(sectionOscillograph);
 
             section = new BaseSection("Iec61850Cid");
-            section.Body = DeviceConfiguration.Sections.Iec61850Cid.GetDefaultConfigDIN(0);
+            section.Body = Configuration.Sections.Iec61850Cid.GetDefaultConfigDIN(0);
             config.Sections.Add(section);
         }
 
@@ -343,27 +343,27 @@ namespace DeviceConfiguration
             config.Sections.Add(section);
 
             section = new BaseSection("Iec104Svr0");
-            section.Body = DeviceConfiguration.Sections.Iec104Svr.GetDefaultConfigExtension(1);
+            section.Body = Configuration.Sections.Iec104Svr.GetDefaultConfigExtension(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec101Svr0");
-            section.Body = DeviceConfiguration.Sections.Iec101Svr.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.Iec101Svr.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec101Cli0");
-            section.Body = DeviceConfiguration.Sections.Iec101Cli.GetDefaultConfig(1);
+            section.Body = Configuration.Sections.Iec101Cli.GetDefaultConfig(1);
             config.Sections.Add(section);
 
             section = new BaseSection("Iec61850Cid0");
-            section.Body = DeviceConfiguration.Sections.Iec61850Cid.GetDefaultConfigEM(0);
+            section.Body = Configuration.Sections.Iec61850Cid.GetDefaultConfigEM(0);
             config.Sections.Add(section);
 
             section = new BaseSection("FLDiagram0");
-            section.Body = new DeviceConfiguration.Sections.FLDiagram();
+            section.Body = new Configuration.Sections.FLDiagram();
             config.Sections.Add(section);
 
             section = new BaseSection("FLByteCode0");
-            var body = new DeviceConfiguration.Sections.FLByteCode();
+            var body = new Configuration.Sections.FLByteCode();
             section.Body = body;
             if (section.Body != null)
             {

@@ -1,4 +1,3 @@
-using CardData;
 using Helpers;
 using System;
 using System.Collections.Generic;

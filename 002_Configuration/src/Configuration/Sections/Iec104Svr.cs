@@ -221,7 +221,7 @@ namespace Configuration.Sections
         {
           GroupName = "DI",
           GroupIdentifier = 1,
-          DataType = (ushort)Iec104DataType.AnalogValue,
+          DataType = (byte)Iec104DataType.AnalogValue,
           BackgroundScanningASDUType = 1,
           GeneralSurveyASDUType = 1,
           GroupSurveyASDU = 1
@@ -230,7 +230,7 @@ namespace Configuration.Sections
         {
           GroupName = "DO",
           GroupIdentifier = 2,
-          DataType = (ushort)Iec104DataType.AnalogValue,
+          DataType = (byte)Iec104DataType.AnalogValue,
           BackgroundScanningASDUType = 1,
           GeneralSurveyASDUType = 1,
           GroupSurveyASDU = 2
@@ -239,7 +239,7 @@ namespace Configuration.Sections
         {
           GroupName = "FLDO",
           GroupIdentifier = 3,
-          DataType = (ushort)Iec104DataType.AnalogValue,
+          DataType = (byte)Iec104DataType.AnalogValue,
           BackgroundScanningASDUType = 1,
           GeneralSurveyASDUType = 1,
           GroupSurveyASDU = 3
@@ -248,7 +248,7 @@ namespace Configuration.Sections
         {
           GroupName = "AI 20мА",
           GroupIdentifier = 4,
-          DataType = (ushort)Iec104DataType.FloatingPoint,
+          DataType = (byte)Iec104DataType.FloatingPoint,
           BackgroundScanningASDUType = 13,
           GeneralSurveyASDUType = 13,
           GroupSurveyASDU = 4,
@@ -258,7 +258,7 @@ namespace Configuration.Sections
         {
           GroupName = "AO 20мА",
           GroupIdentifier = 5,
-          DataType = (ushort)Iec104DataType.FloatingPoint,
+          DataType = (byte)Iec104DataType.FloatingPoint,
           BackgroundScanningASDUType = 13,
           GeneralSurveyASDUType = 13,
           GroupSurveyASDU = 5,
@@ -268,7 +268,7 @@ namespace Configuration.Sections
         {
           GroupName = "AI 1960мА(KIS)",
           GroupIdentifier = 6,
-          DataType = (ushort)Iec104DataType.FloatingPoint,
+          DataType = (byte)Iec104DataType.FloatingPoint,
           BackgroundScanningASDUType = 13,
           GeneralSurveyASDUType = 13,
           GroupSurveyASDU = 6,
@@ -278,7 +278,7 @@ namespace Configuration.Sections
         {
           GroupName = "AI 600V(8U)",
           GroupIdentifier = 7,
-          DataType = (ushort)Iec104DataType.FloatingPoint,
+          DataType = (byte)Iec104DataType.FloatingPoint,
           BackgroundScanningASDUType = 13,
           GeneralSurveyASDUType = 13,
           GroupSurveyASDU = 7,
@@ -288,7 +288,7 @@ namespace Configuration.Sections
         {
           GroupName = "FLAO",
           GroupIdentifier = 8,
-          DataType = (ushort)Iec104DataType.FloatingPoint,
+          DataType = (byte)Iec104DataType.FloatingPoint,
           BackgroundScanningASDUType = 13,
           GeneralSurveyASDUType = 13,
           GroupSurveyASDU = 8,

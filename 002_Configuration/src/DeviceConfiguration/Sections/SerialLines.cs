@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using DeviceConfiguration.BaseTypes;
 
 namespace DeviceConfiguration.Sections {
     public class SerialLines :IBodySection {

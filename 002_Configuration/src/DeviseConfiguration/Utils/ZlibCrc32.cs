@@ -14,7 +14,7 @@ namespace DeviseConfiguration.Utils
         internal static UInt32 Crc32Result(byte[] byteArray, int offset, int length)
         {
             var crc32alg = new ICSharpCode.SharpZipLib.Checksum.Crc32();
-            crc32alg.Update(byteArray, offset, length);
+            crc32alg.Update(new ArraySegment<byte>(byteArray, offset, length));
             return (UInt32)crc32alg.Value;
         }
     }
