@@ -3,6 +3,7 @@
  * record per input, then the UTF-8 names, each ended by a null.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
@@ -17,6 +18,8 @@ namespace DeviceConfiguration.Sections
         public UInt16 Count { get { return (UInt16)DInputs.Count; } }
 
         public ObservableCollection<DInput> DInputs { get; set; } = new ObservableCollection<DInput>();
+
+        public HashSet<uint> HashId { get { return DInputs.Select(a => a.Id).ToHashSet(); } }
 
         public UInt32 Version { get; set; } = 1;
 

@@ -3,6 +3,7 @@
  * Number is its 1-based position), then the UTF-8 names, each ended by a null.
  */
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
@@ -17,6 +18,8 @@ namespace DeviceConfiguration.Sections
         public ushort Count { get { return (ushort)DOutputs.Count; } }
 
         public ObservableCollection<DOutput> DOutputs { get; set; } = new ObservableCollection<DOutput>();
+
+        public HashSet<uint> HashId { get { return DOutputs.Select(a => a.SelfId).ToHashSet(); } }
 
         public uint Version { get; set; } = 1;
 
