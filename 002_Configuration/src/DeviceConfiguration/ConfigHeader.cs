@@ -188,9 +188,9 @@ namespace DeviceConfiguration
             var tmp = Encoding.UTF8.GetBytes(Signature);
             Array.Copy(tmp, 0, buffer, 0, Math.Min(tmp.Length, 16));
             Array.Copy(BitConverter.GetBytes(Version), 0, buffer, 16, 4);
-            // Every call stamps the header with the current local time through the setter, so the
-            // stored value and its notification change each time.
-            Timestamp = DateTime.Now;
+            // Every call stamps the header with the current UTC time (Unix seconds) through the
+            // setter, so the stored value and its notification change each time.
+            Timestamp = DateTime.UtcNow;
             Array.Copy(BitConverter.GetBytes(timestamp), 0, buffer, 20, 8);
             Array.Copy(BitConverter.GetBytes(OffsetOfFirstSection), 0, buffer, 28, 2);
             tmp = Encoding.UTF8.GetBytes(NameProgram);
