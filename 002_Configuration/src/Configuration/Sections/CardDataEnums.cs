@@ -92,6 +92,22 @@ namespace Configuration.Sections
     }
 
     /// <summary>
+    /// Тип данных сигнала карты Modbus-сервера (биты 4-2 CardDataElement.DataEncodingTypeCode),
+    /// in the order of the program's "16 Bit Unsigned" .. "64 Bit Double" lists
+    /// </summary>
+    public enum DataType : byte
+    {
+        _16_Bit_Unsigned = 0,
+        _16_Bit_Signed = 1,
+        _32_Bit_Unsigned = 2,
+        _32_Bit_Signed = 3,
+        _64_Bit_Unsigned = 4,
+        _64_Bit_Signed = 5,
+        _32_Bit_Float = 6,
+        _64_Bit_Double = 7,
+    }
+
+    /// <summary>
     /// Значения катушки для команд 05/15
     /// </summary>
     public enum COIL_StateEnum
