@@ -1,0 +1,39 @@
+using Tumbleweed.FunctionalElements;
+using Tumbleweed.Helpers;
+
+namespace Tumbleweed.ViewModels
+{
+    /// <summary>
+    /// Константа типа int. The record after the ID byte is the value alone, which is also the
+    /// output.
+    /// </summary>
+    internal sealed class DiagramIntegerConstantViewModel : DiagramConstantViewModel
+    {
+        public DiagramIntegerConstantViewModel(DiagramViewModel parentDiagram)
+            : base(parentDiagram)
+        {
+        }
+
+        public override FunctionalElement.DataType GetConnectorDataType(ConnectorViewModel.ConnectorType type, int index)
+        {
+            return FunctionalElement.DataType.Integer;
+        }
+
+        public override int SetOutputStates(byte[] bytes, int offset)
+        {
+            return SetStateOfOutput(Outputs[0], bytes, offset);
+        }
+
+        public override int Execute(Bytecode bytecode, int offset, int cycleDurationMs)
+        {
+            return offset + 1 + sizeof(int);
+        }
+
+        public override string GetOutputValue(Bytecode bytecode, int offset, int outputIndex)
+        {
+            offset++;
+
+            return bytecode.ToInt32(ref offset).ToString();
+        }
+    }
+}
