@@ -5,6 +5,7 @@
  */
 using DeviceConfiguration.Utils;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -24,6 +25,15 @@ namespace Configuration.Sections
         public bool CheckIsFreeAdress(int address)
         {
             return TSList.Concat(TIList).Concat(TUList).Any(r => r.ModbusStartAddress == address);
+        }
+
+        /// <summary>
+        /// Identifiers of the TS (1), TI (2) or TU (3) list.
+        /// </summary>
+        public HashSet<uint> GetHashSetByType(int type)
+        {
+            var list = type == 1 ? TSList : type == 2 ? TIList : type == 3 ? TUList : new ObservableCollection<CardDataElement>();
+            return list.Select(r => r.UniqueSignalIdentifier).ToHashSet();
         }
 
         public DeviceConfiguration.CfgResultCode FromByteArray(byte[] bytes, int offset, int size)
@@ -84,6 +94,14 @@ namespace Configuration.Sections
         public uint UniqueSignalIdentifier { get; set; }
         public byte ActivityIndicator { get; set; } = 1;
 
+        public CardDataElement() { }
+
+        public CardDataElement(uint uniqueSignalIdentifier, byte elementTypeIdentifier)
+        {
+            UniqueSignalIdentifier = uniqueSignalIdentifier;
+            ElementTypeIdentifier = elementTypeIdentifier;
+        }
+
         public static CardDataElement FromByteArray(byte[] bytes, int offset)
         {
             return new CardDataElement
@@ -122,7 +140,7 @@ namespace Configuration.Sections
                 case 3: command = (byte)ModbusCommandEnum.Write_Single_COIL; break;
                 default: command = (byte)ModbusCommandEnum.Read_Coil_Status; break;
             }
-            return new CardDataElement { ElementTypeIdentifier = elementType, ModbusCommandCode = command };
+            return new CardDataElement(0, elementType) { ModbusCommandCode = command };
         }
     }
 }

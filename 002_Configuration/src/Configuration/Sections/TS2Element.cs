@@ -1,6 +1,8 @@
 /*
  * A two-position TS (double point): two addresses, each read with its own Modbus command and bit,
- * one signal identifier. Record: type u8 (4), Address0 u16, Address1 u16, ModbusCommand0 u8,
+ * one signal identifier. As for a TS signal, an address read by coil/input commands (1, 2) shows
+ * as its number, one read from a register as "register.bit". Record: type u8 (4),
+ * StartAddress0 u16, StartAddress1 u16, ModbusCommand0 u8,
  * ModbusCommand1 u8, NumBit0 u8, NumBit1 u8, SignalIdentifiers u32, then the name ended by a null.
  */
 using DeviceConfiguration.Utils;
@@ -14,12 +16,15 @@ namespace Configuration.Sections
 
         public byte IdentifierTypeElement { get; set; } = (byte)IdentifierTypeElementEnum.TS2Element;
 
-        public ushort Address0 { get; set; }
-        public ushort Address1 { get; set; }
+        public ushort StartAddress0 { get; set; }
+        public ushort StartAddress1 { get; set; }
         public byte ModbusCommand0 { get; set; } = (byte)ModbusCommandEnum.Read_Coil_Status;
         public byte ModbusCommand1 { get; set; } = (byte)ModbusCommandEnum.Read_Coil_Status;
         public byte NumBit0 { get; set; }
         public byte NumBit1 { get; set; }
+
+        public string Address0 => ModbusCommand0 > 2 ? $"{StartAddress0}.{NumBit0}" : StartAddress0.ToString();
+        public string Address1 => ModbusCommand1 > 2 ? $"{StartAddress1}.{NumBit1}" : StartAddress1.ToString();
 
         public uint SignalIdentifiers { get; set; }
 
@@ -34,11 +39,16 @@ namespace Configuration.Sections
             SignalIdentifiers = id;
         }
 
+        public void UpdateData()
+        {
+            NotifyPropertyChanged(null);
+        }
+
         public CfgResultCode FromByteArray(byte[] bytes, ref int offset, uint version = 1)
         {
             IdentifierTypeElement = bytes[offset];
-            Address0 = BitConverter.ToUInt16(bytes, offset + 1);
-            Address1 = BitConverter.ToUInt16(bytes, offset + 3);
+            StartAddress0 = BitConverter.ToUInt16(bytes, offset + 1);
+            StartAddress1 = BitConverter.ToUInt16(bytes, offset + 3);
             ModbusCommand0 = bytes[offset + 5];
             ModbusCommand1 = bytes[offset + 6];
             NumBit0 = bytes[offset + 7];
@@ -55,8 +65,8 @@ namespace Configuration.Sections
             byte[] namesBytearr = System.Text.Encoding.UTF8.GetBytes(IdentifiersNames + '\0');
             byte[] res = new byte[HeaderLength + namesBytearr.Length];
             res[0] = IdentifierTypeElement;
-            Array.Copy(BitConverter.GetBytes(Address0), 0, res, 1, 2);
-            Array.Copy(BitConverter.GetBytes(Address1), 0, res, 3, 2);
+            Array.Copy(BitConverter.GetBytes(StartAddress0), 0, res, 1, 2);
+            Array.Copy(BitConverter.GetBytes(StartAddress1), 0, res, 3, 2);
             res[5] = ModbusCommand0;
             res[6] = ModbusCommand1;
             res[7] = NumBit0;
@@ -71,8 +81,8 @@ namespace Configuration.Sections
             return new TS2Element
             {
                 IdentifierTypeElement = IdentifierTypeElement,
-                Address0 = Address0,
-                Address1 = Address1,
+                StartAddress0 = StartAddress0,
+                StartAddress1 = StartAddress1,
                 ModbusCommand0 = ModbusCommand0,
                 ModbusCommand1 = ModbusCommand1,
                 NumBit0 = NumBit0,

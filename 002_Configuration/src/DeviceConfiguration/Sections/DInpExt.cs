@@ -89,7 +89,7 @@ namespace DeviceConfiguration.Sections
         {
             foreach (var s in DInputs)
             {
-                s.Update();
+                s.UpdateDInp();
             }
         }
 

@@ -92,7 +92,7 @@ namespace DeviceConfiguration.Sections
             return bytes;
         }
 
-        public void Update()
+        public void UpdateDInp()
         {
             NotifyPropertyChanged(null);
         }

@@ -1,8 +1,8 @@
 /*
  * One polling channel of the Ethernet section: a TCP link on which the device serves (or polls)
  * a protocol. Record: ChannelNumber u8, ApplicationProtocolCode u8, ModuleInstanceNumber u8,
- * EthernetInterfaceNumber u8, TcpPort u16, ClientIpAddress u32 (0 = any client), then the name
- * ended by a null.
+ * EthernetInterfaceNumber u8, TcpPort u16, ClientIpAddress u32 (0 = any client), TimeSyncFlag u8
+ * (1 = the channel is a time source), then the name ended by a null.
  */
 using DeviceConfiguration.Utils;
 using System;
@@ -13,7 +13,7 @@ namespace DeviceConfiguration.Sections
 {
     public class PollingChannel : Notifier
     {
-        private const int HeaderLength = 10;
+        private const int HeaderLength = 11;
 
         public byte ChannelNumber { get; set; }
         public byte ApplicationProtocolCode { get; set; }
@@ -21,6 +21,7 @@ namespace DeviceConfiguration.Sections
         public byte EthernetInterfaceNumber { get; set; } = 1;
         public ushort TcpPort { get; set; }
         public uint ClientIpAddress { get; set; }
+        public byte TimeSyncFlag { get; set; }
         public string ChannelPollName { get; set; } = "";
 
         public int FullLength => HeaderLength + Encoding.UTF8.GetByteCount(ChannelPollName + '\0');
@@ -41,6 +42,7 @@ namespace DeviceConfiguration.Sections
                 EthernetInterfaceNumber = bytes[offset + 3],
                 TcpPort = BitConverter.ToUInt16(bytes, offset + 4),
                 ClientIpAddress = BitConverter.ToUInt32(bytes, offset + 6),
+                TimeSyncFlag = bytes[offset + 10],
                 ChannelPollName = Encoding.UTF8.GetString(bytes, offset + HeaderLength, len),
             };
         }
@@ -54,6 +56,7 @@ namespace DeviceConfiguration.Sections
             bytes[3] = EthernetInterfaceNumber;
             Array.Copy(BitConverter.GetBytes(TcpPort), 0, bytes, 4, 2);
             Array.Copy(BitConverter.GetBytes(ClientIpAddress), 0, bytes, 6, 4);
+            bytes[10] = TimeSyncFlag;
             Encoding.UTF8.GetBytes(ChannelPollName).CopyTo(bytes, HeaderLength);
             return bytes;
         }
