@@ -7,6 +7,7 @@
  */
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using Helpers;
+using System;
 using System.Windows;
 using System.Windows.Controls;
 

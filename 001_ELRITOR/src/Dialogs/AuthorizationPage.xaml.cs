@@ -1,6 +1,5 @@
 using ELRITOR.Model.BaseModels;
 using ELRITOR.Model.HibiscusModels;
-using ELRITOR.ViewModels.IECConfigEditorViewModels;
 using Helpers;
 using ModbusLib;
 using System;

@@ -1,7 +1,6 @@
 using ELRITOR.Control;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using ELRITOR.Model.HibiscusModels;
-using ELRITOR.ViewModels.IECConfigEditorViewModels;
 using Helpers;
 using Microsoft.Win32;
 using ModbusLib;
@@ -50,6 +49,9 @@ namespace ELRITOR.Dialogs
         {
             InitializeComponent();
             DataContext = this;
+            // The firmware versions a new configuration can be made for, written the way the
+            // device model reads them back (VersionPo.ParseVerFromString).
+            ComboVersion.ItemsSource = new[] { "≤2.0.9", "≥2.0.10", "≥2.0.16", "≥2.0.17" };
 
         }
         /// <summary>

@@ -39,7 +39,7 @@ namespace ELRITOR.Dialogs
                 countDuplicate = value;
                 // Raises the change for the field name, not the property name, so bindings to
                 // CountDuplicate are not told of the change.
-                NotifyPropertyChanged(nameof(countDuplicate));
+                NotifyPropertyChanged(nameof(CountDuplicate));
             }
         }
     }

@@ -1,6 +1,5 @@
 using ELRITOR.Command;
 using ELRITOR.Helpers;
-using ELRITOR.Infrastructure.Common;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using ELRITOR.Model.BaseModels;
 using Microsoft.Win32;
@@ -65,13 +64,14 @@ namespace ELRITOR.Dialogs
                         (Application.Current.MainWindow as MainWindow)?.GoToDeviceSearch();
                         return;
                     }
-                    if (res.Error == MB_ErrorCodes.NO_ERROR)
+                    if (res.Error == ProgressWindowErrorCode.Success)
                     {
                         ErrorModalDialog.ShowErrorMessage("Успешно!");
                     }
                     else
                     {
-                        ErrorModalDialog.ShowErrorMessage($"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString(res.Error)}");
+                        // A positive result is the Modbus error code that the worker returned.
+                        ErrorModalDialog.ShowErrorMessage($"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString((MB_ErrorCodes)res.Error)}");
                     }
 
                     // The file is written even after a non-success code, as long as some bytes
@@ -98,10 +98,9 @@ namespace ELRITOR.Dialogs
             ProgressWindowError res = DownloadingModalDialog.ShowProgressDialog("Подождите", "Скачивание архивного файла конфигурации из устройства",
                 (updateProgress, checkCancel) =>
                 {
-                    // The path is "/BackupCfg/000" plus the index, e.g. index 3 gives
-                    // "/BackupCfg/0003.bin"; an index of 10 or more gives five digits, e.g.
-                    // "00010".
-                    MB_ErrorCodes result = model.ReadFile("/BackupCfg/000" + index.ToString() + ".bin", out projectFile, updateProgress, checkCancel);
+                    // The file name is the index in four digits, e.g. index 3 gives "/BackupCfg/0003.bin"
+                    // and index 12 "/BackupCfg/0012.bin".
+                    MB_ErrorCodes result = model.ReadFile("/BackupCfg/" + index.ToString("D4") + ".bin", out projectFile, updateProgress, checkCancel);
                     // Cancel is turned into -1 so the caller's "Error < 0" branch treats it as an
                     // abort.
                     if (result == MB_ErrorCodes.USER_ABORTED_REQUEST)

@@ -45,6 +45,7 @@ namespace ELRITOR.Dialogs
         public ShowChooseSignalCardDataModal()
         {
             InitializeComponent();
+            DataContext = this;
         }
 
         public static bool ShowChooseSignalModal(BasicFunctionalSoftware basicFunctionalSoftware, out ObservableCollection<SignalsFromBase> signalsFromBases)

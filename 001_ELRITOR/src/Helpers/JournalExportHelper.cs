@@ -128,9 +128,9 @@ public static class JournalExportHelper
             }
         }
 
-        // True asks for Unicode output and all fonts are embedded, so Cyrillic renders even where
+        // True asks for Unicode output; the fonts are embedded, so Cyrillic renders even where
         // Arial is absent.
-        PdfDocumentRenderer renderer = new PdfDocumentRenderer(true, PdfFontEmbedding.Always)
+        PdfDocumentRenderer renderer = new PdfDocumentRenderer(true)
         {
             Document = document
         };
@@ -141,7 +141,7 @@ public static class JournalExportHelper
     public static void OpenJournalsDirectory()
     {
         string directory = GetJournalsDirectory();
-        Process.Start(directory);
+        Process.Start(new ProcessStartInfo(directory) { UseShellExecute = true });
     }
 
     private static string EscapeCsv(string value)

@@ -4,11 +4,7 @@
 using ELRITOR;
 using ELRITOR.Infrastructure.MemoryMaps;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
-using ELRITOR.Infrastructure.MemoryMaps.Func0x43.UserTypes;
-using ELRITOR.Infrastructure.Modbus;
 using ELRITOR.Model;
-using ELRITOR.Model.IEC61850.Goose.Configure;
-using ELRITOR.Model.IEC61850.Goose.Configure.Request;
 using System.Windows;
 
 namespace ELRITOR.Helpers

@@ -3,7 +3,6 @@
  * production date, software versions, software date and subtype. A C# struct keeps its fields in
  * sequential layout by default.
  */
-using ELRITOR.Infrastructure.MemoryMaps.Func0x41.Info;
 using ELRITOR.Model;
 using System;
 

@@ -5,7 +5,6 @@
  */
 using ELRITOR.Infrastructure.MemoryMaps;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
-using ELRITOR.Infrastructure.Modbus.Func0x41;
 using NLog;
 
 

@@ -80,7 +80,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
     /// Every value is explicit and runs without gaps from 0 to 53, so a new member should take 54
     /// rather than reuse an existing number.
     /// </summary>
-    public enum ParameterType
+    public enum AnalogParameterType
     {
         CurrentSetpoint = 0,
         AnalogInputsPrimary = 1,
@@ -136,5 +136,16 @@ namespace Infrastructure.MemoryMaps.Func0x41
         ShortNamesAos = 51,
         ShortNamesEvents = 52,
         BinaryOutputSignalsPo = 53
+    }
+}
+
+namespace Infrastructure.MemoryMaps.Func0x41
+{
+    /// <summary>
+    /// What applying a configuration file (0x24) installs; sent as one byte.
+    /// </summary>
+    public enum ApplyConfigType : byte
+    {
+        WithoutCalibrationTables = 0
     }
 }

@@ -1,6 +1,4 @@
 using ELRITOR.Model.HibiscusModels;
-using ELRITOR.ModelView.RSPortModel;
-using ELRITOR.View.RSPorts.SearchDevicesSettings;
 using ModbusLib;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using ModbusLib;
 using ModbusLib.Utility;
 using System;
 using System.Linq;
-using static ELRITOR.Infrastructure.MemoryMaps.HibiscusMemoryMap;
 using ELRITOR.ModelView.ElritorViewModels;
 using ELRITOR.Model;
 using static ELRITOR.Model.HibiscusModels.DeviceModel;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Data.SqlTypes;
 using System.Data.Common;
 using System.Dynamic;
-using ELRITOR.ModelView.EthernetPortModel;
 
 
 namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes

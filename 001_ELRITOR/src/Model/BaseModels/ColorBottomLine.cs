@@ -1,4 +1,4 @@
-namespace ELRITOR.Model.HibiscusModels;
+namespace ELRITOR.Model.BaseModels;
 
 public enum ColorBottomLine
 {
