@@ -54,7 +54,7 @@ namespace Tumbleweed.ViewModels
                 operands.Add(GetOperand(bytecode, ref offset));
             }
 
-            SetResult(bytecode, outputOffset, GetResultDataType(), operands.Min());
+            SetResult(bytecode, outputOffset, GetResultDataType(), DoOperation(operands));
             SetResult(bytecode, outputOffset + SizeOfOutputSlot, GetResultDataType(), operands.Max());
 
             return offset;
@@ -67,6 +67,9 @@ namespace Tumbleweed.ViewModels
             return GetResult(bytecode, offset, GetResultDataType());
         }
 
+        /// <summary>
+        /// The least input, for output 0; Execute takes the greatest for output 1.
+        /// </summary>
         protected override double DoOperation(IList<double> operands)
         {
             return operands.Min();

@@ -36,10 +36,5 @@ namespace Tumbleweed.ViewModels
         {
             return offset + 1 + SizeOfRecord;
         }
-
-        public override string GetOutputValue(Bytecode bytecode, int offset, int outputIndex)
-        {
-            return "false";
-        }
     }
 }
