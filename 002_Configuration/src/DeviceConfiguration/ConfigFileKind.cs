@@ -1,8 +1,7 @@
 /*
  * Tells which kind of configuration file a byte array holds, from the file itself: the header
  * signature, and for "USPD Config" files whether the main unit's "DevInfo" section is there (USPD)
- * or only extension-module sections ("DevInfoExt0", extension module). The program's other names
- * for a kind are aliases of it.
+ * or only extension-module sections ("DevInfoExt0", extension module).
  */
 using DeviceConfiguration.Sections;
 using Helpers;
@@ -18,10 +17,6 @@ namespace DeviceConfiguration
         [Description("конфигурация ELRITOR-DIN")] ElritorDIN,
         [Description("конфигурация модуля расширения")] ExtensionModule,
         [Description("конфигурация KIWI")] Kiwi,
-        Core = USPD,
-        Dev = USPD,
-        USPDCommonConfig = USPD,
-        Debug = ExtensionModule,
     }
 
     public static class ConfigFileKindDetector
