@@ -17,8 +17,10 @@ namespace Tumbleweed.ViewModels
             return FunctionalElement.DataType.Real;
         }
 
+        public override double InputConnectorOffset => FUNCTIONAL_ELEMENT_HEIGHT;
+
         /// <summary>
-        /// Two rows, as drawn in the toolbox.
+        /// Two rows, as drawn in the toolbox; the connector sits between them.
         /// </summary>
         protected override double CalculateHeight()
         {

@@ -19,8 +19,10 @@ namespace Tumbleweed.ViewModels
             return FunctionalElement.DataType.Real;
         }
 
+        public override double OutputConnectorOffset => FUNCTIONAL_ELEMENT_HEIGHT;
+
         /// <summary>
-        /// Two rows, as drawn in the toolbox.
+        /// Two rows, as drawn in the toolbox; the connector sits between them.
         /// </summary>
         protected override double CalculateHeight()
         {

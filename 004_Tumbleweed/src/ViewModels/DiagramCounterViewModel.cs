@@ -42,6 +42,13 @@ namespace Tumbleweed.ViewModels
             return FunctionalElement.DataType.Integer;
         }
 
+        /// <summary>
+        /// The top row holds the name, so the connectors start in the second row.
+        /// </summary>
+        public override double InputConnectorOffset => FUNCTIONAL_ELEMENT_HEIGHT * 1.5;
+
+        public override double OutputConnectorOffset => FUNCTIONAL_ELEMENT_HEIGHT * 1.5;
+
         protected override double CalculateHeight()
         {
             return (Math.Max(NumberOfInputs, NumberOfOutputs) + 1) * FUNCTIONAL_ELEMENT_HEIGHT;
