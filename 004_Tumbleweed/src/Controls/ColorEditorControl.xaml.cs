@@ -14,6 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Tumbleweed.Helpers;
+using Colors = System.Windows.Media.Colors;
 
 namespace Tumbleweed.Controls
 {

@@ -20,6 +20,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Tumbleweed.Helpers;
+using Colors = System.Windows.Media.Colors;
 
 namespace Tumbleweed.Controls
 {

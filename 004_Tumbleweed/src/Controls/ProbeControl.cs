@@ -4,7 +4,7 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using Tumbleweed.Model;
+using Tumbleweed.Models;
 
 namespace Tumbleweed.Controls
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Tumbleweed.Helpers;
-using Tumbleweed.Helpers.Bytecode;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -44,7 +44,7 @@ namespace Tumbleweed.FunctionalElements
         /// Boolean.Parse accepts only "True" or "False", ignoring case and surrounding spaces; any
         /// other Value throws while building bytecode.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
 

@@ -7,7 +7,6 @@
 using System.Collections.Generic;
 
 using Tumbleweed.Converters;
-using Tumbleweed.Entities;
 using Tumbleweed.Helpers;
 using static Tumbleweed.Helpers.Bytecode;
 

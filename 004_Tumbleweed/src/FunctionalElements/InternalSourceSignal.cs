@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Linq;
 using Tumbleweed.Helpers;
-using Tumbleweed.Helpers.Bytecode;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements

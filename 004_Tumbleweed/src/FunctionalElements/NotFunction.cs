@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tumbleweed.Helpers;
-using Tumbleweed.Helpers.Bytecode;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -43,7 +43,7 @@ namespace Tumbleweed.FunctionalElements
         /// <summary>
         /// Uses only the first argument, followed by a single zero parameter byte.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
 

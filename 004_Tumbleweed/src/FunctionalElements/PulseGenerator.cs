@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tumbleweed.Helpers;
-using Tumbleweed.Helpers.Bytecode;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -87,7 +87,7 @@ namespace Tumbleweed.FunctionalElements
         /// Expects two arguments. The state goes out as a zero counter and a false byte, so the
         /// device always starts in the low phase.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
 

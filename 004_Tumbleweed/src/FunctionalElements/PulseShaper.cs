@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Tumbleweed.Helpers.Bytecode;
+using Tumbleweed.Helpers;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -59,7 +60,7 @@ namespace Tumbleweed.FunctionalElements
         /// Two arguments, a zero parameter, and two state bytes, both false. Rising-edge shapers
         /// and any other subclass share this layout.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
             bytecode.Add(functionArguments[0]);

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tumbleweed.Helpers;
-using Tumbleweed.Helpers.Bytecode;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -36,7 +36,7 @@ namespace Tumbleweed.FunctionalElements
         /// <summary>
         /// Expects at least two arguments, set first and reset second; fewer throws on the index.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
 

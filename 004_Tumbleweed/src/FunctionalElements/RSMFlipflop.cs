@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Tumbleweed.Helpers;
-using Tumbleweed.Helpers.Bytecode;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -37,7 +37,7 @@ namespace Tumbleweed.FunctionalElements
         /// Same layout as RSFlipflop, except for an extra uint zero between the reset argument and
         /// the state byte.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
 

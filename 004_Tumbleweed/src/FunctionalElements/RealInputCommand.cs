@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 
 using Tumbleweed.Converters;
-using Tumbleweed.Entities;
 using Tumbleweed.Helpers;
 using static Tumbleweed.Helpers.Bytecode;
 

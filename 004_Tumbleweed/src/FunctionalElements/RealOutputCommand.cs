@@ -5,13 +5,9 @@
 using System.Printing;
 using System.Windows;
 
-using Tumbleweed.Entities;
 using Tumbleweed.Helpers;
 using static Tumbleweed.Helpers.Bytecode;
-using Tumbleweed.Helpers.ControlChar;
-using Tumbleweed.Services.DiagramCheckService;
 using Tumbleweed.ViewModels;
-using Tumbleweed.Wrapper;
 
 namespace Tumbleweed.FunctionalElements
 {

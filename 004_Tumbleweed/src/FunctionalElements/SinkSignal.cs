@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using NLog;
-using Tumbleweed.Helpers.Bytecode;
+using Tumbleweed.Helpers;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -140,7 +141,7 @@ namespace Tumbleweed.FunctionalElements
         /// Layout is the common header, then the input argument, then the 32-bit config ID, and
         /// only these bytes are logged.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             var contentBegin = bytecode.Size;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using NLog;
-using Tumbleweed.Helpers.Bytecode;
+using Tumbleweed.Helpers;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -19,7 +20,7 @@ namespace Tumbleweed.FunctionalElements
         /// Writes the polled signal ID after the common header, then logs only the bytes this
         /// element added.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             // Size is taken before the base header so the debug dump covers the whole element.
             var contentBegin = bytecode.Size;

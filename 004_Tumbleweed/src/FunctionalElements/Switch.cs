@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Tumbleweed.FunctionalElements.SwitchTypes;
-using Tumbleweed.Helpers.Bytecode;
+using Tumbleweed.Helpers;
+using static Tumbleweed.Helpers.Bytecode;
 using Tumbleweed.ViewModels;
 
 namespace Tumbleweed.FunctionalElements
@@ -131,7 +132,7 @@ namespace Tumbleweed.FunctionalElements
         /// <summary>
         /// Two arguments, then a single zero byte; SwitchType and SetpointID are not written.
         /// </summary>
-        public override void ToBytecode(BinaryBytecode bytecode, IList<FunctionArgument> functionArguments)
+        public override void ToBytecode(Bytecode bytecode, IList<FunctionArgument> functionArguments)
         {
             base.ToBytecode(bytecode, functionArguments);
             bytecode.Add(functionArguments[0]);

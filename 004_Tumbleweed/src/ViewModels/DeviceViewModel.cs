@@ -23,7 +23,7 @@ using System.IO.Hashing;
 using Tumbleweed.Models;
 using Tumbleweed.FunctionalElements;
 using Tumbleweed.Helpers;
-using Tumbleweed.Models.AlgorithmEditor;
+using static Tumbleweed.Models.AlgorithmEditor;
 
 namespace Tumbleweed.ViewModels {
 

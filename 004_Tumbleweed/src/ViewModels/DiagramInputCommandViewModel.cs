@@ -2,9 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Xml.Linq;
-using Tumbleweed.Extensions;
 using Tumbleweed.Helpers;
-using Tumbleweed.Interfaces;
 using Tumbleweed.Converters;
 
 namespace Tumbleweed.ViewModels

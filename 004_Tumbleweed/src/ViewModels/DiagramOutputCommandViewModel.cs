@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Linq;
 using Tumbleweed.Helpers;
-using Tumbleweed.Interfaces;
 
 namespace Tumbleweed.ViewModels
 {

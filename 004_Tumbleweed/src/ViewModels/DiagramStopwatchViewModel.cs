@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using Tumbleweed.Converters;
 using Tumbleweed.FunctionalElements;
 using Tumbleweed.Helpers;
-using Tumbleweed.Properties;
 
 namespace Tumbleweed.ViewModels
 {

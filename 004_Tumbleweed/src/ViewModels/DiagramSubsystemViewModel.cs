@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using Tumbleweed.Extensions;
 using Tumbleweed.FunctionalElements;
 using Tumbleweed.Helpers;
 
