@@ -1,6 +1,5 @@
 using ELRITOR.ModelView.ElritorViewModels;
 using Infrastructure.MemoryMaps;
-using Infrastructure.MemoryMaps.Types;
 using ModbusLib;
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ using ELRITOR.Model;
 using ELRITOR.Model.HibiscusModels;
 using ModbusLib.Utility;
 using Infrastructure.MemoryMaps.Func0x41;
-using Infrastructure.MemoryMaps.FT3Client;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -1353,9 +1351,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         /// </summary>
         /// <param name="sourceSync">Считанное значение.</param>
         /// <returns>Данные корректны или нет.</returns>
-        public MB_ErrorCodes GetSourceSyncFromDevice(out SourceSync sourceSync)
+        public MB_ErrorCodes GetSourceSyncFromDevice(out EventTimeSource sourceSync)
         {
-            sourceSync = SourceSync.TIME_SOURCE_DEFAULT;
+            sourceSync = EventTimeSource.TIME_SOURCE_DEFAULT;
             MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(0xFE58, 1, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR)
             {
@@ -1363,7 +1361,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // Codes above 11 are not mapped and keep TIME_SOURCE_DEFAULT.
                 if (tmp <= 11)
                 {
-                    sourceSync = (SourceSync)tmp;
+                    sourceSync = (EventTimeSource)tmp;
                 }
             }
             return retCode;

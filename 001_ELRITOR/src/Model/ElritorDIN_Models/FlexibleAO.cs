@@ -4,7 +4,6 @@ using System;
 using System.Configuration;
 using System.Net.Sockets;
 using System.Windows;
-using static ELRITOR.Model.DeviceModel;
 
 namespace ELRITOR.Model.ElritorDIN_Models
 {

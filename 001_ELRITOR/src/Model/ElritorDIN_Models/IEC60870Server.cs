@@ -88,7 +88,7 @@ namespace ELRITOR.Model.ElritorDIN_Models {
 			byte yy = GetModuleYY(ElritorDINModule);
 
 			ObservableCollection<DInput> dInputExt = model.DInpExt?.DInputs ?? new ObservableCollection<DInput>();
-			List<DOutput> dOutputExt = model.DOutExt?.DOutputs ?? new List<DOutput>();
+			ObservableCollection<DOutput> dOutputExt = model.DOutExt?.DOutputs ?? new ObservableCollection<DOutput>();
 			ObservableCollection<AInput> aInputExt = model.AInpExt?.AInputs ?? new ObservableCollection<AInput>();
 			ObservableCollection<AOutput> aOutputExt = model.AOutExt?.AOutputs ?? new ObservableCollection<AOutput>();
 

@@ -14,7 +14,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
 
             CardDataElementEnum element = (CardDataElementEnum)CardDataElement.ElementTypeIdentifier;
 
-            return $"{Helpers.EnumExtensions.GetDescription(element)}:{TUInput.Number} - ";
+            return $"{(global::Helpers.EnumExtensions.GetDescription(element))}:{TUInput.Number} - ";
         }
         public TInput TUInput { get; set; }
         public string[] CommandList { get => TuCommandList; }

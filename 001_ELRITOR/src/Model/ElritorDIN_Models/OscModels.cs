@@ -6,7 +6,6 @@
  * name and the device identity through the DeviceModel singleton each time they are read.
  */
 using Configuration;
-using Infrastructure.MemoryMaps.Func0x08;
 using ModbusLib.Utility;
 using NLog;
 using System;

@@ -2,7 +2,6 @@
  * Holds one signal for oscillograph setup: its id, its name, and two byte flags with bool views
  * for check boxes. The signal kind is derived from the low 16 bits of the id.
  */
-using Infrastructure.MemoryMaps.Func0x08;
 using ModbusLib.Utility;
 using System;
 

@@ -3,8 +3,6 @@ using ELRITOR.Dialogs;
 using ELRITOR.Model;
 using ELRITOR.Model.BaseModels;
 using ELRITOR.Model.ElritorDIN_Models;
-using ELRITOR.Model.Models;
-using ELRITOR.ModelView.SecondMenu;
 using ELRITOR.View;
 using System;
 using System.ComponentModel;
@@ -19,7 +17,6 @@ using System.Windows.Threading;
 using ELRITOR.Infrastructure;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using static ELRITOR.Model.ElritorDIN_Models.DeviceModel;
-using static ModbusLib.CRC;
 
 namespace ELRITOR.ModelView.ElritorDINViewModels
 {
@@ -93,7 +90,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 						var fileConfig = File.ReadAllBytes(path); //Файл конфигурации
 						// A rejected file sends the user back to the main menu here. The import
 						// command below only returns and keeps the current config.
-						if (!ConfigFileImport.IsAccepted(fileConfig)) //вызываем диалог, если файл не подходит
+						if (!ConfigFileImport.IsAccepted(fileConfig, DeviceConfiguration.ConfigFileKind.ElritorDIN)) //вызываем диалог, если файл не подходит
 						{
 							((MainWindow)Application.Current.MainWindow)?.ReturnToMain();
 							return;
@@ -271,7 +268,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 var fileConfiguration = new FileConfiguration(get.FileName, DialogResultCode.ChooseFromPC);
                 var path = fileConfiguration.path;
                 var fileConfig = File.ReadAllBytes(path); //Файл конфигурации
-                if (!ConfigFileImport.IsAccepted(fileConfig)) //вызываем диалог, если файл не подходит
+                if (!ConfigFileImport.IsAccepted(fileConfig, DeviceConfiguration.ConfigFileKind.ElritorDIN)) //вызываем диалог, если файл не подходит
                     return;
                 //загружаем конфиг, полученный с компьютера
                 model.ParseConfig(fileConfig);
@@ -329,7 +326,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             {
                 // The IEC and RS485 tabs use the same rule: both are hidden only for an RS485
                 // connection.
-                if (model.TypeConnBaseValue != DeviceModel.TypeConn.RS485)
+                if (model.TypeConnBaseValue != (byte)DeviceModel.TypeConn.RS485)
                 {
                     return Visibility.Visible;
                 }
@@ -345,7 +342,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             get
             {
-                if (model.TypeConnBaseValue != DeviceModel.TypeConn.RS485)
+                if (model.TypeConnBaseValue != (byte)DeviceModel.TypeConn.RS485)
                 {
                     return Visibility.Visible;
                 }
@@ -362,7 +359,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             {
                 // This depends on the enum order of TypeConn: every value at or above EthernetMms
                 // counts as Ethernet.
-                if (model.TypeConnBaseValue < DeviceModel.TypeConn.EthernetMms)
+                if (model.TypeConnBaseValue < (byte)DeviceModel.TypeConn.EthernetMms)
                 {
                     return Visibility.Collapsed;
                 }
@@ -378,7 +375,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             get
             {
                 // The 61850 tab is shown only for the IEC101 connection type.
-                if (model.TypeConnBaseValue != DeviceModel.TypeConn.IEC101)
+                if (model.TypeConnBaseValue != (byte)DeviceModel.TypeConn.IEC101)
                 {
                     return Visibility.Collapsed;
                 }

@@ -1,12 +1,10 @@
 using Configuration.Sections;
-using CycPro_Control.Models;
 using DeviceConfiguration.Sections;
 using ELRITOR.Dialogs;
 using ELRITOR.Model;
 using ELRITOR.Model.ElritorDIN_Models;
 using ModbusLib;
 using NLog;
-using Styles.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -15,7 +13,6 @@ using System.Windows;
 using Tumbleweed;
 using Tumbleweed.Models;
 using static Tumbleweed.Models.Project;
-using Configuration.Device;
 
 namespace ELRITOR.ModelView.ElritorDINViewModels
 {

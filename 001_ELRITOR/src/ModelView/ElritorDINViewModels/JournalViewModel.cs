@@ -110,7 +110,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                     if (!string.IsNullOrEmpty(res.ErrorStr))
                         ErrorModalDialog.ShowErrorMessage(res.ErrorStr);
                 }
-                else if (res.Error == MB_ErrorCodes.NO_ERROR)
+                else if (res.Error == ProgressWindowErrorCode.Success)
                 {
                     try
                     {
@@ -390,7 +390,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             if (model.MMElritorDINDevice.ReadCountLogFileOnRS(numInterface, out var numOfAllFiles) == MB_ErrorCodes.NO_ERROR)
             {
-                ushort num = (ushort)Math.Min(10, numOfAllFiles);
+                ushort num = Math.Min((ushort)10, numOfAllFiles);
                 if (model.MMElritorDINDevice.ReadInfoAboutLogFilesOnRS(numInterface, 0, num, out var logsFileInfo) == MB_ErrorCodes.NO_ERROR)
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -630,7 +630,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             if (error.Error == ProgressWindowErrorCode.Canceled)
                 return;
 
-            if (error.Error != MB_ErrorCodes.NO_ERROR)
+            if (error.Error != ProgressWindowErrorCode.Success)
             {
                 ErrorModalDialog.ShowErrorMessage(string.IsNullOrEmpty(error.ErrorStr)
                     ? "Не удалось сохранить журнал"

@@ -12,8 +12,6 @@ using ELRITOR.Command;
 using ELRITOR.Helpers;
 using ELRITOR.Model;
 using ELRITOR.Model.ElritorDIN_Models;
-using ELRITOR.View.Windows;
-using Microsoft.Xaml.Behaviors.Core;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,7 +19,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using static ELRITOR.Model.ElritorDIN_Models.UnstorableDeviceType;
 
 using Configuration.Sections;
 
@@ -229,7 +226,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         /// Returns the model's own list, so every removal, addition and sort below edits the model
         /// directly.
         /// </summary>
-        public List<DOutput> DOList
+        public ObservableCollection<DOutput> DOList
         {
             get { return DOutExt.DOutputs; }
         }
@@ -314,10 +311,9 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         /// </summary>
         private void SortBySlotIndex()
         {
-            DOList.Sort((a, b) =>
-                (a.SelfId >> 16 & 0xFFFF)
-                .CompareTo(b.SelfId >> 16 & 0xFFFF)
-            );
+            var sorted = DOList.OrderBy(d => d.SelfId >> 16 & 0xFFFF).ToList();
+            for (int i = 0; i < sorted.Count; i++)
+                DOList.Move(DOList.IndexOf(sorted[i]), i);
         }
         /// <summary>
         /// ZZ is the low byte (2 marks a DO) and YY is the second byte, the module slot code.

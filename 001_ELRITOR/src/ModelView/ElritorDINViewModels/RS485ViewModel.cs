@@ -10,10 +10,7 @@ using ELRITOR.Command;
 using ELRITOR.Helpers;
 using ELRITOR.Model;
 using ELRITOR.Model.ElritorDIN_Models;
-using ELRITOR.View.Windows;
-using Microsoft.Xaml.Behaviors.Core;
 using System.Windows.Input;
-using static ELRITOR.Model.ElritorDIN_Models.UnstorableDeviceType;
 
 namespace ELRITOR.ModelView.ElritorDINViewModels
 {

@@ -20,6 +20,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
 using System.Xml.Serialization;
+using DeviceModel = ELRITOR.Model.ElritorDIN_Models.DeviceModel;
+using TypeAndValue = ELRITOR.Model.ElritorDIN_Models.TypeAndValue;
 
 namespace ELRITOR.ModelView.ElritorDINViewModels
 {

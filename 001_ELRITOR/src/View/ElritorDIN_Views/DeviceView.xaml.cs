@@ -1,8 +1,6 @@
 using ELRITOR.Dialogs;
 using ELRITOR.Helpers;
 using ELRITOR.Model;
-using ELRITOR.Model.BaseModel;
-using ELRITOR.Model.ElritorDINModels;
 using ELRITOR.ModelView;
 using ELRITOR.ModelView.ElritorDINViewModels;
 using Microsoft.Win32;
@@ -123,8 +121,8 @@ namespace ELRITOR.View.ElritorDIN_Views
         }
 
         /// <summary>
-        /// Ctrl+click only: picks an .swu file and then compares versions; the resolved path is not
-        /// passed on.
+        /// Ctrl+click only: picks an .swu file, reads its versions and compares them with the
+        /// device's.
         /// </summary>
         private void TextBlock_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -138,7 +136,7 @@ namespace ELRITOR.View.ElritorDIN_Views
 
             string file = new FileConfiguration(openFileDialog.FileName, DialogResultCode.ChooseFromPC).path;
 
-            DeviceModelView.CheckVersionsOnGreater();
+            DeviceModelView.SetFirmwarePackage(file);
         }
 
         /// <summary>

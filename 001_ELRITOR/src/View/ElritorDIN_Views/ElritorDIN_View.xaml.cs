@@ -41,6 +41,16 @@ namespace ELRITOR.View.ElritorDIN_Views
             model.PropertyChanged += Model_TypeConnBaseChanged;
         }
 
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            modelView.LoadPageCommand.Execute(null);
+        }
+
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            modelView.UnloadPageCommand.Execute(null);
+        }
+
         private void Model_TypeConnBaseChanged(object? sender, PropertyChangedEventArgs e)
         {
             // Only a change of connection type can hide a settings tab, so other property changes
@@ -331,7 +341,7 @@ namespace ELRITOR.View.ElritorDIN_Views
         {
             // Opens the link in the system default handler and marks the event handled so the page
             // frame does not navigate itself.
-            Process.Start(e.Uri.AbsoluteUri);
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 

@@ -1,6 +1,4 @@
 using ELRITOR.Dialogs;
-using ELRITOR.FlexibleLogic.FlexibleComponents;
-using ELRITOR.FlexibleLogic.Interfaces;
 using ELRITOR.ModelView;
 using ELRITOR.ModelView.ElritorDINViewModels;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 using ELRITOR.Dialogs;
 using ELRITOR.ModelView;
 using ELRITOR.ModelView.ElritorDINViewModels;
-using ELRITOR.Resources.DIN_Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
