@@ -1,4 +1,5 @@
 using ELRITOR.Model;
+using ELRITOR.Model.HibiscusModels;
 using ModbusLib;
 using ModbusLib.Utility;
 using NLog;

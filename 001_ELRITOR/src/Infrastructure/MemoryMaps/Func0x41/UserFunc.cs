@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using ELRITOR.ModelView.ElritorViewModels;
 using ELRITOR.Model.HibiscusModels;
-using ELRITOR.Models;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using ModbusLib;
 using ELRITOR.Model;

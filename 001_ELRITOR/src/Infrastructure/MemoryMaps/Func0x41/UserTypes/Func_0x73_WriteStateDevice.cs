@@ -3,6 +3,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using static ELRITOR.Model.HibiscusModels.DeviceModel;
 using ELRITOR.Model;
+using ELRITOR.Model.HibiscusModels;
 
 namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
 {
