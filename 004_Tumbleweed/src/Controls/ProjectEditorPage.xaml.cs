@@ -29,7 +29,7 @@ namespace Tumbleweed.Controls
         /// </summary>
         public static readonly RoutedCommand UpdateItemAttributeEditor = new RoutedCommand(nameof(UpdateItemAttributeEditor), typeof(ProjectEditorPage));
 
-        private const string ResourcesUri = "pack://application:,,,/Tumbleweed;component/Themes/TumbleweedResources.xaml";
+        private const string ResourcesUri = "pack://application:,,,/Tumbleweed;component/src/Themes/TumbleweedResources.xaml";
 
         private static readonly List<WeakReference<ProjectEditorPage>> pages = new List<WeakReference<ProjectEditorPage>>();
 
@@ -125,12 +125,12 @@ namespace Tumbleweed.Controls
         }
 
         /// <summary>
-        /// A click selects the element (Ctrl adds it to the selection); a double click opens its
-        /// attribute editor at the cursor.
+        /// A click selects the item (Ctrl adds it to the selection); a double click on an element
+        /// opens its attribute editor at the cursor.
         /// </summary>
         private void Item_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (((FrameworkElement)sender).DataContext is not DiagramEntityViewModel item)
+            if (((FrameworkElement)sender).DataContext is not DiagramItemViewModelBase item)
                 return;
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
             {
@@ -141,10 +141,13 @@ namespace Tumbleweed.Controls
                 item.Diagram.ClearSelectionCommand.Execute(null);
                 item.IsSelected = true;
             }
-            AttributeEditor.DataContext = item.Attributes;
-            Help.FromEntity(item);
-            if (e.ClickCount == 2)
-                currentCanvas?.ShowFloatingItemAttributeEditor(item);
+            if (item is DiagramEntityViewModel entity)
+            {
+                AttributeEditor.DataContext = entity.Attributes;
+                Help.FromEntity(entity);
+                if (e.ClickCount == 2)
+                    currentCanvas?.ShowFloatingItemAttributeEditor(entity);
+            }
         }
 
         private void ToolBoxItem_PreviewMouseMove(object sender, MouseEventArgs e)

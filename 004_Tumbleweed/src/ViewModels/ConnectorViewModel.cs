@@ -39,7 +39,10 @@ namespace Tumbleweed.ViewModels
             {
                 if (e.PropertyName is nameof(DiagramEntityViewModel.Left) or nameof(DiagramEntityViewModel.Top)
                     or nameof(DiagramEntityViewModel.Width) or nameof(DiagramEntityViewModel.Height))
+                {
                     NotifyPropertyChanged(nameof(Position));
+                    NotifyPropertyChanged(nameof(RelativePosition));
+                }
             };
         }
 

@@ -109,17 +109,11 @@ namespace Tumbleweed.ViewModels
         /// <summary>
         /// Creates the view model for a toolbox item dropped on a sheet. The DragObject carries the
         /// functional element type; its view model has the same name between "Diagram" and
-        /// "ViewModel".
+        /// "ViewModel" and lays itself out.
         /// </summary>
         public static DiagramEntityViewModel CreateFromDragObject(DragObject dragObject, DiagramViewModel diagram)
         {
-            var entity = CreateFromItemName(dragObject.ContentType.Name, diagram) as DiagramEntityViewModel;
-            if (entity != null && dragObject.DesiredSize.HasValue)
-            {
-                entity.Width = dragObject.DesiredSize.Value.Width;
-                entity.Height = dragObject.DesiredSize.Value.Height;
-            }
-            return entity;
+            return CreateFromItemName(dragObject.ContentType.Name, diagram) as DiagramEntityViewModel;
         }
 
         protected override XElement ToXElement(XElement xelement)

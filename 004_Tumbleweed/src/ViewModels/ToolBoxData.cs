@@ -1,9 +1,8 @@
 /*
  * One toolbox entry: the key of its drawing resource, its caption, the functional element type it
- * creates when dropped on a sheet, and the size it takes there.
+ * creates when dropped on a sheet, and the size of its drawing in the toolbox.
  */
 using System;
-using System.Windows;
 using Tumbleweed.Helpers;
 
 namespace Tumbleweed.ViewModels
@@ -28,6 +27,6 @@ namespace Tumbleweed.ViewModels
         /// <summary>
         /// Data of a drag from the toolbox to a sheet.
         /// </summary>
-        public DragObject ToDragObject() => new DragObject { ContentType = Type, DesiredSize = new Size(Width, Height) };
+        public DragObject ToDragObject() => new DragObject { ContentType = Type };
     }
 }
