@@ -23,6 +23,7 @@ namespace ELRITOR
             DataContext = modelView;
             modelView.StartWatcher();
             SearchAnim.StopSearch.Click += StopSearch_Click;
+            Unloaded += (sender, e) => modelView.UnloadPageCommand.Execute(null);
         }
 
         public void StopSearch_Click(object sender, RoutedEventArgs e)
@@ -55,7 +56,7 @@ namespace ELRITOR
             {
                 path = "https://partner.example/";
             }
-            Process.Start(path);
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             e.Handled = true;
         }
     }

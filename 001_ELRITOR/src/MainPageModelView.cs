@@ -175,7 +175,7 @@ namespace ELRITOR
             var outputPath = Path.Combine(GetDownloadsFolder(), "ElritorSetup.exe");
             try
             {
-                System.Diagnostics.Process.Start(outputPath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(outputPath) { UseShellExecute = true });
             }
             catch { }
             System.Windows.Application.Current?.Shutdown();

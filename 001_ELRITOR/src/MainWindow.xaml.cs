@@ -96,7 +96,7 @@ namespace ELRITOR
 
         public string GetDebugKeyString(string keyName)
         {
-            const string RegPath = @"MT\ELRITOR";
+            const string RegPath = @"PRIRONOR\ELRITOR";
             using (var key = Registry.CurrentUser.OpenSubKey(RegPath))
             {
                 if (key != null)
@@ -111,7 +111,7 @@ namespace ELRITOR
 
         public bool GetDebugKey(string keyName)
         {
-            const string RegPath = @"MT\ELRITOR";
+            const string RegPath = @"PRIRONOR\ELRITOR";
             using (var key = Registry.CurrentUser.OpenSubKey(RegPath))
             {
                 if (key != null)

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Input;
 using ELRITOR.Command;
 using ELRITOR.Infrastructure.MemoryMaps;
-using ELRITOR.Infrastructure.Utility;
 using ELRITOR.Model;
 using Microsoft.Win32;
 using ModbusLib;
@@ -23,6 +22,10 @@ namespace ELRITOR.ModelView {
     public class DeviceSearchModelView : Notifier {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private ModbusClient ModbusClient;
+        /// <summary>
+        /// The running search; a connection waits for it, so that its workers free the ports first.
+        /// </summary>
+        private Task searchTask = Task.CompletedTask;
         public ConnectionParam ConnectionParam {
             get;
             set;
@@ -305,11 +308,12 @@ namespace ELRITOR.ModelView {
             SearchDeviceCommand = new LambdaCommand(OnSearchDeviceCommandExecuted, CanSearchDeviceCommandExecuted);
             StopedSearchDeviceCommand = new LambdaCommand(OnStopedSearchDeviceCommandExecuted, CanStopedSearchDeviceCommandExecuted);
             UnloadPageCommand = new LambdaCommand(OnUnloadPageCommandExecuted);
+            ConnectDeviceCommand = new LambdaCommand(OnConnectDeviceCommandExecuted, p => p is SearchedDevices);
 
             if (IsAutoSearch) {
-                // Delegate BeginInvoke runs the search on a pool thread, so the constructor and UI
-                // are not blocked by Task.WaitAll inside it.
-                SearchDeviceAction?.BeginInvoke(null, null);
+                // The search runs on a pool thread, so the constructor and UI are not blocked by
+                // Task.WaitAll inside it.
+                searchTask = Task.Run(SearchDeviceAction);
                 StartSearchDevices();
             }
             else {
@@ -376,7 +380,7 @@ namespace ELRITOR.ModelView {
         /// Данный объект не используется
         /// </param>
         private void OnSearchDeviceCommandExecuted(object p) {
-            SearchDeviceAction?.BeginInvoke(null, null);
+            searchTask = Task.Run(SearchDeviceAction);
             StartSearchDevices();
 
             // Disables the search command and enables the stop command until the workers finish.
@@ -429,6 +433,54 @@ namespace ELRITOR.ModelView {
         }
         #endregion UnloadPageCommand
 
+        /// <summary>
+        /// Команда "Подключиться": открывает страницу семейства найденного устройства, подключённую к нему
+        /// </summary>
+        #region ConnectDeviceCommand
+        public ICommand ConnectDeviceCommand { get; }
+
+        private async void OnConnectDeviceCommandExecuted(object p) {
+            var device = (SearchedDevices)p;
+            StopSearchDevices();
+            await searchTask;
+
+            // The client is made as the search made it for this device.
+            ModbusClient = device switch {
+                USBDevice usb => new ModbusClient(0x01, usb.PortName, ConnectionParam.Baudrate, ConnectionParam.Parity, ConnectionParam.StopBits),
+                RS485Device rs => new ModbusClient(rs.Address, rs.PortName, rs.Baudrate, rs.Parity, rs.StopBits),
+                _ => new ModbusClient(((EthernetDevice)device).IpAddress, 502)
+            };
+            if (!await Task.Run(ModbusClient.Connect)) {
+                Dialogs.ErrorModalDialog.ShowErrorMessage("Не удалось подключиться к устройству: " + device.Link);
+                return;
+            }
+
+            TypeConnections typeConnection = device is EthernetDevice ? TypeConnections.Ethernet : TypeConnections.RS485;
+            string ip = (device as EthernetDevice)?.IpAddress ?? "";
+            string comPort = (device as USBDevice)?.PortName ?? (device as RS485Device)?.PortName ?? "";
+            var mainWindow = (MainWindow)Application.Current.MainWindow;
+            if (device.Id == 0x8200) {
+                Model.HibiscusModels.DeviceModel.ResetDeviceModel();
+                var model = Model.HibiscusModels.DeviceModel.GetInstans();
+                (model.IP, model.ComPort, model.TypeConnection) = (ip, comPort, typeConnection);
+                model.ModbusClient = ModbusClient;
+                mainWindow.GoToHibiscusPage();
+            }
+            else if (device.Id == 0x24) {
+                Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
+                var model = Model.ElritorDIN_Models.DeviceModel.GetInstans();
+                (model.IP, model.ComPort, model.TypeConnection) = (ip, comPort, typeConnection);
+                model.ModbusClient = ModbusClient;
+                mainWindow.GoToElritorDINPage();
+            }
+            else {
+                Model.AdditionalModels.DeviceModel.ResetDeviceModel();
+                Model.AdditionalModels.DeviceModel.GetInstans().ModbusClient = ModbusClient;
+                mainWindow.GoToAdditionalModulePage();
+            }
+        }
+        #endregion ConnectDeviceCommand
+
 
         /// <summary>
         /// Runs on a pool thread and blocks until every port and IP worker ends.
@@ -438,6 +490,7 @@ namespace ELRITOR.ModelView {
                 // Clearing must happen on the UI thread because the collection is bound to the
                 // view.
                 SearchedDevicesList.Clear();
+                NotifyPropertyChanged("CountSearchedDevices");
             });
             Logger.Debug("Начало поиска");
 
