@@ -17,13 +17,6 @@ using System.Globalization;
 
 namespace ELRITOR.Control
 {
-    public enum TypeSignalOrigin
-    {
-        FliexibleLogic = 0,
-        ExtModule = 1,
-        SignalsFromDevices = 2
-    }
-
     /// <summary>
     /// SignalSource.xaml - Interaction logic
     /// </summary>

@@ -940,7 +940,7 @@ namespace ELRITOR.Model.AdditionalModels
                     ErrorModalDialog.ShowErrorMessage(progressResult.ErrorStr);
                 return;
             }
-            if (progressResult.Error == MB_ErrorCodes.NO_ERROR)
+            if (progressResult.Error == ProgressWindowErrorCode.Success)
             {
                 if (withSuccessMessage)
                 {

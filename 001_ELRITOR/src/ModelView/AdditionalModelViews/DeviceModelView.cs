@@ -552,7 +552,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
             var progressWindowError = model.UploadFirmwareVersion(fileFrimWarePath);
             model.CheckErrors(progressWindowError, false);
 
-            if (progressWindowError.Error == ProgressWindowErrorCode.OK)
+            if (progressWindowError.Error == ProgressWindowErrorCode.Success)
             {
                 ProgressWindowError res = model.ApplyFirmwareVersion();
                 if (res.Error != ProgressWindowErrorCode.Failure)

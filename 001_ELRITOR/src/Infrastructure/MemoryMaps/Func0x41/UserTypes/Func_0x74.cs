@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using ELRITOR.Model;
 using System.Collections.ObjectModel;
+using ELRITOR.Model.HibiscusModels;
 using static ELRITOR.Model.HibiscusModels.DeviceModel;
 using System.Security.Policy;
 
