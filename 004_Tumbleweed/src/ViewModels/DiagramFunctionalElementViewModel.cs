@@ -195,16 +195,23 @@ namespace Tumbleweed.ViewModels
         }
 
         /// <summary>
-        /// Keeps the connector lists at NumberOfInputs/NumberOfOutputs and the height in step.
+        /// Keeps the connector lists at NumberOfInputs/NumberOfOutputs and the height in step; the
+        /// wires of removed connectors go with them.
         /// </summary>
         private void UpdateConnectors()
         {
             while (Inputs.Count > numberOfInputs)
+            {
+                Diagram?.RemoveConnections(Inputs[Inputs.Count - 1]);
                 Inputs.RemoveAt(Inputs.Count - 1);
+            }
             while (Inputs.Count < numberOfInputs)
                 Inputs.Add(new ConnectorViewModel(this, ConnectorViewModel.ConnectorType.Input, Inputs.Count));
             while (Outputs.Count > numberOfOutputs)
+            {
+                Diagram?.RemoveConnections(Outputs[Outputs.Count - 1]);
                 Outputs.RemoveAt(Outputs.Count - 1);
+            }
             while (Outputs.Count < numberOfOutputs)
                 Outputs.Add(new ConnectorViewModel(this, ConnectorViewModel.ConnectorType.Output, Outputs.Count));
             Height = CalculateHeight();

@@ -45,6 +45,8 @@ namespace Tumbleweed.ViewModels
         {
         }
 
+        protected override EntityAttributesViewModel CreateAttributes() => new ProbeAttributesViewModel(this);
+
         protected override XElement ToXElement(XElement xelement)
         {
             Attributes.ToXElement(xelement);

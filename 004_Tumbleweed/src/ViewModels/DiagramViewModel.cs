@@ -43,8 +43,7 @@ namespace Tumbleweed.ViewModels
         private const string NameAttributeName = "Name";
 
         /// <summary>
-        /// Step of the canvas grid; elements moved with alignment snap to half of it, so their
-        /// connectors lie on grid rows.
+        /// Step of the canvas grid, to which elements moved with alignment snap.
         /// </summary>
         private const double GridStep = 25;
 
@@ -325,6 +324,23 @@ namespace Tumbleweed.ViewModels
         #region Connections
 
         /// <summary>
+        /// Removes the wires, with their probes, of a connector that its element no longer has.
+        /// </summary>
+        public void RemoveConnections(ConnectorViewModel connector)
+        {
+            foreach (var connection in Items.OfType<DiagramConnectionViewModel>()
+                .Where(c => ReferenceEquals(c.SourceConnector, connector) || ReferenceEquals(c.SinkConnector, connector)).ToList())
+            {
+                foreach (var probe in Items.OfType<DiagramProbeViewModel>().Where(p => ReferenceEquals(p.Connection, connection)).ToList())
+                {
+                    probe.Detach();
+                    Items.Remove(probe);
+                }
+                Items.Remove(connection);
+            }
+        }
+
+        /// <summary>
         /// Starts a wire from an output connector; the canvas draws it to the cursor.
         /// </summary>
         public void StartNewConnection(ConnectorViewModel sourceConnector)
@@ -425,35 +441,32 @@ namespace Tumbleweed.ViewModels
         }
 
         /// <summary>
-        /// Moves the selected entities by the drag offset gathered since the drag started, not
-        /// past the sheet's top left corner. With alignment the elements snap to the grid.
+        /// Moves the selected entities, not past the sheet's top left corner. With alignment the
+        /// move brings the first of them onto the grid, so that elements placed this way line up
+        /// their connectors. OffsetPointDragX/Y sum the moves of a drag.
         /// </summary>
         public void MoveEntity(double dx, double dy, bool alignToGrid)
         {
             var selected = Items.OfType<DiagramEntityViewModel>().Where(e => e.IsSelected).ToList();
             if (selected.Count == 0)
                 return;
-            OffsetPointDragX += dx;
-            OffsetPointDragY += dy;
-            double minLeft = selected.Min(e => dragStartPositions.TryGetValue(e.Id, out Point p) ? p.X : e.Left);
-            double minTop = selected.Min(e => dragStartPositions.TryGetValue(e.Id, out Point p) ? p.Y : e.Top);
-            double offsetX = Math.Max(-minLeft, OffsetPointDragX);
-            double offsetY = Math.Max(-minTop, OffsetPointDragY);
-            bool dragging = dragStartPositions.Count > 0;
-            var step = GridStep / 2;
+            dx = Math.Max(dx, -selected.Min(e => e.Left));
+            dy = Math.Max(dy, -selected.Min(e => e.Top));
+            if (alignToGrid)
+            {
+                var reference = selected.OfType<DiagramFunctionalElementViewModel>().FirstOrDefault() ?? selected[0];
+                dx = Math.Round((reference.Left + dx) / GridStep) * GridStep - reference.Left;
+                dy = Math.Round((reference.Top + dy) / GridStep) * GridStep - reference.Top;
+                dx = Math.Max(dx, -selected.Min(e => e.Left));
+                dy = Math.Max(dy, -selected.Min(e => e.Top));
+            }
             foreach (var entity in selected)
             {
-                Point start = dragStartPositions.TryGetValue(entity.Id, out Point p) ? p : new Point(entity.Left, entity.Top);
-                double left = start.X + (dragging ? offsetX : 0);
-                double top = start.Y + (dragging ? offsetY : 0);
-                if (alignToGrid)
-                {
-                    left = Math.Round(left / step) * step;
-                    top = Math.Round(top / step) * step;
-                }
-                entity.Left = Math.Max(0, left);
-                entity.Top = Math.Max(0, top);
+                entity.Left += dx;
+                entity.Top += dy;
             }
+            OffsetPointDragX += dx;
+            OffsetPointDragY += dy;
             foreach (var probe in Items.OfType<DiagramProbeViewModel>())
                 probe.UpdatePosition();
         }
@@ -463,11 +476,17 @@ namespace Tumbleweed.ViewModels
         #region Signals
 
         /// <summary>
-        /// Marks the binary and analog source signals whose device signal no longer exists as
-        /// invalid. Returns false when any element of the sheet is invalid.
+        /// Marks the binary and analog source signals whose device signal no longer exists, and
+        /// the elements that the device does not run, as invalid. Returns false when any element
+        /// of the sheet is invalid.
         /// </summary>
         public bool CheckSignals()
         {
+            foreach (var element in Items.OfType<DiagramFunctionalElementViewModel>())
+            {
+                if (!element.IsSupported(Device.Type, Device.Subtype, Device.Version))
+                    element.IsInvalid = true;
+            }
             foreach (var signal in Items.OfType<DiagramSourceSignalViewModel>())
             {
                 if (signal is DiagramBinarySourceSignalViewModel || signal is DiagramAnalogSourceSignalViewModel)
@@ -652,6 +671,8 @@ namespace Tumbleweed.ViewModels
             pasteList = new List<DiagramItemViewModelBase>();
             undoActions.Add(action);
             Mode = EditorMode.Selection;
+            Device?.InitializeLinksBetweenInternalSignals();
+            Device?.InitializeVariableValues();
             Device?.UpdateUsageStatistics();
             MarkIntersectionsOfConnections();
             HasUnsavedChanges = true;
