@@ -209,16 +209,14 @@ namespace Tumbleweed.Controls
         }
 
         /// <summary>
-        /// The canvas sends this when a drawn rectangle or label is done.
+        /// The canvas sends this when the mouse button is released, which ends a drawn rectangle
+        /// or label; the canvas then returns to selection.
         /// </summary>
         [MediatorMessageSink("DoneDrawingMessage")]
         private void OnDoneDrawing(object parameter)
         {
-            if (CurrentDiagram?.Mode is DiagramViewModel.EditorMode.Selection)
-            {
-                RectangleToolButton.IsChecked = false;
-                TextToolButton.IsChecked = false;
-            }
+            RectangleToolButton.IsChecked = false;
+            TextToolButton.IsChecked = false;
         }
 
         private void Delete_Executed(object sender, ExecutedRoutedEventArgs e)
