@@ -18,6 +18,7 @@ using Helpers;
 using Infrastructure.MemoryMaps.Func0x41;
 using ModbusLib;
 using NLog;
+using Tumbleweed.Controls;
 
 namespace ELRITOR.Model.ElritorDIN_Models
 {
@@ -25,7 +26,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
     /// The ElritorDIN device: its configuration sections, the connection state and the polling
     /// loop. One instance lives per session, like the models of the other device families.
     /// </summary>
-    public partial class DeviceModel : Notifier, IDeviceModel
+    public class DeviceModel : Notifier, IDeviceModel
     {
         #region Singleton
         private static readonly object _instanceLock = new object();
@@ -128,6 +129,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
         public bool IsConfigLoadedInSession { get; set; }
         public int SerialNum { get; set; }
         public CurrentPage CurrentPage { get; set; } = CurrentPage.Device;
+        public ProjectEditorPage ProjectEditorPage { get; set; } = null;
 
         private bool isDebug = false;
         public bool IsDebug { get => isDebug; set { isDebug = value; NotifyPropertyChanged("IsDebug"); } }
@@ -189,6 +191,9 @@ namespace ELRITOR.Model.ElritorDIN_Models
             {
                 _ModbusClient = value;
                 MMElritorDINDevice = new MMElritorDIN(_ModbusClient);
+                // The card-map version (register 0xFFFF) picks the address map, as the search read it.
+                if (_ModbusClient.ReadHoldingRegisters(0xffff, 1, out byte[] data) == MB_ErrorCodes.NO_ERROR && data.Length > 1)
+                    MMElritorDINDevice.versionCardData = data[1];
                 hasConnection = true;
                 connectionLossMessageShown = false;
                 isDisconnecting = false;
@@ -327,8 +332,8 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 // обновление страниц
                 NeedUpdateOtherPages?.Invoke();
 
-                // состояние алгоритмов гибкой логики, while its page is shown
-                if (CurrentPage == CurrentPage.FlexibleLogic)
+                // состояние алгоритмов гибкой логики
+                if (ProjectEditorPage != null)
                 {
                     AlgorithmStateChanged?.Invoke();
                 }

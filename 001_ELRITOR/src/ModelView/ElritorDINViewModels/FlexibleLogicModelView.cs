@@ -204,7 +204,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 Logger.Debug($"ГАРА Обновление байт-кода начато");
                 byte[] bytecodeData = null;
                 // If MMElritorDINDevice is null, err is null and the else branch logs the failure.
-                MB_ErrorCodes? err = model.MMElritorDINDevice?.Func0x41.ReadFile("/PRJ/flex_logic.bin", out bytecodeData);
+                MB_ErrorCodes? err = model.MMElritorDINDevice?.Func0x41.ReadFile("/PRJ/flex_logic.bin", out bytecodeData, (done, total) => { }, () => false);
                 // Both conditions are needed: a non-OK code or a null buffer counts as a failed
                 // read. An empty file is accepted but is not passed to the editor.
                 if (bytecodeData != null && err == MB_ErrorCodes.NO_ERROR)

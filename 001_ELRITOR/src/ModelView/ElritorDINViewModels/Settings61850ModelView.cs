@@ -305,8 +305,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             {
                 iec61850State = value;
                 NotifyPropertyChanged(nameof(Iec61850State));
-                NotifyPropertyChanged(nameof(Ied));
-                NotifyPropertyChanged(nameof(ChildNotes));
+                NotifyPropertyChanged("Ied");
+                NotifyPropertyChanged("ChildNotes");
             }
         }
 
