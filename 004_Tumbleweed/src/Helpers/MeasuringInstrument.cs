@@ -23,8 +23,6 @@ namespace Tumbleweed.Helpers
 
         private readonly List<Channel> channels = new List<Channel>();
 
-        public IEnumerable<Channel> Channels => channels;
-
         /// <summary>
         /// Attaches a probe to the lowest free channel, numbered from 1.
         /// </summary>

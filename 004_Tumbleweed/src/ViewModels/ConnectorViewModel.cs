@@ -52,8 +52,6 @@ namespace Tumbleweed.ViewModels
 
         public int Index { get; }
 
-        public ConnectorOrientation Orientation => Type == ConnectorType.Input ? ConnectorOrientation.Left : ConnectorOrientation.Right;
-
         /// <summary>
         /// Inputs lie on the left edge and outputs on the right, one element row apart.
         /// </summary>
@@ -92,15 +90,6 @@ namespace Tumbleweed.ViewModels
             get => isVisible;
             set { if (isVisible != value) { isVisible = value; NotifyPropertyChanged(); } }
         }
-
-        public Helpers.ConnectorInfo GetInfo() => new Helpers.ConnectorInfo
-        {
-            DiagramItemLeft = Parent.Left,
-            DiagramItemTop = Parent.Top,
-            DiagramItemSize = new Size(Parent.Width, Parent.Height),
-            Position = Position,
-            Orientation = Orientation
-        };
 
         public void NotifyPropertyChanged([CallerMemberName] string name = null)
         {

@@ -147,8 +147,6 @@ namespace Tumbleweed.ViewModels
         public ICommand SelectAllItemsCommand { get; }
         public ICommand RemoveSelectedItemsCommand { get; }
 
-        public bool CanUndo => undoActions.Count > 0;
-
         #region XML
 
         public XElement ToXElement()
@@ -676,12 +674,6 @@ namespace Tumbleweed.ViewModels
             Device?.UpdateUsageStatistics();
             MarkIntersectionsOfConnections();
             HasUnsavedChanges = true;
-        }
-
-        public void CancelPaste()
-        {
-            pasteList = new List<DiagramItemViewModelBase>();
-            Mode = EditorMode.Selection;
         }
 
         #endregion
