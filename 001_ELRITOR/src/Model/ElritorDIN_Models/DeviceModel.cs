@@ -614,6 +614,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 if ((int)progressResult.Error == 0)
                 {
                     FileConfigurationFromDevice = file;
+                    progressResult = AwaitRestartInterfaces();
                 }
                 return progressResult;
             }
@@ -626,6 +627,31 @@ namespace ELRITOR.Model.ElritorDIN_Models
             {
                 IsShouldStopForTime = false;
             }
+        }
+
+        /// <summary>
+        /// Waits while the device restarts after applying a configuration: it polls the device
+        /// information until it answers, -2 after about a minute, -1 on cancel.
+        /// </summary>
+        public ProgressWindowError AwaitRestartInterfaces()
+        {
+            return DownloadingModalDialog.ShowIndeterminateProgressDialog(
+                "Подождите", "В данный момент устройство перезагружается",
+                checkCancel =>
+                {
+                    Thread.Sleep(5000);
+                    var stopwatch = System.Diagnostics.Stopwatch.StartNew();
+                    MB_ErrorCodes err;
+                    do
+                    {
+                        err = MMElritorDINDevice.ReadInfoAboutDevice(out MM_AboutDevice _);
+                        if (stopwatch.ElapsedMilliseconds >= 60 * 1100)
+                            return -2;
+                        if (checkCancel())
+                            return -1;
+                    } while (err != MB_ErrorCodes.NO_ERROR);
+                    return (int)err;
+                });
         }
 
         /// <summary>
