@@ -111,7 +111,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         public bool CanStartUploadFirmware(object p) => model.HasLiveConnection;
 
         /// <summary>
-        /// Polling pauses for the whole upload; the versions are read again afterwards.
+        /// Polling pauses for the whole upload; once the device has restarted, the versions are read
+        /// again.
         /// </summary>
         public void OnStartUploadFirmwareCommand(object p)
         {
@@ -125,6 +126,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             model.IsShouldStopForTime = true;
             if (UploadFirmwareFileModalDialog.ShowUploadFirmware(FrimwareBase))
             {
+                model.AwaitRestartInterfaces();
                 GetVersionFromDevice();
                 CheckVersionsOnGreater();
             }
