@@ -106,8 +106,6 @@ namespace ELRITOR.Model.ElritorDIN_Models
         private bool _uiHooksRegistered;
         private bool isPrepareToExportSuccess = true;
         private bool hasConnection = false;
-        private bool connectionLossMessageShown = false;
-        private bool isDisconnecting = false;
         private int accessLevel = 0;
         private byte typeConnBaseValue;
         private ModbusClient _ModbusClient;
@@ -195,8 +193,6 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 if (_ModbusClient.ReadHoldingRegisters(0xffff, 1, out byte[] data) == MB_ErrorCodes.NO_ERROR && data.Length > 1)
                     MMElritorDINDevice.versionCardData = data[1];
                 hasConnection = true;
-                connectionLossMessageShown = false;
-                isDisconnecting = false;
                 if (MMElritorDINDevice.GetSerialNum(out int serialNum) == MB_ErrorCodes.NO_ERROR)
                     SerialNum = serialNum;
             }
@@ -210,7 +206,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
         /// <summary>
         /// The device is connected and answers.
         /// </summary>
-        public bool HasLiveConnection => !IsOffline && hasConnection && !isDisconnecting;
+        public bool HasLiveConnection => !IsOffline && hasConnection;
 
         public Brush ConnectionColor
         {
@@ -247,12 +243,13 @@ namespace ELRITOR.Model.ElritorDIN_Models
         }
 
         /// <summary>
-        /// Проверка состояния подключения к устройству. A loss is reported once and turns the
-        /// page offline; an answer after failed requests raises ConnectionRestored.
+        /// Проверка состояния подключения к устройству. While the device does not answer, the
+        /// device commands are off (HasLiveConnection) and the bottom line says so; when it answers
+        /// again, ConnectionRestored is raised. The page stays online until the user leaves it.
         /// </summary>
         public void CheckConnection()
         {
-            if (MMElritorDINDevice == null || isDisconnecting)
+            if (MMElritorDINDevice == null)
                 return;
 
             MB_ErrorCodes err;
@@ -263,39 +260,21 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 count--;
             } while (count > 0 && err != MB_ErrorCodes.NO_ERROR);
 
-            if (err != MB_ErrorCodes.NO_ERROR)
+            bool answered = err == MB_ErrorCodes.NO_ERROR;
+            if (answered != hasConnection)
             {
-                if (!hasConnection)
-                    return;
-
-                hasConnection = false;
-                isDisconnecting = true;
-                ShouldStopUpdate = true;
-                Logger.Trace("Соединение с устройством потеряно");
-
-                Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    IsShouldStopForTime = false;
-                    if (!connectionLossMessageShown)
-                    {
-                        connectionLossMessageShown = true;
-                        ErrorModalDialog.ShowErrorMessage("Потеряно соединение с устройством\nКанал подключения изменен на Offline");
-                    }
-
-                    MMElritorDINDevice?.DisconectModbus();
-                    MMElritorDINDevice = null;
-                    AccessLevel = 0;
-                    NotifyPropertyChanged("IsOffline");
-                    NotifyPropertyChanged("HasLiveConnection");
-                    ChangeConnText?.Invoke($"Канал подключения: Offline");
-                }));
-            }
-            else if (!hasConnection)
-            {
-                hasConnection = true;
-                connectionLossMessageShown = false;
+                hasConnection = answered;
+                Logger.Trace(answered ? "Соединение с устройством восстановлено" : "Соединение с устройством потеряно");
                 NotifyPropertyChanged("HasLiveConnection");
-                ConnectionRestored?.Invoke();
+                if (answered)
+                {
+                    SendMessageToBottomLine("Соединение с устройством восстановлено", false, ColorBottomLine.Success);
+                    ConnectionRestored?.Invoke();
+                }
+                else
+                {
+                    SendMessageToBottomLine("Нет ответа от устройства", false, ColorBottomLine.Warning);
+                }
             }
 
             NotifyPropertyChanged("ConnectionColor");
@@ -305,7 +284,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
         #region Опрос устройства
         /// <summary>
         /// Обновление данных с устройства. Runs on the thread started after each parse, until
-        /// ShouldStopUpdate is set or the connection is lost.
+        /// ShouldStopUpdate is set; while the device does not answer only the connection is checked.
         /// </summary>
         public void UpdateDataFromDevice()
         {
@@ -320,22 +299,25 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 }
 
                 CheckConnection();
-                if (MMElritorDINDevice == null || isDisconnecting)
+                if (MMElritorDINDevice == null)
                     break;
 
-                // обновление ключа доступа
-                GetAccessLevel();
-
-                // самодиагностика
-                MMElritorDINDevice.GetInfoDeviceDiagnostic(DeviceDiagnostic);
-
-                // обновление страниц
-                NeedUpdateOtherPages?.Invoke();
-
-                // состояние алгоритмов гибкой логики
-                if (ProjectEditorPage != null)
+                if (hasConnection)
                 {
-                    AlgorithmStateChanged?.Invoke();
+                    // обновление ключа доступа
+                    GetAccessLevel();
+
+                    // самодиагностика
+                    MMElritorDINDevice.GetInfoDeviceDiagnostic(DeviceDiagnostic);
+
+                    // обновление страниц
+                    NeedUpdateOtherPages?.Invoke();
+
+                    // состояние алгоритмов гибкой логики
+                    if (ProjectEditorPage != null)
+                    {
+                        AlgorithmStateChanged?.Invoke();
+                    }
                 }
 
                 Thread.Sleep(2000);
@@ -344,9 +326,14 @@ namespace ELRITOR.Model.ElritorDIN_Models
             MMElritorDINDevice?.DisconectModbus();
         }
 
+        /// <summary>
+        /// One poll thread at a time: a configuration loaded again keeps the running one.
+        /// </summary>
         private void StartUpdate()
         {
             ShouldStopUpdate = false;
+            if (UpdateThread?.IsAlive == true)
+                return;
             UpdateThread = new Thread(UpdateDataFromDevice) { IsBackground = true };
             UpdateThread.Start();
         }
@@ -439,8 +426,17 @@ namespace ELRITOR.Model.ElritorDIN_Models
             return MMElritorDINDevice.SetSecuritySettings(informationSecurity);
         }
 
+        /// <summary>
+        /// The bottom line is shown on the UI thread, also for messages of the poll thread.
+        /// </summary>
         public void SendMessageToBottomLine(string str, bool isDefault, ColorBottomLine res = ColorBottomLine.Success)
         {
+            var dispatcher = Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => SendMessageToBottomLine(str, isDefault, res)));
+                return;
+            }
             SendMsgToBottomLine?.Invoke(str, isDefault, res);
         }
         #endregion
