@@ -1,8 +1,6 @@
-using ELRITOR.Infrastructure.Instruments;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using ELRITOR.Model;
-using ELRITOR.Model.Diagnostics;
 using ELRITOR.Model.HibiscusModels;
 using ELRITOR.ModelView.ElritorViewModels;
 using System;
@@ -11,12 +9,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using Helpers;
-using ELRITOR.Helpers.BackupSettings;
+using ModbusLib;
 using ModbusLib.Utility;
 using Infrastructure.MemoryMaps.Func0x41;
-using ELRITOR.Model.FK_IKA;
 using NLog;
-using Newtonsoft.Json.Linq;
 
 namespace ELRITOR.Infrastructure.MemoryMaps
 {

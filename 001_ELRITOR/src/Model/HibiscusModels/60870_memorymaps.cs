@@ -15,7 +15,6 @@ using Configuration.Sections;
 using DeviceConfiguration.Sections;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using TumbleweedLib.Trees;
 using Helpers;
 using NLog;
 using System.Windows;

@@ -2,6 +2,7 @@ using Configuration.Sections;
 using ELRITOR.Dialogs;
 using System;
 using System.Collections.ObjectModel;
+using ELRITOR.Model.HibiscusModels.CardDataBase;
 using System.Xml.Serialization;
 
 namespace ELRITOR.Model.HibiscusModels

@@ -10,7 +10,6 @@ using System.Xml;
 using System.IO;
 using Helpers;
 using ELRITOR.Dialogs;
-using ELRITOR.ViewModel;
 using DeviceConfiguration;
 using DeviceConfiguration.Sections;
 using System.Collections.ObjectModel;
@@ -419,7 +418,7 @@ namespace ELRITOR.Model.HibiscusModels
                         // rerun.
                         if (!KeepSignalId(item.SignalIdentifier, used))
                         {
-                            item.SignalIdentifier = model.GetFreeUniqueIdentifier(type);
+                            item.SignalIdentifier = model.GetFreeUniqueIdentifier(type, 2);
                             used.Add(item.SignalIdentifier);
                         }
                     }
@@ -431,7 +430,7 @@ namespace ELRITOR.Model.HibiscusModels
                     {
                         if (!KeepSignalId(item.SignalIdentifier, used))
                         {
-                            item.SignalIdentifier = model.GetFreeUniqueIdentifier(ti.ElementType);
+                            item.SignalIdentifier = model.GetFreeUniqueIdentifier(ti.ElementType, 2);
                             used.Add(item.SignalIdentifier);
                         }
                     }
@@ -441,7 +440,7 @@ namespace ELRITOR.Model.HibiscusModels
                 {
                     if (!KeepSignalId(tu.SignalId, used))
                     {
-                        tu.SignalId = model.GetFreeUniqueIdentifier(tu.GetSignalIdentifierType());
+                        tu.SignalId = model.GetFreeUniqueIdentifier(tu.GetSignalIdentifierType(), 2);
                         used.Add(tu.SignalId);
                     }
                 }

@@ -429,7 +429,7 @@ namespace ELRITOR.Model.HibiscusModels
                         {
                             SectionName = "DevInfo"
                         },
-                        Body = (DeviceConfiguration.Sections.DevInfo)DevInfo.GetDefaultConfig(version: 1, projectName: projectName)
+                        Body = (DeviceConfiguration.Sections.DevInfo)DevInfo.GetDefaultConfig(version: 1, nameDev: projectName)
                     };
                     config.Sections.Add(devInfo);
                 }
@@ -2214,7 +2214,7 @@ namespace ELRITOR.Model.HibiscusModels
                                 {
                                     var path = fileConfig.path;
                                     byte[] fileData = File.ReadAllBytes(path);
-                                    if (!ConfigFileImport.IsAccepted(fileData, ConfigFileKind.Core))
+                                    if (!ConfigFileImport.IsAccepted(fileData, ConfigFileKind.USPD))
                                     {
                                         (Application.Current.MainWindow as MainWindow)?.ReturnToMain();
                                         isStopChoose = true;

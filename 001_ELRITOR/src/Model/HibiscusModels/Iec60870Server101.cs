@@ -1,5 +1,4 @@
 using Configuration.Sections;
-using ELRITOR.ModbusProvider;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

@@ -1,8 +1,6 @@
 using Configuration.Sections;
 using ELRITOR;
 using ELRITOR.Command;
-using ELRITOR.Interfaces;
-using ELRITOR.ViewModels;
 using Helpers;
 using System.ComponentModel;
 using System.Linq;

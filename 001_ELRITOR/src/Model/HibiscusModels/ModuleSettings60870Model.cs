@@ -6,11 +6,7 @@
  * activity indicator to 1 or 0. Row names combine the element type description with a name looked
  * up by Id on the instance returned by DeviceModel.GetInstans.
  */
-using ELRITOR.Model.Managers;
-using ELRITOR.Model.OtherModels;
 using ELRITOR.Properties;
-using ELRITOR.ViewModel;
-using Modbus;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -111,7 +107,7 @@ namespace ELRITOR.Model.HibiscusModels
         /// name DeviceModel returns for Id, separated by ": ". It is recomputed on every read, and
         /// within this class its change is announced only by UpdateName.
         /// </summary>
-        public string NameInput => Helpers.EnumExtensions.GetDescription((CardDataElementEnum)cardDataElementIecS1.ElementTypeIdentifier) + ": " + model.GetNameById(Id);
+        public string NameInput => global::Helpers.EnumExtensions.GetDescription((CardDataElementEnum)cardDataElementIecS1.ElementTypeIdentifier) + ": " + model.GetNameById(Id);
 
         /// <summary>
         /// Адрес сигнала на первом сервере

@@ -1,3 +1,4 @@
+using ELRITOR.Model.HibiscusModels.CardDataBase;
 using System.Xml.Serialization;
 
 namespace ELRITOR.Model.HibiscusModels

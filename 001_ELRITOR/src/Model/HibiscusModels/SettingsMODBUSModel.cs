@@ -16,7 +16,6 @@ using Helpers;
 using System.Net.Http;
 using NLog;
 using System.Windows.Controls;
-using TumbleweedLib.Trees;
 using System.Management;
 using System.Xml.Serialization;
 using System.Linq.Expressions;

@@ -43,7 +43,7 @@ public class SignalsToRead
 
 			if (dictionary.TryGetValue(signal.IdSignal, out ElementTeleMonitoring element))
 			{
-				element.UpdateValue(signal.Value, signal.QualitySignal ,signal.TimeStampElritor, signal.TimeStamp101, signal.ReasonCode); //тут мы в канитипт Фрейм вставляем значения полученные при ответе при запросе. 
+				element.UpdateValue(signal.Value, signal.QualitySignal ,signal.TimeStampElritor, signal.TimeStamp101, signal.ReasonCode, signal.EventType); //тут мы в канитипт Фрейм вставляем значения полученные при ответе при запросе. 
 			}
 		}
 	}

@@ -9,5 +9,6 @@ public class ValueAndTypeSignal
 	public ulong																	TimeStampElritor { get; set; }             										
 	public ulong																	TimeStamp101 { get; set; }                                                      
 	public byte																		ReasonCode { get; set; }
+	public byte EventType { get; set; }
 	public bool																		IsIec101Signal = false;                                                                   
 }

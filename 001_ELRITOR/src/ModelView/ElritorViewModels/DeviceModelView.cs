@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using ELRITOR.Model.HibiscusModels;
 using static System.TimeZoneInfo;
-using ELRITOR.Infrastructure.EnumsForMM.Func0x41;
 
 using DeviceConfiguration.Sections;
 

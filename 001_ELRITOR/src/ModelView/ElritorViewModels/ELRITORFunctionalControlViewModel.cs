@@ -2,7 +2,6 @@ using DeviceConfiguration.Sections;
 using ELRITOR.Command;
 using ELRITOR.Dialogs;
 using ELRITOR.Model;
-using ELRITOR.Model.Authorization;
 using ELRITOR.Model.BaseModels;
 using ELRITOR.Model.HibiscusModels;
 using Helpers;
@@ -196,7 +195,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     ErrorModalDialog.ShowErrorMessage(progressResult.ErrorStr);
                 }
             }
-            else if (progressResult.Error == MB_ErrorCodes.NO_ERROR)
+            else if (progressResult.Error == ProgressWindowErrorCode.Success)
             {
                 if (withSuccessMessage)
                 {
@@ -205,7 +204,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             }
             else
             {
-                var err = progressResult.Error;
+                var err = (MB_ErrorCodes)progressResult.Error;
                 // The code is turned into readable text by MB_ErrorCodesExtensions rather than
                 // shown as a number.
                 ErrorModalDialog.ShowErrorMessage(string.Concat(string.Format("Произошла ошибка. \nКод ошибки: {0}", MB_ErrorCodesExtensions.ToString(err))) ?? "");

@@ -17,7 +17,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public ExpansionModuleModel model;
 
-        private String selectedPage;
+        private static String selectedPage;
         public String SelectedPage
         {
             get => selectedPage;

@@ -11,28 +11,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using DataMapping;
 using DeviceConfiguration;
-using DeviceConfiguration.BitMapped;
-using DeviceConfiguration.Registers;
 using DeviceConfiguration.Sections;
-using ELRITOR.BitMappedTypeAdapters;
-using ELRITOR.BitMappedTypeAdapters.InputBitMapper;
 using ELRITOR.Command;
-using ELRITOR.DataModel.ConfigObjects;
-using ELRITOR.DataModel.Generated;
 using ELRITOR.Dialogs;
-using ELRITOR.Dialogs.Windows.DialogWindows;
 using ELRITOR.Infrastructure.MemoryMaps;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41;
-using ELRITOR.Interfaces;
 using ELRITOR.Model;
 using ELRITOR.Model.BaseModels;
-using ELRITOR.Model.BaseModels.Checkable;
-using ELRITOR.Model.BaseModels.ModelOfDataTable;
-using ELRITOR.Model.Checkable;
 using ELRITOR.Model.HibiscusModels;
-using ELRITOR.Setting.LedsSetting;
 using Helpers;
 using ModbusLib;
 using Image = System.Windows.Controls.Image;
@@ -122,7 +109,7 @@ class HibiscusModelView : Notifier
                         // user back to the main window instead of parsing it.
                         byte[] devConfigFile = File.ReadAllBytes(selectedFile);
                         if (!ConfigFileImport.IsAccepted(devConfigFile,
-                                ConfigFileKind.Dev))
+                                ConfigFileKind.USPD))
                         {
                             (Application.Current.MainWindow as MainWindow)?.ReturnToMain();
                             return;
@@ -165,7 +152,7 @@ class HibiscusModelView : Notifier
         else
         {
             if (ErrorModalDialog.ShowYesNoMessage(
-                    $"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString(result.Error)}\nПовторить чтение файла конфигурации?", "Да", "Нет"))
+                    $"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString((MB_ErrorCodes)result.Error)}\nПовторить чтение файла конфигурации?", "Да", "Нет"))
             {
                 // Retrying calls this method again, so each "Yes" adds one level of recursion
                 // until the read succeeds or the user declines.
@@ -284,7 +271,7 @@ class HibiscusModelView : Notifier
             string selectedFile = new FileConfiguration(sfd.FileName, DialogResultCode.ChooseFromPC).path;
             byte[] devConfigFile = File.ReadAllBytes(selectedFile);
 
-            if (!ConfigFileImport.IsAccepted(devConfigFile, ConfigFileKind.Dev)) // проверка на разрешение чтения
+            if (!ConfigFileImport.IsAccepted(devConfigFile, ConfigFileKind.USPD)) // проверка на разрешение чтения
                 return;
             model.ParseConfig(devConfigFile); // чтение файла
 
@@ -402,7 +389,7 @@ class HibiscusModelView : Notifier
                     }
                     else
                     {
-                        ErrorModalDialog.ShowErrorMessage($"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString(result.Error)}");
+                        ErrorModalDialog.ShowErrorMessage($"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString((MB_ErrorCodes)result.Error)}");
                     }
                 }
             }

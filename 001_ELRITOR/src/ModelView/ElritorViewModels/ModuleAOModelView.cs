@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using ELRITOR.Model;
 using ELRITOR.Model.HibiscusModels;
-using Modbus;
 using Configuration.Sections;
 using DeviceConfiguration.Sections;
 

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using ELRITOR.Model;
 using ELRITOR.Model.HibiscusModels;
-using Modbus;
 using DeviceConfiguration.Sections;
 
 namespace ELRITOR.ModelView.ElritorViewModels

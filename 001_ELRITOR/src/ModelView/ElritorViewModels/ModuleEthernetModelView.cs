@@ -10,26 +10,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using ELRITOR.Command;
-using ELRITOR.DataModel.ConfigObjects;
 using ELRITOR.Dialogs;
-using DataMapping;
-using ELRITOR.DataModel.Generated;
 using ELRITOR.Infrastructure.MemoryMaps;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41;
-using ELRITOR.Interfaces;
 using ELRITOR.Model.BaseModels;
-using ELRITOR.Model.BaseModels.Checkable;
-using ELRITOR.Model.Checkable;
 using DeviceConfiguration;
-using DeviceConfiguration.BitMapped;
-using DeviceConfiguration.Registers;
 using DeviceConfiguration.Sections;
-using ELRITOR.BitMappedTypeAdapters;
-using ELRITOR.BitMappedTypeAdapters.InputBitMapper;
-using ELRITOR.Model.BaseModels.ModelOfDataTable;
-using ELRITOR.Setting.LedsSetting;
 using Image = System.Windows.Controls.Image;
-using ELRITOR.Dialogs.Windows.DialogWindows;
 
 namespace ELRITOR.ModelView.ElritorViewModels;
 

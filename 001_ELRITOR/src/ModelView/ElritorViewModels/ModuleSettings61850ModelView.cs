@@ -16,7 +16,6 @@ using System.Xml.Serialization;
 using  ELRITOR.Dialogs;
 using System.Windows;
 using System.Windows.Input;
-using ELRITOR.Model.Model61850;
 using System.Windows.Forms;
 
 namespace ELRITOR.ModelView.ElritorViewModels

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Configuration.Sections;
 using ELRITOR.Dialogs;
-using ELRITOR.Model.ExchangeConfigurationModels;
 using ELRITOR.Model.HibiscusModels;
 using ELRITOR.Model.BaseModels;
 using System.Collections.ObjectModel;
@@ -20,7 +19,6 @@ using NLog;
 using DeviceConfiguration.Sections;
 using ELRITOR.Control;
 using System.Security.AccessControl;
-using static ELRITOR.ModelView.ElritorViewModels.ViewModelKvitok;
 using ELRITOR.Helpers;
 using System.Windows.Interop;
 namespace ELRITOR.ModelView.ElritorViewModels

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using ELRITOR.Command;
-using ELRITOR.Command.WorkspaseCommands;
 using ELRITOR.Model;
 using ELRITOR.Model.CidParse;
 using ELRITOR.Model.CidParse.Nodes;

@@ -1544,7 +1544,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                             existingFuzzy, tu.IsRegisterCommand
                                 ? tu.GetServerDataEncodingTypeCode()
                                 : (byte)0,
-                            requireDataTypeEnabled: false);
+                            allowUserOverrideType: false);
                         // Recording the new identifier lets the IEC 101 loop below skip a TU that
                         // is already covered.
                         hashSrvTU.Add(idTU);
@@ -1561,7 +1561,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                             newRecord, tu.IsRegisterCommand
                                 ? tu.GetServerDataEncodingTypeCode()
                                 : (byte)0,
-                            requireDataTypeEnabled: false);
+                            allowUserOverrideType: false);
                         ModbusSvr.CardData.TUList.Add(newRecord);
                         hashSrvTU.Add(idTU);
                     }
@@ -1668,7 +1668,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                             existingFuzzy, tu.IsRegisterCommand
                                 ? tu.GetServerDataEncodingTypeCode()
                                 : (byte)0,
-                            requireDataTypeEnabled: false);
+                            allowUserOverrideType: false);
                         hashSrvTU.Add(idTU);
                     }
                     else
@@ -1683,7 +1683,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                             newRecord, tu.IsRegisterCommand
                                 ? tu.GetServerDataEncodingTypeCode()
                                 : (byte)0,
-                            requireDataTypeEnabled: false);
+                            allowUserOverrideType: false);
                         ModbusSvr.CardData.TUList.Add(newRecord);
                     }
                 }

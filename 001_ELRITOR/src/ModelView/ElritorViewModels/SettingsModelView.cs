@@ -5,7 +5,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 {
     public class SettingsModelView :Notifier
     {
-        private string selectedPage;
+        private static string selectedPage;
         private SettingsModel settingsModel;
         /// <summary>
         /// Raises change notification on every set, even when the value is unchanged, so bound

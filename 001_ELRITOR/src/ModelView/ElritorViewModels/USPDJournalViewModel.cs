@@ -4,7 +4,6 @@ using ELRITOR.Helpers;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;
 using ELRITOR.Model;
 using ELRITOR.Model.HibiscusModels;
-using ELRITOR.ModelView.BaseViewModel;
 using ModbusLib;
 using Microsoft.Win32;
 using System;
@@ -52,7 +51,7 @@ public class USPDJournalViewModel : Notifier
             var binFileForAccepted = File.ReadAllBytes(FileConfig.path);
             // The file is checked before parsing, so a rejected file leaves the current model
             // untouched.
-            if (!ConfigFileImport.IsAccepted(binFileForAccepted, DeviceConfiguration.ConfigFileKind.USPDCommonConfig))
+            if (!ConfigFileImport.IsAccepted(binFileForAccepted, DeviceConfiguration.ConfigFileKind.USPD))
                 return;
 
             model.ParseConfig(binFileForAccepted);
@@ -135,7 +134,7 @@ public class USPDJournalViewModel : Notifier
             }
             else
             {
-                var mb_errorCode = error.Error;
+                var mb_errorCode = (MB_ErrorCodes)error.Error;
 
                 ErrorModalDialog.ShowErrorMessage(string.Format("Произошла ошибка. " +
                                                                 "\nКод ошибки: " + MB_ErrorCodesExtensions.ToString(mb_errorCode)));
@@ -564,7 +563,7 @@ public class USPDJournalViewModel : Notifier
             }
             else
             {
-                var mb_errorCode = downloadResult.Error;
+                var mb_errorCode = (MB_ErrorCodes)downloadResult.Error;
                 ErrorModalDialog.ShowErrorMessage(string.Format("Произошла ошибка. " +
                                                                 "\nКод ошибки: " + MB_ErrorCodesExtensions.ToString(mb_errorCode)));
                 return;

@@ -47,6 +47,15 @@ namespace ELRITOR.View.HibiscusViews
             model.NeedInitSettings += NeedInitSettings;
             deviceView.DeviceModelView.NeedInitSettings += NeedInitSettings;
         }
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            modelView.LoadPageCommand.Execute(null);
+        }
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (modelView.UnloadPageCommand.CanExecute(null))
+                modelView.UnloadPageCommand.Execute(null);
+        }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             AuthorizationPage.ShowDialogAuthorization(this.model);
@@ -296,6 +305,10 @@ namespace ELRITOR.View.HibiscusViews
         }
         private void GoToFkikBtn_Click(object sender, RoutedEventArgs e)
         {
+            // Also checked by Model_StateFkikChanged once the device is in the mode; only a user's
+            // choice asks the device to enter it.
+            if (!model.IsFkikEnabled && modelView.RebootWithFunctionalControlCommand.CanExecute(null))
+                modelView.RebootWithFunctionalControlCommand.Execute(null);
 
         }
         /// <summary>
@@ -332,7 +345,7 @@ namespace ELRITOR.View.HibiscusViews
         {
             // Opens the site in the default browser, picking the address by theme; e.Handled stops
             // the hyperlink's own navigation.
-            System.Diagnostics.Process.Start(App.UseTestTheme ? "https://test-vendor.example/" : "https://vendor.example");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(App.UseTestTheme ? "https://test-vendor.example/" : "https://vendor.example") { UseShellExecute = true });
             e.Handled = true;
         }
     }
