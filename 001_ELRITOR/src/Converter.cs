@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using static ELRITOR.Model.CidParse.Nodes.Enums.EnumsNodes;
 
 namespace ELRITOR
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using ELRITOR.Model;
 using ELRITOR.Model.CidParse.Nodes;
-using ELRITOR.Model.LM;
 
 namespace ELRITOR.Dialogs
 {

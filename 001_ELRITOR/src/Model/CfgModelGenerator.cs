@@ -118,7 +118,7 @@ namespace ELRITOR.Model
         {
             filedata += $"LN({nodeLN0.Name})" + "{\n";
 
-            foreach (var DO in nodeLN0.ChildNodes)
+            foreach (NodeDO DO in nodeLN0.ChildNodes)
             {
                 WriteDO(DO);
             }
@@ -436,7 +436,7 @@ namespace ELRITOR.Model
 
 
 
-            foreach (var DO in nodeLN.ChildNodes)
+            foreach (NodeDO DO in nodeLN.ChildNodes)
             {
                 WriteDO(DO);
 

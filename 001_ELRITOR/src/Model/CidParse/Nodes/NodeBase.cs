@@ -1,0 +1,123 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Media;
+
+namespace ELRITOR.Model.CidParse.Nodes
+{
+    /// <summary>
+    /// Узел дерева сервера МЭК 61850 (логическое устройство, логический узел, DO или атрибут).
+    /// Отметка узла переходит на все дочерние узлы, а у родителя становится неопределённой (null),
+    /// если его дочерние узлы отмечены по-разному.
+    /// </summary>
+    public class NodeBase : Notifier
+    {
+        private string name;
+        private string desc;
+        private bool? isChecked = false;
+        private bool isExpanded;
+        private bool isEnabled = true;
+        private Brush brushBack = Brushes.Black;
+
+        public NodeBase(string name)
+        {
+            this.name = name;
+        }
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value; NotifyPropertyChanged("Name"); }
+        }
+
+        public string Desc
+        {
+            get { return desc; }
+            set { desc = value; NotifyPropertyChanged("Desc"); }
+        }
+
+        public NodeBase Parent { get; set; }
+
+        public ObservableCollection<NodeBase> ChildNodes { get; } = new ObservableCollection<NodeBase>();
+
+        /// <summary>
+        /// Функциональная связь (FC) атрибута в SCL: ST, MX, CF, CO...
+        /// </summary>
+        public string FCSCL { get; set; }
+
+        /// <summary>
+        /// Вызывается при смене отметки узла: новое значение и сам узел
+        /// </summary>
+        public event Action<bool, NodeBase> UpdateDataSet;
+
+        public bool? IsChecked
+        {
+            get { return isChecked; }
+            set { SetIsChecked(value, true, true); }
+        }
+
+        public bool IsExpanded
+        {
+            get { return isExpanded; }
+            set { isExpanded = value; NotifyPropertyChanged("IsExpanded"); }
+        }
+
+        public bool IsEnabled
+        {
+            get { return isEnabled; }
+            set { isEnabled = value; NotifyPropertyChanged("IsEnabled"); }
+        }
+
+        /// <summary>
+        /// Цвет подсветки узла в дереве
+        /// </summary>
+        public Brush BrushBack
+        {
+            get { return brushBack; }
+            set { brushBack = value; NotifyPropertyChanged("BrushBack"); }
+        }
+
+        public void AddChildNode(NodeBase node)
+        {
+            node.Parent = this;
+            ChildNodes.Add(node);
+        }
+
+        private void SetIsChecked(bool? value, bool updateChildren, bool updateParent)
+        {
+            bool changed = isChecked != value;
+            isChecked = value;
+            if (updateChildren && value.HasValue)
+            {
+                foreach (NodeBase child in ChildNodes)
+                {
+                    child.SetIsChecked(value, true, false);
+                }
+            }
+            if (updateParent)
+            {
+                Parent?.UpdateCheckFromChildren();
+            }
+            if (changed)
+            {
+                NotifyPropertyChanged("IsChecked");
+                UpdateDataSet?.Invoke(value == true, this);
+            }
+        }
+
+        private void UpdateCheckFromChildren()
+        {
+            bool? state = ChildNodes.Count == 0 ? isChecked : ChildNodes[0].IsChecked;
+            if (ChildNodes.Any(r => r.IsChecked != state))
+            {
+                state = null;
+            }
+            if (state != isChecked)
+            {
+                isChecked = state;
+                NotifyPropertyChanged("IsChecked");
+                Parent?.UpdateCheckFromChildren();
+            }
+        }
+    }
+}
