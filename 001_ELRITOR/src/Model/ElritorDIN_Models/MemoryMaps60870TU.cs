@@ -1,7 +1,7 @@
 namespace ELRITOR.Model.ElritorDIN_Models
 {
     using Configuration.Sections;
-    using Helpers;
+    using global::Helpers;
 
 
     /// <summary>
