@@ -109,11 +109,14 @@ namespace Tumbleweed.ViewModels
         /// <summary>
         /// Creates the view model for a toolbox item dropped on a sheet. The DragObject carries the
         /// functional element type; its view model has the same name between "Diagram" and
-        /// "ViewModel" and lays itself out.
+        /// "ViewModel" and lays itself out. Its attributes then take their first values, such as
+        /// the next free name of a variable or input command.
         /// </summary>
         public static DiagramEntityViewModel CreateFromDragObject(DragObject dragObject, DiagramViewModel diagram)
         {
-            return CreateFromItemName(dragObject.ContentType.Name, diagram) as DiagramEntityViewModel;
+            var entity = CreateFromItemName(dragObject.ContentType.Name, diagram) as DiagramEntityViewModel;
+            entity?.Attributes?.InitializeDragObject();
+            return entity;
         }
 
         protected override XElement ToXElement(XElement xelement)

@@ -639,7 +639,8 @@ namespace Tumbleweed.ViewModels
         }
 
         /// <summary>
-        /// Adds the paste list at the current point as new items with new Ids and selects them.
+        /// Adds the paste list at the current point as new items with new Ids and selects them; a
+        /// pasted variable or input command whose name is taken gets a copy's name.
         /// </summary>
         public void CompletePaste()
         {
@@ -659,8 +660,14 @@ namespace Tumbleweed.ViewModels
                     if (!Device.InitializeSinkSignal((DiagramSinkSignalViewModel)item))
                         continue;
                 }
+                if (item is DiagramVariableViewModel variable && Device.GetVariableCount(((Variable)variable.Attributes).Name) > 0)
+                    ((Variable)variable.Attributes).SetUniqueNameCopy();
                 if (item is DiagramInputCommandViewModel inputCommand)
+                {
+                    if (Device.GetInputCommandCount(((InputCommand)inputCommand.Attributes).Name) > 0)
+                        ((InputCommand)inputCommand.Attributes).SetUniqueNameCopy();
                     ((InputCommand)inputCommand.Attributes).AssignCommandIndex();
+                }
                 Items.Add(item);
                 action.New.Add(item.ToXElement());
             }
