@@ -80,6 +80,23 @@ namespace Tumbleweed.FunctionalElements
             }
         }
 
+        /// <summary>
+        /// The internal output chosen in the attribute editor; choosing one links this input with
+        /// it.
+        /// </summary>
+        public InternalSinkSignal SelectedOutput
+        {
+            get { return associatedOutput; }
+            set
+            {
+                if (value != null && value != associatedOutput)
+                {
+                    DiagramEntity.NotifyPropertyChanging(AttributeNameForInternalSinkSignalId);
+                    value.AssociateWithInput(this);
+                }
+            }
+        }
+
         public bool IsAssociated
         {
             get { return associatedOutput != null; }

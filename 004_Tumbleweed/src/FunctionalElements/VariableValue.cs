@@ -38,6 +38,22 @@ namespace Tumbleweed.FunctionalElements
         public bool IsAssociated { get { return ReferencedVariable != null; } }
 
         /// <summary>
+        /// The variable chosen in the attribute editor; choosing one links this value with it.
+        /// </summary>
+        public Variable SelectedVariable
+        {
+            get { return ReferencedVariable; }
+            set
+            {
+                if (value != null && value != ReferencedVariable)
+                {
+                    DiagramEntity.NotifyPropertyChanging(XMLAttributeNameForReferencedVariableId);
+                    value.AssociateWithValue(this);
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns an empty string when the block is not associated.
         /// </summary>
         public string Value { get

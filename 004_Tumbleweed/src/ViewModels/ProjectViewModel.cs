@@ -154,6 +154,8 @@ namespace Tumbleweed.ViewModels
                 return;
             }
             attributes.SetTemporaryMark();
+            if (attributes is VariableValue value && !value.IsAssociated)
+                errors.Add($"{NameOf(element)}: не выбрана переменная");
             foreach (var input in element.Inputs)
             {
                 var connection = ConnectionTo(input);
@@ -247,7 +249,8 @@ namespace Tumbleweed.ViewModels
         /// State of the algorithm read from the device, called from the host's polling thread. When
         /// the device runs the bytecode of this scheme (same hash, no unsaved edits), the values of
         /// the variables and the outputs of each element are shown and the mode is Monitoring;
-        /// otherwise the shown values are cleared and the mode is Editor.
+        /// otherwise the outputs show nothing, the variables their initial values, and the mode is
+        /// Editor.
         /// </summary>
         public void UpdateAlgorithmState(AlgorithmState state)
         {
@@ -266,8 +269,8 @@ namespace Tumbleweed.ViewModels
             {
                 foreach (var connector in Device.FunctionalElements.SelectMany(e => e.Inputs.Concat(e.Outputs)))
                     connector.State = null;
-                foreach (var variable in Device.Variables)
-                    ((Variable)variable.Attributes).Value = string.Empty;
+                foreach (var variable in Device.Variables.Select(vm => (Variable)vm.Attributes))
+                    variable.Value = variable.InitialValue;
                 Device.OperationMode = TypeOfOperationMode.Editor;
                 return;
             }
