@@ -60,7 +60,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
             {
                 string filePath = new FileConfiguration(dialog.FileName, DialogResultCode.ChooseFromPC).path;
                 byte[] fileData = File.ReadAllBytes(filePath);
-                var isAccepted = ConfigFileImport.IsAccepted(fileData, DeviceConfiguration.ConfigFileKind.Debug);
+                var isAccepted = ConfigFileImport.IsAccepted(fileData, DeviceConfiguration.ConfigFileKind.ExtensionModule);
                 if (!isAccepted)
                     return;
 
@@ -107,7 +107,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         private bool CanRebootWithFunctionalControlCommandExecute(object p) => !model.IsOffline;
         /// <summary>
         /// Does nothing if the mode state cannot be read or the device is already in FKIK. Entry
-        /// needs AccessLevel 2, and the model's authorization prompt is tried first when the level
+        /// needs the administrator level, and the model's authorization prompt is tried first when the level
         /// is different.
         /// </summary>
         public void OnRebootWithFunctionalControlCommandExecuted(object p)
@@ -118,7 +118,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
             if (!isFKIK)
             {
                    
-                if (model.AccessLevel != 2)
+                if (model.AccessLevel != AccessLevels.Administrator)
                 {
                     if (!model.Authorizaion())
                     {
@@ -243,7 +243,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                         case DialogResultCode.ChooseFromPC:
                             string filePath = result.path;
                             byte[] fileData = File.ReadAllBytes(filePath);
-                            var isAccepted = ConfigFileImport.IsAccepted(fileData, DeviceConfiguration.ConfigFileKind.Debug);
+                            var isAccepted = ConfigFileImport.IsAccepted(fileData, DeviceConfiguration.ConfigFileKind.ExtensionModule);
                             if (!isAccepted) 
                                 (System.Windows.Application.Current.MainWindow as MainWindow)?.ReturnToMain();
                             else
@@ -279,7 +279,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                 }
                 else
                 {
-                    var modbusError = result.Error;
+                    var modbusError = (MB_ErrorCodes)result.Error;
                     if (ErrorModalDialog.ShowYesNoMessage($"Произошла ошибка. \nКод ошибки: {MB_ErrorCodesExtensions.ToString(modbusError)}"
                         + $"\nПовторить чтение файла конфигурации?", "Да", "Нет"))
                     {

@@ -11,7 +11,6 @@ using ELRITOR.Dialogs;
 using ELRITOR.Helpers;
 using ELRITOR.Model;
 using ELRITOR.Model.AdditionalModels;
-using ELRITOR.UserTypes;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41;
 using ModbusLib;
 using ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes;

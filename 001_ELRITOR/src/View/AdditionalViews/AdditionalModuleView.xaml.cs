@@ -35,6 +35,16 @@ namespace ELRITOR.View.AdditionalViews
             model.StateFkikChanged += Model_StateFkikChanged;
         }
 
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            modelView.LoadPageCommand.Execute(null);
+        }
+
+        private void Page_Unloaded(object sender, RoutedEventArgs e)
+        {
+            modelView.UnloadPageCommand.Execute(null);
+        }
+
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             AuthorizationPage.ShowDialogAuthorization(model);

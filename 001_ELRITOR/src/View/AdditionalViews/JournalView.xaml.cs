@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using ELRITOR.Helper.SystemHelper;
 using ELRITOR.Model.AdditionalModels;
 using ELRITOR.ModelView.AdditionalModelViews;
 

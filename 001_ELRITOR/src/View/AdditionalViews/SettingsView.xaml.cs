@@ -38,8 +38,8 @@ namespace ELRITOR.View.AdditionalViews
             moduleServer61850View = new ModuleServer61850View();
             moduleEthernetView = new ModuleEthernetView();
 
-            // Matching is by exact display string; these texts must stay identical to the list
-            // items the view model provides.
+            // Matching is by exact display string; these texts are the captions of the settings
+            // menu in AdditionalModuleView.
             switch (modelView.SelectedPage)
             {
                 case "DI - дискретные входы":
@@ -48,12 +48,10 @@ namespace ELRITOR.View.AdditionalViews
                 case "DO - дискретные выходы":
                     pFrame.Navigate(moduleDOView);
                     break;
-                // The AI and AO labels repeat the DI/DO descriptions; the case text must match the
-                // item text exactly as written, not be corrected on its own.
-                case "AI - дискретные входы":
+                case "AI - аналоговые входы":
                     pFrame.Navigate(moduleAIView);
                     break;
-                case "AO - дискретные выходы":
+                case "AO - аналоговые выходы":
                     pFrame.Navigate(moduleAOView);
                     break;
                 case "RS-485":
@@ -62,7 +60,7 @@ namespace ELRITOR.View.AdditionalViews
                 case "Сервер Modbus":
                     pFrame.Navigate(moduleServerModbus);
                     break;
-                case "Сервер 60870-101/404":
+                case "Сервер 60870-101/104":
                     pFrame.Navigate(moduleServer60870);
                     break;
                 case "Сервер 61850":

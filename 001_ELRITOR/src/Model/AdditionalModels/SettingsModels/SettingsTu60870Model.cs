@@ -93,7 +93,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
         /// </summary>
         public string NameInput
         {
-            get => ((CardDataElementEnum)cardDataElementIecS1.ElementTypeIdentifier).GetDescription() + ": " + model.GetNameById(Id);
+            get => ((HibiscusModels.CardDataElementEnum)cardDataElementIecS1.ElementTypeIdentifier).GetDescription() + ": " + model.GetNameById(Id);
         }
 
         /// <summary>

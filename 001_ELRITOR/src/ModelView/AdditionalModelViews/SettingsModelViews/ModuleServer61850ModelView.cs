@@ -17,6 +17,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
     using ELRITOR.Model;
     using ELRITOR.Model.AdditionalModels;
     using ELRITOR.Model.AdditionalModels.SettingsModels;
+    using ELRITOR.Model.AdditionalModels.UserControlModels;
     using ELRITOR.Model.CidParse;
     using ELRITOR.Model.CidParse.Nodes;
     using NLog;
@@ -899,95 +900,13 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
             try
             {
                 model.Logger.Trace("Генерация CFG файла начата");
-
-                var assembly = Assembly.GetExecutingAssembly();
-
-                var resourceName = "ELRITOR.Resources.genconfig.jar";
-                // The embedded jar is copied to a temp file because the java process needs a path
-                // on disk.
-                var tempFileName = Path.GetTempFileName();
-
-                using (Stream stream = assembly.GetManifestResourceStream(resourceName))
-                {
-                    using (var file = File.OpenWrite(tempFileName))
-                    {
-                        stream.CopyTo(file);
-                    }
-                }
-
-                string tempFilePath;
-
-                byte[] iec61850CidBytes = Iec61850Cid.FileData;
-
-                using (MemoryStream ms = new MemoryStream(iec61850CidBytes))
-                {
-                    tempFilePath = Path.GetTempFileName();
-                    using (FileStream fs = File.OpenWrite(tempFilePath))
-                    {
-                        ms.CopyTo(fs);
-                    }
-                }
-
-
-                // The output path is fixed, so two exports running at once would share the same
-                // file.
-                string tempFilePathcfg = Path.Combine(Path.GetTempPath(), "iec61850-cid.cfg");
-
-                string command = "-jar \"" + tempFileName + "\" \"" + tempFilePath + "\" \"" + tempFilePathcfg + "\"";
-
-                Process process = new Process()
-                {
-                    StartInfo = new ProcessStartInfo()
-                    {
-                        FileName = "java",
-                        Arguments = command,
-                        RedirectStandardOutput = true,
-                        UseShellExecute = false,
-                        CreateNoWindow = true
-                    }
-                };
-
-                process.Start();
-
-                // Stdout is read to the end before WaitForExit; waiting first could block if the
-                // output buffer fills.
-                string result = process.StandardOutput.ReadToEnd();
-
-                model.Logger.Trace("Вывод после запуска скрипта:  " + result);
-
-                process.WaitForExit();
-
-                File.Delete(tempFileName);
-                File.Delete(tempFilePath);
-
-                model.Logger.Trace("Считывание cfg в FileData");
-                // A missing output file throws here, is logged, and leaves Iec61850Cfg.FileData
-                // unchanged.
-                Iec61850Cfg.FileData = File.ReadAllBytes(tempFilePathcfg);
-                model.Logger.Trace("Считывание cfg в FileData завершено");
-
-                File.Delete(tempFilePathcfg);
-                model.Logger.Trace("Временный файл iec61850-cid.cfg удален");
+                CfgModelGenerator cfgModelGenerator = new(SCL, LDDevices);
+                Iec61850Cfg.FileData = System.Text.Encoding.UTF8.GetBytes(cfgModelGenerator.GenerateCFG());
+                model.Logger.Trace("Генерация CFG файла успешно завершена");
             }
             catch (Exception ex)
             {
                 model.Logger.Trace(ex.ToString());
-                // Only this message text, produced when the java executable cannot be started, is
-                // treated as a missing runtime; every other failure is just logged.
-                if(ex.Message == "Не удается найти указанный файл")
-                {
-                    ErrorModalDialog.ShowErrorMessage($"К сожалению, Java Runtime Environment (JRE) не найдена в вашей системе, и она требуется для работы некоторых функций приложения.\nКонфигурация сохранена без секции Iec61850Cfg.");
-                    string url = "https://www.java.com/download/ie_manual.jsp";
-                    try
-                    {
-                        Process.Start(url);
-                    }
-                    catch
-                    {
-                        Process.Start("iexplore.exe", url);
-                    }
-                    return;
-                }
             }
         }
 

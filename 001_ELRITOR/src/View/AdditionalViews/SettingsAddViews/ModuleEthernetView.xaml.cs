@@ -1,6 +1,5 @@
 using ELRITOR.Helpers;
 using ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews;
-using ELRITOR.View.SettingsViews;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -224,5 +224,55 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
         {
             e.Handled = !char.IsDigit(e.Text, 0);
         }
+
+        private void AddNewLogicalNode_Click(object sender, RoutedEventArgs e)
+        {
+            MenuItem previewMenuItem = sender as MenuItem;
+            if (previewMenuItem.DataContext is NodeLD context)
+            {
+                modelView.AddNewLogicalNodeCommandExecuted(previewMenuItem.Header.ToString(), context);
+            }
+        }
+
+        private void DeleteLogicalNode_Click(object sender, RoutedEventArgs e)
+        {
+            if ((sender as MenuItem).DataContext is NodeLN context)
+            {
+                modelView.DeleteLogicalNodeCommandExecuted(context);
+            }
+        }
+
+        private void DeleteLogicalDevice_Click(object sender, RoutedEventArgs e)
+        {
+            if ((sender as MenuItem).DataContext is NodeLD context)
+            {
+                modelView.DeleteLogicalDeviceCommandExecuted(context);
+            }
+        }
+
+        /// <summary>
+        /// The DO a menu item was opened on; Beh and the DOs of LLN0 and LPHD1 are never copied,
+        /// so for them it is null.
+        /// </summary>
+        private static NodeDO CopyableDO(object sender)
+        {
+            if (!((sender as MenuItem).DataContext is NodeDO context))
+                return null;
+            if (context.Name == "Beh" || context.Parent.Name == "LLN0" || context.Parent.Name == "LPHD1")
+                return null;
+            return context;
+        }
+
+        private void CopyOnceDO_Click(object sender, RoutedEventArgs e)
+        {
+            if (CopyableDO(sender) is NodeDO context)
+                modelView.CloneDO(context);
+        }
+
+        private void CopyNotOnceDO_Click(object sender, RoutedEventArgs e)
+        {
+            if (CopyableDO(sender) is NodeDO context)
+                modelView.AddNewDOCommandExecuted(context.Name, context);
+        }
     }
 }

@@ -1,4 +1,3 @@
-using ELRITOR.ModelView.AdditionalModelViews.Commands;
 using System.Windows;
 using System.Windows.Controls;
 using ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews;
