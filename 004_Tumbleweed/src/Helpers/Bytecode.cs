@@ -640,7 +640,8 @@ namespace Tumbleweed.Helpers
         public void SetVariableValue(int variableID, int value)
         {
             int offset = SizeOfHeading + SizeOfBytecodeHash;
-            offset += ToUInt16(ref offset);
+            // The count is read before offset is added to, so the sum starts after the count.
+            offset = ToUInt16(ref offset) + offset;
             UInt16 count_of_int_variables = ToUInt16(ref offset);
             if (variableID < count_of_int_variables)
             {
@@ -654,8 +655,9 @@ namespace Tumbleweed.Helpers
         public void SetVariableValue(int variableID, float value)
         {
             int offset = SizeOfHeading + SizeOfBytecodeHash;
-            offset += ToUInt16(ref offset);
-            offset += ToUInt16(ref offset) * sizeof(int);
+            // The count is read before offset is added to, so the sum starts after the count.
+            offset = ToUInt16(ref offset) + offset;
+            offset = ToUInt16(ref offset) * sizeof(int) + offset;
             UInt16 count_of_float_variables = ToUInt16(ref offset);
             if (variableID < count_of_float_variables)
             {
@@ -686,7 +688,8 @@ namespace Tumbleweed.Helpers
         {
             int offset = SizeOfHeading + SizeOfBytecodeHash;
             int result = 0;
-            offset += ToUInt16(ref offset);
+            // The count is read before offset is added to, so the sum starts after the count.
+            offset = ToUInt16(ref offset) + offset;
             UInt16 count_of_int_variables = ToUInt16(ref offset);
             if (variableID < count_of_int_variables)
             {
@@ -702,8 +705,9 @@ namespace Tumbleweed.Helpers
         {
             int offset = SizeOfHeading + SizeOfBytecodeHash;
             float result = 0;
-            offset += ToUInt16(ref offset);
-            offset += ToUInt16(ref offset) * sizeof(int);
+            // The count is read before offset is added to, so the sum starts after the count.
+            offset = ToUInt16(ref offset) + offset;
+            offset = ToUInt16(ref offset) * sizeof(int) + offset;
             UInt16 count_of_float_variables = ToUInt16(ref offset);
             if (variableID < count_of_float_variables)
             {

@@ -285,11 +285,12 @@ namespace Tumbleweed.ViewModels
             foreach (var variable in Device.RealVariables.Select(vm => (Variable)vm.Attributes))
                 variable.Value = (string)FloatingPointNumberStringConverter.Instance.Convert(deviceBytecode.GetRealVariableValue(variable.IndexOfVariableForBytecode), typeof(string), null, culture);
 
-            // The records follow the three variable tables (bool, int, float), in element order.
+            // The records follow the three variable tables (bool, int, float), in element order;
+            // each count is read before it is added, so each sum starts after the count.
             int offset = Bytecode.SizeOfHeading + Bytecode.SizeOfBytecodeHash;
-            offset += deviceBytecode.ToUInt16(ref offset);
-            offset += deviceBytecode.ToUInt16(ref offset) * sizeof(int);
-            offset += deviceBytecode.ToUInt16(ref offset) * sizeof(float);
+            offset = deviceBytecode.ToUInt16(ref offset) + offset;
+            offset = deviceBytecode.ToUInt16(ref offset) * sizeof(int) + offset;
+            offset = deviceBytecode.ToUInt16(ref offset) * sizeof(float) + offset;
             Dictionary<int, DiagramFunctionalElementViewModel> elements = new Dictionary<int, DiagramFunctionalElementViewModel>();
             foreach (var element in Device.FunctionalElements)
                 elements.TryAdd(((FunctionalElement)element.Attributes).IndexForBytecode, element);
