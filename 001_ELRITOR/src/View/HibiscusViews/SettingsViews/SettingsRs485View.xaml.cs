@@ -49,6 +49,12 @@ namespace ELRITOR.View.HibiscusViews.SettingsViews
 
         private void StartScan_BttnClick(object sender, RoutedEventArgs e)
         {
+            // The toggle's state is the view model's IsSearchOnPortsStart: the command starts or stops the
+            // search accordingly; offline, no search runs and the toggle goes back.
+            if (modelView.ScanPortsCommand.CanExecute(null))
+                modelView.ScanPortsCommand.Execute(null);
+            else
+                modelView.IsSearchOnPortsStart = false;
         }
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
