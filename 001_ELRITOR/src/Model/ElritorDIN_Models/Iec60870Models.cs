@@ -1,5 +1,6 @@
 using Configuration.Sections;
 using DeviceConfiguration.Sections;
+using ELRITOR.Model.HibiscusModels;
 using ELRITOR.Command;
 using Helpers;
 using System;

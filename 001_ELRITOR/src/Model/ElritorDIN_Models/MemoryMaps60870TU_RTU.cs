@@ -2,6 +2,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
 {
     using Configuration.Sections;
     using global::Helpers;
+    using ELRITOR.Model.HibiscusModels;
 
 
     /// <summary>

@@ -1,6 +1,7 @@
 using ELRITOR.Model.ElritorDIN_Models;
 using Configuration.Sections;
 using DeviceConfiguration.Sections;
+using ELRITOR.Model.HibiscusModels;
 
 namespace ELRITOR.Model.ElritorDIN_Models
 {
