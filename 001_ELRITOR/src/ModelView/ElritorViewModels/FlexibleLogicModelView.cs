@@ -167,7 +167,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 // Modbus file read.
                 if (model.IsOffline) return;
                 byte[] bytecode;
-                MB_ErrorCodes result = model.MMHibiscus.Func0x41.ReadFile("/PRJ/flex_logic.bin", out bytecode);
+                MB_ErrorCodes result = model.MMHibiscus.Func0x41.ReadFile("/PRJ/flex_logic.bin", out bytecode, null, null);
                 if (bytecode != null && result == MB_ErrorCodes.NO_ERROR)
                 {
                     algorithmState.BytecodeData = bytecode;

@@ -3,7 +3,6 @@ using ELRITOR.ModelView.ElritorViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using static ELRITOR.Helpers.MessageService;
 
 namespace ELRITOR.View.HibiscusViews.ExpansionModules
 {
