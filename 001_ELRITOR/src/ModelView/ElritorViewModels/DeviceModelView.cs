@@ -570,15 +570,17 @@ namespace ELRITOR.ModelView.ElritorViewModels
             {
                 model.IsShouldStopForTime = true;
                 // The continuation runs on the UI context. The journal-update handler and the row
-                // renumbering are attached only after the first batch has finished downloading.
-                // Each call attaches them again, so repeated parsing adds duplicate subscriptions.
+                // renumbering are attached only after the first batch has finished downloading,
+                // once however often the configuration is parsed again.
                 GetAnotherLogsAsync(recordsForDownloadStart).ContinueWith(_ => 
                 {
                     // Numbers the rows of the first batch once, before the CollectionChanged
                     // handler exists.
                     EventMessageElements_CollectionChanged(null, null);
                     model.IsShouldStopForTime = false;
+                    model.NeedUpdateSyncJournal -= Model_MessageLogsChanged;
                     model.NeedUpdateSyncJournal += Model_MessageLogsChanged;
+                    EventMessageElements.CollectionChanged -= EventMessageElements_CollectionChanged;
                     EventMessageElements.CollectionChanged += EventMessageElements_CollectionChanged;
                 },TaskScheduler.FromCurrentSynchronizationContext());
             }
@@ -854,15 +856,17 @@ namespace ELRITOR.ModelView.ElritorViewModels
             DateTimer = DateTime.Now;
         }
         /// <summary>
-        /// The model events are subscribed on every call, so repeated configuration parses stack
-        /// handlers.
+        /// The model events are subscribed once, however often the configuration is parsed again.
         /// </summary>
         public void GetInfoData()
         {
             if (!model.IsOffline)
             {
+                model.StateExtChanged -= Model_StateExtChanged;
                 model.StateExtChanged += Model_StateExtChanged;
+                model.NeedUpdateTime -= Model_NeedUpdateTime;
                 model.NeedUpdateTime += Model_NeedUpdateTime;
+                model.ActiveChannelSyncChanged -= Model_ActiveChannelSyncChanged;
                 model.ActiveChannelSyncChanged += Model_ActiveChannelSyncChanged;
                 MB_ErrorCodes mB;
 
@@ -889,6 +893,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     item.UpdateData();
                 }
                 CheckVersionsOnGreater();
+                model.AccessChanged -= Model_AccessChanged;
                 model.AccessChanged += Model_AccessChanged;
             }
         }

@@ -606,8 +606,8 @@ class HibiscusModelView : Notifier
 
     private void Model_ParseConfigComplete()
     {
-        // This subscription is added on every parse completion, so after N parses each bottom-line
-        // message is handled N times.
+        // Subscribed once, however often the configuration is parsed again.
+        model.SendMsgToBottomLineAction -= Model_SendMsgToBottomLine;
         model.SendMsgToBottomLineAction += Model_SendMsgToBottomLine;
         if (!model.IsOffline)
         {
