@@ -1,0 +1,7 @@
+namespace ELRITOR.Model.ElritorDIN_Models.Bootloader
+{
+    // The outcome and the progress phases of a base-module firmware upload over the bootloader (feature-to-plan.cs).
+    public enum ElritorDinBootloaderUploadStatus { Success, Failure, Canceled }
+
+    public enum ElritorDinBootloaderUploadPhase { WaitingForBootloader, SendingFirmware, WaitingForDeviceAfterFlash }
+}
