@@ -37,8 +37,6 @@ namespace ELRITOR.Dialogs
             set
             {
                 countDuplicate = value;
-                // Raises the change for the field name, not the property name, so bindings to
-                // CountDuplicate are not told of the change.
                 NotifyPropertyChanged(nameof(CountDuplicate));
             }
         }
