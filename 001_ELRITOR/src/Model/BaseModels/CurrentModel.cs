@@ -1,11 +1,10 @@
 /*
  * The device model of the family whose page is open: each family keeps one model at a time and
- * the main window drops all of them on its way back to the start page. The extension module's
- * model is looked up in CurrentModel.ExtensionModule.cs.
+ * the main window drops all of them on its way back to the start page.
  */
 namespace ELRITOR.Model.BaseModels
 {
-    public static partial class CurrentModel
+    public static class CurrentModel
     {
         public static IDeviceModel GetCurrentDeviceModel()
         {
@@ -13,11 +12,9 @@ namespace ELRITOR.Model.BaseModels
                 return HibiscusModels.DeviceModel.GetInstans();
             if (ElritorDIN_Models.DeviceModel.GetActive())
                 return ElritorDIN_Models.DeviceModel.GetInstans();
-            IDeviceModel model = null;
-            GetActiveExtensionModuleModel(ref model);
-            return model;
+            if (AdditionalModels.DeviceModel.GetActive())
+                return AdditionalModels.DeviceModel.GetInstans();
+            return null;
         }
-
-        static partial void GetActiveExtensionModuleModel(ref IDeviceModel model);
     }
 }
