@@ -46,26 +46,12 @@ namespace ELRITOR.Dialogs
         /// </summary>
         public static string ShowEditUserData(Model.HibiscusModels.DeviceModel model, UserModel user)
         {
-            string oldName = user.NameUser;
-            return Edit(user, u =>
-            {
-                MB_ErrorCodes err = u.NameUser == oldName ? MB_ErrorCodes.NO_ERROR : model.MMHibiscus.ChangeNameUser(oldName, u.NameUser);
-                if (err == MB_ErrorCodes.NO_ERROR && !string.IsNullOrEmpty(u.PassUser))
-                    err = model.MMHibiscus.SetPasswordForKiwi(u.NameUser, u.PassUser);
-                return err;
-            });
+            return Edit(user, model.MMHibiscus.ChangeNameUser, model.MMHibiscus.SetPasswordForKiwi);
         }
 
         public static string ShowEditUserData(Model.AdditionalModels.DeviceModel model, UserModel user)
         {
-            string oldName = user.NameUser;
-            return Edit(user, u =>
-            {
-                MB_ErrorCodes err = u.NameUser == oldName ? MB_ErrorCodes.NO_ERROR : model.MMExtensionModule.ChangeNameUser(oldName, u.NameUser);
-                if (err == MB_ErrorCodes.NO_ERROR && !string.IsNullOrEmpty(u.PassUser))
-                    err = model.MMExtensionModule.SetPasswordForKiwi(u.NameUser, u.PassUser);
-                return err;
-            });
+            return Edit(user, model.MMExtensionModule.ChangeNameUser, model.MMExtensionModule.SetPasswordForKiwi);
         }
 
         private static UserModel AddNew(Func<UserModel, MB_ErrorCodes> writeToDevice)
@@ -75,8 +61,19 @@ namespace ELRITOR.Dialogs
             return dialog.ShowDialog() == true ? user : null;
         }
 
-        private static string Edit(UserModel user, Func<UserModel, MB_ErrorCodes> writeToDevice)
+        /// <summary>
+        /// The name goes to the device only when it was changed, the password only when one is typed.
+        /// </summary>
+        private static string Edit(UserModel user, Func<string, string, MB_ErrorCodes> changeName, Func<string, string, MB_ErrorCodes> setPassword)
         {
+            string oldName = user.NameUser;
+            Func<UserModel, MB_ErrorCodes> writeToDevice = u =>
+            {
+                MB_ErrorCodes err = u.NameUser == oldName ? MB_ErrorCodes.NO_ERROR : changeName(oldName, u.NameUser);
+                if (err == MB_ErrorCodes.NO_ERROR && !string.IsNullOrEmpty(u.PassUser))
+                    err = setPassword(u.NameUser, u.PassUser);
+                return err;
+            };
             var dialog = new UserEditModalWindow(user, false, writeToDevice) { Owner = Application.Current.MainWindow, WindowStartupLocation = WindowStartupLocation.CenterOwner };
             return dialog.ShowDialog() == true ? "OK" : "Cancel";
         }
