@@ -291,10 +291,8 @@ namespace Tumbleweed.ViewModels
             offset = deviceBytecode.ToUInt16(ref offset) + offset;
             offset = deviceBytecode.ToUInt16(ref offset) * sizeof(int) + offset;
             offset = deviceBytecode.ToUInt16(ref offset) * sizeof(float) + offset;
-            Dictionary<int, DiagramFunctionalElementViewModel> elements = new Dictionary<int, DiagramFunctionalElementViewModel>();
-            foreach (var element in Device.FunctionalElements)
-                elements.TryAdd(((FunctionalElement)element.Attributes).IndexForBytecode, element);
-            for (int index = 0; offset < compiled.Length && elements.TryGetValue(index, out var element)
+            DiagramFunctionalElementViewModel element;
+            for (int index = 0; offset < compiled.Length && (element = Device.GetFunctionalElement(index)) != null
                 && bytes[offset] == (byte)((FunctionalElement)element.Attributes).FunctionID; index++)
             {
                 offset = element.SetOutputStates(bytes, offset + 1);
