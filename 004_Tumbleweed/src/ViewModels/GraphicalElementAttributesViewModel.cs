@@ -27,9 +27,6 @@ namespace Tumbleweed.ViewModels
             DashStyle = DashStyles.GetDashStyleByIndex(0);
         }
 
-        public static SolidColorBrush[] BrushColors => Helpers.Colors.BrushColors;
-        public static DoubleCollection[] Dashes => DashStyles.Dashes;
-
         private SolidColorBrush fillBrush;
         public SolidColorBrush FillBrush
         {
