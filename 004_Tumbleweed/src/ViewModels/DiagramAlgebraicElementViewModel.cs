@@ -18,11 +18,6 @@ namespace Tumbleweed.ViewModels
     internal abstract class DiagramAlgebraicElementViewModel : DiagramFunctionalElementViewModel
     {
         /// <summary>
-        /// Size of one argument record: source index (4), output index (1) and type (1).
-        /// </summary>
-        protected const int SizeOfArgument = 6;
-
-        /// <summary>
         /// Type byte and the 4-byte int or float value.
         /// </summary>
         protected const int SizeOfOutputSlot = 1 + sizeof(int);

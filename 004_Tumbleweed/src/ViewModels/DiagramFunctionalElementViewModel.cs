@@ -26,6 +26,11 @@ namespace Tumbleweed.ViewModels
         /// </summary>
         public const double FUNCTIONAL_ELEMENT_HEIGHT = 25;
 
+        /// <summary>
+        /// Size of one argument record: source index (4), output index (1) and type (1).
+        /// </summary>
+        protected const int SizeOfArgument = 6;
+
         protected DiagramFunctionalElementViewModel(DiagramViewModel parentDiagram) : base(parentDiagram)
         {
             Width = 75.0;

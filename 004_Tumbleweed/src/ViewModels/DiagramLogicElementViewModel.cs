@@ -7,11 +7,6 @@ namespace Tumbleweed.ViewModels
     /// </summary>
     internal abstract class DiagramLogicElementViewModel : DiagramFunctionalElementViewModel
     {
-        /// <summary>
-        /// Size of one argument record: source index (4), output index (1) and type (1).
-        /// </summary>
-        protected const int SizeOfArgument = 6;
-
         public DiagramLogicElementViewModel(DiagramViewModel parentDiagram)
             : base(parentDiagram)
         {

@@ -9,9 +9,9 @@ namespace Tumbleweed.ViewModels
     internal abstract class DiagramSinkSignalViewModel : DiagramSignalViewModel
     {
         /// <summary>
-        /// Argument record (4 + 1 + 1) followed by the uint signal ID.
+        /// Argument record followed by the uint signal ID.
         /// </summary>
-        private const int SizeOfRecord = 6 + sizeof(uint);
+        private const int SizeOfRecord = SizeOfArgument + sizeof(uint);
 
         public DiagramSinkSignalViewModel(DiagramViewModel parentDiagram)
             : base(parentDiagram)
