@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows;
-using System.Windows.Media;
 using Configuration.Sections;
 using DeviceConfiguration;
 using DeviceConfiguration.Sections;
@@ -100,9 +99,6 @@ namespace ELRITOR.Model.ElritorDIN_Models
         #endregion
 
         #region Variables
-        private string userName_Saved;
-        private string password_Saved;
-        private bool authSaved = false;
         private bool _uiHooksRegistered;
         private bool isPrepareToExportSuccess = true;
         private bool hasConnection = false;
@@ -208,18 +204,6 @@ namespace ELRITOR.Model.ElritorDIN_Models
         /// </summary>
         public bool HasLiveConnection => !IsOffline && hasConnection;
 
-        public Brush ConnectionColor
-        {
-            get
-            {
-                if (IsOffline)
-                    return Brushes.Gray;
-                else if (!hasConnection)
-                    return Brushes.Red;
-                else return Brushes.Green;
-            }
-        }
-
         /// <summary>
         /// Reads the connection channel from the device and passes its text on.
         /// </summary>
@@ -276,8 +260,6 @@ namespace ELRITOR.Model.ElritorDIN_Models
                     SendMessageToBottomLine("Нет ответа от устройства", false, ColorBottomLine.Warning);
                 }
             }
-
-            NotifyPropertyChanged("ConnectionColor");
         }
         #endregion
 
@@ -351,18 +333,11 @@ namespace ELRITOR.Model.ElritorDIN_Models
             }
         }
 
+        /// <summary>
+        /// Nothing is kept: the ElritorDIN page does not log in again by itself.
+        /// </summary>
         public void SaveLastInputAuth(string username, string password)
         {
-            userName_Saved = username;
-            password_Saved = password;
-            authSaved = true;
-        }
-
-        public void LoseLastInputAuth()
-        {
-            userName_Saved = "";
-            password_Saved = "";
-            authSaved = false;
         }
 
         /// <summary>
@@ -372,14 +347,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
         {
             var code = MMElritorDINDevice.GetAccessLevel(out ushort level);
             if (code == MB_ErrorCodes.NO_ERROR)
-            {
-                // дисконект по доступу, выкидываем
-                if (AccessLevel > 0 && level == 0)
-                {
-                    LoseLastInputAuth();
-                }
                 AccessLevel = level;
-            }
             return code;
         }
 
