@@ -48,7 +48,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
 
         /// <summary>
         /// Only .bin files are offered. A file rejected by ConfigFileImport.IsAccepted for the
-        /// Debug kind is ignored without a message.
+        /// extension-module kind is ignored without a message.
         /// </summary>
         private void OnImportConfigFileExecuted(object p)
         {

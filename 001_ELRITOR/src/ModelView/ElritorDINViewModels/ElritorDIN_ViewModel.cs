@@ -122,7 +122,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 			var downloadResult = DownloadConfigurationFile(out var file); // ProgressWindowError - класс, содержит код ошибки и строку с описанием ошибки
 
 
-            // Negative means the progress dialog was cancelled, since a CANCELED read is mapped to
+            // Negative means the progress dialog was cancelled, since a cancelled read (USER_ABORTED_REQUEST) is mapped to
             // -1 in DownloadConfigurationFile. Zero is success; any positive value is a ModbusLib
             // error code offered for retry.
             if ((int)downloadResult.Error < 0) //-1 значит нажали "отмена" в модалке
@@ -162,7 +162,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 				(updateProgress, checkCancel) => // Вторая кружка на прогрессбаре
 				{
 					var readResult = model.MMElritorDINDevice.Func0x41.ReadFile("/s/cfg.bin", out projectFile, updateProgress, checkCancel);
-					// CANCELED is folded into -1 so callers can tell a user cancel (negative)
+					// USER_ABORTED_REQUEST is folded into -1 so callers can tell a user cancel (negative)
 					// apart from a real error code (positive).
 					return (readResult == ModbusLib.MB_ErrorCodes.USER_ABORTED_REQUEST) ? -1 : (int)readResult; // Возвращает код ошибки (0 - ошибок нет)
 				});

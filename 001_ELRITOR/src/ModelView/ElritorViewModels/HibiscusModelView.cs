@@ -360,7 +360,7 @@ class HibiscusModelView : Notifier
 
 
 
-                            // The loop only exits on mbeNoError, so this branch never fires and
+                            // The loop only exits on NO_ERROR, so this branch never fires and
                             // the lambda returns 0.
                             if (err == MB_ErrorCodes.USER_ABORTED_REQUEST)
                                 return -1;
