@@ -1,6 +1,6 @@
 /*
- * The device's setpoints that switch elements can stand for, by ID. The host fills Setpoints;
- * a switch whose ID is not there keeps its own name.
+ * The device's setpoints that switch elements can stand for, by ID. Nothing in the program fills
+ * Setpoints yet, so a switch keeps its own name.
  */
 using System.Collections.ObjectModel;
 using System.Linq;
