@@ -3,10 +3,8 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.Diagnostics;
     using System.IO;
     using System.Linq;
-    using System.Reflection;
     using System.Windows.Forms;
     using System.Windows.Input;
     using System.Xml;
