@@ -94,7 +94,7 @@ namespace Tumbleweed.Controls
 
         public AlgorithmEditor Editor { get; }
 
-        private DiagramViewModel CurrentDiagram => DeviceEditor.SelectedItem as DiagramViewModel;
+        private DiagramViewModel CurrentDiagram => projectViewModel.Device?.SelectedDiagram;
 
         /// <summary>
         /// The canvas of the shown sheet drives the zoom box.
@@ -180,7 +180,7 @@ namespace Tumbleweed.Controls
                 return;
             var diagram = new DiagramViewModel(device);
             device.AddDiagram(diagram);
-            DeviceEditor.SelectedItem = diagram;
+            device.SelectedDiagram = diagram;
         }
 
         private void RemoveDiagram_Click(object sender, RoutedEventArgs e)
