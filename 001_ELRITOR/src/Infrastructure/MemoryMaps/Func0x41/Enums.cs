@@ -137,10 +137,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
         ShortNamesEvents = 52,
         BinaryOutputSignalsPo = 53
     }
-}
 
-namespace Infrastructure.MemoryMaps.Func0x41
-{
     /// <summary>
     /// What applying a configuration file (0x24) installs; sent as one byte.
     /// </summary>
