@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using Configuration.Sections;
-using DeviceConfiguration.Sections;
 using ELRITOR.Command;
 using ELRITOR.Dialogs;
 using ELRITOR.Helpers;
@@ -26,7 +25,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
     public class DeviceModelView : Notifier
     {
         public DeviceModel model => DeviceModel.GetInstans();
-        public DevInfo DevInfo => model.DevInfo;
 
         #region Base module
         public string[] VoltageList { get; } = { "24V", "220V" };
@@ -107,9 +105,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             CheckVersionsOnGreater();
         }
 
-        public ICommand StartUploadFirmware { get; }
-        public bool CanStartUploadFirmware(object p) => model.HasLiveConnection;
-
         /// <summary>
         /// Polling pauses for the whole upload; once the device has restarted, the versions are read
         /// again.
@@ -149,8 +144,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         public ObservableCollection<UserModel> UsersData { get; } = new ObservableCollection<UserModel>();
         public UserModel CurrentUser { get; } = new UserModel();
         public InformationSecurity InformationSecurity { get; set; } = new InformationSecurity();
-
-        public ICommand CheckForAccessCommand { get; }
 
         /// <summary>
         /// Tab 1 (administration) needs a login when the device is online.
@@ -315,10 +308,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
         public DeviceModelView()
         {
-            CheckForAccessCommand = new LambdaCommand(OnCheckForAccessCommandExecuted);
             DeleteUserCommand = new LambdaCommand(OnDeleteUserCommandExecuted, CanAdministrate);
             SetInformationSecurityCommand = new LambdaCommand(OnSetInformationSecurityCommandExecuted, CanAdministrate);
-            StartUploadFirmware = new LambdaCommand(OnStartUploadFirmwareCommand, CanStartUploadFirmware);
             SyncCommand = new LambdaCommand(OnSyncCommandExecuted, CanSetTime);
             SetTimeManualCommand = new LambdaCommand(OnSetTimeManualCommandExecuted, CanSetTime);
             SetDaylightTransitionCommand = new LambdaCommand(OnSetDaylightTransitionCommandExecuted, CanSetTime);
