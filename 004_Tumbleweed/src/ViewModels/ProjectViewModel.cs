@@ -71,19 +71,16 @@ namespace Tumbleweed.ViewModels
             }
         }
 
-        private TypeOfOperationMode operationMode;
+        /// <summary>
+        /// The mode of the AlgorithmEditor that the host holds; the device passes its mode on here.
+        /// </summary>
         public TypeOfOperationMode OperationMode
         {
-            get => operationMode;
+            get => editor?.OperationMode ?? TypeOfOperationMode.Editor;
             set
             {
-                if (operationMode != value)
-                {
-                    operationMode = value;
-                    if (editor != null)
-                        editor.OperationMode = value;
-                    NotifyPropertyChanged();
-                }
+                if (editor != null)
+                    editor.OperationMode = value;
             }
         }
 
