@@ -305,9 +305,8 @@ namespace ELRITOR.View.HibiscusViews
         }
         private void GoToFkikBtn_Click(object sender, RoutedEventArgs e)
         {
-            // Also checked by Model_StateFkikChanged once the device is in the mode; only a user's
-            // choice asks the device to enter it.
-            if (!model.IsFkikEnabled && modelView.RebootWithFunctionalControlCommand.CanExecute(null))
+            // The command reads the mode from the device and does nothing when it is already on.
+            if (modelView.RebootWithFunctionalControlCommand.CanExecute(null))
                 modelView.RebootWithFunctionalControlCommand.Execute(null);
 
         }
