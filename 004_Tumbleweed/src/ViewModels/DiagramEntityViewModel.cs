@@ -24,14 +24,10 @@ namespace Tumbleweed.ViewModels
 
         private EntityAttributesViewModel attributes;
         /// <summary>
-        /// Атрибуты элемента. A subclass that sets none gets the functional element or attributes
-        /// view model named after it (CreateAttributes).
+        /// Атрибуты элемента, made on first use by CreateAttributes: the functional element or
+        /// attributes view model named after the view model.
         /// </summary>
-        public EntityAttributesViewModel Attributes
-        {
-            get => attributes ??= CreateAttributes();
-            protected set => attributes = value;
-        }
+        public EntityAttributesViewModel Attributes => attributes ??= CreateAttributes();
 
         protected virtual EntityAttributesViewModel CreateAttributes() => null;
 
