@@ -24,6 +24,11 @@ namespace ELRITOR.ModelView.AdditionalModelViews
     public class AdditionalModuleModelView : Notifier
     {
         /// <summary>
+        /// The device's answer 0x04 to function 0x41: no access to the resource.
+        /// </summary>
+        private const MB_ErrorCodes NoAccessError = MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4;
+
+        /// <summary>
         /// Filled once in the constructor from the assembly's informational version attribute. It
         /// stays null if the attribute is absent.
         /// </summary>
@@ -153,7 +158,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                                 return -2;
                             result =result1;
                         } while (result != MB_ErrorCodes.NO_ERROR);
-                        if (resultReboot == (MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4))
+                        if (resultReboot == NoAccessError)
                             return -1;
                         return (int)result;
                     });
@@ -205,7 +210,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                             return -2;
                         result = result1;
                     } while (result != MB_ErrorCodes.NO_ERROR);
-                    if (resultReboot == (MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4))
+                    if (resultReboot == NoAccessError)
                         return -1;
                     return (int)result;
                 });
@@ -306,7 +311,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
             ProgressWindowError resultOfExcution = DownloadingModalDialog.ShowProgressDialog("Подождите", $"Скачивание файла конфигурации из устройства", (updateProgress, checkCancel) =>
             {
                 MB_ErrorCodes result = model.MMExtensionModule.Func0x41.ReadFile("/PRJ/project.bin", out projectFile, updateProgress, checkCancel);
-                if (result == (MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + 4))
+                if (result == NoAccessError)
                     return -1;
                 return (int)result;
             });
