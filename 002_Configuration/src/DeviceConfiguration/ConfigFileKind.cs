@@ -28,7 +28,7 @@ namespace DeviceConfiguration
                 return ConfigFileKind.Unknown;
             if (header.IsKiwiConfig)
                 return ConfigFileKind.Kiwi;
-            if (header.Signature == "Elritor-din Config")
+            if (header.Signature == "Elritor-din Conf") // "Elritor-din Config" as the 16-byte field holds it
                 return ConfigFileKind.ElritorDIN;
 
             HashSet<string> names = new HashSet<string>();

@@ -46,7 +46,8 @@ namespace DeviceConfiguration
             {
                 return false;
             }
-            return signature.Equals(SignatureFileCfg) || signature.Equals(SignatureDINFileCfg) || signature.Equals(SignatureKiwiFileCfg);
+            // The 16-byte field holds the ElritorDIN signature cut to its first 16 characters.
+            return signature.Equals(SignatureFileCfg) || signature.Equals(SignatureDINFileCfg.Substring(0, 16)) || signature.Equals(SignatureKiwiFileCfg);
         }
 
         /// <summary>
