@@ -5,8 +5,8 @@
  * slider: the plus and minus buttons and the wheel only move it, and its change handler rescales
  * the canvas and re-centres the scroll position. InvalidateScale fits the scaled canvas into the
  * miniature canvas. The layout handler and the frame drag use that factor to map between the
- * viewport and the miniature. ScrollViewer must be set before the template is applied, or no
- * template parts are wired.
+ * viewport and the miniature. The template parts are wired when the template is applied; the slider
+ * rescales the canvas only once the page has set ScrollViewer and EditorCanvas.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -20,6 +20,9 @@ namespace Tumbleweed.Controls {
     /// Zoom control.
     /// </summary>
     internal class ZoomBox : Control {
+        static ZoomBox() {
+            FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ZoomBox), new FrameworkPropertyMetadata(typeof(ZoomBox)));
+        }
         /// <summary>
         /// Слой для масштабирования.
         /// </summary>
@@ -142,38 +145,34 @@ namespace Tumbleweed.Controls {
         /// </summary>
         public override void OnApplyTemplate() {
             base.OnApplyTemplate();
-            // Parts are looked up and wired only when ScrollViewer is already set; otherwise no
-            // fields are filled and no handlers are attached.
-            if(ScrollViewer is not null) {
-                zoomThumb = Template.FindName("PART_ZoomThumb", this) as Thumb;
-                // A missing part throws at once rather than leaving a field null for the handlers
-                // to use later.
-                if(zoomThumb is null) {
-                    throw new Exception("PART_ZoomThumb template is missing!");
-                }
-                zoomCanvas = Template.FindName("PART_ZoomCanvas", this) as Canvas;
-                if(zoomCanvas is null) {
-                    throw new Exception("PART_ZoomCanvas template is missing!");
-                }
-                zoomSlider = Template.FindName("PART_ZoomSlider", this) as Slider;
-                if(zoomSlider is null) {
-                    throw new Exception("PART_ZoomSlider template is missing!");
-                }
-                zoomButtonMinus = Template.FindName("PART_ZoomButtonMinus", this) as Button;
-                if(zoomButtonMinus is null) {
-                    throw new Exception("PART_ZoomButtonMinus template is missing!");
-                }
-                zoomButtonPlus = Template.FindName("PART_ZoomButtonPlus", this) as Button;
-                if(zoomButtonPlus is null) {
-                    throw new Exception("PART_ZoomButtonPlus template is missing!");
-                }
-                zoomButtonMinus.Click += new RoutedEventHandler(ClickMinus);
-                zoomButtonPlus.Click += new RoutedEventHandler(ClickPlus);
-                zoomThumb.DragDelta += new DragDeltaEventHandler(Thumb_DragDelta);
-                zoomSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(ZoomSlider_ValueChanged);
-                // Resets the transform to no zoom each time the template is applied.
-                Scale = 1.0;
+            zoomThumb = Template.FindName("PART_ZoomThumb", this) as Thumb;
+            // A missing part throws at once rather than leaving a field null for the handlers
+            // to use later.
+            if(zoomThumb is null) {
+                throw new Exception("PART_ZoomThumb template is missing!");
             }
+            zoomCanvas = Template.FindName("PART_ZoomCanvas", this) as Canvas;
+            if(zoomCanvas is null) {
+                throw new Exception("PART_ZoomCanvas template is missing!");
+            }
+            zoomSlider = Template.FindName("PART_ZoomSlider", this) as Slider;
+            if(zoomSlider is null) {
+                throw new Exception("PART_ZoomSlider template is missing!");
+            }
+            zoomButtonMinus = Template.FindName("PART_ZoomButtonMinus", this) as Button;
+            if(zoomButtonMinus is null) {
+                throw new Exception("PART_ZoomButtonMinus template is missing!");
+            }
+            zoomButtonPlus = Template.FindName("PART_ZoomButtonPlus", this) as Button;
+            if(zoomButtonPlus is null) {
+                throw new Exception("PART_ZoomButtonPlus template is missing!");
+            }
+            zoomButtonMinus.Click += new RoutedEventHandler(ClickMinus);
+            zoomButtonPlus.Click += new RoutedEventHandler(ClickPlus);
+            zoomThumb.DragDelta += new DragDeltaEventHandler(Thumb_DragDelta);
+            zoomSlider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(ZoomSlider_ValueChanged);
+            // Resets the transform to no zoom each time the template is applied.
+            Scale = 1.0;
         }
         /// <summary>
         /// На нажатие кнопки в минус 10% масштаба.
@@ -204,6 +203,11 @@ namespace Tumbleweed.Controls {
             // Scale is multiplied by the ratio of the new slider value to the old one, so it stays
             // proportional to the slider value it had when Scale was last set to 1.0.
             var offsetChange = e.NewValue / e.OldValue;
+            Scale *= offsetChange;
+            // Before the page has shown a sheet there is no scroll position to keep.
+            if(ScrollViewer is null) {
+                return;
+            }
             // The viewport centre stays fixed: its content position is scaled by the ratio and
             // half the viewport is subtracted again. With height 400, offset 300 and ratio 1.1,
             // the centre at 500 becomes 550 and top becomes 350.
@@ -213,7 +217,6 @@ namespace Tumbleweed.Controls {
             double horizontalOffset = ScrollViewer.ViewportWidth / 2.0;
             double left = (ScrollViewer.HorizontalOffset + horizontalOffset) * offsetChange - horizontalOffset;
 
-            Scale *= offsetChange;
             ScrollViewer.ScrollToHorizontalOffset(left);
             ScrollViewer.ScrollToVerticalOffset(top);
         }
