@@ -346,7 +346,9 @@ namespace Tumbleweed.ViewModels
             if (sourceConnector.Type != ConnectorViewModel.ConnectorType.Output)
                 return;
             NewConnection = new DiagramConnectionViewModel(this, sourceConnector);
-            Items.Add(NewConnection);
+            // First in Items, so among items of equal ZIndex the wire lies under the elements and
+            // the release hit test finds the connector under its loose end.
+            Items.Insert(0, NewConnection);
             NotifyPropertyChanged(nameof(NewConnection));
         }
 
