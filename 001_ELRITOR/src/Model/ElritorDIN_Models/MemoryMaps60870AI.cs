@@ -26,7 +26,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             this.aInput = aInput;
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             this.aOutput = aOutput;
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
 
         }
     }

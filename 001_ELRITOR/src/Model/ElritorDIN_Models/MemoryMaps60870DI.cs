@@ -24,7 +24,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             this.dInput = dInput;
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             this.dOutput = dOutput;
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
 
         }
     }

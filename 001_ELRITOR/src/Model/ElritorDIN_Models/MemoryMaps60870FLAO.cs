@@ -27,7 +27,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             this.analogOutputSignal = analogOutputSignal;
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             this.discreteOutputSignalProperties = discreteOutputSignalProperties;
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
         }
 
     }

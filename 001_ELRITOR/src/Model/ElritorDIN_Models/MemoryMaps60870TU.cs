@@ -144,7 +144,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             // on them.
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
 
         }
     }

@@ -128,7 +128,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
 
             ActivateS1Command = new Command.LambdaCommand(OnActivateS1CommandExecuted);
             DeactivateS1Command = new Command.LambdaCommand(OnDeactivateS1CommandExecuted);
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
 
         }
     }

@@ -103,7 +103,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
             model.ParseConfigComplete += Model_ParseConfigComplete;
         }
 
-        private void Model_ParseConfigComplete() { NotifyPropertyChanged(); }
+        private void Model_ParseConfigComplete() { NotifyPropertyChanged(null); }
 
 
         public void LoadLog()

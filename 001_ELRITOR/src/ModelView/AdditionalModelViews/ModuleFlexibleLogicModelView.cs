@@ -141,7 +141,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         private void Model_ParseConfigComplete()
         {
             InitFlexibleLogic();
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
         }
 
         /// <summary>

@@ -169,7 +169,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         /// </summary>
         private void Model_ParseConfigComplete()
         {
-            NotifyPropertyChanged();
+            NotifyPropertyChanged(null);
         }
     }
 }

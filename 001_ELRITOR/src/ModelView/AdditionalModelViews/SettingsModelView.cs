@@ -33,6 +33,6 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         /// <summary>
         /// Raises a change notification with no property name given.
         /// </summary>
-        private void Model_ParseConfigComplete() { NotifyPropertyChanged(); }
+        private void Model_ParseConfigComplete() { NotifyPropertyChanged(null); }
     }
 }
