@@ -497,7 +497,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
 
         #region DaylightSaving
 
-        public string[] Difference { get; } = new string[] { "-3", "-2", "-1", "0", "1", "2", "3" };
+        public int[] Difference { get; } = new int[] { -3, -2, -1, 0, 1, 2, 3 };
         public string[] Months { get; } = new string[] { "Январь", "Февраль", "Март",
             "Апрель", "Май", "Июнь", "Июль", "Август", "Сентябрь", "Октябрь", "Ноябрь", "Декабрь" };
         /// <summary>
@@ -510,7 +510,6 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         /// </summary>
         public string[] DaysOfWeek { get; } = new string[] { "Любой день недели", "Понедельник", "Вторник", "Среда", "Четверг",
                                                               "Пятница", "Суббота", "Воскресенье"};
-        public string[] WeekNumbers { get; } = Enumerable.Range(0, 6).Select(n => n.ToString()).ToArray();
         public string[] Times { get; } = Enumerable.Range(0, 24).Select(n => $"{n:00}:00").ToArray();
 
         public DaylightSavingTimeTransition DaylightSavingTimeTransition { get; set; }
