@@ -51,17 +51,10 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
             }
         }
         /// <summary>
-        /// These are the baud rates offered by the drop-down; a value outside this list will have
-        /// no matching entry in the selector.
-        /// </summary>
-        public uint[] SpeedBODList { get; } = { 9600, 14400, 19200, 38400, 57600, 115200 };
-        /// <summary>
         /// The order is none, odd, even, so the position of an item in this array is what a binding
         /// by index relies on.
         /// </summary>
         public string[] ParityList { get; } = { "нет", "нечёт", "чёт" };
-        public byte[] StopBitList { get; } = { 1, 2 };
-        public byte[] BitDataList { get; } = { 7, 8 };
         public byte[] ListLongAdressCanal { get; } = { 1, 2 };
         public byte[] ListCommonAdressASDU { get; } = { 1, 2};
         public byte[] ListLongCOT { get; } = { 1, 2 };
