@@ -1170,6 +1170,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
             ClearTableCommand = new LambdaCommand(OnClearTableCommandExecuted, null);
             AddServerCommand = new LambdaCommand(OnAddServerCommandExecuted, null);
             SetStartAddressCommand = new LambdaCommand(OnSetStartAddressCommandExecuted, CanSetStartAddressCommandExecute);
+            SetGroup_1_Command = new LambdaCommand(p => OnSetGroup_1_CommandExecuted(p), CanSetGroup_1_CommandExecute);
+            SetGroup_2_Command = new LambdaCommand(p => OnSetGroup_2_CommandExecuted(p), CanSetGroup_2_CommandExecute);
             ChangeAddressCommand = new LambdaCommand(OnChangeAddressCommandExecuted, null);
             ActivateSelectCommand = new LambdaCommand(OnActivateSelectCommandExecute, null);
             DisableSelectCommand = new LambdaCommand(OnDisableSelectCommandExecute, null);
