@@ -2,7 +2,7 @@
  * Daylight-saving rules as the device stores them: for the start and the end of summer time a
  * month, then either a day of the month (day-of-week code 0) or a day of the week (code 1 =
  * Monday ... 7 = Sunday) with the week of the month (the last such day when the week runs past
- * the month), then hour and minute; and the shift in minutes.
+ * the month), then hour and minute; and the shift in minutes. Day 0 and week 0 mean the last.
  */
 using System;
 
@@ -86,13 +86,13 @@ namespace ELRITOR.Model
             int dayOfMonth;
             if (dayOfWeekCode == 0)
             {
-                dayOfMonth = Math.Clamp((int)day, 1, daysInMonth);
+                dayOfMonth = day == 0 ? daysInMonth : Math.Min((int)day, daysInMonth);
             }
             else
             {
                 DayOfWeek wanted = (DayOfWeek)(dayOfWeekCode % 7);
                 int first = 1 + ((int)wanted - (int)new DateTime(year, month, 1).DayOfWeek + 7) % 7;
-                dayOfMonth = first + 7 * (Math.Max((int)weekOfMonth, 1) - 1);
+                dayOfMonth = first + 7 * ((weekOfMonth == 0 ? 5 : weekOfMonth) - 1);
                 while (dayOfMonth > daysInMonth)
                     dayOfMonth -= 7;
             }

@@ -657,12 +657,14 @@ class HibiscusModelView : Notifier
         set
         {
             colorGrid = value;
+            colorGrid.Freeze();
             NotifyPropertyChanged(nameof(ColorGrid));
         }
     }
 
     /// <summary>
-    /// The colour and text are set on the calling thread. Visibility is shown and then hidden after
+    /// The colour and text are set on the calling thread; the brush is frozen so the binding can read
+    /// it from the UI thread. Visibility is shown and then hidden after
     /// 2.5 s for success, or 5 s for errors and warnings. A newer message can be hidden early by an
     /// older message's timer.
     /// </summary>
