@@ -41,9 +41,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public Logger Logger { get; set; } = LogManager.GetCurrentClassLogger();
 
-        private ObservableCollection<ConstantsLogic> constantsLogicList;
-        private ObservableCollection<BinaryOutputsOfFlexibleLogic> binaryOutputsOfFlexibleLogicsList;
-        private ObservableCollection<AnalogOutputsOfFelibleLogic> analogOutputsOfFelibleLogicsList;
         private Project project;
 
         private string selectedPage = "Сигналы";
@@ -54,82 +51,11 @@ namespace ELRITOR.ModelView.ElritorViewModels
             set { selectedPage = value; NotifyPropertyChanged(nameof(SelectedPage)); }
         }
 
-        public ObservableCollection<ConstantsLogic> ConstantsLogicList
-        {
-            get => constantsLogicList; 
-            set
-            {
-                constantsLogicList = value;
-                NotifyPropertyChanged(nameof(ConstantsLogicList));
-            }
-        }
-
-        public ObservableCollection<BinaryOutputsOfFlexibleLogic> BinaryOutputsOfFlexibleLogicsList
-        {
-            get => binaryOutputsOfFlexibleLogicsList;
-            set
-            {
-                binaryOutputsOfFlexibleLogicsList = value;
-                NotifyPropertyChanged(nameof(BinaryOutputsOfFlexibleLogicsList));
-            }
-        }
-
-        public ObservableCollection<AnalogOutputsOfFelibleLogic> AnalogOutputsOfFelibleLogicsList
-        {
-            get => analogOutputsOfFelibleLogicsList;
-            set
-            {
-                analogOutputsOfFelibleLogicsList = value;
-                NotifyPropertyChanged(nameof(AnalogOutputsOfFelibleLogicsList));
-            }
-        }
-
         #endregion
 
 
         public FlexibleLogicModelView()
         {
-            // These three lists are built with fixed sample values and are not read anywhere else
-            // in this class.
-            ConstantsLogicList = new ObservableCollection<ConstantsLogic>()
-            {
-                new ConstantsLogic("Iсраб", 5),
-                new ConstantsLogic("tсраб", 0.01),
-                new ConstantsLogic("Iсраб", 5),
-                new ConstantsLogic("tсраб", 0.01),
-                new ConstantsLogic("Iсраб", 5),
-                new ConstantsLogic("tсраб", 0.01),
-                new ConstantsLogic("Iсраб", 5),
-                new ConstantsLogic("tсраб", 0.01),
-                new ConstantsLogic("Iсраб", 5),
-                new ConstantsLogic("tсраб", 0.01)
-            };
-
-            BinaryOutputsOfFlexibleLogicsList = new ObservableCollection<BinaryOutputsOfFlexibleLogic>()
-            {
-                new BinaryOutputsOfFlexibleLogic("FLDO1", "Iсраб", true),
-                new BinaryOutputsOfFlexibleLogic("FLDO2", "tсраб", false),
-                new BinaryOutputsOfFlexibleLogic("FLDO3", "Iсраб", true),
-                new BinaryOutputsOfFlexibleLogic("FLDO4", "tсраб", false),
-                new BinaryOutputsOfFlexibleLogic("FLDO5", "Iсраб", true),
-                new BinaryOutputsOfFlexibleLogic("FLDO6", "tсраб", false)
-            };
-
-            AnalogOutputsOfFelibleLogicsList = new ObservableCollection<AnalogOutputsOfFelibleLogic>()
-            {
-                new AnalogOutputsOfFelibleLogic("FLAO1", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO2", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO3", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO4", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO5", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO6", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO7", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO8", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO9", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO10", "tсраб", 0.01)
-            };
-
-
             // The editor page and project must exist before the model events below are subscribed,
             // because those handlers use ProjectEditorPage.Editor without a null check.
             InitFlexibleLogic();

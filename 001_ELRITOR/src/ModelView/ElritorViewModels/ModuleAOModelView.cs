@@ -181,37 +181,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
             }
         }
 
-        #region Module AO List
-
-        private ObservableCollection<ModuleAO> moduleAOList;
-        public ObservableCollection<ModuleAO> ModuleAOList
-        {
-            get { return moduleAOList; }
-            set
-            {
-                moduleAOList = value;
-                NotifyPropertyChanged("ModuleAOList");
-            }
-        }
-
-
-        #endregion
-
-
         /// <summary>
-        /// Unlike the other module screens, this constructor does not subscribe to
-        /// ParseConfigComplete, so UpdateData has to be called from outside.
+        /// Like the other module screens, the outputs and the control list are refreshed after
+        /// each parsed configuration.
         /// </summary>
         public ModuleAOModelView()
         {
-            ModuleAOList = new ObservableCollection<ModuleAO>
-            {
-                new ModuleAO("AO1",  "птурб осн",         "AI1. птурб осн",   "4..20", 7.125),
-                new ModuleAO("AO2",  "птурб рез",         "AI2. птурб рез",   "4..20", 7.125),
-                new ModuleAO("AO3",  "Скорость турб 1",   "FL1. Скорость турб 1",  "4..20", 7.125),
-                new ModuleAO("AO4",  "Скорость турб 2",   "FL2. Скорость турб 2",  "4..20", 7.125),
-            };
-
+            model.ParseConfigComplete += UpdateData;
         }
     }
 }

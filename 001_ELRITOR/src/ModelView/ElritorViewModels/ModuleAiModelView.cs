@@ -17,33 +17,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
         public AInpExt AInpExt1 { get { return model.AInpExt1; } }
 
 
-        #region Module AI list
-
-        private ObservableCollection<ModuleAI> moduleAIList;
-        public ObservableCollection<ModuleAI> ModuleAIList
-        {
-            get { return moduleAIList; }
-            set
-            {
-                moduleAIList = value;
-                NotifyPropertyChanged("ModuleAIList");
-            }
-        }
-
-        #endregion
-
-
         public ModuleAIModelView()
         {
-            ModuleAIList = new ObservableCollection<ModuleAI>
-            {
-                new ModuleAI("AI1",  "птурб осн",  1,   7.215),
-                new ModuleAI("AI2",  "птурб рез",  1,   7.198),
-                new ModuleAI("AI3",  "птурб авар", 1,   7.278),
-                new ModuleAI("AI4",  "Вход 4",     0,   0.000),
-                new ModuleAI("AI5",  "положение НА осн",  0.5, 14.175),
-                new ModuleAI("AI6",  "положение НА рез",  0.5, 14.211),
-            };
             // The handler stays subscribed for the lifetime of the singleton model, so the model
             // keeps this view model alive.
             model.ParseConfigComplete += Model_ParseConfigComplete;

@@ -28,10 +28,6 @@ public class ModuleEthernetModelView : Notifier
 {
     #region Settings
 
-    private ObservableCollection<AskCanals> askCanals;
-    private ObservableCollection<CommonSetup> commonSettingLans;
-
-
     private DeviceModel model
     {
         get { return DeviceModel.GetInstans(); }
@@ -43,41 +39,10 @@ public class ModuleEthernetModelView : Notifier
 
     public Sntp Sntp => Ethernet1.Sntp;
     #endregion
-    public ObservableCollection<AskCanals> AskCanals
-    {
-        get => askCanals;
-        set
-        {
-            askCanals = value;
-            NotifyPropertyChanged(nameof(AskCanals));
-        }
-    }
-
-    public ObservableCollection<CommonSetup> CommonSettingLans
-    {
-        get => commonSettingLans;
-        set
-        {
-            commonSettingLans = value;
-            NotifyPropertyChanged(nameof(CommonSettingLans));
-        }
-    }
-
 
 
     private string[] modes = new string[2] { "1xLAN", "2xLAN" };
     public string[] Modes => modes;
-
-    private string mode = "2xLAN";
-    public string Mode
-    {
-        get => mode;
-        set
-        {
-            mode = value;
-            NotifyPropertyChanged(nameof(Mode));
-        }
-    }
 
     public ICommand AddNewAskCanalCommand { get; set; }
 
@@ -122,34 +87,7 @@ public class ModuleEthernetModelView : Notifier
     public ModuleEthernetModelView()
     {
 
-        #region Common Settings
-
-        CommonSettingLans = new ObservableCollection<CommonSetup>
-        {
-            new CommonSetup(),
-            new CommonSetup("LAN2","192.168.0.11", "255.255.252.0", "192.168.0.1", true, "", "5555", true)
-        };
-
-        #endregion
-
         #region Ask
-        // These AskCanals and CommonSettingLans entries are fixed sample data and are not taken
-        // from the model.
-        AskCanals = new ObservableCollection<AskCanals>()
-        {
-            new AskCanals(new AskLan("LAN1", "Modbus-TCP", 502, "255.255.255.255", true, 20, true, true, true),
-                new SettingsIEC104( "-", 0, 0, 0, 0, 0),
-                "Канал 1"),
-            new AskCanals(new AskLan("LAN2","IEC-104", 2404, "192.168.1.10", true, 20, true, false, false),
-                new SettingsIEC104( "Сервер №1", 12, 8, 15, 10 ,10),
-                "Канал 2"),
-            new AskCanals(new AskLan("LAN3", "IEC-61850", 2404, "192.168.1.10", true, 20, false, false, false),
-                new SettingsIEC104( "Сервер №2", 12, 8, 15, 10 ,10),
-                "Канал 3"),
-            new AskCanals(new AskLan("LAN4", "Прозрачный канал", 0, "255.255.255.255", false, 20, false, false, false),
-                new SettingsIEC104( "Сервер №3", 12, 8, 15, 10 ,10),
-                "Канал 4")
-        };
         AddNewAskCanalCommand = new LambdaCommand(OnAddNewAskCanalCommandExecuted);
         DeleteAskChannelCommand = new LambdaCommand(OnDeleteAskChannelCommandExecuted);
         #endregion

@@ -25,43 +25,12 @@ public class ModuleRS485ModelView : Notifier
 {
     #region Settings
 
-    private ELRITOR.Model.HibiscusModels.RS485Module rs485ModuleSettings;
-    private ELRITOR.Model.HibiscusModels.SettingsIECModel settingsIEC;
-
     private DeviceModel model
     {
         get { return DeviceModel.GetInstans(); }
     }
     public SerialLinesExt SerialLines1 => model.SerialLinesExt1;
     #endregion
-    public ELRITOR.Model.HibiscusModels.RS485Module Rs485ModuleSettings
-    {
-        get => rs485ModuleSettings;
-        set
-        {
-            rs485ModuleSettings = value;
-            NotifyPropertyChanged(nameof(Rs485ModuleSettings));
-        }
-    }
-
-    public ELRITOR.Model.HibiscusModels.SettingsIECModel SettingsIEC
-    {
-        get => settingsIEC;
-        set
-        {
-            settingsIEC = value;
-            NotifyPropertyChanged(nameof(SettingsIEC));
-        }
-    }
-
-    /// <summary>
-    /// These are the baud rates offered in the selection list. Parity labels mean none, odd and
-    /// even.
-    /// </summary>
-    public uint[] SpeedBODList { get; } ={  9600, 14400,  19200,  38400,  57600, 115200 };
-    public string[]  ParityList { get; } = { "нет", "нечёт", "чёт" };
-    public byte[] StopBitList { get; } = { 1, 2 };
-    public byte[] BitDataList { get; } = { 7, 8 };
     public byte[] ListLongAdressCanal { get; } = [1, 2];
 
     public byte[] ListCommonAdressASDU { get; } = [1, 2];
@@ -72,8 +41,6 @@ public class ModuleRS485ModelView : Notifier
 
     public ModuleRS485ModelView()
     {
-        Rs485ModuleSettings = new ELRITOR.Model.HibiscusModels.RS485Module();
-        SettingsIEC = new();
         model.PrepareToExportConfig += Model_PrepareToExportConfig;
         model.ParseConfigComplete += Model_ParseConfigComplete;
     }

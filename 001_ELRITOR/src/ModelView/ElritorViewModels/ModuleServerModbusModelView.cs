@@ -1,3 +1,4 @@
+using Configuration.Sections;
 using DeviceConfiguration.Sections;
 using ELRITOR.Model;
 using ELRITOR.Model.HibiscusModels;
@@ -6,8 +7,8 @@ using System.Collections.ObjectModel;
 namespace ELRITOR.ModelView.ElritorViewModels
 {
     /// <summary>
-    /// View-model for the Modbus server's input/output table; the rows are a fixed in-code list and
-    /// are not read from the device model.
+    /// View-model for the Modbus server's input/output table; the rows are the signal lists of the
+    /// module's Modbus server section.
     /// </summary>
     public class ModuleServerModbusModelView : Notifier
     {
@@ -38,34 +39,14 @@ namespace ELRITOR.ModelView.ElritorViewModels
             get => model.AOutExt1;
         }
 
-        ObservableCollection<ModuleModbusInputOutput> modbusInputOutputList;
-
-        public ObservableCollection<ModuleModbusInputOutput> ModuleModbusInputOutputList
+        public ModbusSvr ModbusSvr1
         {
-            get => modbusInputOutputList;
-            set
-            {
-                modbusInputOutputList = value;
-                NotifyPropertyChanged(nameof(ModuleModbusInputOutputList));
-            }
+            get => model.ModbusSvr1;
         }
 
         public ModuleServerModbusModelView()
         {
-
-            ModuleModbusInputOutputList = new ObservableCollection<ModuleModbusInputOutput>()
-            {
-                new ModuleModbusInputOutput("Дискретные входы", new ObservableCollection<InputOutput> { new InputOutput("DI1", "РПО", 11), new InputOutput("DI2", "РПВ", 12), }),
-                new ModuleModbusInputOutput("Дискретные выходы", new ObservableCollection<InputOutput> { new InputOutput("DO1", "РПО", 21), new
-                        InputOutput("DO2", "РПВ", 22), }),
-                new ModuleModbusInputOutput("Аналоговые входы", new ObservableCollection<InputOutput> { new InputOutput("AI1", "птурб осн", 31), new
-                        InputOutput("AI2", "птурб рез", 32), }),
-                new ModuleModbusInputOutput("Аналоговые выходы", new ObservableCollection<InputOutput> { new InputOutput("AO1", "птурб осн", 41), new
-                        InputOutput("AO2", "птурб рез", 42), }),
-            };
-
-            // The table itself never changes on reload, so the handler only has to refresh
-            // bindings to the channel properties.
+            // A parsed configuration brings new sections, so the handler refreshes the bindings.
             model.ParseConfigComplete += Model_ParseConfigComplete;
         }
 

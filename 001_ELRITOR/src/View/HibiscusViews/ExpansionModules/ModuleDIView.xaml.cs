@@ -31,19 +31,11 @@ namespace ELRITOR.View.HibiscusViews.ExpansionModules
         }
 
         /// <summary>
-        /// Checked as the box is about to lose focus, against the Tresp range.
+        /// Checked as the box is about to lose focus, against the Tresp range in milliseconds.
         /// </summary>
         private void Tresp_LostFocus(object sender, RoutedEventArgs e)
         {
-            Constants.CheckForRangeDouble(sender, Constants.TrespMin, Constants.TrespMax);
-        }
-
-        /// <summary>
-        /// Checked as the box is about to lose focus, against the Treturn range.
-        /// </summary>
-        private void Treturn_LostFocus(object sender, RoutedEventArgs e)
-        {
-            Constants.CheckForRangeDouble(sender, Constants.TreturnMin, Constants.TreturnMax);
+            Constants.CheckForRangeInt(sender, Constants.TrespMSMin, Constants.TrespMSMax);
         }
     }
 }

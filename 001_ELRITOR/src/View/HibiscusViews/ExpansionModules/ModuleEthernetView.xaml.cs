@@ -31,48 +31,12 @@ namespace ELRITOR.View.HibiscusViews.ExpansionModules
 			e.Handled = !char.IsDigit(e.Text, 0);
 		}
 
-		//TextBox
-		//Параметры запуска связи
-		private void PortTextChanged(object sender, RoutedEventArgs e)
+		/// <summary>
+		/// Keeps one LAN point per interface of the chosen mode.
+		/// </summary>
+		private void Mode_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			// The same range check is applied to each field with its own limits, so a new field
-			// needs its own handler and Min/Max pair.
-			Constants.CheckForRangeInt(sender, Constants.PortMin, Constants.PortMax);
-		}
-
-		//TextBox 
-		//Блок конфигурирования таймаутов
-		private void ConfirmationTimeoutTextChanged(object sender, RoutedEventArgs e)
-		{
-			Constants.CheckForRangeInt(sender, Constants.ConfirmationTimeoutMin, Constants.ConfirmationTimeoutMax);
-		}
-
-		//TextBox 
-		//Блок конфигурирования таймаутов
-		private void RetransmissionTimeoutTextChanged(object sender, RoutedEventArgs e)
-		{
-			Constants.CheckForRangeInt(sender, Constants.RetransmissionTimeoutMin, Constants.RetransmissionTimeoutMax);
-		}
-
-		//TextBox 
-		//Блок конфигурирования таймаутов
-		private void SessionBreakTimeoutTextChanged(object sender, RoutedEventArgs e)
-		{
-			Constants.CheckForRangeInt(sender, Constants.SessionBreakTimeoutMin, Constants.SessionBreakTimeoutMax);
-		}
-
-		//TextBox 
-		//Блок конфигурирования таймаутов
-		private void ExpectedSyncTimeTextChanged(object sender, RoutedEventArgs e)
-		{
-			Constants.CheckForRangeInt(sender, Constants.ExpectedSyncTimeMin, Constants.ExpectedSyncTimeMax);
-		}
-
-		//TextBox 
-		//Адрес ASDU
-		private void IOAGeneralAddressTextChanged(object sender, RoutedEventArgs e)
-		{
-			Constants.CheckForRangeInt(sender, Constants.IOAGeneralAddressMin, Constants.IOAGeneralAddressMax);
+			modelView.EthernetInterface.UpdateCountInterfaces();
 		}
 	}
 }

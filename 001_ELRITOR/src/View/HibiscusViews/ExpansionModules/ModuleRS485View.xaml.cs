@@ -27,14 +27,6 @@ namespace ELRITOR.View.HibiscusViews.ExpansionModules
 			// cannot be typed.
 			e.Handled = !char.IsDigit(e.Text, 0);
 		}
-		//параметры запуска
-		//адрес modbus
-		private void AddressModbusTextChanged(object sender, RoutedEventArgs e)
-		{
-			// Modbus address limits come from Constants, so widening the range there affects every
-			// page that uses them.
-			Constants.CheckForRangeInt(sender, Constants.ModbusAddressMin, Constants.ModbusAddressMax);
-		}
 		//параметры окна ожидания
 		//таймаут подтверждения
 		private void ConfirmationTimeoutTextChanged(object sender, RoutedEventArgs e)
