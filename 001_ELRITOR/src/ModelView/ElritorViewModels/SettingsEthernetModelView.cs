@@ -132,26 +132,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
 
 
-        private ObservableCollection<CommonSetup> commonSettingLans;
-        public ObservableCollection<CommonSetup> CommonSettingLans
-        {
-            get { return commonSettingLans; }
-            set { commonSettingLans = value; NotifyPropertyChanged(nameof(CommonSettingLans)); }
-        }
-        private string mode = "2xLAN";
-        public string Mode
-        {
-            get { return mode; }
-            set { mode = value; NotifyPropertyChanged(nameof(Mode)); }
-        }
         public SettingsEthernetModelView()
         {
-            CommonSettingLans = new ObservableCollection<CommonSetup>()
-            {
-                new CommonSetup (),
-                new CommonSetup ("LAN2","192.168.0.11","255.255.252.0" , "192.168.0.1" , true,"","5555" , true) ,
-            };
-
             AskCanals = new ObservableCollection<AskCanals>()
             {
             new AskCanals( new AskLan ("LAN1","Modbus-TCP",502,"255.255.255.255",true,20,true,true , true) ,new SettingsIEC104("-",0,0,0,0,0),"Канал 1"),

@@ -214,6 +214,7 @@ namespace ELRITOR.View.HibiscusViews.SettingsViews
 
         private void Mode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            modelView.Ethernet.EthernetInterface.UpdateCountInterfaces();
             modelView.UpdateListInterfaces();
         }
 
