@@ -117,13 +117,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public NetInterfaces NetworkInterface { get; set; } = new NetInterfaces();
 
-        private ObservableCollection<AskCanals> askCanals;
-        public ObservableCollection<AskCanals> AskCanals
-        {
-            get { return askCanals; }
-            set { askCanals = value; NotifyPropertyChanged(nameof(AskCanals)); }
-        }
-
 
         public byte[] ListLongAdressCanal { get; } = new byte[2] { 1, 2 };
         public byte[] ListCommonAdressASDU { get; } = new byte[2] { 1, 2 };
@@ -134,13 +127,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public SettingsEthernetModelView()
         {
-            AskCanals = new ObservableCollection<AskCanals>()
-            {
-            new AskCanals( new AskLan ("LAN1","Modbus-TCP",502,"255.255.255.255",true,20,true,true , true) ,new SettingsIEC104("-",0,0,0,0,0),"Канал 1"),
-            new AskCanals( new AskLan ("LAN2","IEC-104",2404,"192.168.1.10",true,20,true,false , false) ,new SettingsIEC104("Сервер №1",12,8,15,10,10 ) ,"Канал 2"),
-            new AskCanals( new AskLan ("LAN3","IEC-61850",2404,"192.168.1.10",true,20,false,false, false) ,new SettingsIEC104("Сервер №2",12,8,15,10,10 ) ,"Канал 3"),
-            new AskCanals( new AskLan ("LAN4","Прозрачный канал",0,"255.255.255.255",false,20 , false , false , false  ) , new SettingsIEC104("Сервер №3",12,8,15,10,10 ) ,"Канал 4" )
-            };
             AddNewAskCanalCommand = new LambdaCommand(OnAddNewAskCanalCommandExecuted, CanAddNewAskCanalCommandExecuted);
             DeleteAskChannelCommand = new LambdaCommand(OnDeleteAskChannelCommandExecuted);
             FixSettingsEthInterfaceCommand = new LambdaCommand(OnFixSettingsEthInterfaceCommandExecuted);
