@@ -979,9 +979,9 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 {
                     foreach (NodeDO nodeDO in nodeLN.ChildNodes)
                     {
-                        // IsChecked is a nullable bool. True adds the whole data object. False
-                        // descends into its attributes. Null, the partly checked state, matches
-                        // neither branch, so that data object adds nothing.
+                        // True adds the whole data object. False descends into its attributes;
+                        // a data object is never left null, it stays false while only some of its
+                        // attributes are checked.
                         if (nodeDO.IsChecked == true)
                         {
                             AddDOInDataSet(nodeDO);

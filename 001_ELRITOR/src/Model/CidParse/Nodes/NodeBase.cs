@@ -7,8 +7,9 @@ namespace ELRITOR.Model.CidParse.Nodes
 {
     /// <summary>
     /// Узел дерева сервера МЭК 61850 (логическое устройство, логический узел, DO или атрибут).
-    /// Отметка узла переходит на все дочерние узлы, а у родителя становится неопределённой (null),
-    /// если его дочерние узлы отмечены по-разному.
+    /// Отметка узла переходит на все дочерние узлы. Снятие отметки с дочернего узла снимает её и с
+    /// отмеченного родителя, а отметка дочернего узла родителя не меняет: отмеченный узел входит в
+    /// набор данных целиком, у неотмеченного входят отмеченные дочерние узлы.
     /// </summary>
     public class NodeBase : Notifier
     {
@@ -107,14 +108,9 @@ namespace ELRITOR.Model.CidParse.Nodes
 
         private void UpdateCheckFromChildren()
         {
-            bool? state = ChildNodes.Count == 0 ? isChecked : ChildNodes[0].IsChecked;
-            if (ChildNodes.Any(r => r.IsChecked != state))
+            if (isChecked == true && ChildNodes.Any(r => r.IsChecked != true))
             {
-                state = null;
-            }
-            if (state != isChecked)
-            {
-                isChecked = state;
+                isChecked = false;
                 NotifyPropertyChanged("IsChecked");
                 Parent?.UpdateCheckFromChildren();
             }

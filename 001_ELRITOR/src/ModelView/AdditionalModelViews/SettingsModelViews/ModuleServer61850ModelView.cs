@@ -549,9 +549,9 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 {
                     foreach (NodeDO logicalNode_ChildNodes in currentNodeLD_ChildNodes.ChildNodes)
                     {
-                        // IsChecked is a nullable tri-state: true adds the whole DO, false
-                        // searches its attributes, and null (partly checked) adds nothing at this
-                        // level.
+                        // True adds the whole DO, false searches its attributes; a DO is never
+                        // left null, it stays false while only some of its attributes are
+                        // ticked.
                         if (logicalNode_ChildNodes.IsChecked == true)
                         {
                             AddDOInDataSet(logicalNode_ChildNodes);
