@@ -224,6 +224,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         public void AddNewDOCommandExecuted(string NameNode, NodeDO currentNodeDO)
         {
             AddNewLogicalModalDialog.ShowAddNewDONode(NameNode, currentNodeDO, _cidNodeTemplates);
+            InitNodes();
         }
 
         public void DeleteLogicalNodeCommandExecuted(NodeLN currentNodeLN) {
