@@ -157,9 +157,9 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
 
                 if (_dataSet != null)
                 {
-                    // Datasets are always taken from the first logical device's LN0; removing the
+                    // The tabs show the data sets of the selected logical device's LN0; removing the
                     // bound item updates the tab list.
-                    modelView.SCL.IED.AccessPoint.Server.LDevice[0].LN0.DataSet.Remove(_dataSet);
+                    ((NodeLN0)modelView.SelectedLogicalDevice.ChildNodes[0]).DataSet.Remove(_dataSet);
                 }
             }
         }
@@ -186,7 +186,7 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
                         number++;
                         // Counts up past existing names, so copying "DS7" when "DS8" exists gives
                         // "DS9".
-                        while (modelView.SCL.IED.AccessPoint.Server.LDevice[0].LN0.IsNameIsExist(prefix + number.ToString()))
+                        while (((NodeLN0)modelView.SelectedLogicalDevice.ChildNodes[0]).IsNameIsExist(prefix + number.ToString()))
                         {
                             number++;
                         }
@@ -199,7 +199,7 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
                         _newDataSet.Name += 1.ToString();
                     }
 
-                    modelView.SCL.IED.AccessPoint.Server.LDevice[0].LN0.DataSet.Add(_newDataSet);
+                    ((NodeLN0)modelView.SelectedLogicalDevice.ChildNodes[0]).DataSet.Add(_newDataSet);
                 }
             }
         }
