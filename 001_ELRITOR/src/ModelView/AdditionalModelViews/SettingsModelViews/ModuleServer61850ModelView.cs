@@ -224,6 +224,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         public void AddNewDOCommandExecuted(string NameNode, NodeDO currentNodeDO)
         {
             AddNewLogicalModalDialog.ShowAddNewDONode(NameNode, currentNodeDO, _cidNodeTemplates);
+            InitNodes();
         }
 
         public void DeleteLogicalNodeCommandExecuted(NodeLN currentNodeLN) {
@@ -549,9 +550,9 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 {
                     foreach (NodeDO logicalNode_ChildNodes in currentNodeLD_ChildNodes.ChildNodes)
                     {
-                        // IsChecked is a nullable tri-state: true adds the whole DO, false
-                        // searches its attributes, and null (partly checked) adds nothing at this
-                        // level.
+                        // True adds the whole DO, false searches its attributes; a DO is never
+                        // left null, it stays false while only some of its attributes are
+                        // ticked.
                         if (logicalNode_ChildNodes.IsChecked == true)
                         {
                             AddDOInDataSet(logicalNode_ChildNodes);
