@@ -678,13 +678,13 @@ namespace ELRITOR.ModelView {
                             addrStatus = dataStatus[1] == 1 ? (ushort)0xFE5A : (ushort)0x01FF;
                             modbusResult = modbusClient.ReadHoldingRegisters(addrStatus, 1, out dataType);
                             if (modbusResult == MB_ErrorCodes.NO_ERROR) {
-                                typeCode = ModbusConvert.ToUInt16(dataType, 0, SwapFormat.BigEndianByteSwap);
+                                typeCode = ModbusConvert.ToUInt16(dataType, 0, SwapFormat.BigEndian);
                                 type = (TypeConnection)typeCode;
 
                                 if (type == TypeConnection.USB) {
                                     addrIdDevice = dataStatus[1] == 1 ? (ushort)0xFDE0 : (ushort)0x0100;
                                     modbusResult = modbusClient.ReadHoldingRegisters(addrIdDevice, 1, out dataId);
-                                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BigEndianByteSwap);
+                                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BigEndian);
                                     // 0x8200 and 0x24 are the only IDs recognised on the USB path.
                                     // Any other ID falls through to the RS-485 step.
                                     if (id == 0x8200) {
@@ -827,7 +827,7 @@ namespace ELRITOR.ModelView {
                 if (modbusResult == MB_ErrorCodes.NO_ERROR && dataId != null && dataId.Length == 2) {
                     Logger.Debug(FormattableString.Invariant($"{PortName} Что то нашли по адрессу {addrMb}"));
 
-                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BigEndianByteSwap);
+                    id = ModbusConvert.ToUInt16(dataId, 0, SwapFormat.BigEndian);
                     if (id == 0x8200) {
                         int serialNum;
                         string deviceName;
@@ -959,7 +959,7 @@ namespace ELRITOR.ModelView {
                     modbusResult = modbusClient.ReadHoldingRegisters(addrStatus, 1, out IdDeviceData);
                     if (modbusResult == MB_ErrorCodes.NO_ERROR) {
                         Logger.Debug(IpAddress + " Что то нашли");
-                        ushort id = ModbusConvert.ToUInt16(IdDeviceData, 0, SwapFormat.BigEndianByteSwap);
+                        ushort id = ModbusConvert.ToUInt16(IdDeviceData, 0, SwapFormat.BigEndian);
                         if (id == 0x8200) {
                             // hibiscus
                             int serialNum;
