@@ -34,7 +34,8 @@ namespace ELRITOR.Model
 
     /// <summary>
     /// Channel through which the device sees the PC (register 0x01FF). Every value up to 5 is a
-    /// serial port of the device, shown with the PC's COM port; ModbusTCP with the IP address.
+    /// serial port of the device, shown with the PC's COM port; ModbusTCP with the IP address; USB
+    /// (7, the source id a time sync sends for it) with neither.
     /// </summary>
     public enum TypeConnection : ushort
     {
@@ -42,7 +43,7 @@ namespace ELRITOR.Model
         [Description("RS-485 (1)")] RS485_CPU_1 = 1,
         [Description("RS-485 (2)")] RS485_CPU_2 = 2,
         [Description("RS-485 (7)")] RS485_CPU_7 = 3,
-        [Description("USB")] USB = 4,
+        [Description("USB")] USB = 7,
         [Description("Modbus TCP")] ModbusTCP = 6
     }
 
