@@ -128,6 +128,9 @@ public static class JournalExportHelper
             }
         }
 
+        // The Core build of PDFsharp finds no font by itself; the program runs on Windows, so it
+        // takes Arial from the Windows fonts (setting the same value again is allowed).
+        PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
         // True asks for Unicode output; the fonts are embedded, so Cyrillic renders even where
         // Arial is absent.
         PdfDocumentRenderer renderer = new PdfDocumentRenderer(true)
