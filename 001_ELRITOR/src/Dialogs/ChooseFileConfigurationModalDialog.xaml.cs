@@ -73,8 +73,7 @@ namespace ELRITOR.Dialogs
             window.Owner = Application.Current.MainWindow;
             if (!showVersionSelector)
             {
-                // With the version panel hidden, nothing can be chosen in ComboVersion, so "create
-                // new" only highlights the combo box.
+                // With the version panel hidden, "create new" is accepted without a version.
                 window.VersionPanel.Visibility = Visibility.Hidden;
             }
 
@@ -105,9 +104,9 @@ namespace ELRITOR.Dialogs
 
         private void CreateNewConfigBtnClick(object sender, RoutedEventArgs e)
         {
-            if (ComboVersion.SelectedIndex != -1)
+            if (ComboVersion.SelectedIndex != -1 || VersionPanel.Visibility != Visibility.Visible)
             {
-                var chosenVersion = ComboVersion.SelectedValue.ToString();
+                var chosenVersion = ComboVersion.SelectedValue?.ToString() ?? "";
                 fileConfiguration = new FileConfiguration(DialogResultCode.NewFile, chosenVersion);
                 DialogResult = false;
             }
