@@ -459,22 +459,23 @@ namespace ELRITOR.ModelView {
             string ip = (device as EthernetDevice)?.IpAddress ?? "";
             string comPort = (device as USBDevice)?.PortName ?? (device as RS485Device)?.PortName ?? "";
             var mainWindow = (MainWindow)Application.Current.MainWindow;
+            // A family left open by an error path that went back to the search is dropped too.
+            Model.AdditionalModels.DeviceModel.ResetDeviceModel();
+            Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
+            Model.HibiscusModels.DeviceModel.ResetDeviceModel();
             if (device.Id == 0x8200) {
-                Model.HibiscusModels.DeviceModel.ResetDeviceModel();
                 var model = Model.HibiscusModels.DeviceModel.GetInstans();
                 (model.IP, model.ComPort, model.TypeConnection) = (ip, comPort, typeConnection);
                 model.ModbusClient = ModbusClient;
                 mainWindow.GoToHibiscusPage();
             }
             else if (device.Id == 0x24) {
-                Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
                 var model = Model.ElritorDIN_Models.DeviceModel.GetInstans();
                 (model.IP, model.ComPort, model.TypeConnection) = (ip, comPort, typeConnection);
                 model.ModbusClient = ModbusClient;
                 mainWindow.GoToElritorDINPage();
             }
             else {
-                Model.AdditionalModels.DeviceModel.ResetDeviceModel();
                 Model.AdditionalModels.DeviceModel.GetInstans().ModbusClient = ModbusClient;
                 mainWindow.GoToAdditionalModulePage();
             }

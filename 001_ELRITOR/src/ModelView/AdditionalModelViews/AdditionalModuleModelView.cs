@@ -273,6 +273,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                 {
                     if(!string.IsNullOrEmpty(result.ErrorStr))
                         ErrorModalDialog.ShowErrorMessage(result.ErrorStr);
+                    model.MMExtensionModule.DisconectModbus();
                     (System.Windows.Application.Current.MainWindow as MainWindow)?.GoToDeviceSearch();
                 }
                 else if (result.Error == 0)
@@ -294,6 +295,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                     }
                     else
                     {
+                        model.MMExtensionModule.DisconectModbus();
                         (System.Windows.Application.Current.MainWindow as MainWindow)?.GoToDeviceSearch();
                     }
                 }
