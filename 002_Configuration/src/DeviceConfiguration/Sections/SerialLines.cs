@@ -54,7 +54,7 @@ namespace DeviceConfiguration.Sections {
         }
 
         public CfgResultCode FromByteArray(uint version, byte[] bytes, int offset, int size) {
-            this.SwitchPointSize(version);
+            this.Version = version;
             SerialLineConfigs.Clear();
             int crunchifyValueCount = bytes[offset];
             offset += MinSectionSize;
