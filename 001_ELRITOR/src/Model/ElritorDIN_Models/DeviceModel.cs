@@ -266,7 +266,8 @@ namespace ELRITOR.Model.ElritorDIN_Models
         #region Опрос устройства
         /// <summary>
         /// Обновление данных с устройства. Runs on the thread started after each parse, until
-        /// ShouldStopUpdate is set; while the device does not answer only the connection is checked.
+        /// ShouldStopUpdate is set, which is tested again before each device read and event so that
+        /// no handler runs after Home; while the device does not answer only the connection is checked.
         /// </summary>
         public void UpdateDataFromDevice()
         {
@@ -279,9 +280,11 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 {
                     Thread.Sleep(1500);
                 }
+                if (ShouldStopUpdate)
+                    break;
 
                 CheckConnection();
-                if (MMElritorDINDevice == null)
+                if (MMElritorDINDevice == null || ShouldStopUpdate)
                     break;
 
                 if (hasConnection)
@@ -291,12 +294,14 @@ namespace ELRITOR.Model.ElritorDIN_Models
 
                     // самодиагностика
                     MMElritorDINDevice.GetInfoDeviceDiagnostic(DeviceDiagnostic);
+                    if (ShouldStopUpdate)
+                        break;
 
                     // обновление страниц
                     NeedUpdateOtherPages?.Invoke();
 
                     // состояние алгоритмов гибкой логики
-                    if (ProjectEditorPage != null)
+                    if (ProjectEditorPage != null && !ShouldStopUpdate)
                     {
                         AlgorithmStateChanged?.Invoke();
                     }
@@ -563,7 +568,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 var progressResult = DownloadingModalDialog.ShowProgressDialog("Подождите", "Загрузка файла конфигурации в устройство",
                     (updateProgress, checkCancel) =>
                     {
-                        MB_ErrorCodes err = MMElritorDINDevice.Func0x41.WriteFile("/PRJ/project.bin", fileStream, updateProgress, checkCancel);
+                        MB_ErrorCodes err = MMElritorDINDevice.Func0x41.WriteFile("/s/cfg.bin", fileStream, updateProgress, checkCancel);
                         if (err == MB_ErrorCodes.USER_ABORTED_REQUEST) return -1;
 
                         if (err == MB_ErrorCodes.NO_ERROR)
