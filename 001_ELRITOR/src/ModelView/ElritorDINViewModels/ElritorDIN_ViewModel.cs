@@ -449,8 +449,9 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 		{
             // CanExecute of the device commands depends on HasLiveConnection. WPF does not requery
             // it by itself when the connection comes back, so the buttons would stay disabled
-            // until some input event.
-            CommandManager.InvalidateRequerySuggested();
+            // until some input event. The event comes from the poll thread, and the requery only
+            // acts on the UI thread.
+            Application.Current?.Dispatcher.BeginInvoke(new Action(CommandManager.InvalidateRequerySuggested));
         }
 
         public string ConnectionText
