@@ -15,22 +15,12 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 {
 	public class SettingsEthernetModelView : Notifier
 	{
-		private ObservableCollection<CommonSetup> commonSettingLans;
 		const byte TypeConn2Rs2Tx = 3;
 		const byte GroupModeRSTP = 1;
 
 		public DeviceModel model => DeviceModel.GetInstans();
 		public Ethernet Ethernet => model.Ethernet;
 		public Configuration.Sections.Iec104Svr Iec104Svr => model.Iec104Svr;
-		public ObservableCollection<CommonSetup> CommonSettingLans
-		{
-			get => commonSettingLans;
-			set
-			{
-				commonSettingLans = value;
-				NotifyPropertyChanged(nameof(CommonSettingLans));
-			}
-		}
 
 		/// <summary>
 		/// The redundancy controls are shown only when InterfaceCount is exactly 1.
@@ -137,12 +127,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
 		public SettingsEthernetModelView()
 		{
-			CommonSettingLans = new ObservableCollection<CommonSetup>
-			{
-				new CommonSetup(),
-				new CommonSetup("LAN2", "192.168.0.11", "255.255.252.0", "192.168.0.1", true, "","5555", true)
-			};
-
 			FixSettingsEthInterfaceCommand = new LambdaCommand(OnFixSettingsEthInterfaceCommandExecuted);
 
 			model.ParseConfigComplete += Model_ParseConfigComplete;
