@@ -23,9 +23,8 @@ namespace ELRITOR.View.ElritorDIN_Views.SettingsViews
 
         private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Same per-keystroke float filter as the AI page; the range checks below run on lost
-            // focus.
-            e.Handled = !InputValidation.IsValidateFloatWithoutDash(e.Text);
+            // The filter time is a whole number of milliseconds, so only digits are typed.
+            e.Handled = !char.IsDigit(e.Text, 0);
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
