@@ -38,64 +38,11 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 NotifyPropertyChanged(nameof(SelectedPage));
             }
         }
-        private ObservableCollection<ConstantsLogic> constantsLogicList;
-        public ObservableCollection<ConstantsLogic> ConstantsLogicList
-        {
-            get { return constantsLogicList; }
-            set { constantsLogicList = value; NotifyPropertyChanged(nameof(ConstantsLogicList)); }
-        }
-        private ObservableCollection<BinaryOutputsOfFlexibleLogic> binaryOutputsOfFlexibleLogicsList;
-        public ObservableCollection<BinaryOutputsOfFlexibleLogic> BinaryOutputsOfFlexibleLogicsList
-        {
-            get { return binaryOutputsOfFlexibleLogicsList; }
-            set { binaryOutputsOfFlexibleLogicsList = value; NotifyPropertyChanged(nameof(BinaryOutputsOfFlexibleLogicsList)); }
-        }
-        private ObservableCollection<AnalogOutputsOfFelibleLogic> analogOutputsOfFelibleLogicsList;
-        public ObservableCollection<AnalogOutputsOfFelibleLogic> AnalogOutputsOfFelibleLogicsList
-        {
-            get { return analogOutputsOfFelibleLogicsList; }
-            set { analogOutputsOfFelibleLogicsList = value; NotifyPropertyChanged(nameof(AnalogOutputsOfFelibleLogicsList)); }
-        }
         public Logger Logger { get; set; } = LogManager.GetCurrentClassLogger();
 
 
         public FlexibleLogicModelView()
         {
-            ConstantsLogicList = new ObservableCollection<ConstantsLogic>
-            {
-                new ("Iсраб", 5),
-                new ("tсраб", 0.01),
-                new ("Iсраб", 5),
-                new ("tсраб", 0.01),
-                new ("Iсраб", 5),
-                new ("tсраб", 0.01),
-                new ("Iсраб", 5),
-                new ("tсраб", 0.01),
-                new ("Iсраб", 5),
-                new ("tсраб", 0.01)
-            };
-            BinaryOutputsOfFlexibleLogicsList = new ObservableCollection<BinaryOutputsOfFlexibleLogic>
-            {
-                new BinaryOutputsOfFlexibleLogic("FLDO1", "Iсраб", true),
-                new BinaryOutputsOfFlexibleLogic("FLDO2", "tсраб", false),
-                new BinaryOutputsOfFlexibleLogic("FLDO3", "Iсраб", true),
-                new BinaryOutputsOfFlexibleLogic("FLDO4", "tсраб", false),
-                new BinaryOutputsOfFlexibleLogic("FLDO5", "Iсраб", true),
-                new BinaryOutputsOfFlexibleLogic("FLDO6", "tсраб", false)
-            };
-            AnalogOutputsOfFelibleLogicsList = new ObservableCollection<AnalogOutputsOfFelibleLogic>
-            {
-                new AnalogOutputsOfFelibleLogic("FLAO1", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO2", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO3", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO4", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO5", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO6", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO7", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO8", "tсраб", 0.01),
-                new AnalogOutputsOfFelibleLogic("FLAO9", "Iсраб", 5),
-                new AnalogOutputsOfFelibleLogic("FLAO10", "tсраб", 0.01)
-            };
             InitFlexibleLogic();
 
             model.PrepareToExportConfig += Model_PrepareToExportConfig;
