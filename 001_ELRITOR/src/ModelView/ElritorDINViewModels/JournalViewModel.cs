@@ -458,6 +458,9 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             model.NeedUpdateOtherPages += OnNeedUpdateOtherPages;
             model.PropertyChanged += OnModelPropertyChanged;
             RefreshUnknownDiagnosticBits();
+            // The port shown first gets its log list and state on opening; later the port choice
+            // reloads them.
+            UpdateInfoLogs();
         }
 
         private void OnModelPropertyChanged(object sender, PropertyChangedEventArgs e)
