@@ -852,16 +852,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         }
 
 
-        public bool IsHexNumbers
-        {
-            get => isHexNumbers;
-            set
-            {
-                isHexNumbers = value;
-                NotifyPropertyChanged(nameof(IsHexNumbers));
-            }
-        }
-
         private ushort _startAddress = 0; // поле
         public ushort StartAddress
         {
@@ -1086,7 +1076,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             }
         }
 
-        private bool isHexNumbers = false;
         private bool isCheckedTS = false;
         private bool isCheckedTI = false;
         private bool isCheckedTU = false;
