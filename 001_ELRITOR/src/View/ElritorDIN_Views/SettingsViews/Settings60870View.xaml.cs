@@ -41,10 +41,6 @@ namespace ELRITOR.View.ElritorDIN_Views.SettingsViews
         }
 
 
-        private void TextBox_Validate(object sender, TextCompositionEventArgs e)
-        {
-            e.Handled = !InputValidation.IsValidateName(e.Text);
-        }
         private void TextBox_NumGroupValidate(object sender, TextCompositionEventArgs e)
         {
             e.Handled = !InputValidation.IsValidateNum(e.Text);
