@@ -20,66 +20,7 @@ namespace ELRITOR.View.ElritorDIN_Views.SettingsViews
         /// </summary>
         private static readonly Regex hexRegex = new Regex("^[0-9A-Fa-f]+$", RegexOptions.Compiled);
 
-        /// <summary>
-        /// Holds the target's text from DragEnter so DragLeave can put it back when the drag moves
-        /// off without a drop.
-        /// </summary>
-        private string _previousString;
-
         public Settings61850ModelView modelView;
-
-        private void TextBttnDragEnter(object sender, DragEventArgs e)
-        {
-            if (!(sender is TextBlock textBlock))
-            {
-                return;
-            }
-
-            // Saved before the format check, so even a drag with no string data is restored on
-            // leave.
-            _previousString = textBlock.Text;
-            if (e.Data.GetDataPresent(DataFormats.StringFormat))
-            {
-                string item = (string)e.Data.GetData(DataFormats.StringFormat);
-                // Only string payloads get the translucent green highlight, which marks a drop
-                // target that will accept the data.
-                textBlock.Background = new SolidColorBrush(Color.FromArgb(50, 127, 255, 155));
-            }
-        }
-
-        private void TextBttnDragLeave(object sender, DragEventArgs e)
-        {
-            if (sender is TextBlock textBlock)
-            {
-                textBlock.Background = Brushes.Transparent;
-                // Restores the text saved on enter, undoing any change made while the drag
-                // hovered.
-                textBlock.Text = _previousString;
-            }
-        }
-
-        private void TextBttnDragOver(object sender, DragEventArgs e)
-        {
-            // Move is the default effect; Copy is added only when the payload carries string data.
-            e.Effects = DragDropEffects.Move;
-            Win32Point w32Mouse = default(Win32Point);
-            Point point = PointToScreen(e.GetPosition(this));
-            w32Mouse.x = (int)point.X;
-            w32Mouse.y = (int)point.Y;
-            if (e.Data.GetDataPresent(DataFormats.StringFormat))
-            {
-                e.Effects = DragDropEffects.Copy | DragDropEffects.Move;
-            }
-        }
-
-        private void TextBttnDrop(object sender, DragEventArgs e)
-        {
-            // Reads the Text format, while DragEnter and DragOver test StringFormat; the dropped
-            // value replaces the block's text entirely.
-            string str = (string)e.Data.GetData(DataFormats.Text);
-            (sender as TextBlock).Text = str;
-            (sender as TextBlock).Background = Brushes.Transparent;
-        }
 
         private void TextBox_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
