@@ -54,14 +54,13 @@ namespace ELRITOR.Dialogs
                     byte[] fileBytes = new byte[0];
                     res = DownloadConfigurationFile(out fileBytes,index);
                     // A negative code covers cancel (mapped to -1 below) and other failures; the
-                    // user is sent back to device search and nothing is written.
+                    // dialog stays open over the family page and nothing is written.
                     if (res.Error < 0)
                     {
                         if(!string.IsNullOrEmpty(res.ErrorStr))
                         {
                             ErrorModalDialog.ShowErrorMessage(res.ErrorStr);
                         }
-                        (Application.Current.MainWindow as MainWindow)?.GoToDeviceSearch();
                         return;
                     }
                     if (res.Error == ProgressWindowErrorCode.Success)

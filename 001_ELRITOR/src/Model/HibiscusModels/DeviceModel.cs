@@ -69,8 +69,13 @@ namespace ELRITOR.Model.HibiscusModels
         /// </summary>
         public static void ResetDeviceModel()
         {
-            // Only drops the static reference. Event subscriptions, UI hooks and a running poll
-            // thread of the old instance are not touched here.
+            // Stops the old instance's poll loop, which then closes its port, as the Home button does.
+            if (deviceModel != null)
+            {
+                deviceModel.ShouldStopUpdate = true;
+                deviceModel.IsShouldStopForTime = false;
+                deviceModel.IsMonitoringShowing = false;
+            }
             deviceModel = null;
         }
         #endregion
@@ -1347,7 +1352,7 @@ namespace ELRITOR.Model.HibiscusModels
                 Thread.Sleep(2000);
 
                 // опрос при включенной логике автоматики
-                while (IsFkikEnabled)
+                while (IsFkikEnabled && !ShouldStopUpdate)
                 {
                     // загрузка извне, отдыхаем
                     while (IsShouldStopForTime)
