@@ -58,5 +58,13 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
         {
             Constants.CheckForRangeInt(sender, Constants.IOAGeneralAddressMin, Constants.IOAGeneralAddressMax);
         }
+
+        /// <summary>
+        /// Keeps one LAN point per interface of the chosen mode.
+        /// </summary>
+        private void Mode_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            modelView.EthernetInterface.UpdateCountInterfaces();
+        }
     }
 }
