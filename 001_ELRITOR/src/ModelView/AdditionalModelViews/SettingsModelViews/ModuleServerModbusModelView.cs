@@ -34,6 +34,10 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         /// </summary>
         public Configuration.Sections.FLByteCode FLByteCode0 { get => model.FLByteCode0; }
         /// <summary>
+        /// Карта сервера Modbus
+        /// </summary>
+        public Configuration.Sections.ModbusSvr ModbusSvr0 { get => model.ModbusSvr0; }
+        /// <summary>
         /// Список модулей 
         /// </summary>
         private ObservableCollection<ModuleModbusInputOutput> modbusInputOutputList;
@@ -93,8 +97,8 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 })
             };
 
-            // On load only the notification is raised; this register map itself is never rebuilt
-            // from the configuration.
+            // On load only the notification is raised; the page's register map is ModbusSvr0,
+            // re-read from the new configuration, while the sample list above is never rebuilt.
             model.ParseConfigComplete += Model_ParseConfigComplete;
         }
 
