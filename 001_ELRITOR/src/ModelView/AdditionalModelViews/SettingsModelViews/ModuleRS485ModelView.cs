@@ -2,6 +2,8 @@ using DeviceConfiguration.Sections;
 using ELRITOR.Model;
 using ELRITOR.Model.AdditionalModels;
 using ELRITOR.Model.AdditionalModels.SettingsModels;
+using Infrastructure.MemoryMaps.Func0x41;
+using ModbusLib;
 
 namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
 {
@@ -71,14 +73,35 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         {
             Rs485ModuleSettings = new RS485Module();
             SettingsIEC = new SettingsIECModel();
-            // The export handler has an empty body, so subscribing only ties this view model to
-            // the model's lifetime.
+            // On a connected module the page starts from the port settings the module holds.
+            if (!model.IsOffline && model.MMExtensionModule.GetRSConfig(out RsConfig rsConfig) == MB_ErrorCodes.NO_ERROR)
+            {
+                Rs485ModuleSettings.SpeedBOD = rsConfig.GetIntBaudrate();
+                // The codes run None, Even, Odd, while the list runs "нет", "нечёт", "чёт".
+                Rs485ModuleSettings.Parity = rsConfig.Parity == Parity.Odd ? "нечёт" : rsConfig.Parity == Parity.Even ? "чёт" : "нет";
+                Rs485ModuleSettings.StopBit = (int)rsConfig.StopBits;
+                Rs485ModuleSettings.BitData = rsConfig.DataBits == DataBits.Bits_7 ? "7" : "8";
+                Rs485ModuleSettings.AddressModbus = rsConfig.Addr;
+            }
+            // Exporting the configuration also sends the port settings to a connected module.
             model.PrepareToExportConfig += Model_PrepareToExportConfig;
             model.ParseConfigComplete += Model_ParseConfigComplete;
         }
 
         private void Model_PrepareToExportConfig()
         {
+            if (model.IsOffline)
+                return;
+            RsConfig rsConfig = new RsConfig
+            {
+                n = 0,
+                DataBits = Rs485ModuleSettings.BitData == "7" ? DataBits.Bits_7 : DataBits.Bits_8,
+                StopBits = (StopBits)Rs485ModuleSettings.StopBit,
+                Parity = Rs485ModuleSettings.Parity == "нечёт" ? Parity.Odd : Rs485ModuleSettings.Parity == "чёт" ? Parity.Even : Parity.None,
+                Addr = (byte)Rs485ModuleSettings.AddressModbus
+            };
+            rsConfig.RsBaudrate = rsConfig.GetBaudrateFromInt((uint)Rs485ModuleSettings.SpeedBOD);
+            model.MMExtensionModule.Func0x41.SetRsConfig(rsConfig);
         }
         private void Model_ParseConfigComplete()
         {
