@@ -142,6 +142,16 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             {
                 UpdateOscStateInfo();
 
+                // выходы гибкой логики по номеру выхода (OutputOrder - 1)
+                bool[] doFLStates = model.MMElritorDINDevice.GetStateFLDO();
+                float[] aoFLStates = model.MMElritorDINDevice.GetStateFLAO();
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    foreach (var output in FLByteCode.DiscreteOutputSignalProps)
+                        output.State = doFLStates[output.OutputOrder - 1];
+                    foreach (var output in FLByteCode.AnalogOutputSignalProps)
+                        output.AnalogValue = aoFLStates[output.OutputOrder - 1];
+                }));
 
                 AlgorithmState state = new AlgorithmState()
                 {
