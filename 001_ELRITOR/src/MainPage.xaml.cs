@@ -26,6 +26,8 @@ namespace ELRITOR
 
         private void ButtonOffLine_Click(object sender, RoutedEventArgs e)
         {
+            ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
+            ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
             ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
             ((MainWindow)Application.Current.MainWindow).GoToHibiscusPage();
         }
@@ -43,13 +45,17 @@ namespace ELRITOR
         private void OfflineAdditionalModule_Click(object sender, RoutedEventArgs e)
         {
             ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
+            ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
+            ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
             ELRITOR.Model.AdditionalModels.DeviceModel.GetInstans();
             ((MainWindow)Application.Current.MainWindow).GoToAdditionalModulePage();
         }
 
         private void OfflineElritorDIN_Click(object sender, RoutedEventArgs e)
         {
+            ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
             ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
+            ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
             ELRITOR.Model.ElritorDIN_Models.DeviceModel.GetInstans();
             ((MainWindow)Application.Current.MainWindow).GoToElritorDINPage();
         }
