@@ -145,6 +145,7 @@ namespace DeviceConfiguration.Sections
         /// </summary>
         public string GetIndependentPortsSameSubnetError()
         {
+            if (GroupWorkMode != 0) return null;
             var points = EthernetPoints.Where(p => p != null && p.GroupWorkMode == 0 && p.DHCPFlag == 0 && p.IPAddress != 0).ToList();
             for (int i = 0; i < points.Count; i++)
             {
