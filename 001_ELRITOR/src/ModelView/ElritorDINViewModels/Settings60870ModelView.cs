@@ -750,15 +750,25 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         public bool CanSetGroup_1_CommandExecute(object p) => Iec101Svr.ServerIec101List.Count > 0;
         private bool OnSetGroup_1_CommandExecuted(object p)
         {
-            var success = false;
+            bool someElementWrong = false;
             foreach (var device in FilteredMemoryMaps60870)
             {
                 foreach (var signal in device.MemoryMap60870Inputs)
                 {
-
+                    if (signal.IsChecked && signal.IsEnabledS1)
+                    {
+                        if (GroupsComboS1.Any(r => r.Value == GroupIndefierS1))
+                        {
+                            signal.GroupServer = GroupIndefierS1;
+                        }
+                        else
+                        {
+                            someElementWrong = true;
+                        }
+                    }
                 }
             }
-            return success;
+            return someElementWrong;
         }
         public ICommand SetGroup_2_Command { get; set; }
         public bool CanSetGroup_2_CommandExecute(object p) => Iec101Svr.ServerIec101List.Count > 1;
@@ -891,6 +901,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             ClearTableCommand = new LambdaCommand(OnClearTableCommandExecuted);
             AddServerCommand = new LambdaCommand(OnAddServerCommandExecuted);
             SetStartAddressCommand = new LambdaCommand(OnSetStartAddressCommandExecuted, CanSetStartAddressCommandExecute);
+            SetGroup_1_Command = new LambdaCommand(p => OnSetGroup_1_CommandExecuted(p), CanSetGroup_1_CommandExecute);
             ChangeAddressCommand = new LambdaCommand(OnChangeAddressCommandExecuted);
             ActivateSelectCommand = new LambdaCommand(OnActivateSelectCommandExecute);
             DisableSelectCommand = new LambdaCommand(OnDisableSelectCommandExecute);
