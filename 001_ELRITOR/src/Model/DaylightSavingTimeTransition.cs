@@ -42,7 +42,7 @@ namespace ELRITOR.Model
         public bool IsCheckedDayMonth
         {
             get => isCheckedDayMonth;
-            set { isCheckedDayMonth = value; isCheckedDayWeek = !value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(IsCheckedDayWeek)); }
+            set { if (!value) return; isCheckedDayMonth = true; isCheckedDayWeek = false; NotifyPropertyChanged(null); }
         }
 
         /// <summary>
@@ -51,7 +51,17 @@ namespace ELRITOR.Model
         public bool IsCheckedDayWeek
         {
             get => isCheckedDayWeek;
-            set { isCheckedDayWeek = value; isCheckedDayMonth = !value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(IsCheckedDayMonth)); }
+            set { if (!value) return; isCheckedDayWeek = true; isCheckedDayMonth = false; NotifyPropertyChanged(null); }
+        }
+
+        /// <summary>
+        /// No summer time: neither mode, and no month is sent. A radio cleared by its group
+        /// changes no mode; only the one chosen sets it.
+        /// </summary>
+        public bool IsCheckedNone
+        {
+            get => !isCheckedDayMonth && !isCheckedDayWeek;
+            set { if (!value) return; isCheckedDayMonth = isCheckedDayWeek = false; DSTStartMonth = DSTEndMonth = 0; NotifyPropertyChanged(null); }
         }
 
         /// <summary>
