@@ -85,6 +85,9 @@ namespace ELRITOR.View.HibiscusViews.SettingsViews
 
             var currentChannel = combo.DataContext as PollingChannel;
             if (currentChannel == null) return;
+            // The items name no server: a channel's server is its ModuleInstanceNumber, 0 for №1
+            // and 1 for №2.
+            if (added == "IEC-104 server") added += " №" + (currentChannel.ModuleInstanceNumber + 1);
 
             // Other channels are read from their saved protocol codes, not from their combo text,
             // so each rule excludes the current channel.
