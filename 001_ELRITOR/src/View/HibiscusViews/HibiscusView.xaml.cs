@@ -435,9 +435,9 @@ namespace ELRITOR.View.HibiscusViews
         private void ShowAllTggl_Checked(object sender, RoutedEventArgs e)
         {
             ToggleButton toggleButton = sender as ToggleButton;
-            // Passes the inverse of the toggle state, so checking "show all" sends false; an
+            // Passes the toggle state, so checking "show all" expands every device; an
             // indeterminate state passes null through.
-            modelView.UpdateVisibleChildMonitoring(toggleButton.IsChecked == null ? null : !(toggleButton.IsChecked));
+            modelView.UpdateVisibleChildMonitoring(toggleButton.IsChecked);
         }
     }
     /// <summary>
