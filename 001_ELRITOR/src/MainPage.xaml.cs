@@ -26,9 +26,7 @@ namespace ELRITOR
 
         private void ButtonOffLine_Click(object sender, RoutedEventArgs e)
         {
-            ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
-            ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
-            ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
+            MainWindow.ResetDeviceModels();
             ((MainWindow)Application.Current.MainWindow).GoToHibiscusPage();
         }
 
@@ -44,18 +42,14 @@ namespace ELRITOR
 
         private void OfflineAdditionalModule_Click(object sender, RoutedEventArgs e)
         {
-            ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
-            ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
-            ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
+            MainWindow.ResetDeviceModels();
             ELRITOR.Model.AdditionalModels.DeviceModel.GetInstans();
             ((MainWindow)Application.Current.MainWindow).GoToAdditionalModulePage();
         }
 
         private void OfflineElritorDIN_Click(object sender, RoutedEventArgs e)
         {
-            ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
-            ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
-            ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
+            MainWindow.ResetDeviceModels();
             ELRITOR.Model.ElritorDIN_Models.DeviceModel.GetInstans();
             ((MainWindow)Application.Current.MainWindow).GoToElritorDINPage();
         }

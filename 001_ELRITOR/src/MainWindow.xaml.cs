@@ -81,11 +81,19 @@ namespace ELRITOR
             pFrame.Navigate(deviceSearch);
         }
 
-        public void ReturnToMain()
+        /// <summary>
+        /// Drops the models of all three families, so none left from before is taken for the active one.
+        /// </summary>
+        public static void ResetDeviceModels()
         {
             ELRITOR.Model.AdditionalModels.DeviceModel.ResetDeviceModel();
             ELRITOR.Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
             ELRITOR.Model.HibiscusModels.DeviceModel.ResetDeviceModel();
+        }
+
+        public void ReturnToMain()
+        {
+            ResetDeviceModels();
             pFrame.Navigate(mainPage);
             if (deviceSearch != null)
             {

@@ -460,9 +460,7 @@ namespace ELRITOR.ModelView {
             string comPort = (device as USBDevice)?.PortName ?? (device as RS485Device)?.PortName ?? "";
             var mainWindow = (MainWindow)Application.Current.MainWindow;
             // A family left open by an error path that went back to the search is dropped too.
-            Model.AdditionalModels.DeviceModel.ResetDeviceModel();
-            Model.ElritorDIN_Models.DeviceModel.ResetDeviceModel();
-            Model.HibiscusModels.DeviceModel.ResetDeviceModel();
+            MainWindow.ResetDeviceModels();
             if (device.Id == 0x8200) {
                 var model = Model.HibiscusModels.DeviceModel.GetInstans();
                 (model.IP, model.ComPort, model.TypeConnection) = (ip, comPort, typeConnection);
