@@ -114,10 +114,18 @@ namespace ELRITOR.Model.AdditionalModels
         }
 
         /// <summary>
-        /// Only drops the reference. Running update threads keep using the old instance.
+        /// Stops the old instance's poll loop, which then closes its port, as the Home button does.
+        /// A port whose polling never started is closed here.
         /// </summary>
         public static void ResetDeviceModel()
         {
+            if (deviceModel != null)
+            {
+                deviceModel.ShouldStopUpdate = true;
+                deviceModel.IsShouldStopForTime = false;
+                if (deviceModel.UpdateThread == null && !deviceModel.IsOffline)
+                    deviceModel.MMExtensionModule.DisconectModbus();
+            }
             deviceModel = null;
         }
 
@@ -645,7 +653,7 @@ namespace ELRITOR.Model.AdditionalModels
                 // While FKIK is enabled, only FKIK, access, discrete and analog states are
                 // refreshed, every 1.5 s. FL states, diagnostics and device info wait until FKIK
                 // is turned off.
-                while (IsFkikEnabled)
+                while (IsFkikEnabled && !ShouldStopUpdate)
                 {
                     GetFKIKState();
                     GetAccessLevel();

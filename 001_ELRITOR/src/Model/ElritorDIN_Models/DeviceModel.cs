@@ -64,10 +64,13 @@ namespace ELRITOR.Model.ElritorDIN_Models
         /// </summary>
         public static void ResetDeviceModel()
         {
+            // A port whose polling never started is closed here; a running poll loop closes its own.
             if (deviceModel != null)
             {
                 deviceModel.ShouldStopUpdate = true;
                 deviceModel.IsShouldStopForTime = false;
+                if (deviceModel.UpdateThread == null && !deviceModel.IsOffline)
+                    deviceModel.MMElritorDINDevice.DisconectModbus();
             }
             deviceModel = null;
         }

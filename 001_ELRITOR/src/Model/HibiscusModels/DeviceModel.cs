@@ -70,11 +70,14 @@ namespace ELRITOR.Model.HibiscusModels
         public static void ResetDeviceModel()
         {
             // Stops the old instance's poll loop, which then closes its port, as the Home button does.
+            // A port whose polling never started is closed here.
             if (deviceModel != null)
             {
                 deviceModel.ShouldStopUpdate = true;
                 deviceModel.IsShouldStopForTime = false;
                 deviceModel.IsMonitoringShowing = false;
+                if (deviceModel.UpdateThread == null && !deviceModel.IsOffline)
+                    deviceModel.MMHibiscus.DisconectModbus();
             }
             deviceModel = null;
         }
