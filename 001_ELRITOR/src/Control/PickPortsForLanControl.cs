@@ -42,6 +42,8 @@ namespace ELRITOR.Control
         /// </summary>
         private bool _isInternalUpdate;
 
+        private readonly List<EthernetPoint> _attachedPoints = new List<EthernetPoint>();
+
         private readonly PortAssignment[] _ports =
         {
             new PortAssignment(), // SFP1
@@ -154,6 +156,7 @@ namespace ELRITOR.Control
             }
 
             point.PropertyChanged += Point_PropertyChanged;
+            _attachedPoints.Add(point);
         }
 
         private void DetachFromPoint(EthernetPoint point)
@@ -164,6 +167,7 @@ namespace ELRITOR.Control
             }
 
             point.PropertyChanged -= Point_PropertyChanged;
+            _attachedPoints.Remove(point);
         }
 
         private void Ethernet_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -192,6 +196,22 @@ namespace ELRITOR.Control
         /// </summary>
         private void EthernetPoints_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (EthernetPoint point in _attachedPoints.ToList())
+                {
+                    DetachFromPoint(point);
+                }
+
+                if (sender is System.Collections.IEnumerable currentPoints)
+                {
+                    foreach (EthernetPoint point in currentPoints.OfType<EthernetPoint>())
+                    {
+                        AttachToPoint(point);
+                    }
+                }
+            }
+
             if (e.OldItems != null)
             {
                 foreach (EthernetPoint point in e.OldItems)
