@@ -143,6 +143,9 @@ namespace ELRITOR.Control
                 // Assigning Value to itself runs the CLR setter, which refreshes ValueType from
                 // the current value and raises the ValueDisplay change before parsing starts.
                 Value = Value;
+                // Text left exactly as displayed keeps the current value.
+                if (IsNeedHex && rawInput == ValueDisplay)
+                    return;
                 // Замена запятой на точку (при необходимости)
                 if (ValueType == typeof(float) || ValueType == typeof(double) || ValueType == typeof(decimal))
                     rawInput = rawInput.Replace(',', '.');
