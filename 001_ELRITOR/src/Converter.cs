@@ -63,12 +63,12 @@ namespace ELRITOR
                 }
                 catch
                 {
-                    // Any parse failure or overflow quietly becomes 0u, so a typo writes address 0
-                    // rather than keeping the old value.
-                    return 0u;
+                    // Any parse failure or overflow is reported as a conversion error, so the old
+                    // value is kept.
+                    return DependencyProperty.UnsetValue;
                 }
             }
-            // The result is always uint, whatever the source property type; the binding must
+            // A parsed result is always uint, whatever the source property type; the binding must
             // convert it to the target type.
             return 0u;
         }
@@ -86,12 +86,11 @@ namespace ELRITOR
                 uint.TryParse(versionSign.Split('.')[1], out uint sV);
                 uint.TryParse(versionSign.Split('.')[2], out uint pV);
                 VersionPo nibp20VersionPo = new VersionPo(nV, sV, pV, "");
-                // Returns a bool when the inputs match, but Visibility.Collapsed otherwise, so the
-                // fallback is not a bool.
+                // Returns a bool when the inputs match, and false otherwise.
                 return Helpers.FirmwareVersionChecker.IsVersionGreaterOrEqual(currentVersionPo, nibp20VersionPo);
             }
             else
-                return Visibility.Collapsed;
+                return false;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -192,9 +191,8 @@ namespace ELRITOR
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            // The string must parse as a plain ushort first, so the hex forms below are never
-            // reached and only the decimal branch can run.
-            if (value is string strValue && ushort.TryParse(strValue, out _))
+            // The string may be plain decimal, "0x" hex or the decimal-plus-hex form.
+            if (value is string strValue)
             {
                 strValue = strValue.Trim();
                 try
