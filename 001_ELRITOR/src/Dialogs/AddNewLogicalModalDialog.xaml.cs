@@ -131,9 +131,9 @@ namespace ELRITOR.Dialogs
             {
                 var hasDuplicate = false;
                 var duplicatesName = new List<string>();
-                // Here the loop runs up to CountForAdd itself, not StartIndex + CountForAdd, so
-                // the range checked depends on both values.
-                for (int i = InfoLogicalNodes.StartIndex; i < InfoLogicalNodes.CountForAdd; i++)
+                // Here the loop runs up to StartIndex + CountForAdd, the same range the caller
+                // creates.
+                for (int i = InfoLogicalNodes.StartIndex; i < InfoLogicalNodes.StartIndex + InfoLogicalNodes.CountForAdd; i++)
                 {
                     string NameNode = InfoLogicalNodes.Prefix + InfoLogicalNodes.NameLogicalNode + i.ToString();
                     if (NodeLD.ChildNodes.FirstOrDefault(r => r.Name == NameNode) != null)
