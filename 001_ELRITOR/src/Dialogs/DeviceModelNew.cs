@@ -71,9 +71,9 @@ namespace ELRITOR.Dialogs
                 indentificatorClient = value;
                 NotifyPropertyChanged("IndentificatorClient");
                 NotifyPropertyChanged("Protocol");
-                // serialLinesConfig is null when no line matches the new value, and this line then
-                // throws.
-                if (serialLinesConfig.ApplicationProtocolCode == 1 && DeviceAddress > 0xF7)
+                // serialLinesConfig is null when no line matches the new value, and the clamp is
+                // then skipped.
+                if (serialLinesConfig != null && serialLinesConfig.ApplicationProtocolCode == 1 && DeviceAddress > 0xF7)
                 {
                     DeviceAddress = 0xF7;
                     NotifyPropertyChanged("DeviceAddress");
