@@ -195,9 +195,9 @@ namespace ELRITOR.Dialogs
 
         public void UpdateProgress(uint current, uint total)
         {
-            // Unlike ReportPercent, this does not guard against total 0 (the double division gives
-            // NaN or infinity) and does not clamp the result. Example: 50 of 200 gives 25.
-            this.Dispatcher.Invoke(() => ProgressDownload.Value = (double)(current * 100d) / total);
+            // Like ReportPercent, total 0 gives 0; unlike it, this does not clamp the result.
+            // Example: 50 of 200 gives 25.
+            this.Dispatcher.Invoke(() => ProgressDownload.Value = total == 0 ? 0 : (double)(current * 100d) / total);
         }
 
         public void SetIndeterminateProgress(bool indeterminate)
