@@ -45,7 +45,8 @@ namespace ELRITOR.Helpers
             public SignalModelOsc AnchorPusk;
         }
         /// <summary>
-        /// Keyed by the ListView itself, so an entry lives until Enabled is set back to false.
+        /// Keyed by the ListView itself, so an entry lives until the list unloads or Enabled is set
+        /// back to false; it is recreated on the next click.
         /// </summary>
         private static readonly Dictionary<ListView, State> _states = new();
         private static State GetState(ListView lv)
@@ -65,14 +66,20 @@ namespace ELRITOR.Helpers
                 // Preview event so the helper runs before the CheckBox toggles itself; the click
                 // is marked handled below, so the checkbox never flips on its own.
                 lv.PreviewMouseLeftButtonDown += OnPreviewMouseLeftButtonDown;
+                lv.Unloaded += OnUnloaded;
                 // Initialize per-listview/per-tag anchors.
                 GetState(lv);
             }
             else
             {
                 lv.PreviewMouseLeftButtonDown -= OnPreviewMouseLeftButtonDown;
+                lv.Unloaded -= OnUnloaded;
                 _states.Remove(lv);
             }
+        }
+        private static void OnUnloaded(object? sender, RoutedEventArgs e)
+        {
+            if (sender is ListView lv) _states.Remove(lv);
         }
         private static void OnPreviewMouseLeftButtonDown(object? sender, System.Windows.Input.MouseButtonEventArgs e)
         {
