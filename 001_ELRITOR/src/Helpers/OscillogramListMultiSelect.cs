@@ -37,7 +37,8 @@ namespace ELRITOR.Helpers
             public InfoOscFile Anchor;
         }
         /// <summary>
-        /// Entries stay until Enabled goes false, which removes the handler and the anchor.
+        /// Entries stay until the list unloads or Enabled goes false; unloading drops only the anchor,
+        /// Enabled going false also removes the handler.
         /// </summary>
         private static readonly Dictionary<ListView, State> _states = new();
         private static State GetState(ListView lv)
@@ -57,14 +58,21 @@ namespace ELRITOR.Helpers
                 // Preview stage lets the helper set IsChecked itself; the click is marked handled
                 // so the checkbox does not toggle a second time.
                 lv.PreviewMouseLeftButtonDown += OnPreviewMouseLeftButtonDown;
+                lv.Unloaded += OnListViewUnloaded;
                 // Initialize per-listview anchor.
                 GetState(lv);
             }
             else
             {
                 lv.PreviewMouseLeftButtonDown -= OnPreviewMouseLeftButtonDown;
+                lv.Unloaded -= OnListViewUnloaded;
                 _states.Remove(lv);
             }
+        }
+        private static void OnListViewUnloaded(object sender, RoutedEventArgs e)
+        {
+            // State is created again on the next click after the list is loaded.
+            if (sender is ListView lv) _states.Remove(lv);
         }
         private static void OnPreviewMouseLeftButtonDown(object? sender, System.Windows.Input.MouseButtonEventArgs e)
         {
