@@ -59,9 +59,15 @@ public static class TreeViewMultiSelect
     }
 
     /// <summary>
-    /// Entries are removed only when Enabled is set back to false.
+    /// Entries are removed when Enabled is set back to false or when the TreeView is unloaded; an
+    /// unloaded TreeView gets a fresh entry on its next use.
     /// </summary>
     private static readonly Dictionary<TreeView, State> _states = new();
+
+    private static void OnUnloaded(object sender, RoutedEventArgs e)
+    {
+        if (sender is TreeView tv) _states.Remove(tv);
+    }
 
     private static State GetState(TreeView tv)
     {
@@ -82,12 +88,14 @@ public static class TreeViewMultiSelect
         {
             tv.PreviewMouseDown += OnPreviewMouseDown;
             tv.PreviewKeyDown += OnPreviewKeyDown;
+            tv.Unloaded += OnUnloaded;
             GetState(tv);
         }
         else
         {
             tv.PreviewMouseDown -= OnPreviewMouseDown;
             tv.PreviewKeyDown -= OnPreviewKeyDown;
+            tv.Unloaded -= OnUnloaded;
             _states.Remove(tv);
         }
     }
