@@ -15,10 +15,10 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
 
         public void FromByteArray(byte[] bytes, int offset)
         {
-            // Reads exactly 20 name bytes, then takes protocols from offset plus 21, so the byte
-            // at offset plus 20 is skipped.
+            // Reads exactly 20 name bytes, then takes protocols from offset plus 20, the byte
+            // right after the name.
             this.Name = Encoding.UTF8.GetString(bytes, offset, 20);
-            offset += 21;
+            offset += 20;
             this.Protocols = bytes[offset];
         }
 
