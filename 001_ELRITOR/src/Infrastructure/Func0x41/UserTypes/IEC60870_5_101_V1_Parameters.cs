@@ -382,7 +382,7 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
 
             ushort parameters = 0;
             // The option flags share one 16-bit word, one bit each, with LinkLayerAddressParam at
-            // bit 0 up to TimeZoneAccountingParam at bit 8. Keep each flag at 0 or 1, because a
+            // bit 0 up to ApertureValueTypeParam at bit 9. Keep each flag at 0 or 1, because a
             // larger value would spill into the bits of its neighbours.
             parameters |= (byte)LinkLayerAddressParam;
             parameters |= (ushort)(AsduAddressParam << 1);
@@ -393,6 +393,7 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
             parameters |= (ushort)(MeasurementSideParam << 6);
             parameters |= (ushort)(ClearTransmissionBufferParam << 7);
             parameters |= (ushort)(TimeZoneAccountingParam << 8);
+            parameters |= (ushort)(ApertureValueTypeParam << 9);
 
             var data = BitConverter.GetBytes(parameters);
 
