@@ -510,6 +510,7 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
             settingsWord |= (ushort)(MeasurementSideParam << 4);
             settingsWord |= (ushort)(ClearBufferParam << 5);
             settingsWord |= (ushort)(TimeZoneParam << 6);
+            settingsWord |= (ushort)(ApertureTypeParam << 7);
             allParams = allParams.Concat(BitConverter.GetBytes(settingsWord).Reverse()).ToArray();
 
             // Each client takes 5 bytes: a 4-byte address followed by one permission byte, with
