@@ -227,7 +227,7 @@ public class StateModule4G : Notifier
     public void FromByteArray(byte[] data, int offset = 0)
     {
         // QualityLevel is set before the flags, so its notification uses the old flag values;
-        // ResetToDefault and the setters of later fields do not redo it.
+        // all bindings are refreshed once the flags are in place.
         QualityLevel = ModbusConvert.ToUInt32(data, offset);
         State4G = (State4G)data[offset + 4];
         Array.Copy(data, offset + 5, IpSim, 0, 16);
@@ -235,6 +235,7 @@ public class StateModule4G : Notifier
         InterfaceIsExist = data[offset + 22] == 1;
         IpIsReceived = data[offset + 23] == 1;
         IpIsEqual = data[offset + 24] == 1;
+        NotifyPropertyChanged(null);
     }
 
     public void ResetToDefault()
