@@ -434,15 +434,16 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         }
         /// <summary>
         /// Packs the password as UTF-8 into 7 registers (14 bytes), two bytes per register with the
-        /// first byte in the high half. Example: "ab" gives 0x6162 in the first register. A
-        /// password longer than 14 bytes overruns the 7-element array and throws. An odd last byte
-        /// is not sent.
+        /// first byte in the low half. Example: "ab" gives 0x6261 in the first register. A
+        /// password longer than 14 bytes is cut to its first 14 bytes. An odd last byte
+        /// is sent in the low half with a zero high half.
         /// </summary>
         public MB_ErrorCodes SetAccesLevel(string pass)
         {
             ushort[] passAdr = new ushort[7];
             byte[] parol = Encoding.UTF8.GetBytes(pass);
-            for (int i = 0; i < parol.Length / 2; i++)
+            Array.Resize(ref parol, parol.Length + parol.Length % 2);
+            for (int i = 0; i < Math.Min(parol.Length / 2, passAdr.Length); i++)
             {
                 passAdr[i] = ModbusConvert.ToUInt16(new byte[] { parol[i * 2 + 1], parol[i * 2] }, 0, SwapFormat.LittleEndianByteSwap);
             }
@@ -984,7 +985,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             float[] flao = new float[256]; // 256 float (1024 байта)
 
-            ushort chunkSize = 125; // Возможно не более 125 регистров
+            ushort chunkSize = 124; // Возможно не более 125 регистров
             int totalChunks = 5;
 
             for (int chunk = 0; chunk < totalChunks; chunk++)
@@ -999,9 +1000,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 // floats stay 0, and the method does not report the error.
                 if (result == MB_ErrorCodes.NO_ERROR && buffer.Length == registersToRead * 2)
                 {
-                    // A 125-register chunk is 250 bytes, which holds 62 whole floats plus one
-                    // register left over. Each chunk's floats therefore start at chunk*62, and the
-                    // 12-register last chunk supplies 3 floats at indexes 248–250.
+                    // A 124-register chunk is 248 bytes, which holds 62 whole floats. Each
+                    // chunk's floats therefore start at chunk*62, and the 16-register last chunk
+                    // supplies 8 floats at indexes 248–255.
                     int startFloatIndex = chunk * 62;
                     int floatsInChunk = buffer.Length / 4;
 
