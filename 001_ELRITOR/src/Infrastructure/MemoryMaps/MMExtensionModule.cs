@@ -123,12 +123,14 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         }
         public MB_ErrorCodes SetAccesLevel(string pass)
         {
-            // The password block is 7 registers, 14 bytes. Registers after the last full byte pair
-            // are zero-filled.
+            // The password block is 7 registers, 14 bytes; longer passwords are cut to 14 bytes. An
+            // odd last byte is padded with a zero byte, and registers after the password are
+            // zero-filled.
             ushort[] pasArray = new ushort[7];
             byte[] pasByteArray = Encoding.UTF8.GetBytes(pass);
+            Array.Resize(ref pasByteArray, pasByteArray.Length + pasByteArray.Length % 2);
 
-            for (int i = 0; i < pasByteArray.Length / 2; ++i)
+            for (int i = 0; i < Math.Min(pasByteArray.Length / 2, pasArray.Length); ++i)
                 pasArray[i] = ModbusConvert.ToUInt16(new byte[] { pasByteArray[i * 2 + 1], pasByteArray[i * 2] }, 0, SwapFormat.BigEndian);
 
             for (int i = pasByteArray.Length / 2; i < 7; ++i)
@@ -191,10 +193,11 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             var err = modbus.ReadHoldingRegisters(0x0110, 1, out var data);
             if (err == MB_ErrorCodes.NO_ERROR)
             {
-                // Only the low byte of the register is used. Its value in minutes is split into
+                // The whole register is read as a signed value. Its value in minutes is split into
                 // hours and minutes, so 180 gives {3, 0} and 90 gives {1, 30}.
-                timeZone[0] = data[1] / 60;
-                timeZone[1] = data[1] % 60;
+                short offsetMinutes = ModbusConvert.ToInt16(data, 0, SwapFormat.BigEndian);
+                timeZone[0] = offsetMinutes / 60;
+                timeZone[1] = offsetMinutes % 60;
             }
             return err;
         }
@@ -474,12 +477,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 byte[] UintBuff = BitConverter.GetBytes((float)FKIKAInputs[i].AdcOffsetRange1);
                 byte[] IntBuff = BitConverter.GetBytes(FKIKAInputs[i].GainFactorRange1);
 
-                // BitConverter follows machine byte order (little-endian on x86), so the low half
-                // of each float goes into the first register of its pair.
-                tmpData[0] = BitConverter.ToUInt16(UintBuff, 0);
-                tmpData[1] = BitConverter.ToUInt16(UintBuff, 2);
-                tmpData[2] = BitConverter.ToUInt16(IntBuff, 0);
-                tmpData[3] = BitConverter.ToUInt16(IntBuff, 2);
+                // BitConverter follows machine byte order (little-endian on x86), so the high half
+                // of each float is taken from offset 2 and goes into the first register of its pair.
+                tmpData[0] = BitConverter.ToUInt16(UintBuff, 2);
+                tmpData[1] = BitConverter.ToUInt16(UintBuff, 0);
+                tmpData[2] = BitConverter.ToUInt16(IntBuff, 2);
+                tmpData[3] = BitConverter.ToUInt16(IntBuff, 0);
 
                
 
@@ -501,10 +504,10 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 byte[] UintBuff = BitConverter.GetBytes(FKIKAOutputs[i].AdcOffsetRange1);
                 byte[] IntBuff = BitConverter.GetBytes(FKIKAOutputs[i].GainFactorRange1);
 
-                tmpData[0] = BitConverter.ToUInt16(UintBuff, 0);
-                tmpData[1] = BitConverter.ToUInt16(UintBuff, 2);
-                tmpData[2] = BitConverter.ToUInt16(IntBuff, 0);
-                tmpData[3] = BitConverter.ToUInt16(IntBuff, 2);
+                tmpData[0] = BitConverter.ToUInt16(UintBuff, 2);
+                tmpData[1] = BitConverter.ToUInt16(UintBuff, 0);
+                tmpData[2] = BitConverter.ToUInt16(IntBuff, 2);
+                tmpData[3] = BitConverter.ToUInt16(IntBuff, 0);
 
                 data = data.Concat(tmpData).ToArray();
             }
