@@ -89,7 +89,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             set
             {
                 isTeleControlOnModbus = value;
-                NotifyPropertyChanged("IsTeleControlOnModbus");
+                NotifyPropertyChanged("IsTeleControlByModbus");
             }
         }
         private bool isSyncTimeByModbus = true;
@@ -140,7 +140,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             get { return timeToSync; }
             set {
                 timeToSync = value;
-                NotifyPropertyChanged("TimeSync");
+                NotifyPropertyChanged("TimeToSync");
             }
         }
         /// <summary>
