@@ -54,7 +54,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             get { return longAdressCanal; }
             set {
                 longAdressCanal = value;
-                NotifyPropertyChanged("LongAdressCanal");
+                NotifyPropertyChanged("LongAdreessCanal");
             }
         }
 
