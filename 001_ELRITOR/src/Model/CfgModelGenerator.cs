@@ -129,9 +129,9 @@ namespace ELRITOR.Model
             }
             foreach (var rep in lN0.ReportControl)
             {
-                // Compared case-sensitively to the string "True", so "true" or an empty value
-                // takes the single-instance branch.
-                if (rep.Indexed == "True")
+                // Compared to the string "True" ignoring case, so "true" is indexed too, while an
+                // empty value takes the single-instance branch.
+                if (string.Equals(rep.Indexed, "True", StringComparison.OrdinalIgnoreCase))
                 {
                     // One RC line per instance from 1 to RptEnabled.Max, so a Max of 0 writes
                     // nothing. The index is appended as two uppercase hex digits: Max 3 on report
@@ -833,9 +833,9 @@ namespace ELRITOR.Model
                         // A matched node consumes its block up to and including its closing brace.
                         ParseNodeRecursive(lines, ref index, childNode);
                     }
-                    else if ((line.StartsWith("LN(") || line.StartsWith("DO(")) && LineContainsOpenBrace(line))
+                    else if (!line.StartsWith("MODEL(") && LineContainsOpenBrace(line))
                     {
-                        SkipBlock(lines, ref index); // LN/DO без сопоставления в модели — пропускаем вложенный блок
+                        SkipBlock(lines, ref index); // LD/LN/DO без сопоставления в модели — пропускаем вложенный блок
                     }
                 }
                 // Обработка тега DA
