@@ -298,7 +298,7 @@ namespace ELRITOR.Model
     }
 
     /// <summary>
-    /// SDO nodes get the CDC of their enclosing DO, not of their own DOType.
+    /// SDO nodes get the CDC of their own DOType, or of their enclosing DO when that type is missing.
     /// </summary>
     private NodeData CreateNodeDataSDO(SDO SDO, string cdc, SCL sCL)
     {
@@ -307,7 +307,7 @@ namespace ELRITOR.Model
       {
         dOType = sCL.DataTypeTemplates.DOType.FirstOrDefault(r => r.Id == SDO.Type);
       }
-      NodeData NodeData = new NodeData(SDO.Name) { Type = SDO.Type, Desc = string.IsNullOrEmpty(SDO.Desc) ? dOType?.Desc : SDO.Desc, IsSDO = true, CDC = cdc };
+      NodeData NodeData = new NodeData(SDO.Name) { Type = SDO.Type, Desc = string.IsNullOrEmpty(SDO.Desc) ? dOType?.Desc : SDO.Desc, IsSDO = true, CDC = dOType?.Cdc ?? cdc };
       if (dOType != null)
       {
         foreach (DA da in dOType.DA)
@@ -482,17 +482,17 @@ namespace ELRITOR.Model
         lDevice.LN0 = lN;
 
         // Add LNodeType 
-        LNodeType lNodeType = sCL.DataTypeTemplates.LNodeType.FirstOrDefault(x => x.Id == lN.LnType);
-        // LLN0 always uses the fixed type id "LLN0_0"; only the first device builds it, later
-        // devices reuse it even when their LLN0 content differs.
-        if (lNodeType == null)
+        LNodeType lNodeTypeFind = sCL.DataTypeTemplates.LNodeType.FirstOrDefault(x => x.Id == lN.LnType);
+        // LLN0 starts from the fixed type id "LLN0_0"; a device whose LLN0 content differs from the
+        // existing type gets the id of an equal type or a new one.
+        LNodeType lNodeType;
         {
           lNodeType = new LNodeType()
           {
             Id = lN.LnType, LnClass = lN.LnClass, DO = new System.Collections.Generic.List<DO>()
           };
           // Unlike the LN path, every DO of LLN0 is written, IsNeedToFile is not checked, and
-          // existing types are reused by id without comparing content.
+          // existing DO and DA types are reused by id without comparing content.
           foreach (NodeDO child10 in nodeLN0.ChildNodes)
           {
             // Add all DO's to LNodeType
@@ -538,26 +538,26 @@ namespace ELRITOR.Model
                         BType = item11.BType, Type = item11.Type, Name = item11.Name
                       };
                       dAType.BDA.Add(bDA);
-                      if (string.IsNullOrEmpty(item11.Type))
+                      if (!string.IsNullOrEmpty(item11.Type))
                       {
-                        // If type is empty
+                        // If type is not empty
                         DAType dAType2 = sCL.DataTypeTemplates.DAType.FirstOrDefault(x => x.Id == item11.Type);
-                        // This branch runs only when the type is empty, so the new DAType gets an
-                        // empty Id.
+                        // This branch runs only when the type is set, so the new DAType gets the
+                        // member's type as Id.
                         if (dAType2 == null && item11.BType != "Enum")
                         {
                           // If there is no such DAType and BType is not Enum, create a new DAType
                           dAType2 = new DAType
                           {
-                            Id = item11.Type
+                            Id = item11.Type, BDA = new System.Collections.Generic.List<BDA>()
                           };
                           foreach (NodeData item12 in item11.ChildNodes)
                           {
                             BDA bDA2 = new BDA
                             {
-                              BType = item11.BType, Type = item11.Type, Name = item11.Name
+                              BType = item12.BType, Type = item12.Type, Name = item12.Name
                             };
-                            // Each added BDA repeats item11's own fields rather than item12's.
+                            // Each added BDA takes item12's own fields.
                             dAType2.BDA.Add(bDA2);
                           }
                           sCL.DataTypeTemplates.DAType.Add(dAType2);
@@ -589,7 +589,20 @@ namespace ELRITOR.Model
               sCL.DataTypeTemplates.DOType.Add(dOType);
             }
           }
-          sCL.DataTypeTemplates.LNodeType.Add(lNodeType);
+          if (lNodeTypeFind == null)
+          {
+            sCL.DataTypeTemplates.LNodeType.Add(lNodeType);
+          }
+          else if (IsDifferenseLN(lNodeType, lNodeTypeFind))
+          {
+            string id = GetFreeLNodeTypeId(lNodeType, sCL);
+            if (id != null)
+            {
+              lNodeType.Id = id;
+              sCL.DataTypeTemplates.LNodeType.Add(lNodeType);
+            }
+            lN.LnType = lNodeType.Id;
+          }
         }
 
         // Convert NodeLN to LN and add to LDevice
@@ -1113,9 +1126,8 @@ namespace ELRITOR.Model
         }
       }
 
-      // New DAType ids are built from the first BDA's type; with no BDAs the prefix is null, so
-      // StartsWith throws if any DAType exists.
-      List<string> listSameIds = sCL.DataTypeTemplates.DAType.Where(x => x.Id.StartsWith(dAType.BDA.FirstOrDefault()?.Type)).Select(x => x.Id).ToList();
+      // New DAType ids are built from the first BDA's type; without one the prefix is empty.
+      List<string> listSameIds = sCL.DataTypeTemplates.DAType.Where(x => x.Id.StartsWith(dAType.BDA.FirstOrDefault()?.Type ?? string.Empty)).Select(x => x.Id).ToList();
 
       int count = 1;
       string id;
@@ -1275,8 +1287,12 @@ namespace ELRITOR.Model
           if (item is NodeLN nodeLN)
           {
             // Matches by lnClass only, so every instance gets the DOs of the first template LN of
-            // that class; a class not in the template gives null and throws on the next line.
+            // that class; a class not in the template gives null and is skipped.
             NodeLN NodeLN = LDTemplate.ChildNodes.OfType<NodeLN>().FirstOrDefault(r => r.lnClass == nodeLN.lnClass);
+            if (NodeLN == null)
+            {
+              continue;
+            }
             foreach (NodeDO nodeDOTemp in NodeLN.ChildNodes)
             {
               NodeDO NodeDO = nodeLN.ChildNodes.OfType<NodeDO>().FirstOrDefault(r => r.Name == nodeDOTemp.Name);
