@@ -62,6 +62,7 @@ namespace ELRITOR.Model.ElritorDIN_Models {
 			this.ElritorDINModule = module;
 			this.name = module.Name + " " + ElritorDinModuleInfo.GetDescription(module.Type);
 			GetChildDiscreteAndAnalog();
+			UnSubscribeChangeChilds();
 			SubscribeChangeChilds();
 		}
 		const int BaseTUCount = 128;
@@ -218,8 +219,9 @@ namespace ELRITOR.Model.ElritorDIN_Models {
 		public IEC60870Server(string name) {
 			this.name = name;
 			GetFLogicSignals();
-			// GetFLogicSignals already subscribes when it reaches the end, so rows built there get
-			// the handler a second time.
+			// GetFLogicSignals already subscribes when it reaches the end, so rows built there are
+			// unsubscribed first to keep a single handler.
+			UnSubscribeChangeChilds();
 			SubscribeChangeChilds();
 		}
 	}
