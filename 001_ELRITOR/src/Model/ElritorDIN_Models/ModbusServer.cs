@@ -247,6 +247,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
         {
             // Rebuilds the list for flexible logic outputs; runs on a server created without a
             // module.
+            UnSubscribeChangeChilds();
             ModbusInputs.Clear();
 
             if (model.ModbusSvr?.CardData == null || model.FLByteCode == null)
@@ -290,6 +291,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
         {
             name = nameFL;
             GetSignalFLogic();
+            UnSubscribeChangeChilds();
             SubscribeChangeChilds();
         }
 
