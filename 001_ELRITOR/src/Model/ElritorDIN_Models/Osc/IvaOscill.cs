@@ -134,9 +134,9 @@ namespace ELRITOR.Model.ElritorDIN_Models.Osc
             Version = (byte)data[offset++];
             AnalogCount = (byte)data[offset++];
             DiCount = (byte)data[offset++];
-            // Adds to the current DoCount, so a second Parse on the same object adds to the DO
-            // count from the first one.
-            DoCount += (byte)data[offset++];
+            // Replaces the current DoCount, so a second Parse on the same object takes the DO
+            // count from the new data.
+            DoCount = (byte)data[offset++];
             DigitalCount = DiCount + DoCount;
 
             DateTime origin = new DateTime(1970, 1, 1);
