@@ -861,14 +861,15 @@ namespace ELRITOR.Model.ElritorDIN_Models.Bootloader
 
             int position = 0;
             byte uNum = 1;
-            // One 128-byte buffer is reused for every frame.
+            // Each frame gets its own buffer of up to 128 bytes, and the last one holds only the remaining bytes.
             byte[] ln = new byte[PacketSize];
             while (position < data.Length)
             {
                 if (shouldCancel != null && shouldCancel())
                     return false;
 
-                Array.Copy(data, position, ln, 0, Math.Min(PacketSize, data.Length - position));
+                ln = new byte[Math.Min(PacketSize, data.Length - position)];
+                Array.Copy(data, position, ln, 0, ln.Length);
                 byte[] frame = MakeFrame(uNum, ln);
                 trCount = 0;
                 while (true)
