@@ -340,8 +340,7 @@ namespace ELRITOR.Model.HibiscusModels
             foreach (AnalogOutputSignal item in AnalogOutputSignals.AnalogOutputSignal)
             {
                 ushort adr = item.AddressModbus;
-                // The adjacency test uses the current item's word count, not the previous one's.
-                curCodeAdress = item.WordCount;
+                // The adjacency test uses the previous item's word count.
                 // Float is marked by the literal "+"; any other value, including null, counts as
                 // not float.
                 Boolean type = item.Float == "+" ? true : false;
@@ -370,8 +369,9 @@ namespace ELRITOR.Model.HibiscusModels
                     IdentifiersName = item.ShortName
                 });
                 // curAdress always tracks the last item's address, so the next item is checked
-                // against it plus its own word count.
+                // against it plus that item's word count.
                 curAdress = adr;
+                curCodeAdress = item.WordCount;
             }
             if (curDatCard != null) curDatCard.UpdateAddresses();
 
@@ -387,9 +387,8 @@ namespace ELRITOR.Model.HibiscusModels
             int curN= 0;
             foreach (var binarySignal in binaryOutputSignals.BinaryOutputSignal)
             {
-                // The IOA is truncated to 16 bits before being widened again to uint for
-                // StartAddress.
-                ushort adr = (ushort)binarySignal.IOA;
+                // The IOA is kept at its full width for StartAddress.
+                uint adr = (uint)binarySignal.IOA;
                 int n = binarySignal.N;
                 if (curDatCard == null || n != (curN + 1))
                 {
@@ -421,7 +420,7 @@ namespace ELRITOR.Model.HibiscusModels
             int curN = 0;
             foreach (var binarySignal in BinaryInputs.BinaryInput)
             {
-                ushort adr = (ushort)binarySignal.IOA;
+                uint adr = (uint)binarySignal.IOA;
                 int n = binarySignal.Number;
                 if (curDatCard == null || n != (curN + 1))
                 {
@@ -451,7 +450,7 @@ namespace ELRITOR.Model.HibiscusModels
             int curN = 0;
             foreach (var binarySignal in BinaryOutputs.BinaryOutput)
             {
-                ushort adr = (ushort)binarySignal.IOA;
+                uint adr = (uint)binarySignal.IOA;
                 int n = binarySignal.Number;
                 if (curDatCard == null ||  n != (curN + 1))
                 {
@@ -482,7 +481,7 @@ namespace ELRITOR.Model.HibiscusModels
             int curN = 0;
             foreach (AnalogOutputSignal item in analogOutputSignals.AnalogOutputSignal)
             {
-                ushort adr = (ushort)item.IOA;
+                uint adr = (uint)item.IOA;
                 // Analog runs are keyed on IOA itself, so consecutive IOAs share one card.
                 int n = item.IOA;
                 if (curDatCard == null || n != curN + 1)
