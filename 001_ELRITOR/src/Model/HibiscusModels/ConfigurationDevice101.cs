@@ -136,14 +136,14 @@ namespace ELRITOR.Model.HibiscusModels
         {
             get
             {
-                // If no line has the current instance number, the lookup gives null. Protocol is
-                // the only reader that guards against that.
-                return serialLinesConfig.Name;
+                // If no line has the current instance number, the lookup gives null and so does
+                // the name.
+                return serialLinesConfig?.Name;
             }
         }
 
         public override byte PortNum =>
-            serialLinesConfig.InstanceNumber;
+            serialLinesConfig?.InstanceNumber ?? IndentificatorClient;
 
         public override string ObjectName => DeviceClient.DeviceSettings101.ObjectName;
 
@@ -154,7 +154,7 @@ namespace ELRITOR.Model.HibiscusModels
         // Получаем объект по свойству
         private SerialLinesConfig serialLinesConfig => model.SerialLines.SerialLineConfigs.FirstOrDefault(r => r.InstanceNumber == IndentificatorClient);
 
-        public string Port => serialLinesConfig.Name;
+        public string Port => serialLinesConfig?.Name;
 
         public string Protocol
         {
@@ -312,9 +312,11 @@ namespace ELRITOR.Model.HibiscusModels
 
             ClearCardDataCommand = new LambdaCommand(OnClearCardDataCommandExecuted);
             ExportCardDataCommand = new LambdaCommand(OnExportCardDataCommandExecuted);
-            // Unlike the deserializing constructor, this one does not create the COT 20/37 mode
-            // commands, so they stay null here.
             OnReadDataCardCommand = new LambdaCommand(OnReadDataCardCommandExecuted);
+
+            // The COT 20/37 mode commands are created here as in the deserializing constructor.
+            SetCot20ModeCommand = new LambdaCommand(p => SetCot20Mode(Convert.ToBoolean(p)));
+            SetCot37ModeCommand = new LambdaCommand(p => SetCot37Mode(Convert.ToBoolean(p)));
 
             DeviceDescriptions = new ObservableCollection<string>(
                 Enum.GetValues(typeof(DeviceIds))
