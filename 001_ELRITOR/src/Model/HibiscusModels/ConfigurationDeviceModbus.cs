@@ -170,9 +170,9 @@ namespace ELRITOR.Model.HibiscusModels
         {
             get
             {
-                // Null when no serial line has this instance number; Protocol checks for that,
-                // this getter does not.
-                return serialLinesConfig.Name;
+                // Null when no serial line has this instance number; Protocol and this getter
+                // both check for that.
+                return serialLinesConfig?.Name;
             }
         }
 
@@ -195,7 +195,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             get
             {
-                return serialLinesConfig.Name;
+                return serialLinesConfig?.Name;
             }
         }
 
@@ -237,7 +237,7 @@ namespace ELRITOR.Model.HibiscusModels
         {
             get
             {
-                return serialLinesConfig.InstanceNumber;
+                return serialLinesConfig?.InstanceNumber ?? IndentificatorClient;
             }
         }
 
