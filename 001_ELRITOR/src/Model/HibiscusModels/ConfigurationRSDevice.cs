@@ -40,7 +40,7 @@ namespace ELRITOR.Model.HibiscusModels
             set
             {
                 port = value;
-                NotifyPropertyChanged("Ports");
+                NotifyPropertyChanged("Port");
             }
         }
 
