@@ -122,8 +122,7 @@ namespace ELRITOR.Model.HibiscusModels
 
 
                                 // Server 1 must hold a TS entry with this signal id. If it does
-                                // not, FirstOrDefault returns null and the assignment below
-                                // throws.
+                                // not, FirstOrDefault returns null and the point is skipped.
                                 CardDataElementIec tsServer1 = Iec101Svr.ServerIec101List[0].TSGroup.FirstOrDefault(r => r.UniqueSignalIdentifier == te.SignalIdentifier);
                                 // A second server is looked for only when exactly two are
                                 // configured. Otherwise tsServer2 stays null and the input serves
@@ -133,6 +132,8 @@ namespace ELRITOR.Model.HibiscusModels
 
                                 // The type identifier set here drives the final sort order, so it
                                 // has to be written before the sort runs.
+                                if (tsServer1 == null)
+                                    continue;
                                 tsServer1.ElementTypeIdentifier = 1;
                                 if(tsServer2 != null)
                                 tsServer2.ElementTypeIdentifier = 1;
@@ -154,6 +155,8 @@ namespace ELRITOR.Model.HibiscusModels
                                 CardDataElementIec tsServer1 = Iec101Svr.ServerIec101List[0].TIGroup.FirstOrDefault(r => r.UniqueSignalIdentifier == te.SignalIdentifier);
                                 CardDataElementIec tsServer2 = Iec101Svr.ServerIec101List?.Count == 2 ? Iec101Svr.ServerIec101List[1].TIGroup.FirstOrDefault(r => r.UniqueSignalIdentifier == te.SignalIdentifier) : null;
 
+                                if (tsServer1 == null)
+                                    continue;
                                 tsServer1.ElementTypeIdentifier = 2;
                                 if (tsServer2 != null)
                                     tsServer2.ElementTypeIdentifier = 2;
@@ -176,6 +179,8 @@ namespace ELRITOR.Model.HibiscusModels
                             CardDataElementIec tsServer2 = Iec101Svr.ServerIec101List?.Count == 2 ? Iec101Svr.ServerIec101List[1].TIGroup.FirstOrDefault(r => r.UniqueSignalIdentifier == te.SignalIdentifier) : null;
 
 
+                            if (tsServer1 == null)
+                                continue;
                             tsServer1.ElementTypeIdentifier = 2;
                             if (tsServer2 != null)
                                 tsServer2.ElementTypeIdentifier = 2;
@@ -243,7 +248,7 @@ namespace ELRITOR.Model.HibiscusModels
                 List<MemoryMaps60870Input> teleelements = MemoryMap60870Inputs.OrderBy(input =>
                 {
                     // CardDataElementServ1 is read with no null check. Every input added above has
-                    // a non-null server 1 element, or it would already have thrown.
+                    // a non-null server 1 element, since unmatched points are skipped.
                     if (input.CardDataElementServ1.ElementTypeIdentifier == 1)
                         return 1;
                     else if (input.CardDataElementServ1.ElementTypeIdentifier == 2)
