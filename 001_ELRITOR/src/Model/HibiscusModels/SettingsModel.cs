@@ -93,7 +93,7 @@ namespace ELRITOR.Model.HibiscusModels
             set
             {
                 speed = value;
-                NotifyPropertyChanged("SpeedBOD");
+                NotifyPropertyChanged("Speed");
             }
         }
 
@@ -262,7 +262,7 @@ namespace ELRITOR.Model.HibiscusModels
             set
             {
                 longAdressCanal = value;
-                NotifyPropertyChanged("LongAdressCanal");
+                NotifyPropertyChanged("LongAdreessCanal");
             }
         }
 
