@@ -162,7 +162,7 @@ namespace ELRITOR.Model.HibiscusModels
                 AddSignal();
             }
 
-            while (ListTeleSignals.Count > count)
+            while (ListTeleSignals.Count > count && ListTeleSignals.Count > 0)
             {
                 RemoveSignal();
             }
