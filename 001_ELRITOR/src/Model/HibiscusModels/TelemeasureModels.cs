@@ -57,9 +57,8 @@ public class TeleMeasure : Notifier
         set
         {
             listTeleMeasures = value;
-            // The change notification carries the name "ListTeleSignals", not this property's
-            // name.
-            NotifyPropertyChanged("ListTeleSignals");
+            // The change notification carries this property's name.
+            NotifyPropertyChanged(nameof(ListTeleMeasures));
         }
     }
     public TeleMeasure(int address)
@@ -142,7 +141,7 @@ public class TeleMeasure : Notifier
             AddSignal();
         }
 
-        while (listTeleMeasures.Count > count)
+        while (listTeleMeasures.Count > count && listTeleMeasures.Count > 0)
         {
             RemoveSignal();
         }
