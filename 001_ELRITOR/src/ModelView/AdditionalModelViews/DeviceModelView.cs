@@ -699,8 +699,9 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                     this.Version = version;
                     NotifyPropertyChanged(nameof(VersionPO));
                 }
-                // Subscribes again on every call. Repeated config parses add duplicate
-                // AccessChanged handlers, and each one runs on every change.
+                // Removes any earlier subscription first, so repeated config parses keep a single
+                // AccessChanged handler.
+                model.AccessChanged -= Model_AccessChanged;
                 model.AccessChanged += Model_AccessChanged;
             }
         }
