@@ -21,6 +21,8 @@ namespace ELRITOR.ModelView.AdditionalModelViews
     {
         private bool isAdmin = false;
 
+        private bool isEMMCCleared = false;
+
         #region DeviceConnection
 
         public DeviceModel model => DeviceModel.GetInstans();
@@ -87,6 +89,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         public ProgressWindowError ClearEMMCExt()
         {
             int timeUpdate = 1;
+            isEMMCCleared = false;
             // Sets the model's stop flag for the duration of the dialog and clears it afterwards.
             model.IsShouldStopForTime = true;
             ProgressWindowError res = DownloadingModalDialog.ShowIndeterminateProgressDialog("Подождите", "Идет очистка EMMC доп модуля", (checkCancel) =>
@@ -115,6 +118,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                     if (stopWatch.ElapsedMilliseconds >= timeUpdate * 60 * 1100) { return -2; }
                 } while (error != 0 || !isNeedToAskAgain);
 
+                isEMMCCleared = true;
                 return (int)error;
             });
             model.IsShouldStopForTime = false;
@@ -130,10 +134,12 @@ namespace ELRITOR.ModelView.AdditionalModelViews
 
         public void OnClearEMMCExtModuleCommandExecuted(object p)
         {
-            // The result is ignored, so the completion message is shown even after a timeout or a
-            // refusal.
+            // The completion message is shown only when the device confirmed the clear.
             ClearEMMCExt();
-            ErrorModalDialog.ShowErrorMessage("Очистка EMMC доп модуля завершена");
+            if (isEMMCCleared)
+            {
+                ErrorModalDialog.ShowErrorMessage("Очистка EMMC доп модуля завершена");
+            }
         }
 
         public ObservableCollection<FKIKDOutputs> FKIKDOutputs { get; set; } = new ObservableCollection<FKIKDOutputs>();
@@ -282,9 +288,13 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         {
             if (!model.IsOffline)
             {
-                // The result of the discrete write is not checked before the analog values are
-                // read back.
-                model.MMExtensionModule.WriteFKIKDOutputs(FKIKDOutputs);
+                // The analog values are read back only after the discrete write succeeds.
+                var error = model.MMExtensionModule.WriteFKIKDOutputs(FKIKDOutputs);
+                if (error != 0)
+                {
+                    ErrorModalDialog.ShowErrorMessage("Произошла ошибка, код ошибки - " + MB_ErrorCodesExtensions.ToString(error));
+                    return;
+                }
                 ReadInfoFKIK();
             }
         }
