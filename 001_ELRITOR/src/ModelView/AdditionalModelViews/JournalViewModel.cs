@@ -125,10 +125,16 @@ namespace ELRITOR.ModelView.AdditionalModelViews
 
         /// <summary>
         /// Prepends records newer than the current head. Example: head 120, device last id 125
-        /// gives a request for 5 records, inserted in reverse so the newest lands at index 0.
+        /// gives a request for 5 records, inserted in reverse so the newest lands at index 0. An
+        /// empty list is filled with the first page instead, before the next poll.
         /// </summary>
         private void Model_MessageLogsChanged()
         {
+            if (EventMessageElements.Count == 0)
+            {
+                GetAnotherLogsAsync(recordsForDownloadStart).Wait();
+                return;
+            }
             if (model.MMExtensionModule.GetEventLogInfo(TypeJournal.JournalMessage, out InfoJournal logInfo) ==
                 MB_ErrorCodes.NO_ERROR && logInfo != null && EventMessageElements.Count > 0 &&
                 EventMessageElements[0].RecordNumber != logInfo.IdLastRecord)
