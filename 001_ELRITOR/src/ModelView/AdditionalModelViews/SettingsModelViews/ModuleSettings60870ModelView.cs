@@ -6,6 +6,7 @@ using ELRITOR.Model;
 using ELRITOR.Model.AdditionalModels;
 using ELRITOR.Model.AdditionalModels.SettingsModels;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -128,7 +129,8 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                     // third category gets 32). A category with more than 10 rows runs into the
                     // next category's range.
                     item1.AddressServer1 = cou1 + cou;
-                    item1.AddressServer2 = cou1 + cou;
+                    if (item1.cardDataElementIecS2 != null)
+                        item1.AddressServer2 = cou1 + cou;
                     cou1++;
                 }
                 cou += 10;
@@ -213,8 +215,9 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                     if (ckb.IsChecked)
                     {
                         uint offset = 0;
-                        // cardDataElementIecS1 may be null when server 1 has no element with this
-                        // signal's id, and reading it then throws here.
+                        // Rows are built only for signals that server 1 holds, so
+                        // cardDataElementIecS1 is set; cardDataElementIecS2 is null when server 2
+                        // is missing or lacks the signal, and such a row keeps no server 2 values.
                         switch (ckb.cardDataElementIecS1.ElementTypeIdentifier)
                         {
                             case 1:
@@ -239,7 +242,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                                 // around.
                                 ckb.GroupServer1 = (byte)GroupIndefierS1;
                             }
-                            if (server == 2)
+                            if (server == 2 && ckb.cardDataElementIecS2 != null)
                             {
                                 ckb.GroupServer2 = (byte)GroupIndefierS2;
                             }
@@ -248,7 +251,8 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                         // Server 2 gets the server 1 address plus the offset for the row's type,
                         // read from the server 1 element; a type other than 1, 2 or 3 gets no
                         // offset.
-                        ckb.AddressServer2 = row + StartAddress + offset;
+                        if (ckb.cardDataElementIecS2 != null)
+                            ckb.AddressServer2 = row + StartAddress + offset;
                         row++;
                     }
                 }
@@ -351,6 +355,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         private uint offsetTI;
         private uint offsetTU;
         private ModuleSettings60870Model settings60870Model;
+        private readonly List<Action> signalUnsubscribers = new List<Action>();
         private ObservableCollection<Settings60870Model> server60870;
         public ObservableCollection<Settings60870Model> Server60870
         {
@@ -510,6 +515,11 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         /// <param name="e"></param>
         private void UpdateCardDataElements(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            foreach (Action unsubscribe in signalUnsubscribers)
+            {
+                unsubscribe();
+            }
+            signalUnsubscribers.Clear();
             try
             {
                 // The map is rebuilt from scratch on every change, so row addresses and checkboxes
@@ -556,12 +566,14 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                     // Discrete inputs match on Id while outputs match on SelfId; the lookup
                     // returns null when no element has that id.
                     CardDataElementIec cardDataElementIecS1 = Iec104Svr0.ServerIec104List[0].TSGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentDInput.Id);
-                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List[1].TSGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentDInput.Id);
+                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List.ElementAtOrDefault(1)?.TSGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentDInput.Id);
                     var memoryMap60870Input = new Model.AdditionalModels.SettingsModels.MemoryMap60870Input(cardDataElementIecS1, cardDataElementIecS2);
-                    DInpExt0.DInputs[i].PropertyChanged += (s, a) =>
+                    PropertyChangedEventHandler handler = (s, a) =>
                     {
                         memoryMap60870Input.UpdateName();
                     };
+                    DInpExt0.DInputs[i].PropertyChanged += handler;
+                    signalUnsubscribers.Add(() => currentDInput.PropertyChanged -= handler);
                     // The index follows the order of memoryMaps above: 0 discrete inputs, 1
                     // discrete outputs, 2 analog inputs, 3 analog outputs.
                     MemoryMaps60870[0].MemoryMap60870Inputs.Add(memoryMap60870Input);
@@ -577,12 +589,14 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 {
                     DeviceConfiguration.Sections.DOutput currentDOutput = DOutExt0.DOutputs[i];
                     CardDataElementIec cardDataElementIecS1 = Iec104Svr0.ServerIec104List[0].TSGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentDOutput.SelfId);
-                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List[1].TSGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentDOutput.SelfId);
+                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List.ElementAtOrDefault(1)?.TSGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentDOutput.SelfId);
                     var memoryMap60870Input = new Model.AdditionalModels.SettingsModels.MemoryMap60870Input(cardDataElementIecS1, cardDataElementIecS2);
-                    DOutExt0.DOutputs[i].PropertyChanged += (s, a) =>
+                    PropertyChangedEventHandler handler = (s, a) =>
                     {
                         memoryMap60870Input.UpdateName();
                     };
+                    DOutExt0.DOutputs[i].PropertyChanged += handler;
+                    signalUnsubscribers.Add(() => currentDOutput.PropertyChanged -= handler);
                     MemoryMaps60870[1].MemoryMap60870Inputs.Add(memoryMap60870Input);
                 }
             }
@@ -596,12 +610,14 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 {
                     DeviceConfiguration.Sections.AInput currentAInput = AInpExt0.AInputs[i];
                     CardDataElementIec cardDataElementIecS1 = Iec104Svr0.ServerIec104List[0].TIGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentAInput.Id);
-                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List[1].TIGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentAInput.Id);
+                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List.ElementAtOrDefault(1)?.TIGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentAInput.Id);
                     var memoryMap60870Input = new Model.AdditionalModels.SettingsModels.MemoryMap60870Input(cardDataElementIecS1, cardDataElementIecS2);
-                    AInpExt0.AInputs[i].PropertyChanged += (s, a) =>
+                    PropertyChangedEventHandler handler = (s, a) =>
                     {
                         memoryMap60870Input.UpdateName();
                     };
+                    AInpExt0.AInputs[i].PropertyChanged += handler;
+                    signalUnsubscribers.Add(() => currentAInput.PropertyChanged -= handler);
                     MemoryMaps60870[2].MemoryMap60870Inputs.Add(memoryMap60870Input);
                 }
             }
@@ -615,12 +631,14 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 {
                     DeviceConfiguration.Sections.AOutput currentAInput = AOutExt0.AOutputs[i];
                     CardDataElementIec cardDataElementIecS1 = Iec104Svr0.ServerIec104List[0].TIGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentAInput.SelfId);
-                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List[1].TIGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentAInput.SelfId);
+                    CardDataElementIec cardDataElementIecS2 = Iec104Svr0.ServerIec104List.ElementAtOrDefault(1)?.TIGroup.FirstOrDefault(l => l.UniqueSignalIdentifier == currentAInput.SelfId);
                     var memoryMap60870Input = new Model.AdditionalModels.SettingsModels.MemoryMap60870Input(cardDataElementIecS1, cardDataElementIecS2);
-                    AOutExt0.AOutputs[i].PropertyChanged += (s, a) =>
+                    PropertyChangedEventHandler handler = (s, a) =>
                     {
                         memoryMap60870Input.UpdateName();
                     };
+                    AOutExt0.AOutputs[i].PropertyChanged += handler;
+                    signalUnsubscribers.Add(() => currentAInput.PropertyChanged -= handler);
                     MemoryMaps60870[3].MemoryMap60870Inputs.Add(memoryMap60870Input);
                 }
             }
@@ -646,29 +664,17 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         {
             foreach (MemoryMap60870 item in MemoryMaps60870)
             {
+                // Value 0 is the "Все" entry of CardDataElementList and checks every row.
+                // Other indexes are compared with the type id of the server 1 element, so 1, 2
+                // and 3 select TS, TI and TU, matching the order of the list. The category box is
+                // checked when any of its rows matches; setting it copies its flag onto every row,
+                // so the rows are set after it.
+                bool anyChecked = false;
                 foreach (var item1 in item.MemoryMap60870Inputs)
-                {
-                    // Value 0 is the "Все" entry of CardDataElementList and checks every row.
-                    // Other indexes are compared with the type id of the server 1 element, so 1, 2
-                    // and 3 select TS, TI and TU, matching the order of the list.
-                    if (PickedSignal == 0)
-                    {
-                        // The category box ends up matching the last row of that category, not all
-                        // of its rows.
-                        item.IsChecked = true;
-                        item1.IsChecked = true;
-                    }
-                    else if (item1.cardDataElementIecS1.ElementTypeIdentifier == PickedSignal)
-                    {
-                        item1.IsChecked = true;
-                        item.IsChecked = true;
-                    }
-                    else
-                    {
-                        item1.IsChecked = false;
-                        item.IsChecked = false;
-                    }
-                }
+                    anyChecked |= PickedSignal == 0 || item1.cardDataElementIecS1.ElementTypeIdentifier == PickedSignal;
+                item.IsChecked = anyChecked;
+                foreach (var item1 in item.MemoryMap60870Inputs)
+                    item1.IsChecked = PickedSignal == 0 || item1.cardDataElementIecS1.ElementTypeIdentifier == PickedSignal;
             }
         }
 
@@ -697,7 +703,8 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                     // Both addresses are overwritten by reset and start address updates; this
                     // derives only the server 2 address, e.g. AddressServer1 15 with OffsetTI 1000
                     // gives 1015.
-                    item1.AddressServer2 = item1.AddressServer1 + offset;
+                    if (item1.cardDataElementIecS2 != null)
+                        item1.AddressServer2 = item1.AddressServer1 + offset;
                 }
             }
         }
