@@ -514,6 +514,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 			}
 		}
 
+		private int bottomLineMsgId;
+
 		private async void Model_SendMsgToBottomLine(string str, bool isDefault, ColorBottomLine res)
 		{
 			switch (res)
@@ -544,8 +546,9 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 			}
 			// Only the Visibility flips run on a pool thread; the message text and color are set
 			// before, on the calling thread. Success stays visible 2500 ms, Error and Warning 5000
-			// ms. A second message within that window does not cancel the first delay, so the
-			// earlier timer can hide the newer message early.
+			// ms. A second message within that window does not cancel the first delay, but only
+			// the timer of the latest message hides the line.
+			var msgId = System.Threading.Interlocked.Increment(ref bottomLineMsgId);
 			await Task.Run(async () =>
 			{
 				VisibilityTextMsg = Visibility.Visible;
@@ -553,7 +556,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 					await Task.Delay(2500);
 				else
 					await Task.Delay(5000);
-				VisibilityTextMsg = Visibility.Collapsed;
+				if (msgId == System.Threading.Volatile.Read(ref bottomLineMsgId))
+					VisibilityTextMsg = Visibility.Collapsed;
 			});
 
 		}
