@@ -456,7 +456,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
         /// <summary>
         /// Renumbers each module's DOs 1..n in their current Number order, keeping list order on
-        /// ties: numbers 2, 5, 5 become 1, 2, 3. Afterwards Update runs on every entry in DOList,
+        /// ties: numbers 2, 5, 5 become 1, 2, 3. Unnumbered DOs (Number 0) go after the
+        /// numbered ones. Afterwards Update runs on every entry in DOList,
         /// including entries that are not DOs.
         /// </summary>
         public void FixNumbersInModules()
@@ -478,7 +479,8 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 var outputs = DOList
                     .Where(d => GetZZ(d.SelfId) == 2 &&
                                 GetYY(d.SelfId) == moduleYY)
-                    .OrderBy(d => d.Number)   // сортировка для перенумерации
+                    .OrderBy(d => d.Number == 0)
+                    .ThenBy(d => d.Number)   // сортировка для перенумерации
                     .ToList();
 
                 ushort u = 1;
