@@ -1061,18 +1061,24 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
 
             // Both 101 servers get server 0's collections by reference, not copies, so later edits
-            // to server 0's groups also show up in both 101 servers. Indexing [1] throws when
-            // fewer than two 101 servers exist.
+            // to server 0's groups also show up in both 101 servers. Nothing is copied while no
+            // server exists, and the second 101 server is filled only when it exists.
+            if (Iec104Svr.ServerIec104List.Count == 0 || Iec101Svr.ServerIec101List.Count == 0)
+                return;
             Iec101Svr.ServerIec101List[0].TSGroup = Iec104Svr.ServerIec104List[0].TSGroup;
             Iec101Svr.ServerIec101List[0].TIGroup = Iec104Svr.ServerIec104List[0].TIGroup;
             Iec101Svr.ServerIec101List[0].TUGroup = Iec104Svr.ServerIec104List[0].TUGroup;
 
-            Iec101Svr.ServerIec101List[1].TSGroup = Iec104Svr.ServerIec104List[0].TSGroup;
-            Iec101Svr.ServerIec101List[1].TIGroup = Iec104Svr.ServerIec104List[0].TIGroup;
-            Iec101Svr.ServerIec101List[1].TUGroup = Iec104Svr.ServerIec104List[0].TUGroup;
+            if (Iec101Svr.ServerIec101List.Count > 1)
+            {
+                Iec101Svr.ServerIec101List[1].TSGroup = Iec104Svr.ServerIec104List[0].TSGroup;
+                Iec101Svr.ServerIec101List[1].TIGroup = Iec104Svr.ServerIec104List[0].TIGroup;
+                Iec101Svr.ServerIec101List[1].TUGroup = Iec104Svr.ServerIec104List[0].TUGroup;
+            }
 
             Iec101Svr.ServerIec101List[0].ConfigurationGroup = Iec104Svr.ServerIec104List[0].ConfigurationGroup;
-            Iec101Svr.ServerIec101List[1].ConfigurationGroup = Iec104Svr.ServerIec104List[0].ConfigurationGroup;
+            if (Iec101Svr.ServerIec101List.Count > 1)
+                Iec101Svr.ServerIec101List[1].ConfigurationGroup = Iec104Svr.ServerIec104List[0].ConfigurationGroup;
         }
 
         public void RebuildIDs()
@@ -1186,7 +1192,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 foreach (var tinp in TInpExt.TInputs)
                     tuValidIds.Add(tinp.Id);
 
-            if (Iec104Svr?.ServerIec104List != null)
+            if (Iec104Svr?.ServerIec104List != null && Iec104Svr.ServerIec104List.Count > 0)
             {
                 var srv = Iec104Svr.ServerIec104List[0];
                 for (int i = srv.TSGroup.Count - 1; i >= 0; i--)
@@ -1251,7 +1257,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             CollectValidIds(out var tsValidIds, out var tiValidIds);
 
-            if (Iec104Svr?.ServerIec104List != null)
+            if (Iec104Svr?.ServerIec104List != null && Iec104Svr.ServerIec104List.Count > 0)
             {
                 var server = Iec104Svr.ServerIec104List[0];
                 SyncIecServer(server, tsValidIds, tiValidIds);
