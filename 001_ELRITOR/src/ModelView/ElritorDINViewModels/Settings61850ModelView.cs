@@ -323,16 +323,18 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
         private bool CanAddNewLogicalDeviceCommandExecuted(object p)
         {
-            // Adding is blocked for an imported KIWI model and once 64 logical devices exist; SCL
-            // must already be loaded or this throws.
-            return !IsModelFromKiwi && SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+            // Adding is blocked for an imported KIWI model and once 64 logical devices exist in
+            // the tree.
+            return !IsModelFromKiwi && LDDevices.ChildNodes.Count < 64;
         }
 
         private void OnAddNewLogicalDeviceCommandExecuted(object p)
         {
-            // The name uses the current count, so after a deletion it can repeat an existing
-            // device name.
-            NodeLD nodeLD = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count);
+            // The name starts from the current count and skips any number already used by an
+            // existing device name.
+            int ldIndex = LDDevices.ChildNodes.Count;
+            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
+            NodeLD nodeLD = new NodeLD("LogicalDevice" + ldIndex);
 
             var currentTemplate = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var newNode = _cidNodeTemplates.CloneNodeLN0(currentTemplate); ;
@@ -353,12 +355,14 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
         private bool CanAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            return !IsModelFromKiwi && SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+            return !IsModelFromKiwi && LDDevices.ChildNodes.Count < 64;
         }
 
         private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            NodeLD nodeLD = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count);
+            int ldIndex = LDDevices.ChildNodes.Count;
+            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
+            NodeLD nodeLD = new NodeLD("LogicalDevice" + ldIndex);
             var currentTemplate = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var newNode = _cidNodeTemplates.CloneNodeLN0(currentTemplate); ;
             newNode.Name = "LLN0";
@@ -442,10 +446,13 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         public void OnAddDataSetCommandExecuted(object p)
         {
             // Assumes the selected device exists and its first child is the LLN0 node; new
-            // datasets are named by count + 1, which can repeat a name after a deletion.
+            // datasets are named by count + 1, and names already taken are skipped.
             var currentNode = (NodeLN0)SelectedLogicalDevice.ChildNodes[0];
             DataSet dataSet = new DataSet();
-            dataSet.Name = "DataSet" + (currentNode.DataSet.Count + 1);
+            int dataSetIndex = currentNode.DataSet.Count + 1;
+            while (currentNode.DataSet.Any(d => d.Name == "DataSet" + dataSetIndex))
+                dataSetIndex++;
+            dataSet.Name = "DataSet" + dataSetIndex;
             currentNode.DataSet.Add(dataSet);
         }
 
@@ -1150,10 +1157,11 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 nodeLD.IsChecked = true;
                 nodeLD.IsChecked = false;
                 nodeLD.IsExpanded = false;
-                // A null dataset returns after only the first logical device is reset, and the
-                // guard stays false because the closing assignment is skipped.
+                foreach (NodeBase lnNode in nodeLD.ChildNodes)
+                    lnNode.IsExpanded = false;
+                // A null dataset only resets each logical device; no members are searched.
                 if (dataSet == null)
-                    return;
+                    continue;
                 foreach (FCDA fcda in dataSet.FCDA)
                 {
                     if (fcda.LdInst == nodeLD.Name)
@@ -1161,7 +1169,6 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                         nodeLD.IsExpanded = true;
                         foreach (NodeBase nodeLN in nodeLD.ChildNodes)
                         {
-                            nodeLN.IsExpanded = false;
                             if (nodeLN.Name == BuildFcdaLnName(fcda))
                             {
                                 nodeLN.IsExpanded = true;
@@ -1234,6 +1241,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             catch (Exception ex)
             {
                 model.Logger.Trace(ex.ToString());
+                model.SetErrorByPrepareToExport();
             }
         }
 
@@ -1385,7 +1393,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             // checkbox changes made during those walks raise UpdateDataSet, and without this
             // return each one would clear and rebuild the selected dataset from a half-updated
             // tree.
-            if (!isTreeCheckedByDataSet)
+            if (!isTreeCheckedByDataSet || SelectedDataSet == null)
                 return;
             // Сначала очищаем существующий список элементов датасета
             SelectedDataSet.FCDA.Clear();
