@@ -208,7 +208,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 			switch (p as string)
 			{
 				case "1":
-					if (Ethernet.EthernetInterface.Lan1Point != null)
+					if (Ethernet?.EthernetInterface?.Lan1Point != null)
 					{
 						Ethernet.EthernetInterface.Lan1Point.IPAddress = NetworkInterface.Ipaddres_1;
 						Ethernet.EthernetInterface.Lan1Point.SubnetMask = NetworkInterface.Mask_1;
@@ -222,7 +222,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 				case "2":
 					// LAN2 is left as it is while the group mode is RSTP, matching the disabled
 					// fix-IP control.
-					if (Ethernet.EthernetInterface.Lan2Point != null && IsLan2FixIpEnabled)
+					if (Ethernet?.EthernetInterface?.Lan2Point != null && IsLan2FixIpEnabled)
 					{
 						Ethernet.EthernetInterface.Lan2Point.IPAddress = NetworkInterface.Ipaddres_2;
 						Ethernet.EthernetInterface.Lan2Point.SubnetMask = NetworkInterface.Mask_2;
