@@ -971,11 +971,11 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         //Убрать выделение у всех в группе
         public ICommand UnCheckAllInGroupCommand { get; }
         /// <summary>
-        /// Clears IsChecked on the server objects in ModbusServers, not on the filtered copies.
+        /// Clears IsChecked on the filtered copies currently visible, as check-all sets it.
         /// </summary>
         public void OnUnCheckAllInGroupCommandExecute(object p)
         {
-            foreach (var s in ModbusServers)
+            foreach (var s in FilteredModbusServers)
             {
                 s.IsChecked = false;
             }
