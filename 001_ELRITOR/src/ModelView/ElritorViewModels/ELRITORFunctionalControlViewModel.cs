@@ -303,10 +303,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
         }
         public void OnClearEMMCExtModuleCommandExecuted(object p)
         {
-            // The result of ClearEMMCExt is not checked, so this completion message appears after
-            // a timeout or skip as well.
-            ClearEMMCExt();
-            ErrorModalDialog.ShowErrorMessage("Очистка EMMC доп модуля завершена");
+            // The completion message appears only when ClearEMMCExt reports success.
+            var progressResult = ClearEMMCExt();
+            CheckErrorsClearEmmcBase(progressResult, false);
+            if (progressResult.Error == ProgressWindowErrorCode.Success)
+            {
+                ErrorModalDialog.ShowErrorMessage("Очистка EMMC доп модуля завершена");
+            }
             return;
         }
 
@@ -599,7 +602,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public void OnWriteAnalogOutValuesToDeviceCommandExecuted(object p)
         {
-            MB_ErrorCodes err = WriteAnalogOutputsValuesToDevice();
+            MB_ErrorCodes err = model.MMHibiscus.SetStateSignalsFromDevices(GetValuesAOForWrite());
             if (err == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
