@@ -449,10 +449,9 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     r.InstanceNumber == clientModbus.CommonSettingsClient.ClientIdentifier);
                 if (serialLinesConfig == null)
                 {
-                    // A Modbus client with no matching serial line has its device list cleared in
-                    // the configuration itself, not just hidden from the editor; the loop below
-                    // then has nothing to go through.
-                    clientModbus.DeviceClientList.Clear();
+                    // A Modbus client with no matching serial line is skipped and its
+                    // configuration is left as it is.
+                    continue;
                 }
                 foreach (DeviceClient deviceClient in clientModbus.DeviceClientList)
                 {
@@ -523,7 +522,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 var serialLinesConfig = SerialLines.SerialLineConfigs.FirstOrDefault(r =>
                     r.InstanceNumber == clientModbus.CommonSettingsClient101.ClientNumber);
                 // An IEC 101 client with no serial line is skipped and its configuration is left
-                // as it is, unlike the Modbus case above.
+                // as it is, as in the Modbus case above.
                 if (serialLinesConfig == null)
                 {
                     continue;
