@@ -461,29 +461,15 @@ namespace ELRITOR.ModelView.ElritorViewModels
         {
             foreach (var mm in MemoryMaps60870)
             {
+                // Option 0 checks everything regardless of type. The map is checked when any of
+                // its inputs matches; setting its flag copies it onto every input, so the inputs
+                // are set after it.
+                bool anyChecked = false;
                 foreach (var mmi in mm.MemoryMap60870Inputs)
-                {
-                    // Option 0 checks everything regardless of type.
-                    if (PickedSignal == 0)
-                    {
-                        mm.IsChecked = true;
-                        mmi.IsChecked = true;
-                        continue;
-                    }
-
-                    if (mmi.cardDataElementIecS1.ElementTypeIdentifier == PickedSignal)
-                    {
-                        mmi.IsChecked = true;
-                        mm.IsChecked = true;
-                    }
-                    else
-                    {
-                        mmi.IsChecked = false;
-                        // The map's flag follows whichever of its inputs is processed last, not
-                        // whether any of them matches.
-                        mm.IsChecked = false;
-                    }
-                }
+                    anyChecked |= PickedSignal == 0 || mmi.cardDataElementIecS1.ElementTypeIdentifier == PickedSignal;
+                mm.IsChecked = anyChecked;
+                foreach (var mmi in mm.MemoryMap60870Inputs)
+                    mmi.IsChecked = PickedSignal == 0 || mmi.cardDataElementIecS1.ElementTypeIdentifier == PickedSignal;
             }
         }
 
