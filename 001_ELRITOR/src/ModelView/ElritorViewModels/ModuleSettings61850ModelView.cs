@@ -159,7 +159,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// </summary>
         /// <param name="p"></param>
         /// <returns></returns>
-        private bool CanAddNewLogicalDeviceCommandExecuted(object p) => SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+        private bool CanAddNewLogicalDeviceCommandExecuted(object p) => LDDevices.ChildNodes.Count < 64;
 
 		/// <summary>
 		/// Действия по добавления нового Entry
@@ -167,11 +167,12 @@ namespace ELRITOR.ModelView.ElritorViewModels
 		/// <param name="p"></param>
 		private void OnAddNewLogicalDeviceCommandExecuted(object p)
 		{
-			// The name uses the current number of devices. After a deletion, this can repeat the
-			// name of a device that still exists. For example, with LogicalDevice0 and
-			// LogicalDevice1, deleting the first and adding again gives LogicalDevice1 a second
-			// time.
-			NodeLD logicalDevice = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count);
+			// The name starts from the current number of devices and moves on until it does not
+			// repeat the name of a device that still exists.
+			int ldIndex = LDDevices.ChildNodes.Count;
+			while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex))
+				ldIndex++;
+			NodeLD logicalDevice = new NodeLD("LogicalDevice" + ldIndex);
 
 			// LLN0
 			NodeLN0 templateLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
@@ -201,7 +202,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 		/// </summary>
 		/// <param name="p"></param>
 		/// <returns></returns>
-		private bool CanAddNewLogicalByProfileDeviceCommandExecuted(object p) => SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+		private bool CanAddNewLogicalByProfileDeviceCommandExecuted(object p) => LDDevices.ChildNodes.Count < 64;
 
         /// <summary>
 		/// Действия по добавления нового Entry
@@ -209,7 +210,10 @@ namespace ELRITOR.ModelView.ElritorViewModels
 		/// <param name="p"></param>
 		private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-			NodeLD logicalDevice = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count);
+			int ldIndex = LDDevices.ChildNodes.Count;
+			while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex))
+				ldIndex++;
+			NodeLD logicalDevice = new NodeLD("LogicalDevice" + ldIndex);
 
 			// LLN0
 			NodeLN0 templateLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
@@ -887,11 +891,12 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 node.IsChecked = true;
                 node.IsChecked = false;
                 node.IsExpanded = false;
-                // A null data set returns straight away. The first logical device is left
-                // unchecked, and isTreeCheckedByDataSet stays false, so later tree edits will not
-                // rebuild any data set until InitNodes or another call sets the flag back.
+                foreach (NodeBase logicalNode in node.ChildNodes)
+                    logicalNode.IsExpanded = false;
+                // A null data set skips matching, so every logical device is only left
+                // unchecked.
                 if (dataSet == null)
-                    return;
+                    continue;
                 foreach (FCDA fcda in dataSet.FCDA)
                 {
                     if (fcda.LdInst == node.Name)
@@ -899,7 +904,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
                         node.IsExpanded = true;
                         foreach (NodeBase logicalNode in node.ChildNodes) // поиск логического узла с именем LNInst из набора данных в списке логических узлов и их объектов данных
                         {
-                            logicalNode.IsExpanded = false;
                             // A logical node matches when its name equals Prefix + LnClass +
                             // LnInst. Null parts join as empty text, so an FCDA with Prefix null,
                             // LnClass "LLN0" and LnInst null matches the node "LLN0".
@@ -967,10 +971,10 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// </summary>
         public void RebuildDataSetFromTree()
         {
-            if (!isTreeCheckedByDataSet)
+            if (!isTreeCheckedByDataSet || selectedDataSet == null)
                 return;
-            // selectedDataSet is used with no null check. The guard above is the only thing that
-            // prevents this line from running during tree setup.
+            // The guard above keeps this line from running during tree setup or when no data
+            // set is selected.
             selectedDataSet.FCDA.Clear();
 
             foreach (NodeLD nodeLD in LDDevices.ChildNodes)
