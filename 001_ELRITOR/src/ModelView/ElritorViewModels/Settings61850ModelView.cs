@@ -328,6 +328,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
             var errors = new List<string>();
             var warnings = new List<string>();
 
+            // rptID must be unique across the whole IED, so one set serves every LD.
+            var rptIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (NodeLD ldNode in LDDevices.ChildNodes)
             {
                 var ln0 = ldNode.ChildNodes.OfType<NodeLN0>().FirstOrDefault();
@@ -366,9 +368,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
                 // --- B) Валидация ReportControl ---
                 var repNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                // This set is created for each LD, so rptID duplicates are detected only within
-                // one LN0, even though the message speaks of the whole IED.
-                var rptIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                 foreach (var rcb in reports)
                 {
@@ -455,7 +454,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         private void OnAddNewLogicalDeviceCommandExecuted(object p)
         {
             //Формируем ноуд логического устройства LD (ln0 + LPHD1)
-            var nodeLD = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count);
+            var nodeLD = new NodeLD(GetFreeLogicalDeviceName());
             var nodeLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var cloneLLno = _cidNodeTemplates.CloneNodeLN0(nodeLN0);
             cloneLLno.Name = "LLN0";
@@ -475,6 +474,14 @@ namespace ELRITOR.ModelView.ElritorViewModels
            
 
         public ICommand AddNewLogicalDevice { get; }
+
+        private string GetFreeLogicalDeviceName()
+        {
+            int index = LDDevices.ChildNodes.Count;
+            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + index))
+                index++;
+            return "LogicalDevice" + index;
+        }
         /// <summary>
         /// Проверка валидности данных перед добавлением нового логического устройства
         /// </summary>
@@ -482,9 +489,9 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// <returns></returns>
         private bool CanAddNewLogicalDeviceCommandExecuted(object p)
         {
-            // The LD limit is checked against the deserialised SCL, not the tree, so LDs added
-            // since the last load are not counted until export.
-            return SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+            // The LD limit is checked against the tree, so LDs added since the last load are
+            // counted.
+            return LDDevices.ChildNodes.Count < 64;
 
         }
         #endregion
@@ -497,7 +504,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// <param name="p"></param>
         private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            var nodeLD = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count);
+            var nodeLD = new NodeLD(GetFreeLogicalDeviceName());
             var nodeLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var cloneLLno = _cidNodeTemplates.CloneNodeLN0(nodeLN0);
             cloneLLno.Name = "LLN0";
@@ -522,7 +529,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// <returns></returns>
         private bool CanAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            return SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+            return LDDevices.ChildNodes.Count < 64;
 
         }
         #endregion
@@ -609,10 +616,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
         public void OnAddDataSetCommandExecuted(object p)
         {
             var newDataSet = new DataSet();
-            // The name is based on the count, e.g. with 2 data sets it is "DataSet3"; after a
-            // delete it can repeat an existing name. Assumes ChildNodes[0] of the selected LD is
+            // The name is based on the count, e.g. with 2 data sets it is "DataSet3"; names
+            // already taken are skipped. Assumes ChildNodes[0] of the selected LD is
             // LN0.
-            newDataSet.Name = "DataSet" + (((NodeLN0)(SelectedLogicalDevice.ChildNodes[0])).DataSet.Count + 1);
+            int dataSetIndex = ((NodeLN0)(SelectedLogicalDevice.ChildNodes[0])).DataSet.Count + 1;
+            while (((NodeLN0)(SelectedLogicalDevice.ChildNodes[0])).DataSet.Any(d => d.Name == "DataSet" + dataSetIndex))
+                dataSetIndex++;
+            newDataSet.Name = "DataSet" + dataSetIndex;
             ((NodeLN0)(SelectedLogicalDevice.ChildNodes[0])).DataSet.Add(newDataSet);
         }
         #endregion
@@ -1042,6 +1052,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             catch (Exception ex)
             {
                 model.Logger.Trace(ex.ToString());
+                model.SetErrorByPrepareToExport();
             }
         }
 
@@ -1071,11 +1082,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 logicalDevice.IsChecked = true;
                 logicalDevice.IsChecked = false;
                 logicalDevice.IsExpanded = false;
+                foreach (NodeBase nodeLN in logicalDevice.ChildNodes)
+                    nodeLN.IsExpanded = false;
                 if (dataSet == null)
                 {
-                    // With no data set the method returns after resetting only the first LD, and
-                    // the flag stays false, so rebuilds stay blocked until InitNodes runs again.
-                    return;
+                    // With no data set every LD is only reset, and the flag is restored at the
+                    // end.
+                    continue;
                 }
                 foreach (var fCDA in dataSet.FCDA)
                 {
@@ -1084,7 +1097,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
                         logicalDevice.IsExpanded = true;
                         foreach (NodeBase nodeLN in logicalDevice.ChildNodes)
                         {
-                            nodeLN.IsExpanded = false;
                             if (nodeLN.Name == BuildFcdaLnName(fCDA))
                             {
                                 nodeLN.IsExpanded = true;
@@ -1260,11 +1272,11 @@ namespace ELRITOR.ModelView.ElritorViewModels
             // programmatically, so the UpdateDataSet events they trigger do not rebuild the
             // selected data set mid-update. Without it the FCDA list would be cleared and refilled
             // from a half-restored tree.
-            if (!isTreeCheckedByDataSet)
+            if (!isTreeCheckedByDataSet || selectedDataSet == null)
                 return;
             // The selected data set is rebuilt from scratch on every checkbox change; its FCDA
-            // list holds only what is checked in the tree right now. SelectedDataSet must be
-            // non-null whenever the flag is true.
+            // list holds only what is checked in the tree right now. With no data set selected
+            // nothing is rebuilt.
             selectedDataSet.FCDA.Clear();
             foreach (NodeLD logicalDevice in LDDevices.ChildNodes)
             {
