@@ -179,7 +179,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             // Points numbered above this limit are skipped as inactive. When the second service
             // interface is enabled, one extra point past the configured LANs is checked too. For
             // example, InterfaceCount 1 gives a limit of 3.
-            int serviceInterface = eth.IsServ2Enabled ? eth.InterfaceCount + 1 : 1;
+            int serviceInterface = eth.IsServ2Enabled ? eth.InterfaceCount + 2 : eth.InterfaceCount + 1;
             foreach (var point in eth.EthernetPoints)
             {
                 // Null points are skipped, as are point number 0 and DHCP points, because only
@@ -384,7 +384,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// <summary>
         /// The parameter is the LAN number as a string from "1" to "4". That point takes the
         /// device's live IP, mask and gateway, and is switched to static by setting DHCPFlag to 0
-        /// so the copied values are the ones used. Any other value does nothing.
+        /// so the copied values are the ones used. Any other value, or a LAN with no point in the
+        /// config, does nothing.
         /// </summary>
         public void OnFixSettingsEthInterfaceCommandExecuted(object p)
         {
@@ -393,6 +394,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 switch (num)
                 {
                     case ("1"):
+                        if (Ethernet?.EthernetInterface?.Lan1Point == null) break;
                         Ethernet.EthernetInterface.Lan1Point.IPAddress = NetworkInterface.Ipaddres_1;
                         Ethernet.EthernetInterface.Lan1Point.SubnetMask = NetworkInterface.Mask_1;
                         Ethernet.EthernetInterface.Lan1Point.GatewayIPAddress = NetworkInterface.GateWay_1;
@@ -401,6 +403,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                         break;
 
                     case ("2"):
+                        if (Ethernet?.EthernetInterface?.Lan2Point == null) break;
                         Ethernet.EthernetInterface.Lan2Point.IPAddress = NetworkInterface.Ipaddres_2;
                         Ethernet.EthernetInterface.Lan2Point.SubnetMask = NetworkInterface.Mask_2;
                         Ethernet.EthernetInterface.Lan2Point.GatewayIPAddress = NetworkInterface.GateWay_2;
@@ -408,6 +411,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                         Ethernet.EthernetInterface.Lan2Point.UpdateDataView();
                         break;
                     case ("3"):
+                        if (Ethernet?.EthernetInterface?.Lan3Point == null) break;
                         Ethernet.EthernetInterface.Lan3Point.IPAddress = NetworkInterface.Ipaddres_3;
                         Ethernet.EthernetInterface.Lan3Point.SubnetMask = NetworkInterface.Mask_3;
                         Ethernet.EthernetInterface.Lan3Point.GatewayIPAddress = NetworkInterface.GateWay_3;
@@ -417,6 +421,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
 
                     case ("4"):
+                        if (Ethernet?.EthernetInterface?.Lan4Point == null) break;
                         Ethernet.EthernetInterface.Lan4Point.IPAddress = NetworkInterface.Ipaddres_4;
                         Ethernet.EthernetInterface.Lan4Point.SubnetMask = NetworkInterface.Mask_4;
                         Ethernet.EthernetInterface.Lan4Point.GatewayIPAddress = NetworkInterface.GateWay_4;
