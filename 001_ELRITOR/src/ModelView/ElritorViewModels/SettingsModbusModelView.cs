@@ -171,7 +171,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         private bool IsValidRange(uint min, uint max)
         {
             // Both bounds must fit a 16-bit Modbus address.
-            return min >= 0 && min <= 65535 && max >= 0 && max <= 65535;
+            return min >= 0 && min <= 65535 && max >= 0 && max <= 65535 && min <= max;
         }
 
         // команда - Сбросить фильтры
@@ -559,9 +559,9 @@ namespace ELRITOR.ModelView.ElritorViewModels
                                         break;
                                     }
                                     ushort throughAddress = (ushort)begin;
-                                    // Each start address is tested against the three version 0
-                                    // reserved ranges by CheckAvalibleAddress.
-                                    if (!CheckAvalibleAddress(throughAddress))
+                                    // Every register of the input is tested against the three
+                                    // version 0 reserved ranges by CheckAvalibleAddress.
+                                    if (!IsSpanAvalible(begin, input.RegisterCount))
                                     {
                                         validateSuccess = false;
                                         break;
@@ -635,6 +635,14 @@ namespace ELRITOR.ModelView.ElritorViewModels
             return !((value >= 1 && value <= 2) ||   // 0x1-0x2
                    (value >= 0x100 && value <= 0x1FF) || // 0x100-0x1FF
                    (value >= 0xFF00 && value <= 0xFFFF));  // 0xFF00-0xFFFF
+        }
+
+        private bool IsSpanAvalible(uint begin, int count)
+        {
+            for (uint a = begin; a < begin + (uint)Math.Max(count, 1); a++)
+                if (a > 65535 || !CheckAvalibleAddress((ushort)a))
+                    return false;
+            return true;
         }
 
         private static bool DoesOverlapWithReserved(ushort start, uint count, ushort reservedStart, ushort reservedEnd)
@@ -1104,10 +1112,10 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 // "Все". The single refresh at the end of the method rebuilds the view.
                 selectedModbusDevice = newIndex;
                 NotifyPropertyChanged(nameof(SelectedModbusDevice));
-                // The combo is recomputed on every read, so this notification makes it pick up the
-                // new device list.
-                NotifyPropertyChanged(nameof(ModbusServersCombo));
             }
+            // The combo is recomputed on every read, so this notification makes it pick up the
+            // new device list.
+            NotifyPropertyChanged(nameof(ModbusServersCombo));
 
             RefreshFilteredServers();
         }
