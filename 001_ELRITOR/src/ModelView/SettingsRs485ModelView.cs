@@ -60,6 +60,7 @@ namespace ELRITOR.ModelView
         {
             get
             {
+                ConfigurationDeviceMain previousConfig = SelectedConfig;
                 deviceClientsList.Clear();
                 foreach (var clientModbus in ModbusCli.ClientModbusList)
                 {
@@ -111,9 +112,18 @@ namespace ELRITOR.ModelView
 
                     }
                 }
-                SelectedConfig = deviceClientsList.FirstOrDefault();
+                SelectedConfig = deviceClientsList.FirstOrDefault(d => IsSameDevice(d, previousConfig)) ?? deviceClientsList.FirstOrDefault();
                 return deviceClientsList;
             }
+        }
+
+        private static bool IsSameDevice(ConfigurationDeviceMain device, ConfigurationDeviceMain other)
+        {
+            if (device is ConfigurationDeviceModbus modbus && other is ConfigurationDeviceModbus otherModbus)
+                return modbus.DeviceClient == otherModbus.DeviceClient;
+            if (device is ConfigurationDevice101 iec && other is ConfigurationDevice101 otherIec)
+                return iec.DeviceClient == otherIec.DeviceClient;
+            return false;
         }
 
         public List<TypeAndValue> ListProtocols
@@ -157,7 +167,7 @@ namespace ELRITOR.ModelView
             set
             {
                 rs485Settings = value;
-                NotifyPropertyChanged("RS485PortsSettings");
+                NotifyPropertyChanged("RS485Settings");
             }
         }
 
@@ -517,7 +527,7 @@ namespace ELRITOR.ModelView
         private bool IsValidRange(int min, int max)
         {
             return min >= 1 && min <= 65535 &&
-                   max >= 1 && max <= 65535;
+                   max >= 1 && max <= 65535 && min <= max;
         }
 
         public ICommand FilterByIncrementCommand { get; }
@@ -1568,7 +1578,7 @@ namespace ELRITOR.ModelView
                         deviceModel.Logger.Trace($"Ошибка при поиске. Переменная поиска: {isNeedToResearch}. \nОшибка: {ex}");
                     }
                 }
-                while (isNeedToResearch);
+                while (isNeedToResearch && IsSearchOnPortsStart && !deviceModel.IsOffline);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     IsSearchOnPortsStart = false;
@@ -1784,19 +1794,25 @@ namespace ELRITOR.ModelView
                     if (SelectedConfig is ConfigurationDeviceModbus configurationDevice)
                     {
                         CardDataDevice cardDataDevice = new CardDataDevice();
-                        configurationDevice.DeviceClient.CardData.ElementCardDataList.Clear();
                         _projectXaml.Device.BasicFunctionalSoftware.GetCardDataFromXml(cardDataDevice);
+                        var previousSignals = configurationDevice.DeviceClient.CardData.ElementCardDataList.ToList();
+                        configurationDevice.DeviceClient.CardData.ElementCardDataList.Clear();
                         if (CheckIsCanPasteCardData(cardDataDevice.ElementCardDataList))
                             configurationDevice.DeviceClient.CardData.ElementCardDataList = cardDataDevice.CloneCardData();
+                        else
+                            previousSignals.ForEach(configurationDevice.DeviceClient.CardData.ElementCardDataList.Add);
                         configurationDevice.UpdateData();
                     }
                     if (SelectedConfig is ConfigurationDevice101 configurationDevice101)
                     {
                         DeviceClient101 deviceClient101 = new DeviceClient101();
-                        configurationDevice101.DeviceClient.CardDataElements.Clear();
                         _projectXaml.Device.BasicFunctionalSoftware.GetCardDataFromXml101(deviceClient101);
+                        var previousSignals = configurationDevice101.DeviceClient.CardDataElements.ToList();
+                        configurationDevice101.DeviceClient.CardDataElements.Clear();
                         if (CheckIsCanPasteCardData(deviceClient101.CardDataElements))
                             configurationDevice101.DeviceClient.CardDataElements = deviceClient101.CloneCardData();
+                        else
+                            previousSignals.ForEach(configurationDevice101.DeviceClient.CardDataElements.Add);
                         configurationDevice101.UpdateData();
                     }
                 }
@@ -1833,9 +1849,12 @@ namespace ELRITOR.ModelView
                         {
                             // Десериализуем текст в объект CardDataList
                             var importedCardData = (CardDataDevice)XamlReader.Load(xmlReader);
+                            var previousSignals = configDeviceMobus.DeviceClient.CardData.ElementCardDataList.ToList();
                             configDeviceMobus.DeviceClient.CardData.ElementCardDataList.Clear();
                             if (CheckIsCanPasteCardData(importedCardData.ElementCardDataList))
                                 configDeviceMobus.DeviceClient.CardData.ElementCardDataList = importedCardData.CloneCardData();
+                            else
+                                previousSignals.ForEach(configDeviceMobus.DeviceClient.CardData.ElementCardDataList.Add);
                             configDeviceMobus.UpdateData();
                         }
                     }
@@ -1846,9 +1865,12 @@ namespace ELRITOR.ModelView
                         {
                             // Десериализуем текст в объект CardDataList
                             var importedCardData = (DeviceClient101)XamlReader.Load(xmlReader);
+                            var previousSignals = configDevice101.DeviceClient.CardDataElements.ToList();
                             configDevice101.DeviceClient.CardDataElements.Clear();
                             if (CheckIsCanPasteCardData(importedCardData.CardDataElements))
                                 configDevice101.DeviceClient.CardDataElements = importedCardData.CloneCardData();
+                            else
+                                previousSignals.ForEach(configDevice101.DeviceClient.CardDataElements.Add);
                             configDevice101.UpdateData();
                         }
                         configDevice101.UpdateData();
@@ -1892,7 +1914,8 @@ namespace ELRITOR.ModelView
             if (xamlType.TypeArguments != null && xamlType.TypeArguments.Any(t => !IsSupportedCardDataType(t)))
                 return false;
             var assembly = type.Assembly;
-            if (!assembly.GlobalAssemblyCache || assembly == typeof(object).Assembly)
+            byte[] publicKeyToken = assembly.GetName().GetPublicKeyToken();
+            if (publicKeyToken == null || publicKeyToken.Length == 0 || assembly == typeof(object).Assembly)
                 return true;
             return assembly == typeof(System.Xaml.XamlLanguage).Assembly && typeof(MarkupExtension).IsAssignableFrom(type);
         }
@@ -2114,6 +2137,11 @@ namespace ELRITOR.ModelView
                             newDeviceAddress = address;
                             break;
                         }
+                    }
+                    if (newDeviceAddress == 0)
+                    {
+                        deviceModel.SendMessageToBottomLine("Нет доступных адресов для нового устройства.", false, ColorBottomLine.Error);
+                        return;
                     }
                     DeviceClient newDevice = new DeviceClient();
                     newDevice.SettingsDevice.DeviceName = device.DeviceClient.SettingsDevice.DeviceName;
@@ -2465,6 +2493,10 @@ namespace ELRITOR.ModelView
                     return false;
 
                 if (item.Adress < minValue || item.Adress > maxValue)
+                    return false;
+
+                if (SerialLines.SerialLineConfigs.FirstOrDefault(r => r.InstanceNumber == item.PortNum)?.ApplicationProtocolCode > 2 &&
+                    (item.AdressASDU < minValueASDU || item.AdressASDU > maxValueASDU))
                     return false;
 
                 return true;
