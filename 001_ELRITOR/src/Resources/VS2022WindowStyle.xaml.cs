@@ -87,7 +87,7 @@ namespace ELRITOR.Resources
         {
             // SC_KEYMENU with a character argument asks Windows to open the system menu as if from
             // the keyboard.
-            sender.ForWindowFromTemplate(w => SendMessage(w.GetWindowHandle(), WM_SYSCOMMAND, (IntPtr)SC_KEYMENU, (IntPtr)0x7B));
+            sender.ForWindowFromTemplate(w => SendMessage(w.GetWindowHandle(), WM_SYSCOMMAND, (IntPtr)SC_KEYMENU, (IntPtr)' '));
 
 
         }
