@@ -113,11 +113,12 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
 
         private void TextBttnDrop(object sender, DragEventArgs e)
         {
-            // The drop takes the text payload as is; the value is not checked before it replaces
-            // the block's text.
+            // The drop takes the text payload as is; a drop without text leaves the block's text
+            // unchanged.
             string _textData = (string)e.Data.GetData("Text");
 
-            (sender as TextBlock).Text = _textData;
+            if (_textData != null)
+                (sender as TextBlock).Text = _textData;
             (sender as TextBlock).Background = Brushes.Transparent;
         }
 
@@ -194,9 +195,15 @@ namespace ELRITOR.View.AdditionalViews.SettingsAddViews
                     }
                     else
                     {
-                        // Names without a trailing number get "1" appended with no uniqueness
-                        // check.
-                        _newDataSet.Name += 1.ToString();
+                        // Names without a trailing number get the lowest unused number appended,
+                        // starting at 1.
+                        string prefix = _newDataSet.Name;
+                        int number = 1;
+                        while (((NodeLN0)modelView.SelectedLogicalDevice.ChildNodes[0]).IsNameIsExist(prefix + number.ToString()))
+                        {
+                            number++;
+                        }
+                        _newDataSet.Name = prefix + number.ToString();
                     }
 
                     ((NodeLN0)modelView.SelectedLogicalDevice.ChildNodes[0]).DataSet.Add(_newDataSet);
