@@ -79,9 +79,16 @@ namespace ELRITOR.View.ElritorDIN_Views.SettingsViews
             }
             else
             {
-                // A name with no trailing digits, or made of digits only, just gets "1" appended,
-                // and this name is not checked for duplicates.
-                copy.Name += "1";
+                // A name with no trailing digits, or made of digits only, gets a number appended,
+                // starting at 1 and raised until the name is unused.
+                string baseName = copy.Name;
+                int suffix = 1;
+                while (modelView.SelectedLogicalDevice.ChildNodes.OfType<NodeLN0>().First().IsNameIsExist(baseName + suffix.ToString()))
+                {
+                    suffix++;
+                }
+
+                copy.Name = baseName + suffix.ToString();
             }
 
             modelView.SelectedLogicalDevice.ChildNodes.OfType<NodeLN0>().First().DataSet.Add(copy);
