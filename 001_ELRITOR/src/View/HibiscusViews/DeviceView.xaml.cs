@@ -148,6 +148,7 @@ namespace ELRITOR.View.HibiscusViews
             ScrollViewer scrollViewer = GetScrollViewer(DataGridMonitoring);
             if (scrollViewer != null)
             {
+                scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
                 scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged;
             }
         }
