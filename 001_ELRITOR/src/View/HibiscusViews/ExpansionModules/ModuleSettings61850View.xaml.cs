@@ -79,13 +79,15 @@ namespace ELRITOR.View.HibiscusViews.ExpansionModules
 
         /// <summary>
         /// Replaces the target's text with the dropped string and clears the DragEnter highlight;
-        /// the cast assumes the handler is only attached to TextBlocks.
+        /// a drop without text leaves the text as it was. The cast assumes the handler is only
+        /// attached to TextBlocks.
         /// </summary>
         private void TextBttnDrop(object sender, DragEventArgs e)
         {
             var description = (string)e.Data.GetData("Text");
 
-            (sender as TextBlock).Text = description;
+            if (description != null)
+                (sender as TextBlock).Text = description;
             (sender as TextBlock).Background = (SolidColorBrush)Brushes.Transparent;
         }
 
@@ -170,8 +172,15 @@ namespace ELRITOR.View.HibiscusViews.ExpansionModules
                     else
                     {
                         // With no trailing number a "1" is appended, so "Main" becomes "Main1";
-                        // uniqueness is not checked on this branch.
-                        newdDataSet.Name += 1;
+                        // the number is raised until the name is unused.
+                        string baseName = newdDataSet.Name;
+                        int num = 1;
+                        while (modelView.SCL.IED.AccessPoint.Server.LDevice[0].LN0.IsNameIsExist(baseName + num))
+                        {
+                            num++;
+                        }
+
+                        newdDataSet.Name = baseName + num;
                     }
 
                     modelView.SCL.IED.AccessPoint.Server.LDevice[0].LN0.DataSet.Add(newdDataSet);
