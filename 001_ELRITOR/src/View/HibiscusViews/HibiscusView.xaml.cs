@@ -336,7 +336,8 @@ namespace ELRITOR.View.HibiscusViews
                     MainDevicePage.IsChecked = true;
                     // Records whether the functional control page changed anything so a config
                     // upload can follow after leaving it.
-                    modelView.NeedUploadConfigAfterEscapeFCandC = functionalControlView.viewModel.SomeChangedInFCandC;
+                    if (functionalControlView != null)
+                        modelView.NeedUploadConfigAfterEscapeFCandC = functionalControlView.viewModel.SomeChangedInFCandC;
                 }
             });
         }
@@ -416,6 +417,7 @@ namespace ELRITOR.View.HibiscusViews
             var scrollViewer = GetScrollViewer(DataGridMonitoring);
             if (scrollViewer != null)
             {
+                scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
                 scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged;
             }
         }
