@@ -91,7 +91,8 @@ namespace ELRITOR.View.HibiscusViews.SettingsViews
         {
             // Data is read as Text, while DragEnter and DragOver check StringFormat.
             var buttonString = (string)e.Data.GetData(DataFormats.Text);
-            (sender as TextBlock).Text = buttonString;
+            if (buttonString != null)
+                (sender as TextBlock).Text = buttonString;
 
             (sender as TextBlock).Background = Brushes.Transparent;
         }
@@ -175,9 +176,15 @@ namespace ELRITOR.View.HibiscusViews.SettingsViews
                     }
                     else
                     {
-                        // Without a trailing number, "1" is appended without checking for a
-                        // duplicate. Copying "Main" gives "Main1" even if "Main1" already exists.
-                        newDataSet.Name += 1.ToString();
+                        // Without a trailing number, a number starting at 1 is appended and
+                        // incremented until the name is free. Copying "Main" gives "Main2" if "Main1" already exists.
+                        string baseName = newDataSet.Name;
+                        int suffix = 1;
+                        while (modelView.SelectedLogicalDevice.ChildNodes.OfType<NodeLN0>().First().IsNameIsExist(baseName + suffix.ToString()))
+                        {
+                            suffix++;
+                        }
+                        newDataSet.Name = baseName + suffix.ToString();
                     }
                     modelView.SelectedLogicalDevice.ChildNodes.OfType<NodeLN0>().First().DataSet.Add(newDataSet);
                 }
