@@ -45,7 +45,7 @@ namespace Configuration.Sections
             headArr[7] = deviceCount;
             Array.Copy(BitConverter.GetBytes(TransitionDelay), 0, headArr, 8, 2);
             Array.Copy(BitConverter.GetBytes(ResponseTimeout), 0, headArr, 10, 2);
-            Array.Copy(BitConverter.GetBytes(NextDeviceDelay), 0, headArr, 12, 2);
+            Array.Copy(BitConverter.GetBytes(NextDeviceDelay), 0, headArr, 12, 4);
             Array.Copy(nameArr, 0, headArr, 16, nameArr.Length);
             return headArr;
         }
