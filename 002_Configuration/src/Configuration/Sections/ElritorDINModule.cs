@@ -9,6 +9,7 @@
 using Helpers;
 using DeviceConfiguration.Utils;
 using System;
+using System.Collections.Generic;
 
 namespace Configuration.Sections
 {
@@ -112,7 +113,14 @@ namespace Configuration.Sections
             // BitConverter uses the machine's byte order, the same order ToByteArray writes with.
             DeadRangePercent = BitConverter.ToUInt16(bytes, offset + 4);
             // These are derived from the type on load and are not part of the record.
-            ImageKey = ElritorDinModuleInfo.GetImageKey(Type);
+            try
+            {
+                ImageKey = ElritorDinModuleInfo.GetImageKey(Type);
+            }
+            catch (KeyNotFoundException)
+            {
+                ImageKey = null;
+            }
             DescriptionShort = GetShortDescriptionByType(Type);
         }
 
