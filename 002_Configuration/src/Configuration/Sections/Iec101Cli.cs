@@ -163,14 +163,14 @@ namespace Configuration.Sections
                     {
                         foreach (var cardDataElement in deviceClient.CardDataElements)
                         {                           
-                            if (cardDataElement is ElementTSData elementTSData && type == 1) 
+                            if (cardDataElement is ElementTSData elementTSData && type == 1 && elementTSData.TypeASDU == 1) 
                             {                                
                                 foreach (var telemetryElement101 in elementTSData.TeleElements)
                                 {
                                     result.Add(telemetryElement101.SignalIdentifier & 0xFFFF00FF);
                                 }
                             }                           
-                            if (cardDataElement is ElementTSData elementTSData1 && type == 4) 
+                            if (cardDataElement is ElementTSData elementTSData1 && type == 4 && elementTSData1.TypeASDU == 2) 
                             {                              
                                 foreach (var telemetryElement101 in elementTSData1.TeleElements)
                                 {
