@@ -18,7 +18,7 @@ namespace Configuration.Sections
             if (error != CfgResultCode.SUCCESS)
                 return error;
 
-            offset = offset + SettingsServerIec101.FullLength;
+            offset = offset + BitConverter.ToUInt16(bytes, offset + 4);
             for (int i = 0; i < SettingsServerIec101.ParameterGroupCount; i++)
             {
                 ConfigurationGroup pg = new ConfigurationGroup();
@@ -69,7 +69,7 @@ namespace Configuration.Sections
             {
                 foreach (CardDataElementIec item in group)
                 {
-                    if (item.ActivityIndicator != 0 && item.ElementAddress != 0)
+                    if (item.ActivityIndicator == 1 && item.ElementAddress != 0)
                     {
                         toByteArray[offset++] = item.ElementTypeIdentifier;
                         Array.Copy(BitConverter.GetBytes(item.ElementAddress), 0, toByteArray, offset, sizeof(uint));
