@@ -17,7 +17,7 @@ namespace Configuration.Sections
 
       if (Result != CfgResultCode.SUCCESS) return Result;
 
-      offset += SettingsServerIec104.FullLength;
+      offset += BitConverter.ToUInt16(bytes, offset + 4);
 
       for (int i = 0; i < SettingsServerIec104.ParameterGroupCount; i++)
       {
@@ -79,7 +79,7 @@ namespace Configuration.Sections
       {
         foreach (var signal in group)
         {
-          if (signal.ActivityIndicator == 0 || signal.ElementAddress == 0)
+          if (signal.ActivityIndicator != 1 || signal.ElementAddress == 0)
             continue;
 
           bytes[offset++] = signal.ElementTypeIdentifier;
