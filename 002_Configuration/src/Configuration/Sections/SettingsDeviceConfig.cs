@@ -140,9 +140,10 @@ namespace Configuration.Sections
                 LogDownloadPermissions = CreateDefaultLogPermissions();
                 if (old != null)
                 {
+                    var start = old.Count - Math.Min(old.Count, LogPermissionsCount);
                     for (int i = 0; i < Math.Min(old.Count, LogPermissionsCount); i++)
                     {
-                        LogDownloadPermissions[i].Allowed = old[i].Allowed;
+                        LogDownloadPermissions[i].Allowed = old[start + i].Allowed;
                     }
                 }
             }
