@@ -125,7 +125,7 @@ namespace DeviceConfiguration.Sections
             {
                 // The cast truncates, so 2.5 s stores 2500 and 0.0015 s stores 1.
                 TFilter = (uint)(value * 1000);// міс
-                NotifyPropertyChanged("TrespSeconds");
+                NotifyPropertyChanged("TFilterSec");
             }
         }
         public uint TFilterMS
