@@ -192,20 +192,28 @@ namespace DeviceConfiguration.Sections
             bytes[11] = BfpoVersion[1];
             //Заполнение строкового поля имя устройства
             byte[] arrDevName = Encoding.UTF8.GetBytes(DevName);
-            // At most 199 bytes are copied, so each 200-byte field ends with at least one null; a
-            // 250-byte name keeps its first 199 bytes.
-            Array.Copy(arrDevName, 0, bytes, 12, Math.Min(arrDevName.Length, 199));
+            // At most 199 bytes are copied, ending on a whole character, so each 200-byte field ends
+            // with at least one null; a 250-byte name keeps at most its first 199 bytes.
+            Array.Copy(arrDevName, 0, bytes, 12, Utf8Cut(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Organization);
-            Array.Copy(arrDevName, 0, bytes, 212, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 212, Utf8Cut(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Object);
-            Array.Copy(arrDevName, 0, bytes, 412, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 412, Utf8Cut(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(AccessionName);
-            Array.Copy(arrDevName, 0, bytes, 612, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 612, Utf8Cut(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Notes);
-            Array.Copy(arrDevName, 0, bytes, 812, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 812, Utf8Cut(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Manufacturer);
-            Array.Copy(arrDevName, 0, bytes, 1012, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 1012, Utf8Cut(arrDevName, 199));
             return bytes;
+        }
+
+        private static int Utf8Cut(byte[] arr, int max)
+        {
+            if (arr.Length <= max) return arr.Length;
+            int n = max;
+            while (n > 0 && (arr[n] & 0xC0) == 0x80) n--;
+            return n;
         }
 
 
