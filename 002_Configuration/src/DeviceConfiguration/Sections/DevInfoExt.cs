@@ -196,19 +196,30 @@ namespace DeviceConfiguration.Sections
             //Заполнение строкового поля имя устройства
             byte[] arrDevName = Encoding.UTF8.GetBytes(DevName);
             // Copying 199 bytes at most keeps a trailing null in each 200-byte field; longer text
-            // is cut to its first 199 bytes.
-            Array.Copy(arrDevName, 0, bytes, 15, Math.Min(arrDevName.Length, 199));
+            // is cut at a character boundary within its first 199 bytes.
+            Array.Copy(arrDevName, 0, bytes, 15, Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Organization);
-            Array.Copy(arrDevName, 0, bytes, 215, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 215, Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Object);
-            Array.Copy(arrDevName, 0, bytes, 415, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 415, Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(AccessionName);
-            Array.Copy(arrDevName, 0, bytes, 615, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 615, Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Notes);
-            Array.Copy(arrDevName, 0, bytes, 815, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 815, Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Manufacturer);
-            Array.Copy(arrDevName, 0, bytes, 1015, Math.Min(arrDevName.Length, 199));
+            Array.Copy(arrDevName, 0, bytes, 1015, Utf8Length(arrDevName, 199));
             return bytes;
+        }
+
+        /// <summary>
+        /// Number of bytes to copy, at most max, without splitting a UTF-8 character.
+        /// </summary>
+        private static int Utf8Length(byte[] data, int max)
+        {
+            if (data.Length <= max) return data.Length;
+            int len = max;
+            while (len > 0 && (data[len] & 0xC0) == 0x80) len--;
+            return len;
         }
 
     }
