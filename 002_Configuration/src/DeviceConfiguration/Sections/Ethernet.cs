@@ -85,6 +85,7 @@ namespace DeviceConfiguration.Sections
             byte[] tmpData = Encoding.UTF8.GetBytes(pointNames);
             offset += EthernetInterface.MinSectionSize + EthernetInterface.EthernetPointSize * EthernetInterface.EthernetPoints.Count + tmpData.Length;
 
+            PollChannel.Clear();
             for (int i = 0; i < EthernetInterface.PollingChannelCount; i++)
             {
                 PollChannel.Add(PollingChannel.FromByteArray(bytes, offset));
