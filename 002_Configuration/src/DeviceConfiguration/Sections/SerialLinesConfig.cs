@@ -108,8 +108,9 @@ namespace DeviceConfiguration.Sections
                     case 3:
                         return "IEC-101 (master)";
                     case 4:
+                        return "IEC-101 (slave) №1";
                     case 7:
-                        return "IEC-101 (slave)";
+                        return "IEC-101 (slave) №2";
                     case 5:
                         return "IEC-103 (master)";
                     case 6:
@@ -169,6 +170,7 @@ namespace DeviceConfiguration.Sections
                         return "Настройка клиента";
                     case 2:
                     case 4:
+                    case 7:
                         return "Настройка сервера";
                     case 6:
                         return "Настройка клиента/TCP-канала";
@@ -356,6 +358,7 @@ namespace DeviceConfiguration.Sections
         public void SetSettings(SerialLinesConfig config)
         {
             SpeedBOD = config.SpeedBOD;
+            DataBits = config.DataBits;
             Parity = config.Parity;
             StopBits = config.StopBits;
             TeleControlFlag = config.TeleControlFlag;
