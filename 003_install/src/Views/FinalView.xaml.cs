@@ -95,13 +95,14 @@ namespace install.Views
                     await Task.Delay(1000);
                 
                 // Reached only when nothing threw. A missing executable makes Process.Start throw,
-                // the message goes to the console, and the app stays open with the button
-                // disabled.
+                // the message is shown in a message box, and the app then shuts down from the
+                // catch block.
                 Application.Current.Shutdown();
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Ошибка: " + ex.Message);
+                MessageBox.Show("Ошибка: " + ex.Message);
+                Application.Current.Shutdown();
             }
         }
     }
