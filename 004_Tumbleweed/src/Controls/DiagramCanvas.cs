@@ -222,11 +222,11 @@ namespace Tumbleweed.Controls {
         /// <param name="pixelFormat">Формат цветности.</param>
         /// <returns></returns>
         public ImageSource GetImageSource(double dpiX, double dpiY, PixelFormat pixelFormat) {
-            // The bitmap size is the render size truncated to whole pixels. At 96 dpi, rtb.Width
-            // and rtb.Height equal those pixel counts, so the crop keeps the whole image.
+            // The bitmap size is the render size truncated to whole pixels. The crop uses the
+            // bitmap's pixel counts, so it keeps the whole image at any dpi.
             var rtb = new RenderTargetBitmap((int)RenderSize.Width, (int)RenderSize.Height, dpiX, dpiY, pixelFormat);
             rtb.Render(this);
-            return new CroppedBitmap(rtb, new Int32Rect(0, 0, (int)rtb.Width, (int)rtb.Height));
+            return new CroppedBitmap(rtb, new Int32Rect(0, 0, rtb.PixelWidth, rtb.PixelHeight));
         }
         /// <summary>
         /// Рендер сетки.
@@ -281,7 +281,8 @@ namespace Tumbleweed.Controls {
                                 newGraphicalElement = DiagramGraphicalElementViewModel.CreateTextBox(vm);
                                 break;
                             default:
-                                break;
+                                e.Handled = true;
+                                return;
                         }
                         startLeft = mouseClickPoint.X;
                         startTop = mouseClickPoint.Y;
@@ -396,8 +397,12 @@ namespace Tumbleweed.Controls {
                                 newGraphicalElement.Height = Math.Abs(newy);
                                 if(newx < 0)
                                     newGraphicalElement.Left = startLeft + newx;
+                                else
+                                    newGraphicalElement.Left = startLeft;
                                 if(newy < 0)
                                     newGraphicalElement.Top = startTop + newy;
+                                else
+                                    newGraphicalElement.Top = startTop;
                             } else {
                                 // If the button is already up when a move arrives, the shape is
                                 // committed here without the minimum-size check that OnMouseUp
