@@ -256,6 +256,7 @@ namespace Tumbleweed.Controls {
         private void EditorCanvas_MouseWheel(object sender, EventArgs e) {
             var wheelEventArgs = e as MouseWheelEventArgs;
             if(wheelEventArgs is not null) {
+                wheelEventArgs.Handled = true;
                 // With Ctrl held, the wheel scrolls vertically instead of zooming; a positive
                 // delta lowers the offset and moves the view up.
                 if(Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)) {
