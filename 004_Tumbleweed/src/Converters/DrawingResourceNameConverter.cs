@@ -46,7 +46,13 @@ namespace Tumbleweed.Converters
     /// </summary>
     DrawingGroup ApplyPenAndBrushToDrawingGroup(DrawingGroup drawingGroup, Brush brush)
     {
-      DrawingGroup newDrawingGroup = new DrawingGroup();
+      DrawingGroup newDrawingGroup = new DrawingGroup
+      {
+        Transform = drawingGroup.Transform,
+        ClipGeometry = drawingGroup.ClipGeometry,
+        Opacity = drawingGroup.Opacity,
+        OpacityMask = drawingGroup.OpacityMask
+      };
       foreach (Drawing drawing in drawingGroup.Children)
       {
         if (drawing is DrawingGroup)
