@@ -30,9 +30,10 @@ namespace Tumbleweed.Converters
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      // The cast truncates toward zero, so 0.0019 seconds gives 1 ms, not 2.
-      int ms = (int) (double.Parse((string) FloatingPointNumberStringConverter.Instance.Convert(value, null, null,
-        culture), culture.NumberFormat) * MsPerSecond);
+      // The cast truncates toward zero, so 0.0019 seconds gives 1 ms, not 2. The product is first
+      // rounded to six decimals, so 1.005 seconds gives 1005 ms despite the binary error.
+      int ms = (int) Math.Round(double.Parse((string) FloatingPointNumberStringConverter.Instance.Convert(value, null, null,
+        culture), culture.NumberFormat) * MsPerSecond, 6);
       return ms < 0 ? 0 : ms;
     }
   }
