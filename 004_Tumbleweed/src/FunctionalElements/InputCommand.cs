@@ -402,10 +402,7 @@ namespace Tumbleweed.FunctionalElements
                     {
                         ;
                     }
-                    if (index < ComparisonOperators.Length)
-                    {
-                        index++;
-                    }
+                    index = index < ComparisonOperators.Length ? index + 1 : 0;
                 }
                 return (byte)index;
             }
