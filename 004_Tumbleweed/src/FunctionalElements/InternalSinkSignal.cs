@@ -164,7 +164,7 @@ namespace Tumbleweed.FunctionalElements
             base.CopyTo(obj);
             ((InternalSinkSignal)obj).NumberOfInternalOutput = numberOfInternalOutput;
             ((InternalSinkSignal)obj).NumberOfDiagram = numberOfDiagram;
-            ((InternalSinkSignal)obj).AssociatedInputs = AssociatedInputs;
+            ((InternalSinkSignal)obj).AssociatedInputs = new List<InternalSourceSignal>(AssociatedInputs);
         }
 
         /// <summary>
