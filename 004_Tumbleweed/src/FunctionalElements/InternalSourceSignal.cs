@@ -118,14 +118,14 @@ namespace Tumbleweed.FunctionalElements
         }
 
         /// <summary>
-        /// Only the object reference is copied, not associatedOutputGuid, so the copy reports
-        /// Guid.Empty from AssociatedOutputId while still holding the sink.
+        /// The link is copied through AssociatedOutput, so the copy also takes the sink's Id
+        /// and its invalid mark follows the link.
         /// </summary>
         public override void CopyTo(FunctionalElement obj)
         {
             base.CopyTo(obj);
 
-            ((InternalSourceSignal)obj).associatedOutput = associatedOutput;
+            ((InternalSourceSignal)obj).AssociatedOutput = associatedOutput;
         }
 
         #region XML serialization
