@@ -35,7 +35,7 @@ namespace Tumbleweed.Helpers
             bool result = false;
             RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\v4\\Full");
 
-            if (key != null && Int32.TryParse(key.GetValue("Release").ToString(), out int release))
+            if (key != null && Int32.TryParse(key.GetValue("Release")?.ToString(), out int release))
             {
                 if (dictionary.TryGetValue(major * 100 + middle * 10 + minor, out int minimalRelease))
                 {
@@ -43,6 +43,7 @@ namespace Tumbleweed.Helpers
                 }
             }
 
+            key?.Dispose();
             return result;
         }
     }
