@@ -4,13 +4,15 @@
  * Project into the view model, selects the first diagram and clears the unsaved-changes flag,
  * while PrepareProjectForSaving asks the view model to build a Project back and clears the flag on
  * success. UpdateAlgorithmState forwards live device state to the view model. Each Async method
- * just runs its synchronous twin through Task.Run. Changes are reported through PropertyChanged so
+ * runs its synchronous twin through Task.Run, except OpenProjectAsync, which runs it on the page's
+ * dispatcher. Changes are reported through PropertyChanged so
  * WPF bindings can follow the dirty flag, operation mode and selected diagram.
  */
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using Tumbleweed.Controls;
 using Tumbleweed.ViewModels;
 
@@ -278,9 +280,9 @@ namespace Tumbleweed.Models
 
         public Task OpenProjectAsync(Project project, CancellationToken cancellationToken)
         {
-            // Runs OpenProject on a thread-pool thread; the token stops the work only if it is
-            // cancelled before the task starts, since OpenProject itself never checks it.
-            return Task.Run(action: () => { OpenProject(project); }, cancellationToken);
+            // Runs OpenProject on the page's dispatcher thread; the token stops the work only if it
+            // is cancelled before the operation starts, since OpenProject itself never checks it.
+            return projectEditor.DeviceEditor.Dispatcher.InvokeAsync(() => { OpenProject(project); }, DispatcherPriority.Normal, cancellationToken).Task;
         }
 
         public Project PrepareProjectForSaving(bool ignoreCompileErrors = false)
