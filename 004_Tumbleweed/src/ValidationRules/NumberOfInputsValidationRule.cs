@@ -14,7 +14,7 @@ namespace Tumbleweed.ValidationRules
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            ValidationResult result = new ValidationResult(false, "Число должно быть в диапазоне от 2 до 10");
+            ValidationResult result = new ValidationResult(false, "Число должно быть в диапазоне от 2 до 9");
             int val;
             if (int.TryParse(value.ToString(), out val) && val > 1 && val < 10)
             {
