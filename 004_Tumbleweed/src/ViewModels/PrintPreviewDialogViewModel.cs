@@ -24,7 +24,7 @@ namespace Tumbleweed.ViewModels
     internal sealed class PrintPreviewDialogViewModel : INotifyPropertyChanged
     {
         // Масштабирование диаграммы при печати.
-        public const double DiagramScaleStep = 10.0;
+        public const double DiagramScaleStep = 0.1;
 
         // Выбранная очередь печати.
         private int selectedPrintQueueIndex = -1;
@@ -145,7 +145,7 @@ namespace Tumbleweed.ViewModels
 
         /// <summary>
         /// Applied to both axes of every image. Each step method moves it by DiagramScaleStep, so
-        /// one increment from the initial 1.0 gives 11.0. Setting the same value again does not
+        /// one increment from the initial 1.0 gives 1.1. Setting the same value again does not
         /// rebuild.
         /// </summary>
         public double DiagramScale
@@ -208,9 +208,10 @@ namespace Tumbleweed.ViewModels
             {
                 PrintQueues.Add(printQueue);
             }
-            // The field starts at -1, so this assignment always runs the setter and builds the
-            // first preview.
-            SelectedPrintQueueIndex = 0;
+            // The field starts at -1, so when any queue exists this assignment runs the setter
+            // and builds the first preview.
+            if (PrintQueues.Count > 0)
+                SelectedPrintQueueIndex = 0;
         }
 
         public void UpdateDocument()
