@@ -117,6 +117,7 @@ namespace Tumbleweed.ViewModels
             // With 3 binary and 2 analog inputs, the first remote-control signal gets index 5.
             int signalCount = 0;
 
+            GroupNamesCollection.Clear();
             BinaryInputCollection.Clear();
             
             // A null list in the project is skipped, which leaves that kind empty after the clear.
