@@ -45,7 +45,7 @@ namespace ModbusLib
             int pduFrameLenght = 5;
             request = new byte[pduFrameLenght];
 
-            if (count <= NumberOfRegistersCanBeReadAtOnce)
+            if (count <= ((mB_Functions == MB_Functions.MB_READ_COILS || mB_Functions == MB_Functions.MB_READ_DISCRETE_INPUTS) ? 2000 : NumberOfRegistersCanBeReadAtOnce))
             {
                 switch (mB_Functions)
                 {
