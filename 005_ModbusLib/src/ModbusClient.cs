@@ -81,8 +81,14 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    Unlock();
+                    try
+                    {
+                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+                    }
+                    finally
+                    {
+                        Unlock();
+                    }
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -106,8 +112,14 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    Unlock();
+                    try
+                    {
+                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+                    }
+                    finally
+                    {
+                        Unlock();
+                    }
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -132,8 +144,14 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    Unlock();
+                    try
+                    {
+                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+                    }
+                    finally
+                    {
+                        Unlock();
+                    }
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -157,8 +175,14 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    Unlock();
+                    try
+                    {
+                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+                    }
+                    finally
+                    {
+                        Unlock();
+                    }
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -181,8 +205,14 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    Unlock();
+                    try
+                    {
+                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+                    }
+                    finally
+                    {
+                        Unlock();
+                    }
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         if (registerValue != ModbusConvert.ToUInt16(response, 3, SwapFormat.LittleEndianByteSwap))
@@ -205,8 +235,14 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    MB_Error = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    Unlock();
+                    try
+                    {
+                        MB_Error = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+                    }
+                    finally
+                    {
+                        Unlock();
+                    }
                     if (MB_Error == MB_ErrorCodes.NO_ERROR)
                     {
                         if (registerValue.Length != ModbusConvert.ToUInt16(response, 3, SwapFormat.LittleEndianByteSwap))
@@ -223,13 +259,19 @@ namespace ModbusLib
 
         public MB_ErrorCodes ExecuteUserFunction(MB_SubFunctions mB_SubFunctions, byte[] val, out byte[] receiveData)
         {
-            transactionNumberUserFunction++;
             receiveData = null;
             MB_ErrorCodes MB_Error = MB_ErrorCodes.MUTEX_LOCK_TIMEOUT;
             if (Lock())
             {
-                MB_Error = ModbusFunc0x41.ExecuteFunc0x41(Transport, DeviceAddress, mB_SubFunctions, transactionNumberUserFunction, val, out receiveData, Timeout_ms);
-                Unlock();
+                transactionNumberUserFunction++;
+                try
+                {
+                    MB_Error = ModbusFunc0x41.ExecuteFunc0x41(Transport, DeviceAddress, mB_SubFunctions, transactionNumberUserFunction, val, out receiveData, Timeout_ms);
+                }
+                finally
+                {
+                    Unlock();
+                }
             }
 
             return MB_Error;
