@@ -254,7 +254,7 @@ namespace ModbusLib
                     }
                 } while (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR && responseTransactionNumber != transactionNumber && (attemptCounter > 0));
 
-                if (attemptCounter == 0) mB_ErrorCodes = MB_ErrorCodes.WRONG_TRANSACTION_NUMBER;
+                if (attemptCounter == 0 && responseTransactionNumber != transactionNumber) mB_ErrorCodes = MB_ErrorCodes.WRONG_TRANSACTION_NUMBER;
             }
 
             return mB_ErrorCodes;
