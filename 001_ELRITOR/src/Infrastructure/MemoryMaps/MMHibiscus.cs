@@ -229,7 +229,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
         /// <summary>
         /// Writes the password as seven registers starting at 0x0132. The UTF-8 bytes are taken in
-        /// pairs, the first byte going into the high half. Example: "ab" gives 0x6162.
+        /// pairs, the first byte going into the low half. Example: "ab" gives 0x6261.
         /// </summary>
         public MB_ErrorCodes SetAccesLevel(string pass)
         {
@@ -238,9 +238,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             // The address is written as is, without GetActualAddressCardData, unlike the reads in
             // this class.
             byte[] arrayByte = Encoding.UTF8.GetBytes(pass);
-            // An odd trailing byte is dropped because the loop stops at Length / 2. More than 14
-            // bytes would overrun regs and throw.
-            for (int i = 0; i < arrayByte.Length / 2; i++)
+            // An odd trailing byte is padded with a zero byte; bytes past 14 are not sent.
+            Array.Resize(ref arrayByte, arrayByte.Length + arrayByte.Length % 2);
+            for (int i = 0; i < Math.Min(arrayByte.Length / 2, regs.Length); i++)
             {
                 regs[i] = ModbusConvert.ToUInt16(new byte[] { arrayByte[i * 2 + 1], arrayByte[i * 2] }, 0, SwapFormat.LittleEndianByteSwap);
             }
