@@ -753,7 +753,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         }
 
         /// <summary>
-        /// Reads 512 registers from 0xA200 in 5 requests: four of 125 and a last one of 12. The
+        /// Reads 512 registers from 0xA200 in 5 requests: four of 124 and a last one of 16. The
         /// address is used as is, without translation, and a failed chunk leaves its entries at 0.
         /// </summary>
         public float[] GetStateFLAO()
@@ -764,22 +764,20 @@ namespace ELRITOR.Infrastructure.MemoryMaps
             int numReg = 5;
             for (int numRequest = 0; numRequest < numReg; numRequest++)
             {
-                // 125 registers per request stays within the Modbus limit of 125 registers for a
-                // single holding-register read.
-                ushort dataShift = (ushort)125;
+                // 124 registers per request stays within the Modbus limit of 125 registers for a
+                // single holding-register read and keeps each float within one request.
+                ushort dataShift = (ushort)124;
                 if (numRequest == numReg - 1)
                 {
-                    dataShift = (ushort)(512 - numRequest * 125);
+                    dataShift = (ushort)(512 - numRequest * 124);
                 }
                 ushort countRegisters = dataShift;
-                ushort faultStatusAddress = (ushort)(FLAOStateAddress + numRequest * 125);
+                ushort faultStatusAddress = (ushort)(FLAOStateAddress + numRequest * 124);
                 if (modbus.ReadHoldingRegisters(faultStatusAddress, countRegisters, out byte[] statusBytes) == MB_ErrorCodes.NO_ERROR)
                 {
                     if (statusBytes.Length == countRegisters * 2)
                     {
-                        // A 125-register chunk holds 250 bytes, so 62 floats. The odd trailing
-                        // register is ignored, and each later chunk restarts on a float boundary
-                        // of its own.
+                        // A 124-register chunk holds 248 bytes, so 62 floats.
                         int countAO = statusBytes.Length / 4;
                         for (int j = 0; j < countAO; j++)
                         {
@@ -787,9 +785,8 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
                             if (firstAddressByte + 3 < statusBytes.Length)
                             {
-                                // Chunk n fills indexes n*62 onward, so the full read covers
-                                // indexes 0..250 only. The last chunk supplies 3 floats, at
-                                // 248..250.
+                                // Chunk n fills indexes n*62 onward. The last chunk supplies 8
+                                // floats, at 248..255.
                                 fLAO[numRequest * 62 + j] = ModbusConvert.ToSingle(statusBytes, firstAddressByte, SwapFormat.LittleEndianByteSwap);
                             }
                         }
