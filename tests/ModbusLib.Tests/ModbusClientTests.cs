@@ -61,6 +61,14 @@ namespace ModbusLib.Tests
         }
 
         [Fact]
+        public void Tcp_ReadsMoreDiscreteInputsThanRegisterLimit()
+        {
+            Assert.Equal(MB_ErrorCodes.NO_ERROR, tcp.ReadInputStatus(0, 200, out byte[] inputs));
+            Assert.Equal(25, inputs.Length);
+            Assert.Equal(new byte[] { 0, 0, 1, 0, 2, 0 }, inputs[..6]);
+        }
+
+        [Fact]
         public void UserFunction_ShortReply()
         {
             Assert.Equal(MB_ErrorCodes.NO_ERROR, tcp.ExecuteUserFunction(MB_SubFunctions.MB_READING_PARAMETERS, ReadParametersRequest(2), out byte[] data));
@@ -162,6 +170,31 @@ namespace ModbusLib.Tests
             var client = new ModbusClient("127.0.0.1", ((IPEndPoint)fake.LocalEndpoint).Port);
             Assert.True(client.Connect());
             Assert.Equal(MB_ErrorCodes.WRONG_TRANSACTION_NUMBER, client.ReadHoldingRegisters(0, 1, out _));
+            client.Disconnect();
+            fake.Stop();
+        }
+
+        [Fact]
+        public void UserFunction_MatchingReplyOnLastAttempt_IsAccepted()
+        {
+            var fake = new TcpListener(IPAddress.Loopback, 0);
+            fake.Start();
+            new Thread(() =>
+            {
+                // Answers three times, the first two with a stale 0x41 transaction number
+                using var peer = fake.AcceptTcpClient();
+                var stream = peer.GetStream();
+                for (int stale = 2; stale >= 0; stale--)
+                {
+                    byte[] request = new byte[11];
+                    stream.ReadExactly(request);
+                    stream.Write([.. request[..5], 6, 1, 0x41, request[8], (byte)(request[9] - stale), 1, 0]);
+                }
+            }) { IsBackground = true }.Start();
+
+            var client = new ModbusClient("127.0.0.1", ((IPEndPoint)fake.LocalEndpoint).Port);
+            Assert.True(client.Connect());
+            Assert.Equal(MB_ErrorCodes.NO_ERROR, client.ExecuteUserFunction(MB_SubFunctions.MB_READING_PARAMETERS, null, out _));
             client.Disconnect();
             fake.Stop();
         }
