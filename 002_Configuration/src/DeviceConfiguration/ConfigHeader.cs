@@ -184,7 +184,7 @@ namespace DeviceConfiguration
         public byte[] ToByteArray()
         {
             // Unused bytes stay zero, which FromByteArray later trims, and a string longer than
-            // its field is cut at the byte limit.
+            // its field is cut at the byte limit; the two text fields are cut on a whole character.
             byte[] buffer = new byte[230];
             var tmp = Encoding.UTF8.GetBytes(Signature);
             Array.Copy(tmp, 0, buffer, 0, Math.Min(tmp.Length, 16));
@@ -195,10 +195,21 @@ namespace DeviceConfiguration
             Array.Copy(BitConverter.GetBytes(timestamp), 0, buffer, 20, 8);
             Array.Copy(BitConverter.GetBytes(OffsetOfFirstSection), 0, buffer, 28, 2);
             tmp = Encoding.UTF8.GetBytes(NameProgram);
-            Array.Copy(tmp, 0, buffer, 30, Math.Min(tmp.Length, 100));
+            Array.Copy(tmp, 0, buffer, 30, Utf8Length(tmp, 100));
             tmp = Encoding.UTF8.GetBytes(ProjectName);
-            Array.Copy(tmp, 0, buffer, 130, Math.Min(tmp.Length, 100));
+            Array.Copy(tmp, 0, buffer, 130, Utf8Length(tmp, 100));
             return buffer;
+        }
+
+        /// <summary>
+        /// Number of bytes to copy, at most max, without splitting a UTF-8 character.
+        /// </summary>
+        private static int Utf8Length(byte[] data, int max)
+        {
+            if (data.Length <= max) return data.Length;
+            int len = max;
+            while (len > 0 && (data[len] & 0xC0) == 0x80) len--;
+            return len;
         }
 
         /// <summary>
