@@ -162,13 +162,13 @@ namespace Tumbleweed.FunctionalElements
         }
 
         /// <summary>
-        /// The copy shares the same References collection instance; it is not a new list.
+        /// The copy gets its own References collection holding the same value blocks.
         /// </summary>
         public override void CopyTo(FunctionalElement obj)
         {
             base.CopyTo(obj);
             
-            ((Variable)obj).References = this.References;
+            ((Variable)obj).References = new ObservableCollection<VariableValue>(this.References);
             ((Variable)obj).Value = this.Value;
             ((Variable)obj).InitialValue = this.InitialValue;
         }
