@@ -378,12 +378,12 @@ namespace ELRITOR.ModelView.ElritorViewModels
         }
 
         /// <summary>
-        /// For uint arguments this always returns true, so in practice only the parse step rejects
-        /// input. min may be greater than max, and then the filter lets nothing through.
+        /// For uint arguments the bound checks always pass, so only the parse step and the
+        /// requirement that min is not greater than max reject input.
         /// </summary>
         private bool IsValidRange(uint min, uint max)
         {
-            return min >= 0 && min <= uint.MaxValue && max >= 0 && max <= uint.MaxValue;
+            return min >= 0 && min <= uint.MaxValue && max >= 0 && max <= uint.MaxValue && min <= max;
         }
 
         public ICommand ClearFiltresCommand { get; }
