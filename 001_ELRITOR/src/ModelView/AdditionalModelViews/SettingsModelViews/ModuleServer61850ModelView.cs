@@ -148,16 +148,17 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         public ICommand AddNewLogicalDevice { get; }
 
         /// <summary>
-        /// Adding is disabled once the loaded SCL already has 64 logical devices; devices added to
-        /// the tree since the last load are not counted.
+        /// Adding is disabled once the tree holds 64 logical devices.
         /// </summary>
-        private bool CanAddNewLogicalDeviceCommandExecuted(object p) => SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+        private bool CanAddNewLogicalDeviceCommandExecuted(object p) => LDDevices.ChildNodes.Count < 64;
 
         private void OnAddNewLogicalDeviceCommandExecuted(object p)
         {
-            // The new name comes from the current child count, so after a deletion it can repeat
-            // the name of a device that still exists.
-            var newNodeLD = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count.ToString());
+            // The new name starts from the current child count and skips any number already used
+            // by an existing device name.
+            int ldIndex = LDDevices.ChildNodes.Count;
+            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
+            var newNodeLD = new NodeLD("LogicalDevice" + ldIndex);
             // Every new device starts with a copy of LLN0 and LPHD1 from the template; these two
             // are also protected from deletion in DeleteLogicalNodeCommandExecuted.
             var cloneNodeLLN0 = _cidNodeTemplates.CloneNodeLN0((NodeLN0) _cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name=="LLN0"));
@@ -176,11 +177,13 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
 
         public ICommand AddNewLogicalByProfileDevice { get; }
 
-        private bool CanAddNewLogicalByProfileDeviceCommandExecuted(object p) => SCL.IED.AccessPoint.Server.LDevice.Count < 64;
+        private bool CanAddNewLogicalByProfileDeviceCommandExecuted(object p) => LDDevices.ChildNodes.Count < 64;
 
         private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            var newNodeLD = new NodeLD("LogicalDevice" + LDDevices.ChildNodes.Count.ToString());
+            int ldIndex = LDDevices.ChildNodes.Count;
+            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
+            var newNodeLD = new NodeLD("LogicalDevice" + ldIndex);
             var cloneNodeLLN0 = _cidNodeTemplates.CloneNodeLN0((NodeLN0) _cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name=="LLN0"));
             cloneNodeLLN0.Name = "LLN0";
             cloneNodeLLN0.Parent = newNodeLD;
@@ -461,12 +464,12 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                 nodeLD.IsChecked = true;
                 nodeLD.IsChecked = false;
                 nodeLD.IsExpanded = false;
-                // A null dataset returns after only the first logical device has been reset, so
-                // the flag stays false and tree edits no longer rebuild any dataset until
-                // InitNodes or a later call sets it again.
+                foreach (var lnNode in nodeLD.ChildNodes)
+                    lnNode.IsExpanded = false;
+                // A null dataset only resets each logical device; no members are searched.
                 if (dataSet == null)
                 {
-                    return;
+                    continue;
                 }
                 foreach (var it in dataSet.FCDA)
                 {
@@ -475,7 +478,6 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                         nodeLD.IsExpanded = true;
                         foreach (var currentNodeLD_ChildNodes in nodeLD.ChildNodes)
                         {
-                            currentNodeLD_ChildNodes.IsExpanded = false;
                             // Logical node names are matched as Prefix + LnClass + LnInst, the
                             // same form the add-node path uses when it builds Name; a prefix of
                             // "P", class "MMXU" and inst 2 gives "PMMXU2".
@@ -536,8 +538,9 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         public void RebuildDataSetFromTree()
         {
             // While the tree is being set up or restored this returns at once, so check-state
-            // changes made by code do not overwrite SelectedDataSet.
-            if (!isTreeCheckedByDataSet)
+            // changes made by code do not overwrite SelectedDataSet; it also returns while no
+            // dataset is selected.
+            if (!isTreeCheckedByDataSet || SelectedDataSet == null)
             {
                 return;
             }
