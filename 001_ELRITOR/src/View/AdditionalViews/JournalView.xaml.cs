@@ -77,6 +77,7 @@ namespace ELRITOR.View.AdditionalViews
             var scrollViewer = GetScrollViewer(DataGridMonitoring);
             if (scrollViewer != null)
             {
+                scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
                 scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged;
             }
         }
