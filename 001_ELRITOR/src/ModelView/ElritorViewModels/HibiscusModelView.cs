@@ -662,11 +662,13 @@ class HibiscusModelView : Notifier
         }
     }
 
+    private int bottomLineMsgId;
+
     /// <summary>
     /// The colour and text are set on the calling thread; the brush is frozen so the binding can read
     /// it from the UI thread. Visibility is shown and then hidden after
-    /// 2.5 s for success, or 5 s for errors and warnings. A newer message can be hidden early by an
-    /// older message's timer.
+    /// 2.5 s for success, or 5 s for errors and warnings. Only the timer of the latest message hides
+    /// the line.
     /// </summary>
     private async void Model_SendMsgToBottomLine(string str,
         bool isDefault, ColorBottomLine res)
@@ -695,6 +697,7 @@ class HibiscusModelView : Notifier
                 break;
         }
 
+        var msgId = Interlocked.Increment(ref bottomLineMsgId);
         await Task.Run(async () =>
         {
             // VisibilityTextMsg is set from a thread-pool thread, so binding updates rely on WPF
@@ -708,7 +711,8 @@ class HibiscusModelView : Notifier
             {
                 await System.Threading.Tasks.Task.Delay(5000);
             }
-            VisibilityTextMsg = Visibility.Collapsed;
+            if (msgId == Volatile.Read(ref bottomLineMsgId))
+                VisibilityTextMsg = Visibility.Collapsed;
         });
     }
 
