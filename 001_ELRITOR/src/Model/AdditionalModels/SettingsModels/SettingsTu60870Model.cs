@@ -113,6 +113,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             get { return cardDataElementIecS2.ElementAddress; }
             set
             {
+                if (cardDataElementIecS2 == null) return;
                 cardDataElementIecS2.ElementAddress = value;
                 NotifyPropertyChanged("AddressServer2");
             }
@@ -136,6 +137,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             get => cardDataElementIecS2.GroupIdentifier;
             set
             {
+                if (cardDataElementIecS2 == null) return;
                 cardDataElementIecS2.GroupIdentifier = value;
                 NotifyPropertyChanged("GroupServer2");
             }
@@ -151,6 +153,10 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             }
         }
 
+        /// <summary>
+        /// Null when server 2 is missing or lacks the signal; the server 2 setters and commands
+        /// then change nothing.
+        /// </summary>
         public CardDataElementIec cardDataElementIecS2;
 
         /// <summary>
@@ -171,6 +177,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
             get => cardDataElementIecS2.ActivityIndicator == 1;
             set
             {
+                if (cardDataElementIecS2 == null) return;
                 cardDataElementIecS2.ActivityIndicator = (byte)(value ? 1 : 0);
             }
         }
@@ -189,6 +196,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
         public ICommand ActivateS2Command { get; set; }
         public void OnActivateS2CommandExecuted(object p)
         {
+            if (cardDataElementIecS2 == null) return;
             cardDataElementIecS2.ActivityIndicator = 1;
             NotifyPropertyChanged(nameof(IsActivityS2));
         }
@@ -203,6 +211,7 @@ namespace ELRITOR.Model.AdditionalModels.SettingsModels
 
         public void OnDeactivateS2CommandExecuted(object p)
         {
+            if (cardDataElementIecS2 == null) return;
             cardDataElementIecS2.ActivityIndicator = 0;
             NotifyPropertyChanged(nameof(IsActivityS2));
         }
