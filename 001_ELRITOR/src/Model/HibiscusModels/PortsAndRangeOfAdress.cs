@@ -111,8 +111,8 @@ namespace ELRITOR.Model.HibiscusModels
 
         /// <summary>
         /// Range "10-20" gives minValue 10 and maxValue 20. Text without exactly one dash, such as
-        /// "5", leaves the fields unchanged. Each bound is checked on its own against 1..247, and
-        /// the ASDU bounds against 1..65535.
+        /// "5", leaves the fields unchanged. Each bound is checked against 1..247, and the ASDU
+        /// bounds against 1..65535; the first bound may not exceed the second.
         /// </summary>
         private void ParseRange()
         {
@@ -168,11 +168,11 @@ namespace ELRITOR.Model.HibiscusModels
         }
         private bool IsValidRange(int min, int max)
         {
-            return min >= 1 && min <= 247 && max >= 1 && max <= 247;
+            return min >= 1 && min <= 247 && max >= 1 && max <= 247 && min <= max;
         }
         private bool IsValidRangeASDU(int min, int max)
         {
-            return min >= 1 && min <= 65535 && max >= 1 && max <= 65535;
+            return min >= 1 && min <= 65535 && max >= 1 && max <= 65535 && min <= max;
         }
 
         /// <summary>
