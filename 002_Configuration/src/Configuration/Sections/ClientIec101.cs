@@ -11,7 +11,7 @@ namespace Configuration.Sections
         {
             DeviceClients.Clear();          
             CommonSettingsClient101.FromByteArray(bytes, offset, 1);
-            offset += CommonSettingsClient101.FullLength;            
+            offset += BitConverter.ToUInt16(bytes, offset + 4);            
             for (int i = 0; i < CommonSettingsClient101.DeviceCount; i++)
             {
                 DeviceClient101 client = new DeviceClient101();
