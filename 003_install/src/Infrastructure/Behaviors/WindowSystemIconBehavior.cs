@@ -1,6 +1,6 @@
 /*
  * Makes an image act as a window's system icon: a double click closes the window, and a single
- * click sends the system command that opens keyboard menu mode.
+ * click opens the window's system menu.
  */
 using Microsoft.Xaml.Behaviors;
 using System.Windows;
@@ -33,9 +33,9 @@ namespace install.Infrastructure.Behaviors
 
             if (E.ClickCount > 1) { window.Close(); return; }
 
-            // Uses the SendMessage extension to send WM_SYSCOMMAND with SC_KEYMENU and a default
-            // lParam to the window.
-            window.SendMessage(WM.SYSCOMMAND, SC.KEYMENU, default);
+            // Uses the SendMessage extension to send WM_SYSCOMMAND with SC_KEYMENU and a space as
+            // the character, which opens the system menu as Alt+Space does.
+            window.SendMessage(WM.SYSCOMMAND, SC.KEYMENU, (System.IntPtr)' ');
         }
     }
 }
