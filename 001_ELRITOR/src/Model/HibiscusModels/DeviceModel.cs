@@ -3186,7 +3186,7 @@ namespace ELRITOR.Model.HibiscusModels
         public bool IsAddressAlreadyPicked(int address)
         {
             // Returns the server card's own check result for the address.
-            return ModbusSvr.CardData.CheckIsFreeAdress(address);
+            return ModbusSvr.CardData.IsAddressTaken(address);
         }
         #endregion
     }

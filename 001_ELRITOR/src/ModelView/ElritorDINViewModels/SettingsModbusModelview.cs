@@ -553,13 +553,13 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         }
 
         /// <summary>
-        /// Scans upward from start while CheckIsFreeAdress returns true. It returns 0 when the scan
+        /// Scans upward from start while IsAddressTaken returns true. It returns 0 when the scan
         /// reaches endExclusive, so a caller can get 0 as the address.
         /// </summary>
         private ushort GetNextFreeAddress(Configuration.Sections.CardData cardData, ushort start, ushort endExclusive)
         {
             ushort uAddress = start;
-            while (uAddress < endExclusive && cardData.CheckIsFreeAdress(uAddress))
+            while (uAddress < endExclusive && cardData.IsAddressTaken(uAddress))
             {
                 uAddress++;
             }

@@ -20,9 +20,9 @@ namespace Configuration.Sections
         public ObservableCollection<CardDataElement> TUList { get; set; } = new ObservableCollection<CardDataElement>();
 
         /// <summary>
-        /// True when a TS, TI or TU element already starts at the address, i.e. it is not free.
+        /// True when a TS, TI or TU element already starts at the address.
         /// </summary>
-        public bool CheckIsFreeAdress(int address)
+        public bool IsAddressTaken(int address)
         {
             return TSList.Concat(TIList).Concat(TUList).Any(r => r.ModbusStartAddress == address);
         }
