@@ -112,9 +112,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             {
                 try
                 {
-                    // Timestamp arrives in milliseconds; dividing by 1000 gives seconds, yet the
-                    // value is then passed to AddMilliseconds, so 1700000000000 becomes about
-                    // 1.7e9 ms, roughly 20 days after the epoch.
+                    // Timestamp arrives in microseconds since the Unix epoch; dividing by 1000
+                    // gives milliseconds for AddMilliseconds, so 1730283256566250 becomes
+                    // 30.10.2024 10:14:16:566 UTC before the offset is added.
                     double utcTime = Timestamp / 1000.0;
 
                     // The range check compares against the span from the epoch to
@@ -525,7 +525,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             get
             {
-                // Here TimeStamp is treated as seconds, unlike the millisecond journal timestamps;
+                // Here TimeStamp is treated as seconds, unlike the microsecond journal timestamps;
                 // the multiplication converts it to milliseconds. A very large value would make
                 // AddMilliseconds throw, because nothing guards it.
                 double milliseconds = TimeStamp * 1000.0;
