@@ -4,8 +4,9 @@
  * path, passes it to UpdateVersions. UpdateVersions records the path and file name, resets all
  * four versions, then reads the package's entry names through CpioReader. Three versions come from
  * entry names that match a pattern; the fourth comes from the text of a versions.txt entry in the
- * same package. Each version setter reports its name through NotifyPropertyChanged, so bound views
- * see a version only when it is replaced, not when it is changed in place.
+ * same package. Each version setter reports its name through NotifyPropertyChanged, and
+ * VersionPo.Reset raises VersionStr, so views bound to VersionX.VersionStr see both a replaced
+ * version and an in-place reset.
  */
 using Infrastructure.MemoryMaps;
 using Infrastructure.MemoryMaps.Func0x41;
