@@ -131,12 +131,12 @@ namespace ELRITOR.Model.ElritorDIN_Models.Osc
             offset += 4;
             // Header bytes 4 to 7 hold the version and the analog, DI and DO counts, one byte
             // each.
-            Version = (byte)data[offset++];
-            AnalogCount = (byte)data[offset++];
-            DiCount = (byte)data[offset++];
+            Version = data[offset++];
+            AnalogCount = data[offset++];
+            DiCount = data[offset++];
             // Replaces the current DoCount, so a second Parse on the same object takes the DO
             // count from the new data.
-            DoCount = (byte)data[offset++];
+            DoCount = data[offset++];
             DigitalCount = DiCount + DoCount;
 
             DateTime origin = new DateTime(1970, 1, 1);
