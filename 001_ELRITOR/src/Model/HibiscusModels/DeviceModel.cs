@@ -1877,63 +1877,63 @@ namespace ELRITOR.Model.HibiscusModels
 
             if (DInpExt1.Count > 0)
             {
-                var singalsRead = new SignalsToRead();
-                singalsRead.TypeRange = 1;
+                var signalsRead = new SignalsToRead();
+                signalsRead.TypeRange = 1;
                 // Every extension range starts at the first element's slot and covers Count
                 // consecutive slots. This assumes the elements occupy consecutive slots in list
                 // order.
-                singalsRead.ValueFirst = (ushort)((DInpExt1.DInputs[0].Id >> 16) & 0xffff);
-                singalsRead.ValueCount = (ushort)DInpExt1.DInputs.Count;
+                signalsRead.ValueFirst = (ushort)((DInpExt1.DInputs[0].Id >> 16) & 0xffff);
+                signalsRead.ValueCount = (ushort)DInpExt1.DInputs.Count;
                 foreach (var i in DInpExt1.DInputs)
                 {
-                    singalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal());
+                    signalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal());
                 };
-                list.Add(singalsRead);
+                list.Add(signalsRead);
             }
             #endregion
             #region Дискретные выходы
 
             if (DOutExt1.Count > 0)
             {
-                var singalsRead = new SignalsToRead();
-                singalsRead.TypeRange = 2;
-                singalsRead.ValueFirst = (ushort)((DOutExt1.DOutputs[0].SelfId >> 16) & 0xffff);
-                singalsRead.ValueCount = (ushort)DOutExt1.DOutputs.Count;
+                var signalsRead = new SignalsToRead();
+                signalsRead.TypeRange = 2;
+                signalsRead.ValueFirst = (ushort)((DOutExt1.DOutputs[0].SelfId >> 16) & 0xffff);
+                signalsRead.ValueCount = (ushort)DOutExt1.DOutputs.Count;
                 foreach (var i in DOutExt1.DOutputs)
                 {
-                    singalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal());
+                    signalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal());
                 };
-                list.Add(singalsRead);
+                list.Add(signalsRead);
             }
             #endregion
             #region Аналоговые входы
 
             if (AInpExt1.Count > 0)
             {
-                var singalsRead = new SignalsToRead();
-                singalsRead.TypeRange = 7;
-                singalsRead.ValueFirst = (ushort)((AInpExt1.AInputs[0].Id >> 16) & 0xffff);
-                singalsRead.ValueCount = (ushort)AInpExt1.AInputs.Count;
+                var signalsRead = new SignalsToRead();
+                signalsRead.TypeRange = 7;
+                signalsRead.ValueFirst = (ushort)((AInpExt1.AInputs[0].Id >> 16) & 0xffff);
+                signalsRead.ValueCount = (ushort)AInpExt1.AInputs.Count;
                 foreach (var i in AInpExt1.AInputs)
                 {
-                    singalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal() { TypeData = 6 });
+                    signalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal() { TypeData = 6 });
                 };
-                list.Add(singalsRead);
+                list.Add(signalsRead);
             }
             #endregion
             #region Аналоговые выходы
 
             if (AOutExt1.Count > 0)
             {
-                var singalsRead = new SignalsToRead();
-                singalsRead.TypeRange = 8;
-                singalsRead.ValueFirst = (ushort)((AOutExt1.AOutputs[0].SelfId >> 16) & 0xffff);
-                singalsRead.ValueCount = (ushort)AOutExt1.AOutputs.Count;
+                var signalsRead = new SignalsToRead();
+                signalsRead.TypeRange = 8;
+                signalsRead.ValueFirst = (ushort)((AOutExt1.AOutputs[0].SelfId >> 16) & 0xffff);
+                signalsRead.ValueCount = (ushort)AOutExt1.AOutputs.Count;
                 foreach (var i in AOutExt1.AOutputs)
                 {
-                    singalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal() { TypeData = 6 });
+                    signalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal() { TypeData = 6 });
                 };
-                list.Add(singalsRead);
+                list.Add(signalsRead);
             }
             #endregion
 
@@ -2088,7 +2088,7 @@ namespace ELRITOR.Model.HibiscusModels
 
             if (FCandCModel.DeviceSystemSignals.Count > 0)
             {
-                SignalsToRead singalsRead = null;
+                SignalsToRead signalsRead = null;
                 uint prevAddress = 0;
 
                 foreach (var signal in FCandCModel.DeviceSystemSignals)
@@ -2097,32 +2097,32 @@ namespace ELRITOR.Model.HibiscusModels
                     var address = (signal.Id >> 16) & 0xffff;
 
                     // Если это первый сигнал или адрес идёт подряд (1, 2, 3, 4...), добавляем в текущий диапазон
-                    if (singalsRead == null || address != prevAddress + 1)
+                    if (signalsRead == null || address != prevAddress + 1)
                     {
                         // Если есть предыдущий диапазон, сохраняем его
-                        if (singalsRead != null)
+                        if (signalsRead != null)
                         {
-                            list.Add(singalsRead);
+                            list.Add(signalsRead);
                         }
 
                         // Создаём новый диапазон для подряд идущих адресов
-                        singalsRead = new SignalsToRead();
-                        singalsRead.TypeRange = 6;
-                        singalsRead.ValueFirst = (ushort)address;
-                        singalsRead.ValueCount = 0;
-                        singalsRead.SignalValueAndTypeList = new List<ValueAndTypeSignal>();
+                        signalsRead = new SignalsToRead();
+                        signalsRead.TypeRange = 6;
+                        signalsRead.ValueFirst = (ushort)address;
+                        signalsRead.ValueCount = 0;
+                        signalsRead.SignalValueAndTypeList = new List<ValueAndTypeSignal>();
                     }
 
                     // Добавляем сигнал в текущий диапазон
-                    singalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal());
-                    singalsRead.ValueCount++;
+                    signalsRead.SignalValueAndTypeList.Add(new ValueAndTypeSignal());
+                    signalsRead.ValueCount++;
                     prevAddress = address;
                 }
 
                 // Добавляем последний диапазон
-                if (singalsRead != null)
+                if (signalsRead != null)
                 {
-                    list.Add(singalsRead);
+                    list.Add(signalsRead);
                 }
             }
             #endregion
