@@ -50,29 +50,29 @@ namespace ELRITOR.Model.HibiscusModels
             // ts2b.
             for (int i = 0; i < model.Iec104Svr.ServerIec104List.Count; i++)
             {
-                var daton = (i == 0) ? tsb : ts2b;
+                var serverGroups = (i == 0) ? tsb : ts2b;
 
 
 
                 foreach (var group in model.Iec104Svr.ServerIec104List[i].ConfigurationGroup)
                 {
-                    var vvm = new TypeAndValue() { DisplayName = group.GroupName, Value = group.GroupIdentifier };
+                    var groupEntry = new TypeAndValue() { DisplayName = group.GroupName, Value = group.GroupIdentifier };
                     switch (group.DataType)
                     {
                         case 0:
-                            daton["TS"].Add(vvm);
+                            serverGroups["TS"].Add(groupEntry);
                             break;
                         case 1:
-                            daton["TS2"].Add(vvm);
+                            serverGroups["TS2"].Add(groupEntry);
                             break;
                         case 2:
-                            daton["TI_UInt32"].Add(vvm);
+                            serverGroups["TI_UInt32"].Add(groupEntry);
                             break;
                         case 3:
-                            daton["TI_Float"].Add(vvm);
+                            serverGroups["TI_Float"].Add(groupEntry);
                             break;
                         case 4:
-                            daton["TI_Int32"].Add(vvm);
+                            serverGroups["TI_Int32"].Add(groupEntry);
                             break;
                     }
 
