@@ -119,10 +119,9 @@ namespace ELRITOR.Model.HibiscusModels
 
             foreach (TeleControlInputSignalProperties teleControlSignal in model.FLByteCode.TeleControlInputSignalProps)
             {
-                // Telecontrol inputs are looked up in TUList, not TIList, even though the local is
-                // named tiel.
-                var tiel = model.ModbusSvr.CardData.TUList.FirstOrDefault(r => r.UniqueSignalIdentifier == teleControlSignal.Id);
-                ModbusInputs.Add(new FlexibleTC(tiel, teleControlSignal));
+                // Telecontrol inputs are looked up in TUList, not TIList.
+                var tuel = model.ModbusSvr.CardData.TUList.FirstOrDefault(r => r.UniqueSignalIdentifier == teleControlSignal.Id);
+                ModbusInputs.Add(new FlexibleTC(tuel, teleControlSignal));
             }
         }
         public ModbusServer(string name)

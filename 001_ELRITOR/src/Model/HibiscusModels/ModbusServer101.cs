@@ -61,14 +61,14 @@ namespace ELRITOR.Model.HibiscusModels
                             {
                                 foreach (var te in tsElement.TeleElements)
                                 {
-                                    var tsel = model.ModbusSvr.CardData.TIList.FirstOrDefault(r => r.UniqueSignalIdentifier == te.SignalIdentifier);
-                                    if (tsel is not null)
+                                    var tiel = model.ModbusSvr.CardData.TIList.FirstOrDefault(r => r.UniqueSignalIdentifier == te.SignalIdentifier);
+                                    if (tiel is not null)
                                     {
                                         if (ModbusInputs.FirstOrDefault(r => r.SourceElement == te) is not Modbus101TS2 tm)
-                                            tm = new Modbus101TS2(te, tsel);
+                                            tm = new Modbus101TS2(te, tiel);
                                         else
                                         {
-                                            tm.CardDataElement = tsel;
+                                            tm.CardDataElement = tiel;
                                             tm.GetIDs();
                                         }
                                         tInputs.Add(tm);
