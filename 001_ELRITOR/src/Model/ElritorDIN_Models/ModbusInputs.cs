@@ -48,10 +48,10 @@ namespace ELRITOR.Model.ElritorDIN_Models
         {
             get
             {
-                var equ = ELRITOR.Model.HibiscusModels.ModbusInputs.ModbusCommandTypeList.FirstOrDefault(x => x.Value == ModbusCommand);
+                var commandInfo = ELRITOR.Model.HibiscusModels.ModbusInputs.ModbusCommandTypeList.FirstOrDefault(x => x.Value == ModbusCommand);
 
-                if (equ != null)
-                    return equ.DisplayName;
+                if (commandInfo != null)
+                    return commandInfo.DisplayName;
 
                 // Для телеуправления (ElementTypeIdentifier == 3) команда не меняется
                 if (CardDataElement?.ElementTypeIdentifier != (byte)CardDataElementEnum.TU)
@@ -78,9 +78,9 @@ namespace ELRITOR.Model.ElritorDIN_Models
                 }
                 else
                 {
-                var equ = ELRITOR.Model.HibiscusModels.ModbusInputs.ModbusCommandTypeList.FirstOrDefault(x => x.DisplayName == value);
+                var commandInfo = ELRITOR.Model.HibiscusModels.ModbusInputs.ModbusCommandTypeList.FirstOrDefault(x => x.DisplayName == value);
                 // Unknown names fall back to command 0x01.
-                ModbusCommand = equ != null ? equ.Value : (byte)0x01;
+                ModbusCommand = commandInfo != null ? commandInfo.Value : (byte)0x01;
             }
             }
         }
