@@ -28,8 +28,7 @@ namespace ELRITOR.Model.HibiscusModels
                 // AsduCommandType 5 gives a list with just "50:C_SE_NC".
                 byte mappedType = MemoryMaps60870Input.GetGroupIdentifierByAsduCommandType(TeleElementU.AsduCommandType);
                 var onlyMatching = TuListType.Where(t => t.Value == mappedType).ToList();
-                var list = new BindingList<TypeAndValue>(onlyMatching);
-                return list;
+                return new BindingList<TypeAndValue>(onlyMatching);
             }
         }
 
