@@ -8,8 +8,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
         {
             //  Запрос
             byte[] resp;
-            var err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_CLOSING_FILE, new byte[] { fileInfo.id }, out resp);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_CLOSING_FILE, new byte[] { fileInfo.id }, out resp);
         }
     }
 }

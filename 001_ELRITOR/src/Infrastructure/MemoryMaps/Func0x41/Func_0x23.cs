@@ -14,8 +14,7 @@ namespace Infrastructure.MemoryMaps.Func0x41
 
             // запрос
             byte[] result;
-            var err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_DELETING_FILE, data, out result);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_DELETING_FILE, data, out result);
         }
     }
 }

@@ -19,8 +19,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             byte[] bytesSend = new byte[1];
             bytesSend[0] = type;
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.RESET_RS485_ETH_TO_DEFAULT, bytesSend, out byte[] data);
-            return errorCodes;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.RESET_RS485_ETH_TO_DEFAULT, bytesSend, out byte[] data);
         }
     }
 
@@ -49,8 +48,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             
 
 
-            MB_ErrorCodes errorCodes = modbus.ExecuteUserFunction(MB_SubFunctions.WRITE_SERIALNUM_DATEMANUFACTURE, bytesSend, out byte[] data);
-            return errorCodes;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.WRITE_SERIALNUM_DATEMANUFACTURE, bytesSend, out byte[] data);
         }
     }
 

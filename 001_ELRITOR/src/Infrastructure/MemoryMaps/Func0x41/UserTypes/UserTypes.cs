@@ -61,8 +61,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             // block.
             byte[] request = new byte[1];
             request[0] = (byte)code;
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_FLASH_MEMORY_INFORMATION, request, out data);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_FLASH_MEMORY_INFORMATION, request, out data);
         }
 
     }
@@ -311,8 +310,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             ModbusConvert.PutBytes(request, 0, (byte)code);
             ModbusConvert.PutBytes(request, 1, recordNumber);
             ModbusConvert.PutBytes(request, 5, countNumbers);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_LOG_ENTRIES, request, out data);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_READING_LOG_ENTRIES, request, out data);
         }
 
         internal static MB_ErrorCodes ReadJournalMessage(ModbusClient modbus, TypeJournal code,
@@ -467,8 +465,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
                 request = request.Concat(BitConverter.GetBytes(item.IdFCandC).Reverse()).ToArray();
                 request = request.Concat(BitConverter.GetBytes(item.Value).Reverse()).ToArray();
             }
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FCiC_SETTINGS, request, out _);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FCiC_SETTINGS, request, out _);
         }
 
         internal static MB_ErrorCodes SetSettingFkik(ModbusClient modbus, FCandCModelText fkikModel)
@@ -479,8 +476,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             request = request.Concat(BitConverter.GetBytes((ushort)1).Reverse()).ToArray();
             request = request.Concat(BitConverter.GetBytes(fkikModel.IdFCandC).Reverse()).ToArray();
             request = request.Concat(BitConverter.GetBytes(fkikModel.Value).Reverse()).ToArray();
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FCiC_SETTINGS, request, out _);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MB_WRITING_FCiC_SETTINGS, request, out _);
         }
     }
 
@@ -500,8 +496,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             request = request.Concat(BitConverter.GetBytes(deviceAddressASDU).Reverse()).ToArray();
             request = request.Concat(new byte[] { flagScan }).ToArray();
             request = request.Concat(new byte[] { timeSearch }).ToArray();
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.RECORDING_OF_ELEMENTS_101_SEARCH_PARAMETERS, request, out _);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.RECORDING_OF_ELEMENTS_101_SEARCH_PARAMETERS, request, out _);
         }
     }
 
@@ -511,8 +506,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         {
             byte[] request = new byte[1];
             request[0] = numInterface;
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.READING_INFORMATION_ABOUT_FOUND_ELEMENTS_101, request, out data);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.READING_INFORMATION_ABOUT_FOUND_ELEMENTS_101, request, out data);
         }
     }
 
@@ -818,8 +812,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             Array.Copy(groupBytes, 0, request, offset, groupBytes.Length);
             offset += groupBytes.Length;
             Array.Copy(passBytes, 0, request, offset, passBytes.Length);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_CREATE_USER_ACCOUNT, request, out data);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_CREATE_USER_ACCOUNT, request, out data);
         }
     }
 
@@ -828,8 +821,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
         internal static MB_ErrorCodes DeleteUser(ModbusClient modbus, string nameUser, out byte[] data)
         {
             byte[] request = Func_0x35_0x3B.StringToBytes119(nameUser);
-            MB_ErrorCodes err = modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_REMOVE_USER_ACCOUNT, request, out data);
-            return err;
+            return modbus.ExecuteUserFunction(MB_SubFunctions.MBUF65_SC_REMOVE_USER_ACCOUNT, request, out data);
         }
     }
 }
