@@ -109,7 +109,7 @@ namespace ELRITOR.Model.ElritorDIN_Models {
             get {
                 // The combo is hidden only for element type 3; this getter needs a
                 // CardDataElement.
-                if(CardDataElement.ElementTypeIdentifier != 3) { return Visibility.Visible; }
+                if(CardDataElement.ElementTypeIdentifier != (byte)CardDataElementEnum.TU) { return Visibility.Visible; }
                 return Visibility.Collapsed;
             }
         }

@@ -249,9 +249,9 @@ namespace ELRITOR.Model.HibiscusModels
                 {
                     // CardDataElementServ1 is read with no null check. Every input added above has
                     // a non-null server 1 element, since unmatched points are skipped.
-                    if (input.CardDataElementServ1.ElementTypeIdentifier == 1)
+                    if (input.CardDataElementServ1.ElementTypeIdentifier == (byte)CardDataElementEnum.TS)
                         return 1;
-                    else if (input.CardDataElementServ1.ElementTypeIdentifier == 2)
+                    else if (input.CardDataElementServ1.ElementTypeIdentifier == (byte)CardDataElementEnum.TI)
                         return 2;
                     else if (input is MemoryMaps60870TuDualServer)
                         return 3; // Двойные ТУ

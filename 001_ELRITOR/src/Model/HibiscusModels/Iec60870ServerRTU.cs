@@ -222,9 +222,9 @@ namespace ELRITOR.Model.HibiscusModels
             // inputs fall to rank 3 or 4 instead of throwing.
             List<MemoryMaps60870Input> tu = MemoryMap60870Inputs.OrderBy(input =>
             {
-                if (input.CardDataElementServ1?.ElementTypeIdentifier == 1)
+                if (input.CardDataElementServ1?.ElementTypeIdentifier == (byte)CardDataElementEnum.TS)
                     return 1;
-                else if (input.CardDataElementServ1?.ElementTypeIdentifier == 2)
+                else if (input.CardDataElementServ1?.ElementTypeIdentifier == (byte)CardDataElementEnum.TI)
                     return 2;
                 else if (input is MemoryMaps60870TuDualServer)
                     return 3; // Двойные ТУ

@@ -475,7 +475,7 @@ namespace ELRITOR.Model.HibiscusModels
             {
                 // Type identifier 3 hides the combo fields. This throws if CardDataElementServ1 is
                 // null.
-                if (CardDataElementServ1.ElementTypeIdentifier != 3)
+                if (CardDataElementServ1.ElementTypeIdentifier != (byte)CardDataElementEnum.TU)
                     return Visibility.Visible;
                 else
                     return Visibility.Collapsed;
