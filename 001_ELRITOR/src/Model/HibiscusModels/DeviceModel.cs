@@ -1739,10 +1739,10 @@ namespace ELRITOR.Model.HibiscusModels
                 this.DevInfoExt1.ExtModuleAddress = 1;
 
                 // удаление секции DevInfoExt0
-                var accEllOldFormat = config.Sections.FirstOrDefault(r => r.Header.SectionName == "DevInfoExt0");
-                if (accEllOldFormat != null)
+                var devInfoExt0Section = config.Sections.FirstOrDefault(r => r.Header.SectionName == "DevInfoExt0");
+                if (devInfoExt0Section != null)
                 {
-                    config.Sections.Remove(accEllOldFormat);
+                    config.Sections.Remove(devInfoExt0Section);
                 }
             }
 
@@ -2901,40 +2901,40 @@ namespace ELRITOR.Model.HibiscusModels
 
             // Serial lines with protocol code 4 feed IEC-101 server 0 and code 7 feeds server 1.
             // Server 1 must exist whenever a line with code 7 does.
-            var dupliactedConfig_101lp1 = SerialLines.SerialLineConfigs.FirstOrDefault(r => r.ApplicationProtocolCode == 4);
-            var dupliactedConfig_101lp2 = SerialLines.SerialLineConfigs.FirstOrDefault(r => r.ApplicationProtocolCode == 7);
-            if (dupliactedConfig_101lp1 != null)
+            var duplicatedConfig_101lp1 = SerialLines.SerialLineConfigs.FirstOrDefault(r => r.ApplicationProtocolCode == 4);
+            var duplicatedConfig_101lp2 = SerialLines.SerialLineConfigs.FirstOrDefault(r => r.ApplicationProtocolCode == 7);
+            if (duplicatedConfig_101lp1 != null)
             {
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ChannelLevelAddressLength = dupliactedConfig_101lp1.ChannelAddressLength;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ASDUCommonAddressLength = dupliactedConfig_101lp1.ASDUAddressLength;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.COTLength = dupliactedConfig_101lp1.COTLength;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.IOAAddressLength = dupliactedConfig_101lp1.IOALength;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.CommonAddress = dupliactedConfig_101lp1.ASDUGeneralAddress;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ChannelAddress = dupliactedConfig_101lp1.ChannelGeneralAddress;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ConfirmationTimeout = dupliactedConfig_101lp1.ConfirmationTimeout;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.RetransmissionTimeout = dupliactedConfig_101lp1.RetransmissionTimeout;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.SessionTerminationTimeout = dupliactedConfig_101lp1.SessionBreakTimeout;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ExpectedSynchronizationTime = dupliactedConfig_101lp1.SyncPeriodicity;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.TimeZoneAccounting = dupliactedConfig_101lp1.TimeZoneAccounting;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.OneByteConfirmationFlag = dupliactedConfig_101lp1.OneByteConfirmationFlag;
-                Iec101Svr.ServerIec101List[0].SettingsServerIec101.TransmissionBufferClearance = dupliactedConfig_101lp1.BufferClearOnConnection;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ChannelLevelAddressLength = duplicatedConfig_101lp1.ChannelAddressLength;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ASDUCommonAddressLength = duplicatedConfig_101lp1.ASDUAddressLength;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.COTLength = duplicatedConfig_101lp1.COTLength;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.IOAAddressLength = duplicatedConfig_101lp1.IOALength;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.CommonAddress = duplicatedConfig_101lp1.ASDUGeneralAddress;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ChannelAddress = duplicatedConfig_101lp1.ChannelGeneralAddress;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ConfirmationTimeout = duplicatedConfig_101lp1.ConfirmationTimeout;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.RetransmissionTimeout = duplicatedConfig_101lp1.RetransmissionTimeout;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.SessionTerminationTimeout = duplicatedConfig_101lp1.SessionBreakTimeout;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.ExpectedSynchronizationTime = duplicatedConfig_101lp1.SyncPeriodicity;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.TimeZoneAccounting = duplicatedConfig_101lp1.TimeZoneAccounting;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.OneByteConfirmationFlag = duplicatedConfig_101lp1.OneByteConfirmationFlag;
+                Iec101Svr.ServerIec101List[0].SettingsServerIec101.TransmissionBufferClearance = duplicatedConfig_101lp1.BufferClearOnConnection;
             }
 
-            if (dupliactedConfig_101lp2 != null)
+            if (duplicatedConfig_101lp2 != null)
             {
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ChannelLevelAddressLength = dupliactedConfig_101lp2.ChannelAddressLength;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ASDUCommonAddressLength = dupliactedConfig_101lp2.ASDUAddressLength;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.COTLength = dupliactedConfig_101lp2.COTLength;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.IOAAddressLength = dupliactedConfig_101lp2.IOALength;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.CommonAddress = dupliactedConfig_101lp2.ASDUGeneralAddress;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ChannelAddress = dupliactedConfig_101lp2.ChannelGeneralAddress;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ConfirmationTimeout = dupliactedConfig_101lp2.ConfirmationTimeout;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.RetransmissionTimeout = dupliactedConfig_101lp2.RetransmissionTimeout;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.SessionTerminationTimeout = dupliactedConfig_101lp2.SessionBreakTimeout;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ExpectedSynchronizationTime = dupliactedConfig_101lp2.SyncPeriodicity;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.TimeZoneAccounting = dupliactedConfig_101lp2.TimeZoneAccounting;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.OneByteConfirmationFlag = dupliactedConfig_101lp2.OneByteConfirmationFlag;
-                Iec101Svr.ServerIec101List[1].SettingsServerIec101.TransmissionBufferClearance = dupliactedConfig_101lp2.BufferClearOnConnection;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ChannelLevelAddressLength = duplicatedConfig_101lp2.ChannelAddressLength;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ASDUCommonAddressLength = duplicatedConfig_101lp2.ASDUAddressLength;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.COTLength = duplicatedConfig_101lp2.COTLength;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.IOAAddressLength = duplicatedConfig_101lp2.IOALength;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.CommonAddress = duplicatedConfig_101lp2.ASDUGeneralAddress;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ChannelAddress = duplicatedConfig_101lp2.ChannelGeneralAddress;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ConfirmationTimeout = duplicatedConfig_101lp2.ConfirmationTimeout;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.RetransmissionTimeout = duplicatedConfig_101lp2.RetransmissionTimeout;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.SessionTerminationTimeout = duplicatedConfig_101lp2.SessionBreakTimeout;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.ExpectedSynchronizationTime = duplicatedConfig_101lp2.SyncPeriodicity;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.TimeZoneAccounting = duplicatedConfig_101lp2.TimeZoneAccounting;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.OneByteConfirmationFlag = duplicatedConfig_101lp2.OneByteConfirmationFlag;
+                Iec101Svr.ServerIec101List[1].SettingsServerIec101.TransmissionBufferClearance = duplicatedConfig_101lp2.BufferClearOnConnection;
             }
             #endregion
         }
