@@ -17,7 +17,7 @@ namespace Tumbleweed.ViewModels
         public enum InputIdx
         {
             /// <summary>
-            /// Read order in Execute: X, the hysteresis width, then Y.
+            /// Read order in Execute: X, Y, then the hysteresis width.
             /// </summary>
             IIDX_X,
             IIDX_ABS_HYST_VALUE,
@@ -69,10 +69,10 @@ namespace Tumbleweed.ViewModels
             // GetOutputValue's 19 equals this header byte plus the 18 input bytes.
             offset += 1;
             float x = float.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
-            float hysteresisValue = float.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
             float y = float.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
+            float hysteresisValue = float.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
 
-            bool result = DoOperation(x, hysteresisValue, y);
+            bool result = DoOperation(x, y, hysteresisValue);
             bytecode.FromBoolean(result, ref offset);
 
             return offset;
