@@ -59,19 +59,19 @@ namespace Tumbleweed.FunctionalElements
         /// <param name="signals">Список сигналов.</param>
         public void UpdateSignals(IEnumerable<SignalListViewModel.Signal> signals)
         {
-            var tmp = new ObservableCollection<int>();
+            var sortedIndices = new ObservableCollection<int>();
             foreach (var s in signals)
             {
                 var i = 0;
                 // This is an insertion sort: the indices are kept ascending, and duplicates are
                 // kept.
-                for (; i < tmp.Count && tmp[i] < s.ElementIndex; i++)
+                for (; i < sortedIndices.Count && sortedIndices[i] < s.ElementIndex; i++)
                     ;
-                tmp.Insert(i, s.ElementIndex);
+                sortedIndices.Insert(i, s.ElementIndex);
             }
             // A new collection replaces the old one through the setter, so that change
             // notification fires once.
-            SignalIndices = tmp;
+            SignalIndices = sortedIndices;
         }
        
         /// <summary>
