@@ -214,7 +214,7 @@ namespace Tumbleweed.FunctionalElements
         {
             // The suffix is appended until a free name is found. The loop stops once the name
             // reaches 1024 characters, and then the old name is kept.
-            var r = false;
+            var nameAccepted = false;
             var name = Name;
             do
             {
@@ -222,12 +222,12 @@ namespace Tumbleweed.FunctionalElements
                 try
                 {
                     Name = name;
-                    r = true;
+                    nameAccepted = true;
                 }
                 catch (ArgumentException)
                 {
                 }
-            } while (!r && name.Length < 1024);
+            } while (!nameAccepted && name.Length < 1024);
         }
 
         /// <summary>
