@@ -150,7 +150,7 @@ namespace ModbusLib
             byte ModFunc = buf[PDU_FUNC_CODE_IDX];
             if ((ModFunc & 0x80) != 0)
             {
-                byte b = buf[1];
+                byte b = buf[PDU_ERROR_CODE_IDX];
                 checkErr = (MB_ErrorCodes)(MB_ErrorCodes.MODBUS_FUNCTION_ERR_OFFSET + b);
                 String errDesc;
                 mbErrCode.TryGetValue(b, out errDesc);
@@ -173,7 +173,7 @@ namespace ModbusLib
 
         internal static byte[] ExtractDataFromResponse(byte[] responsePdu)
         {
-            MB_Functions receivedFunctionCode = (MB_Functions)responsePdu[0];
+            MB_Functions receivedFunctionCode = (MB_Functions)responsePdu[PDU_FUNC_CODE_IDX];
 
             int len = 0;
             switch (receivedFunctionCode)
