@@ -151,7 +151,7 @@ namespace ModbusLib
             if ((ModFunc & 0x80) != 0)
             {
                 byte b = buf[PDU_ERROR_CODE_IDX];
-                checkErr = (MB_ErrorCodes)(MB_ErrorCodes.MODBUS_FUNCTION_ERR_OFFSET + b);
+                checkErr = MB_ErrorCodes.MODBUS_FUNCTION_ERR_OFFSET + b;
                 String errDesc;
                 mbErrCode.TryGetValue(b, out errDesc);
                 Logger.Warn(String.Format("{0} устройство вернуло ошибку: {1} {2}", Transport.GetPortName(), b, errDesc));
