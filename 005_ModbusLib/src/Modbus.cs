@@ -150,11 +150,11 @@ namespace ModbusLib
             byte ModFunc = buf[PDU_FUNC_CODE_IDX];
             if ((ModFunc & 0x80) != 0)
             {
-                byte b = buf[PDU_ERROR_CODE_IDX];
-                checkErr = MB_ErrorCodes.MODBUS_FUNCTION_ERR_OFFSET + b;
+                byte exceptionCode = buf[PDU_ERROR_CODE_IDX];
+                checkErr = MB_ErrorCodes.MODBUS_FUNCTION_ERR_OFFSET + exceptionCode;
                 String errDesc;
-                mbErrCode.TryGetValue(b, out errDesc);
-                Logger.Warn(String.Format("{0} устройство вернуло ошибку: {1} {2}", Transport.GetPortName(), b, errDesc));
+                mbErrCode.TryGetValue(exceptionCode, out errDesc);
+                Logger.Warn(String.Format("{0} устройство вернуло ошибку: {1} {2}", Transport.GetPortName(), exceptionCode, errDesc));
             }
             else
             {
