@@ -41,7 +41,7 @@ namespace ModbusLib
 
         internal static MB_ErrorCodes GeneratePduFrameForReadRequest(MB_Functions mB_Functions, ushort registerAddr, ushort count, out byte[] request)
         {
-            MB_ErrorCodes recultCheck = MB_ErrorCodes.NO_ERROR;
+            MB_ErrorCodes result = MB_ErrorCodes.NO_ERROR;
             int pduFrameLenght = 5;
             request = new byte[pduFrameLenght];
 
@@ -60,20 +60,20 @@ namespace ModbusLib
 
                         break;
                     default:
-                        recultCheck = MB_ErrorCodes.WRONG_FUNCTION_CODE;
+                        result = MB_ErrorCodes.WRONG_FUNCTION_CODE;
                         break;
                 }
             }
             else
             {
-                recultCheck = MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+                result = MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
-            return recultCheck;
+            return result;
         }
 
         internal static MB_ErrorCodes GeneratePduFrameForWriteRequest(MB_Functions mB_Functions, ushort registerAddr, ushort[] val, out byte[] request)
         {
-            MB_ErrorCodes recultCheck = MB_ErrorCodes.NO_ERROR;
+            MB_ErrorCodes result = MB_ErrorCodes.NO_ERROR;
             request = null;
 
             int pduFrameLenght = (mB_Functions == MB_Functions.MB_WRITE_MULTIPLE_REGISTERS) ? 6 + (val?.Length ?? 0) * 2 : 5;
@@ -102,16 +102,16 @@ namespace ModbusLib
                         }
                         break;
                     default:
-                        recultCheck = MB_ErrorCodes.WRONG_FUNCTION_CODE;
+                        result = MB_ErrorCodes.WRONG_FUNCTION_CODE;
                         break;
                 }
             }
             else
             {
-                recultCheck = MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+                result = MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
             }
 
-            return recultCheck;
+            return result;
         }
 
 

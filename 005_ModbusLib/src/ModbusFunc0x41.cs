@@ -62,7 +62,7 @@ namespace ModbusLib
 
         internal static MB_ErrorCodes GeneratePduFrameForUserFunctionRequest(MB_SubFunctions mB_SubFunctions, byte transactionNumber, byte[] val, out byte[] request)
         {
-            MB_ErrorCodes recultCheck = MB_ErrorCodes.NO_ERROR;
+            MB_ErrorCodes result = MB_ErrorCodes.NO_ERROR;
             request = null;
 
             int count = val == null ? 0 : val.Length;
@@ -81,10 +81,10 @@ namespace ModbusLib
             }
             else
             {
-                recultCheck = MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
+                result = MB_ErrorCodes.ILLEGAL_DATA_LENGTH;
                 request = null;
             }
-            return recultCheck;
+            return result;
         }
 
         internal static MB_ErrorCodes ExecuteFunc0x41(ModbusLib.Transport.ITransport Transport, byte DeviceAddress, MB_SubFunctions mB_SubFunctions, byte transactionNumber, byte[] val, out byte[] receiveData, int Timeout_ms)
