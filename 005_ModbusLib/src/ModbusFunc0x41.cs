@@ -212,8 +212,7 @@ namespace ModbusLib
 
                         if (receiveData.Length > 1)
                         {
-                            byte[] responseData = receiveData.Skip(1).ToArray();
-                            receiveData = responseData;
+                            receiveData = receiveData.Skip(1).ToArray();
                             Logger.Warn("{0} Данные ответа: {1}", Transport.GetPortName(), BitConverter.ToString(receiveData));
                         }
                         mB_ErrorCodes = MB_ErrorCodes.USER_FUNCTION_ERR_OFFSET + responseCode;
