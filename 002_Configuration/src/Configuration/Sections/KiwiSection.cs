@@ -43,7 +43,7 @@ namespace Configuration.Sections
         {
             if (IsPackedGooseSignalId(xxxxFromKiwi))
                 return xxxxFromKiwi;
-            return (((uint)(xxxxFromKiwi & 0xFFFF)) << HeaderSize) | 0x600u | GooseSignalZz;
+            return ((xxxxFromKiwi & 0xFFFF) << HeaderSize) | 0x600u | GooseSignalZz;
         }
 
         public static bool IsPackedGooseSignalId(uint uid)

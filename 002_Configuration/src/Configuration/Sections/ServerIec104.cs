@@ -154,7 +154,7 @@ namespace Configuration.Sections
     public CfgResultCode FromByteArray(uint version, byte[] bytes, int offset)
     {
       Signature = Encoding.UTF8.GetString(bytes, offset + 0, 4);
-      ServerNumber = (byte)bytes[offset + 6];
+      ServerNumber = bytes[offset + 6];
       ParameterGroupCount = BitConverter.ToUInt16(bytes, offset + 7);
       TCElementCount = BitConverter.ToUInt16(bytes, offset + 9);
       TIElementCount = BitConverter.ToUInt16(bytes, offset + 11);

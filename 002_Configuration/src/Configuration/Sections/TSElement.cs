@@ -54,7 +54,7 @@ namespace Configuration.Sections
                     if (lastGroup != el.startAddress)
                     {
                         count++;
-                        lastGroup = (int)el.startAddress;
+                        lastGroup = el.startAddress;
                     }
                 }
             }
@@ -127,7 +127,7 @@ namespace Configuration.Sections
             }
             else
             {
-                byte bitN = (byte)NumberBit;
+                byte bitN = NumberBit;
                 ushort startAddr = StartAddress;
                 for (int i = 0; i < TeleElements.Count; i++)
                 {
