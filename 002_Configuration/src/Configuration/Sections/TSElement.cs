@@ -91,7 +91,7 @@ namespace Configuration.Sections
 
         public bool IsAvalibleNumBit
         {
-            get => ModbusCommand > 2;
+            get => ModbusCommand > (byte)ModbusCommandEnum.Read_Input_Status;
         }
         public byte numberBit = 0;
         public byte NumberBit
@@ -99,7 +99,7 @@ namespace Configuration.Sections
             get => numberBit;
             set
             {
-                if (ModbusCommand < 3)
+                if (ModbusCommand < (byte)ModbusCommandEnum.Read_Holding_Registers)
                     numberBit = 0;
                 else
                 {
@@ -116,7 +116,7 @@ namespace Configuration.Sections
         {
             if (TeleElements == null)
                 return;
-            if (ModbusCommand < 3)
+            if (ModbusCommand < (byte)ModbusCommandEnum.Read_Holding_Registers)
             {
                 numberBit = 0;
                 for (int i = 0; i < TeleElements.Count; i++)
