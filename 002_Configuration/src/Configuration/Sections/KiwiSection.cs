@@ -50,9 +50,9 @@ namespace Configuration.Sections
         {
             if (uid <= 0xFFFF)
                 return false;
-            byte b9 = (byte)((uid >> 8) & 0xFF);
+            byte secondByte = (byte)((uid >> 8) & 0xFF);
             byte lsb = (byte)(uid & 0xFF);
-            return b9 == GooseSourceYy && lsb == GooseSignalZz;
+            return secondByte == GooseSourceYy && lsb == GooseSignalZz;
         }
 
         public static ushort GetGooseXxxx(uint uid)
