@@ -231,8 +231,8 @@ namespace install.Models
                 Task installTask = Task.Factory.StartNew(() => { InstallProgramm(); });
                 taskList.Add(installTask);
 
-                Task progres = Task.Factory.StartNew(() => { IncrementProgress(); });
-                taskList.Add(progres);
+                Task progressTask = Task.Factory.StartNew(() => { IncrementProgress(); });
+                taskList.Add(progressTask);
             }
             catch (Exception ex)
             {
@@ -366,19 +366,19 @@ namespace install.Models
         {
             // Copies the embedded resource named by resourceName into the install folder, runs it
             // there, waits for it, deletes the copy and returns the process exit code.
-            var absolutePath = Assembly.GetExecutingAssembly();
+            var assembly = Assembly.GetExecutingAssembly();
             // The file is named after the full resource name, e.g.
             // install.Resources.Application.SetupApp.exe, so it keeps the extension it needs to
             // run.
             var fullFileName = Path.Combine(InstallPath, resourceName);
 
-            using (var fileStream = absolutePath.GetManifestResourceStream(resourceName))
+            using (var fileStream = assembly.GetManifestResourceStream(resourceName))
             using (var file = File.Create(fullFileName))
                 fileStream.CopyTo(file);
 
             // UseShellExecute, the .NET Framework default, starts the .bat resources through
             // their shell file association just as the .exe.
-            var Pr = Process.Start(new ProcessStartInfo()
+            var process = Process.Start(new ProcessStartInfo()
             {
                 FileName = fullFileName,
                 WorkingDirectory = InstallPath,
@@ -386,13 +386,13 @@ namespace install.Models
             });
             // Waiting is required because the exit code is read and the file is deleted right
             // after.
-            Pr.WaitForExit();
+            process.WaitForExit();
 
             // Reached only after a normal exit; an exception from starting or waiting leaves the
             // copy in the folder.
             File.Delete(fullFileName);
 
-            return Pr.ExitCode;
+            return process.ExitCode;
         }
         /// <summary>
         /// метод создания ярлыка
@@ -404,10 +404,10 @@ namespace install.Models
         {
             // shortcutName defaults to applicationName, so the .lnk and the target share a name:
             // <name>.lnk points to InstallPath\<name>.exe.
-            string destkopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             if (string.IsNullOrEmpty(shortcutName))
                 shortcutName = applicationName;
-            string ShortcutPath = Path.Combine(destkopPath, shortcutName) + ".lnk";
+            string ShortcutPath = Path.Combine(desktopPath, shortcutName) + ".lnk";
 
             // With overwrite false an existing shortcut is kept. The non-short-circuit & evaluates
             // both sides but gives the same result as &&.
