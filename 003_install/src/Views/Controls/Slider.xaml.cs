@@ -19,13 +19,13 @@ namespace install.Views.Controls
 
         private System.Windows.Threading.DispatcherTimer timer;
 
-        int frameRateMs = 5000;
+        int slideIntervalMs = 5000;
         int currentIndex = 0;
         /// <summary>
         /// Number of slides, not the highest index: valid indexes are 0 to 4, and this is the
         /// modulus for wrapping.
         /// </summary>
-        int maxIndex = 5;
+        int slideCount = 5;
         int durationAnimationMs = 680;
 
         public Slider()
@@ -38,7 +38,7 @@ namespace install.Views.Controls
             UpdateRadioButtonSelection();
 
             timer = new System.Windows.Threading.DispatcherTimer();
-            timer.Interval = System.TimeSpan.FromMilliseconds(frameRateMs);
+            timer.Interval = System.TimeSpan.FromMilliseconds(slideIntervalMs);
             timer.Tick += Timer_Tick;
             timer.Start();
         }
@@ -49,7 +49,7 @@ namespace install.Views.Controls
 
             // Automatic play runs once: starting at 0, ticks at 5, 10, 15 and 20 seconds reach
             // index 4, where the timer stops instead of wrapping to 0.
-            if (currentIndex == maxIndex - 1)
+            if (currentIndex == slideCount - 1)
             {
                 timer.Stop();
             }
@@ -217,13 +217,13 @@ namespace install.Views.Controls
         private void MoveNext()
         {
             // Wraps past the last slide, for example (4 + 1) % 5 = 0.
-            SelectedSlide = (currentIndex + 1) % maxIndex;
+            SelectedSlide = (currentIndex + 1) % slideCount;
         }
 
         private void MovePrevious()
         {
-            // Adding maxIndex keeps the dividend non-negative: from 0, (0 - 1 + 5) % 5 = 4.
-            SelectedSlide = (currentIndex - 1 + maxIndex) % maxIndex;
+            // Adding slideCount keeps the dividend non-negative: from 0, (0 - 1 + 5) % 5 = 4.
+            SelectedSlide = (currentIndex - 1 + slideCount) % slideCount;
         }
 
         private void NextButton_Click(object sender, System.Windows.RoutedEventArgs e)
