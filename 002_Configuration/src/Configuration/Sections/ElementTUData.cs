@@ -251,9 +251,9 @@ namespace Configuration.Sections
             }
             else if (version == 2)
             {
-                byte temp = bytes[offset + 6];
-                PulseDurationCode = (byte)(temp & 0x0F);
-                OperationCode = (byte)((temp >> 4) & 0x0F);
+                byte packedCodes = bytes[offset + 6];
+                PulseDurationCode = (byte)(packedCodes & 0x0F);
+                OperationCode = (byte)((packedCodes >> 4) & 0x0F);
             }
 
             SignalId = BitConverter.ToUInt32(bytes, offset + 7);
