@@ -134,7 +134,7 @@ namespace ELRITOR
                 });
 
 
-                if ((int)result.Error == 0)
+                if (result.Error == ProgressWindowErrorCode.Success)
                 {
                     StartSetupNewVersion();
                 }

@@ -276,7 +276,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                     model.MMExtensionModule.DisconectModbus();
                     (System.Windows.Application.Current.MainWindow as MainWindow)?.GoToDeviceSearch();
                 }
-                else if (result.Error == 0)
+                else if (result.Error == ProgressWindowErrorCode.Success)
                 {
                     model.ParseConfig(downloadedFile);
                     // The stored copy is a separate array from the bytes handed to ParseConfig.

@@ -133,7 +133,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 					ErrorModalDialog.ShowErrorMessage(downloadResult.ErrorStr);
 				}
             }
-            else if (downloadResult.Error == 0)
+            else if (downloadResult.Error == ProgressWindowErrorCode.Success)
             {
                 model.FileConfigurationFromDevice = file;
                 model.ParseConfig(file);

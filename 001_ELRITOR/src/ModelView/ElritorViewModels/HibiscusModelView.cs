@@ -142,7 +142,7 @@ class HibiscusModelView : Notifier
                 ErrorModalDialog.ShowErrorMessage(result.ErrorStr);
             }
         }
-        else if (result.Error == 0)
+        else if (result.Error == ProgressWindowErrorCode.Success)
         {
             // The raw bytes are stored before parsing, so the device copy stays available even if
             // parsing changes the model.
@@ -376,7 +376,7 @@ class HibiscusModelView : Notifier
                             ErrorModalDialog.ShowErrorMessage(result.ErrorStr);
                         }
                     }
-                    else if (result.Error == 0)
+                    else if (result.Error == ProgressWindowErrorCode.Success)
                     {
                         // Success from the dialog is not trusted alone: the state is read back,
                         // and a failed read or a false state is reported as the mode not turning

@@ -113,7 +113,7 @@ public class USPDJournalViewModel : Notifier
                     ErrorModalDialog.ShowErrorMessage(error.ErrorStr);
                 return;
             }
-            else if (error.Error == 0)
+            else if (error.Error == ProgressWindowErrorCode.Success)
             {
                 try
                 {
@@ -555,7 +555,7 @@ public class USPDJournalViewModel : Notifier
                 return;
             }
 
-            if (downloadResult.Error == 0)
+            if (downloadResult.Error == ProgressWindowErrorCode.Success)
             {
                 // Reaching here means the whole journal is in memory, so the rows below are built
                 // from EventMessageElements.
