@@ -31,16 +31,16 @@ namespace ELRITOR.ModelView.ElritorViewModels
         private bool isCheckedTS;
         private bool isCheckedTI;
         private bool isCheckedTU;
-        private uint startAddress = (uint)0;
-        private byte typeSignal = (byte)0; // Тип группы сигналов(СУИ ТС/СУВ ТИ/СДЕЗ ТУ)
+        private uint startAddress = 0;
+        private byte typeSignal = 0; // Тип группы сигналов(СУИ ТС/СУВ ТИ/СДЕЗ ТУ)
         private int countToAdd = 1;
         private uint minValueS1 = 0; // Минимальное значение диапазона адресов
         private string rangeS1 = "0-4294967295"; // Строка диапазона адресов
         private uint minValueS2 = 0; // Минимальное значение диапазона адресов
         private string rangeS2 = "0-4294967295"; // Строка диапазона адресов
         public int selectedIndex = -1;
-        private byte groupIndefierS1 = (byte)0;
-        private byte groupIndefierS2 = (byte)0;
+        private byte groupIndefierS1 = 0;
+        private byte groupIndefierS2 = 0;
         private uint offsetTS = 0;
         private uint offsetTI = 0;
         private uint offsetTU = 0;

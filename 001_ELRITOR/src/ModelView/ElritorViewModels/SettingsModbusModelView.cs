@@ -185,8 +185,8 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
             SelectedModbusDevice = -1;
             Range = "0-65535";
-            TypeSignal = (byte)0;
-            TypeFunctionCode = (byte)0;
+            TypeSignal = 0;
+            TypeFunctionCode = 0;
             TypeData = 10;
             TypeByteOrder = 10;
             ParseRange();
