@@ -638,7 +638,7 @@ namespace ELRITOR.ModelView {
             try {
                 StartSearchDevices();
 
-                byte modbusAddrClient = (byte)MinAddress;
+                byte modbusAddrClient = MinAddress;
                 // MinAddress is only the initial device address. Every probe below calls
                 // SetDeviceAddress before reading.
                 modbusClient = new ModbusClient(modbusAddrClient, PortName, ConnectionParam.Baudrate, ConnectionParam.Parity, ConnectionParam.StopBits);

@@ -459,7 +459,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             {
                 project.DeviceBinaryInputSignals.Add(new DeviceBinaryInputSignal
                 {
-                    Number = (uint)systemSignalIndex++,
+                    Number = systemSignalIndex++,
                     ID = bitName.Key & 0xFFFF00FF,
                     IsUsed = true,
                     Name = "Системные сигналы @" + bitName.Value

@@ -418,7 +418,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
             var result = ((id1 & 0xFF) << (8 * 2)) |
                       ((idSource & 0xFF) << (8 * 1)) |
                       ((idSubSource & 0xFF) << (8 * 0));
-            return (UInt32)result;
+            return result;
         }
         public ICommand SyncCommand { get; set; }
 
@@ -883,7 +883,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 GetVersionFromDevice();
                 // The connection type is changed only on a successful read. Otherwise the previous
                 // value stays and GetIdSource uses it.
-                if ((MB_ErrorCodes)model.MMHibiscus.GetConnectionTypeFromDevice(out var id) == MB_ErrorCodes.NO_ERROR)
+                if (model.MMHibiscus.GetConnectionTypeFromDevice(out var id) == MB_ErrorCodes.NO_ERROR)
                 {
                     TypeConnection = (TypeConnection)id;
                 }

@@ -816,13 +816,13 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 return true;
             if (model.Iec101Cli.GetCardDataByID(signalId) != null)
                 return true;
-            if (model.FLByteCode?.DiscreteOutputSignalProps?.Any(x => ((Configuration.Sections.OutputSignalProperties)x).Id == signalId) == true)
+            if (model.FLByteCode?.DiscreteOutputSignalProps?.Any(x => x.Id == signalId) == true)
                 return true;
-            if (model.FLByteCode?.AnalogOutputSignalProps?.Any(x => ((Configuration.Sections.OutputSignalProperties)x).Id == signalId) == true)
+            if (model.FLByteCode?.AnalogOutputSignalProps?.Any(x => x.Id == signalId) == true)
                 return true;
             // Telecontrol inputs count only when the low 16 bits of the identifier equal 0x8002.
-            if (model.FLByteCode?.TeleControlInputSignalProps?.Any(x => ((Configuration.Sections.OutputSignalProperties)x).Id == signalId
-                && (((Configuration.Sections.OutputSignalProperties)x).Id & 0xFFFFu) == 0x8002u) == true)
+            if (model.FLByteCode?.TeleControlInputSignalProps?.Any(x => x.Id == signalId
+                && (x.Id & 0xFFFFu) == 0x8002u) == true)
                 return true;
             if (model.DInpExt1?.DInputs?.Any(x => x.Id == signalId) == true)
                 return true;
