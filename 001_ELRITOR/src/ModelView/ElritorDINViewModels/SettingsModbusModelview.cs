@@ -427,7 +427,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 int count = kvp.Value.registerCount;
 
                 // Пропускаем дублирование для TU с командами 0x06, 0x10
-                if (kvp.Value.signalType == (byte)3 &&
+                if (kvp.Value.signalType == (byte)Model.HibiscusModels.CardDataElementEnum.TU &&
                     (kvp.Value.modbusCommand == 0x06 || kvp.Value.modbusCommand == 0x10))
                 {
                     count = 1; // Только один регистр на сервере
@@ -504,7 +504,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             var a = signalsById[occupants[0]];
             var b = signalsById[occupants[1]];
 
-            if (a.signalType != (byte)3 || b.signalType != (byte)3)
+            if (a.signalType != (byte)Model.HibiscusModels.CardDataElementEnum.TU || b.signalType != (byte)Model.HibiscusModels.CardDataElementEnum.TU)
                 return false;
 
             return (a.modbusCommand == 0x06 && b.modbusCommand == 0x10) ||
@@ -1115,7 +1115,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 {
                     Configuration.Sections.CardDataElement e = input.CardDataElement;
 
-                    if (e.ElementTypeIdentifier == 3)
+                    if (e.ElementTypeIdentifier == (byte)Model.HibiscusModels.CardDataElementEnum.TU)
                     {
                         // TU signals take their address from the tuAddr counter whatever their
                         // input class.
@@ -1123,7 +1123,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                         continue;
                     }
 
-                    if (e.ElementTypeIdentifier == 1)
+                    if (e.ElementTypeIdentifier == (byte)Model.HibiscusModels.CardDataElementEnum.TS)
                     {
                         if (input is Model.ElritorDIN_Models.ModbusDI)
                             AssignDefaultModbusAddress(e, ref dinAddr, input.RegisterCount);
@@ -1132,7 +1132,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                         else if (input is Model.ElritorDIN_Models.FlexibleDO)
                             AssignDefaultModbusAddress(e, ref fdoAddr, input.RegisterCount);
                     }
-                    else if (e.ElementTypeIdentifier == 2)
+                    else if (e.ElementTypeIdentifier == (byte)Model.HibiscusModels.CardDataElementEnum.TI)
                     {
                         if (input is Model.ElritorDIN_Models.ModbusAI)
                         {
