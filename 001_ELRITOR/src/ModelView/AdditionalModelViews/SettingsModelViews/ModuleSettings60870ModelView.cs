@@ -118,22 +118,22 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         {
             // Both servers get the same address here; the per-type offsets are then zeroed so that
             // a later UpdateOffsets keeps AddressServer2 equal to AddressServer1.
-            uint cou = 10;
+            uint card60870Address = 10;
             foreach (var item in MemoryMaps60870)
             {
-                uint cou1 = 0;
+                uint step = 0;
                 foreach (var item1 in item.MemoryMap60870Inputs)
                 {
                     // Each category starts 10 higher than the previous one and numbers its rows
                     // from zero, so the four categories start at 10, 20, 30 and 40 (row 2 of the
                     // third category gets 32). A category with more than 10 rows runs into the
                     // next category's range.
-                    item1.AddressServer1 = cou1 + cou;
+                    item1.AddressServer1 = step + card60870Address;
                     if (item1.cardDataElementIecS2 != null)
-                        item1.AddressServer2 = cou1 + cou;
-                    cou1++;
+                        item1.AddressServer2 = step + card60870Address;
+                    step++;
                 }
-                cou += 10;
+                card60870Address += 10;
             }
             // The offset setters call UpdateOffsets, which recomputes AddressServer2 from
             // AddressServer1 for every row, so these three assignments run that loop three times.
