@@ -233,8 +233,8 @@ public class USPDJournalViewModel : Notifier
         {
             // IndexOf returns -1 when the entry is no longer in the list, which would make the
             // index equal the count.
-            var indixE = LogFileInfoList.IndexOf(logFileInfo);
-            var index = LogFileInfoList.Count - 1 - indixE;
+            var listIndex = LogFileInfoList.IndexOf(logFileInfo);
+            var index = LogFileInfoList.Count - 1 - listIndex;
             var nameBin = index.ToString("D4");
             // The device numbers its files in the opposite order to the list, so list position 0
             // maps to the highest index. With 12 files, the entry at position 2 requests 0009.log.
