@@ -888,14 +888,14 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
             if (p is ushort addrbase)
             {
                 bool changeIsSuccess = true;
-                int qIter = 0;
+                int registerOffset = 0;
                 ushort newStartAddress = addrbase;
 
                 // Список новых адресов для всех выбранных inputs
                 var newAddresses = new List<ushort>();
 
                 // Список зарезервированных адресов (можно расширить)
-                string str_resr_diap = "0xFDE0-0xFFFF";
+                string reservedRanges = "0xFDE0-0xFFFF";
                 foreach (var server in ModbusServers)
                 {
                     foreach (var data in server.ModbusInputs)
@@ -904,7 +904,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                         {
                             int count = data.RegisterCount;
 
-                            uint nextStart = (uint)(newStartAddress + qIter);
+                            uint nextStart = (uint)(newStartAddress + registerOffset);
                             // A start beyond 0xFFFF ends the pass and no address is changed.
                             if (nextStart > 0xFFFF)
                             {
@@ -922,7 +922,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                             }
 
                             newAddresses.Add(calculatedAddress);
-                            qIter += count;
+                            registerOffset += count;
                         }
                     }
 
@@ -952,7 +952,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                 else
                 {
                     ErrorModalDialog.ShowErrorMessage($"Один или несколько адресов попадают в зарезервированный диапазон!\n" +
-                                                     $"Зарезервированные диапазоны: {str_resr_diap}\n" +
+                                                     $"Зарезервированные диапазоны: {reservedRanges}\n" +
                                                      $"Ошибка изменения адресов");
                 }
 
