@@ -410,8 +410,7 @@ namespace ELRITOR
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Приведение к строке
-            var v = value?.ToString() ?? string.Empty;
-            return v;
+            return value?.ToString() ?? string.Empty;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -87,8 +87,7 @@ namespace ELRITOR.Dialogs
             get
             {
                 // Only optional DOs from the template are offered; mandatory ones are not listed.
-                List<NodeDO> nodeDOs = TemplateLN.ChildNodes.OfType<NodeDO>().Where(r => r.IsMandatory == false).ToList();
-                return nodeDOs;
+                return TemplateLN.ChildNodes.OfType<NodeDO>().Where(r => r.IsMandatory == false).ToList();
             }
         }
 

@@ -69,8 +69,7 @@ namespace ELRITOR.Dialogs
             dlg.ShowDialog(message);
             // Only the Yes button sets this to true; the close button, No, Enter and Escape all
             // leave it false.
-            bool result = dlg.codeWindowYesNo;
-            return result;
+            return dlg.codeWindowYesNo;
 
         }
 
@@ -92,8 +91,7 @@ namespace ELRITOR.Dialogs
             // Read even when the answer is No, so the caller must check the bool first.
             byte resultPortSelected = dlg.modelView.SelectedPort;
 
-            var portTupe = new Tuple<bool, byte>(resultCode, resultPortSelected);
-            return portTupe;
+            return new Tuple<bool, byte>(resultCode, resultPortSelected);
         }
         public static void ShowErrorMessage(int code = 10000)
         {
