@@ -44,11 +44,11 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                 // "220", so the view never gets a value missing from VoltageList.
                 switch (this.DevInfoExt0.PowerCode)
                 {
-                    case (byte)0x00:
+                    case 0x00:
                         return "220";
-                    case (byte)0x01:
+                    case 0x01:
                         return "110";
-                    case (byte)0x02:
+                    case 0x02:
                         return "24";
                     default:
                         return "220";

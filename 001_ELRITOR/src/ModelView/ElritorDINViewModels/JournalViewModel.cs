@@ -185,7 +185,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private void OnClearLogsAllCommandExecuted(object p)
         {
             // Interface 0 addresses every port at once.
-            var res = model.MMElritorDINDevice.SendCommandToClearLogs((byte)0);
+            var res = model.MMElritorDINDevice.SendCommandToClearLogs(0);
             if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
@@ -198,7 +198,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private bool CanONLogsAllCommandExecute(object p) => model.HasLiveConnection;
         private void OnONLogsAllCommandExecuted(object p)
         {
-            var res = model.MMElritorDINDevice.SendCommandToLogsON((byte)0, TimeLogsAll);
+            var res = model.MMElritorDINDevice.SendCommandToLogsON(0, TimeLogsAll);
             if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");
@@ -211,7 +211,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         private bool CanOFFLogsAllCommandExecute(object p) => model.HasLiveConnection;
         private void OnOFFLogsAllCommandExecuted(object p)
         {
-            var res = model.MMElritorDINDevice.SendCommandToLogsOFF((byte)0);
+            var res = model.MMElritorDINDevice.SendCommandToLogsOFF(0);
             if (res == MB_ErrorCodes.NO_ERROR)
             {
                 ErrorModalDialog.ShowErrorMessage("Успешно!");

@@ -422,7 +422,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     {
                         Number = dInp.Number,
                         ID = dInp.Id & 0xFFFF0FFF,
-                        IsUsed = dInp.IsUsed == (ushort)1,
+                        IsUsed = dInp.IsUsed == 1,
                         Name = "Модуль расширения @" + dInp.Name,
                     };
                     project.DeviceBinaryInputSignals.Add(deviceBinaryInputSignals);
@@ -434,7 +434,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
                     {
                         Number = aInp.Number,
                         ID = aInp.Id & 0xFFFF0FFF,
-                        IsUsed = aInp.IsUsed == (ushort)1,
+                        IsUsed = aInp.IsUsed == 1,
                         Name = "Модуль расширения @" + aInp.Name
                     };
                     project.DeviceAnalogInputSignals.Add(deviceAnalogInputSignal);

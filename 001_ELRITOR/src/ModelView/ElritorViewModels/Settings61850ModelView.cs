@@ -1556,14 +1556,14 @@ namespace ELRITOR.ModelView.ElritorViewModels
                 if (parentLN is NodeLN ln)
                 {
                     fcda.LnClass = ln.lnClass;
-                    fcda.Prefix = string.IsNullOrEmpty(ln.Prefix) ? (string)null : ln.Prefix;
+                    fcda.Prefix = string.IsNullOrEmpty(ln.Prefix) ? null : ln.Prefix;
                     fcda.LdInst = parentLD.Name;
                     fcda.LnInst = ln.Inst.ToString();
                 }
                 else if (parentLN is NodeLN0 ln0)
                 {
                     fcda.LnClass = ln0.lnClass; // "LLN0"
-                    fcda.Prefix = string.IsNullOrEmpty(ln0.Prefix) ? (string)null : ln0.Prefix;
+                    fcda.Prefix = string.IsNullOrEmpty(ln0.Prefix) ? null : ln0.Prefix;
                     fcda.LdInst = parentLD.Name;
                     fcda.LnInst = null;
                 }
