@@ -872,12 +872,12 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
                 mB = model.MMHibiscus.GetSerialNum(out int serNum);
                 SerialNumber = serNum.ToString();
-                mB = model.MMHibiscus.GetDateofManufacture(out string tmp);
-                DateOfManufacture = tmp;
+                mB = model.MMHibiscus.GetDateofManufacture(out string manufactureDate);
+                DateOfManufacture = manufactureDate;
                 ExtensionTime = new();
                 UpdateDateTimeDevice();
-                mB = model.MMHibiscus.GetDaylightSavingTimeTransition(out var tmp2);
-                DaylightSavingTimeTransition = tmp2;
+                mB = model.MMHibiscus.GetDaylightSavingTimeTransition(out var dstTransition);
+                DaylightSavingTimeTransition = dstTransition;
                 DaylightSavingTimeTransition.UpdateParam();
                 LastDiffDaylightSaving = DaylightSavingTimeTransition.DSTHoursDifference;
                 GetVersionFromDevice();
