@@ -35,7 +35,7 @@ namespace ELRITOR.Infrastructure.MemoryMaps.Func0x41.UserTypes
             {
                 int offset = 0;
                 // The reply count is read big-endian, the same as the request count was sent.
-                UInt16 receivedCountSettings = (UInt16)((data[offset] << 8) | data[offset + 1]);
+                UInt16 receivedCountSettings = ModbusConvert.ToUInt16(data, offset, SwapFormat.BigEndian);
                 offset += 2;
 
                 // Values are applied only if the device returns exactly as many as were asked for.
