@@ -71,6 +71,20 @@ namespace ModbusLib
             mutex.ReleaseMutex();
         }
 
+        // Runs one transaction while the caller holds the lock, and releases the lock even when the
+        // transaction throws.
+        private MB_ErrorCodes ExecuteTransactionAndUnlock(byte[] request, out byte[] response)
+        {
+            try
+            {
+                return ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
+            }
+            finally
+            {
+                Unlock();
+            }
+        }
+
         public MB_ErrorCodes ReadCoilStatus(ushort registerAddress, ushort lenght, out byte[] receiveData)
         {
             receiveData = null;
@@ -81,14 +95,7 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    try
-                    {
-                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    }
-                    finally
-                    {
-                        Unlock();
-                    }
+                    mB_ErrorCodes = ExecuteTransactionAndUnlock(request, out response);
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -112,14 +119,7 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    try
-                    {
-                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    }
-                    finally
-                    {
-                        Unlock();
-                    }
+                    mB_ErrorCodes = ExecuteTransactionAndUnlock(request, out response);
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -144,14 +144,7 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    try
-                    {
-                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    }
-                    finally
-                    {
-                        Unlock();
-                    }
+                    mB_ErrorCodes = ExecuteTransactionAndUnlock(request, out response);
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -175,14 +168,7 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    try
-                    {
-                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    }
-                    finally
-                    {
-                        Unlock();
-                    }
+                    mB_ErrorCodes = ExecuteTransactionAndUnlock(request, out response);
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         receiveData = ModbusLib.Modbus.ExtractDataFromResponse(response);
@@ -205,14 +191,7 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    try
-                    {
-                        mB_ErrorCodes = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    }
-                    finally
-                    {
-                        Unlock();
-                    }
+                    mB_ErrorCodes = ExecuteTransactionAndUnlock(request, out response);
                     if (mB_ErrorCodes == MB_ErrorCodes.NO_ERROR)
                     {
                         if (registerValue != ModbusConvert.ToUInt16(response, 3, SwapFormat.LittleEndianByteSwap))
@@ -235,14 +214,7 @@ namespace ModbusLib
             {
                 if (Lock())
                 {
-                    try
-                    {
-                        MB_Error = ModbusLib.Modbus.ExecuteTransaction(Transport, DeviceAddress, request, out response, Timeout_ms);
-                    }
-                    finally
-                    {
-                        Unlock();
-                    }
+                    MB_Error = ExecuteTransactionAndUnlock(request, out response);
                     if (MB_Error == MB_ErrorCodes.NO_ERROR)
                     {
                         if (registerValue.Length != ModbusConvert.ToUInt16(response, 3, SwapFormat.LittleEndianByteSwap))
