@@ -195,21 +195,10 @@ namespace DeviceConfiguration
             Array.Copy(BitConverter.GetBytes(timestamp), 0, buffer, 20, 8);
             Array.Copy(BitConverter.GetBytes(OffsetOfFirstSection), 0, buffer, 28, 2);
             tmp = Encoding.UTF8.GetBytes(NameProgram);
-            Array.Copy(tmp, 0, buffer, 30, Utf8Length(tmp, 100));
+            Array.Copy(tmp, 0, buffer, 30, ArrayHelper.Utf8Length(tmp, 100));
             tmp = Encoding.UTF8.GetBytes(ProjectName);
-            Array.Copy(tmp, 0, buffer, 130, Utf8Length(tmp, 100));
+            Array.Copy(tmp, 0, buffer, 130, ArrayHelper.Utf8Length(tmp, 100));
             return buffer;
-        }
-
-        /// <summary>
-        /// Number of bytes to copy, at most max, without splitting a UTF-8 character.
-        /// </summary>
-        private static int Utf8Length(byte[] data, int max)
-        {
-            if (data.Length <= max) return data.Length;
-            int len = max;
-            while (len > 0 && (data[len] & 0xC0) == 0x80) len--;
-            return len;
         }
 
         /// <summary>

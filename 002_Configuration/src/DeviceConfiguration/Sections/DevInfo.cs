@@ -194,26 +194,18 @@ namespace DeviceConfiguration.Sections
             byte[] arrDevName = Encoding.UTF8.GetBytes(DevName);
             // At most 199 bytes are copied, ending on a whole character, so each 200-byte field ends
             // with at least one null; a 250-byte name keeps at most its first 199 bytes.
-            Array.Copy(arrDevName, 0, bytes, 12, Utf8Cut(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 12, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Organization);
-            Array.Copy(arrDevName, 0, bytes, 212, Utf8Cut(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 212, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Object);
-            Array.Copy(arrDevName, 0, bytes, 412, Utf8Cut(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 412, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(AccessionName);
-            Array.Copy(arrDevName, 0, bytes, 612, Utf8Cut(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 612, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Notes);
-            Array.Copy(arrDevName, 0, bytes, 812, Utf8Cut(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 812, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Manufacturer);
-            Array.Copy(arrDevName, 0, bytes, 1012, Utf8Cut(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 1012, ArrayHelper.Utf8Length(arrDevName, 199));
             return bytes;
-        }
-
-        private static int Utf8Cut(byte[] arr, int max)
-        {
-            if (arr.Length <= max) return arr.Length;
-            int n = max;
-            while (n > 0 && (arr[n] & 0xC0) == 0x80) n--;
-            return n;
         }
 
 

@@ -6,6 +6,7 @@
  * bytes longer than in DevInfo, so every text field sits three bytes later, and the properties
  * raise no change notifications.
  */
+using DeviceConfiguration.Utils;
 using System;
 using System.Text;
 
@@ -197,29 +198,18 @@ namespace DeviceConfiguration.Sections
             byte[] arrDevName = Encoding.UTF8.GetBytes(DevName);
             // Copying 199 bytes at most keeps a trailing null in each 200-byte field; longer text
             // is cut at a character boundary within its first 199 bytes.
-            Array.Copy(arrDevName, 0, bytes, 15, Utf8Length(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 15, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Organization);
-            Array.Copy(arrDevName, 0, bytes, 215, Utf8Length(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 215, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Object);
-            Array.Copy(arrDevName, 0, bytes, 415, Utf8Length(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 415, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(AccessionName);
-            Array.Copy(arrDevName, 0, bytes, 615, Utf8Length(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 615, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Notes);
-            Array.Copy(arrDevName, 0, bytes, 815, Utf8Length(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 815, ArrayHelper.Utf8Length(arrDevName, 199));
             arrDevName = Encoding.UTF8.GetBytes(Manufacturer);
-            Array.Copy(arrDevName, 0, bytes, 1015, Utf8Length(arrDevName, 199));
+            Array.Copy(arrDevName, 0, bytes, 1015, ArrayHelper.Utf8Length(arrDevName, 199));
             return bytes;
-        }
-
-        /// <summary>
-        /// Number of bytes to copy, at most max, without splitting a UTF-8 character.
-        /// </summary>
-        private static int Utf8Length(byte[] data, int max)
-        {
-            if (data.Length <= max) return data.Length;
-            int len = max;
-            while (len > 0 && (data[len] & 0xC0) == 0x80) len--;
-            return len;
         }
 
     }

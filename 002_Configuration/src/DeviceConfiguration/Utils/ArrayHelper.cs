@@ -61,6 +61,17 @@ namespace DeviceConfiguration.Utils
             return string.Empty;
         }
 
+        /// <summary>
+        /// Number of bytes to copy, at most max, without splitting a UTF-8 character.
+        /// </summary>
+        public static int Utf8Length(byte[] data, int max)
+        {
+            if (data.Length <= max) return data.Length;
+            int len = max;
+            while (len > 0 && (data[len] & 0xC0) == 0x80) len--;
+            return len;
+        }
+
         public static int CalculateStringLength(byte[] data, int offset)
         {
             var result = 0;
