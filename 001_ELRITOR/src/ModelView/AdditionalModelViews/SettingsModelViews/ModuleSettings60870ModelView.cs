@@ -129,8 +129,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                     // third category gets 32). A category with more than 10 rows runs into the
                     // next category's range.
                     item1.AddressServer1 = step + card60870Address;
-                    if (item1.cardDataElementIecS2 != null)
-                        item1.AddressServer2 = step + card60870Address;
+                    item1.AddressServer2 = step + card60870Address;
                     step++;
                 }
                 card60870Address += 10;
@@ -242,7 +241,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                                 // around.
                                 ckb.GroupServer1 = (byte)GroupIndefierS1;
                             }
-                            if (server == 2 && ckb.cardDataElementIecS2 != null)
+                            if (server == 2)
                             {
                                 ckb.GroupServer2 = (byte)GroupIndefierS2;
                             }
@@ -251,8 +250,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                         // Server 2 gets the server 1 address plus the offset for the row's type,
                         // read from the server 1 element; a type other than 1, 2 or 3 gets no
                         // offset.
-                        if (ckb.cardDataElementIecS2 != null)
-                            ckb.AddressServer2 = row + StartAddress + offset;
+                        ckb.AddressServer2 = row + StartAddress + offset;
                         row++;
                     }
                 }
@@ -703,8 +701,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
                     // Both addresses are overwritten by reset and start address updates; this
                     // derives only the server 2 address, e.g. AddressServer1 15 with OffsetTI 1000
                     // gives 1015.
-                    if (item1.cardDataElementIecS2 != null)
-                        item1.AddressServer2 = item1.AddressServer1 + offset;
+                    item1.AddressServer2 = item1.AddressServer1 + offset;
                 }
             }
         }
