@@ -332,9 +332,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
         {
             // The name starts from the current count and skips any number already used by an
             // existing device name.
-            int ldIndex = LDDevices.ChildNodes.Count;
-            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
-            NodeLD nodeLD = new NodeLD("LogicalDevice" + ldIndex);
+            NodeLD nodeLD = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
 
             var currentTemplate = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var newNode = _cidNodeTemplates.CloneNodeLN0(currentTemplate); ;
@@ -360,9 +358,7 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
 
         private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            int ldIndex = LDDevices.ChildNodes.Count;
-            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
-            NodeLD nodeLD = new NodeLD("LogicalDevice" + ldIndex);
+            NodeLD nodeLD = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
             var currentTemplate = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var newNode = _cidNodeTemplates.CloneNodeLN0(currentTemplate); ;
             newNode.Name = "LLN0";

@@ -169,10 +169,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 		{
 			// The name starts from the current number of devices and moves on until it does not
 			// repeat the name of a device that still exists.
-			int ldIndex = LDDevices.ChildNodes.Count;
-			while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex))
-				ldIndex++;
-			NodeLD logicalDevice = new NodeLD("LogicalDevice" + ldIndex);
+			NodeLD logicalDevice = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
 
 			// LLN0
 			NodeLN0 templateLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
@@ -210,10 +207,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
 		/// <param name="p"></param>
 		private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-			int ldIndex = LDDevices.ChildNodes.Count;
-			while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex))
-				ldIndex++;
-			NodeLD logicalDevice = new NodeLD("LogicalDevice" + ldIndex);
+			NodeLD logicalDevice = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
 
 			// LLN0
 			NodeLN0 templateLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");

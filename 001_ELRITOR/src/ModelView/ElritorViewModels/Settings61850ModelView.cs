@@ -454,7 +454,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         private void OnAddNewLogicalDeviceCommandExecuted(object p)
         {
             //Формируем ноуд логического устройства LD (ln0 + LPHD1)
-            var nodeLD = new NodeLD(GetFreeLogicalDeviceName());
+            var nodeLD = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
             var nodeLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var cloneLLno = _cidNodeTemplates.CloneNodeLN0(nodeLN0);
             cloneLLno.Name = "LLN0";
@@ -475,13 +475,6 @@ namespace ELRITOR.ModelView.ElritorViewModels
 
         public ICommand AddNewLogicalDevice { get; }
 
-        private string GetFreeLogicalDeviceName()
-        {
-            int index = LDDevices.ChildNodes.Count;
-            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + index))
-                index++;
-            return "LogicalDevice" + index;
-        }
         /// <summary>
         /// Проверка валидности данных перед добавлением нового логического устройства
         /// </summary>
@@ -504,7 +497,7 @@ namespace ELRITOR.ModelView.ElritorViewModels
         /// <param name="p"></param>
         private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            var nodeLD = new NodeLD(GetFreeLogicalDeviceName());
+            var nodeLD = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
             var nodeLN0 = (NodeLN0)_cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name == "LLN0");
             var cloneLLno = _cidNodeTemplates.CloneNodeLN0(nodeLN0);
             cloneLLno.Name = "LLN0";

@@ -42,6 +42,18 @@ namespace ELRITOR.Model.CidParse.Nodes
         public ObservableCollection<NodeBase> ChildNodes { get; } = new ObservableCollection<NodeBase>();
 
         /// <summary>
+        /// The prefix with the first number, counting up from the number of children, that no child
+        /// is named: with LogicalDevice0 and LogicalDevice2 left, "LogicalDevice" gives LogicalDevice3.
+        /// </summary>
+        public string GetFreeChildName(string prefix)
+        {
+            int index = ChildNodes.Count;
+            while (ChildNodes.Any(r => r.Name == prefix + index))
+                index++;
+            return prefix + index;
+        }
+
+        /// <summary>
         /// Функциональная связь (FC) атрибута в SCL: ST, MX, CF, CO...
         /// </summary>
         public string FCSCL { get; set; }

@@ -156,9 +156,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
         {
             // The new name starts from the current child count and skips any number already used
             // by an existing device name.
-            int ldIndex = LDDevices.ChildNodes.Count;
-            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
-            var newNodeLD = new NodeLD("LogicalDevice" + ldIndex);
+            var newNodeLD = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
             // Every new device starts with a copy of LLN0 and LPHD1 from the template; these two
             // are also protected from deletion in DeleteLogicalNodeCommandExecuted.
             var cloneNodeLLN0 = _cidNodeTemplates.CloneNodeLN0((NodeLN0) _cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name=="LLN0"));
@@ -181,9 +179,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews.SettingsModelViews
 
         private void OnAddNewLogicalByProfileDeviceCommandExecuted(object p)
         {
-            int ldIndex = LDDevices.ChildNodes.Count;
-            while (LDDevices.ChildNodes.Any(r => r.Name == "LogicalDevice" + ldIndex)) ldIndex++;
-            var newNodeLD = new NodeLD("LogicalDevice" + ldIndex);
+            var newNodeLD = new NodeLD(LDDevices.GetFreeChildName("LogicalDevice"));
             var cloneNodeLLN0 = _cidNodeTemplates.CloneNodeLN0((NodeLN0) _cidNodeTemplates.LDTemplate.ChildNodes.FirstOrDefault(r => r.Name=="LLN0"));
             cloneNodeLLN0.Name = "LLN0";
             cloneNodeLLN0.Parent = newNodeLD;
