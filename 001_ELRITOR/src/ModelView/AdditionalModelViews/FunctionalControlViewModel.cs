@@ -21,8 +21,6 @@ namespace ELRITOR.ModelView.AdditionalModelViews
     {
         private bool isAdmin = false;
 
-        private bool isEMMCCleared = false;
-
         #region DeviceConnection
 
         public DeviceModel model => DeviceModel.GetInstans();
@@ -89,7 +87,6 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         public ProgressWindowError ClearEMMCExt()
         {
             int timeUpdate = 1;
-            isEMMCCleared = false;
             // Sets the model's stop flag for the duration of the dialog and clears it afterwards.
             model.IsShouldStopForTime = true;
             ProgressWindowError res = DownloadingModalDialog.ShowIndeterminateProgressDialog("Подождите", "Идет очистка EMMC доп модуля", (checkCancel) =>
@@ -118,7 +115,6 @@ namespace ELRITOR.ModelView.AdditionalModelViews
                     if (stopWatch.ElapsedMilliseconds >= timeUpdate * 60 * 1100) { return -2; }
                 } while (error != 0 || !isNeedToAskAgain);
 
-                isEMMCCleared = true;
                 return (int)error;
             });
             model.IsShouldStopForTime = false;
@@ -135,8 +131,7 @@ namespace ELRITOR.ModelView.AdditionalModelViews
         public void OnClearEMMCExtModuleCommandExecuted(object p)
         {
             // The completion message is shown only when the device confirmed the clear.
-            ClearEMMCExt();
-            if (isEMMCCleared)
+            if (ClearEMMCExt().Error == ProgressWindowErrorCode.Success)
             {
                 ErrorModalDialog.ShowErrorMessage("Очистка EMMC доп модуля завершена");
             }
