@@ -110,7 +110,7 @@ namespace Tumbleweed.ViewModels
 
         /// <summary>
         /// Runs one simulation step. Inputs are read in InputIdx order, then the output slot, which
-        /// holds the value, type byte and two saved inputs.
+        /// holds the type byte, value and two saved inputs.
         /// </summary>
         public override int Execute(Bytecode bytecode, int offset, int cycleDurationMs)
         {
@@ -134,10 +134,10 @@ namespace Tumbleweed.ViewModels
             // Kept so the updated state can be written back over the slots that were just read.
             int index = offset; // Индекс на първия изходен параметър
 
-            float value = Single.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
             byte dataType = bytecode.ToByte(ref offset);
-            float lastValueSum = Single.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
-            float lastValueSum1 = Single.Parse(GetInputValue(bytecode, ref offset), Thread.CurrentThread.CurrentUICulture);
+            float value = bytecode.ToFloat(ref offset);
+            float lastValueSum = bytecode.ToFloat(ref offset);
+            float lastValueSum1 = bytecode.ToFloat(ref offset);
 
             // The output updates only after SimulationTime reaches the cycle; otherwise time
             // builds up by the device cycle length.
