@@ -212,10 +212,10 @@ namespace Tumbleweed.ViewModels
 
             if (dataType == FunctionalElement.DataType.Real)
             {
-                return bytecode.ToFloat(ref offset).ToString();
+                return bytecode.ToFloat(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
             }
 
-            return bytecode.ToInt32(ref offset).ToString();
+            return bytecode.ToInt32(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Tumbleweed.ViewModels
         {
             offset += 1 + sizeof(int);
 
-            return bytecode.ToFloat(ref offset).ToString();
+            return bytecode.ToFloat(ref offset).ToString(System.Threading.Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

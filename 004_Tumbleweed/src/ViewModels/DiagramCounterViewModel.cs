@@ -118,7 +118,7 @@ namespace Tumbleweed.ViewModels
         {
             offset += 1 + 36;
 
-            return bytecode.ToInt32(ref offset).ToString();
+            return bytecode.ToInt32(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace Tumbleweed.ViewModels
         {
             offset++;
 
-            return bytecode.ToInt32(ref offset).ToString();
+            return bytecode.ToInt32(ref offset).ToString(System.Threading.Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Tumbleweed.ViewModels
 
             int id = bytecode.ToUInt16(ref offset);
 
-            return bytecode.GetIntegerVariableValue(id).ToString();
+            return bytecode.GetIntegerVariableValue(id).ToString(System.Threading.Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

@@ -189,7 +189,7 @@ namespace Tumbleweed.ViewModels
             // Fixed byte distance from the block start to the output value in the bytecode record.
             offset += 50;
 
-            return bytecode.ToFloat(ref offset).ToString();
+            return bytecode.ToFloat(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

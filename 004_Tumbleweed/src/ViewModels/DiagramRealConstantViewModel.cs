@@ -33,7 +33,7 @@ namespace Tumbleweed.ViewModels
         {
             offset++;
 
-            return bytecode.ToFloat(ref offset).ToString();
+            return bytecode.ToFloat(ref offset).ToString(System.Threading.Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Tumbleweed.ViewModels
 
             int id = bytecode.ToUInt16(ref offset);
 
-            return bytecode.GetRealVariableValue(id).ToString();
+            return bytecode.GetRealVariableValue(id).ToString(System.Threading.Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

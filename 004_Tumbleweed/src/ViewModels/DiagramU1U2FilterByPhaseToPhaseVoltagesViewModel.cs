@@ -193,8 +193,8 @@ namespace Tumbleweed.ViewModels
         {
             offset += 25;
             offset += outputIndex * 4;
-            // Formatted with the current thread culture.
-            return bytecode.ToFloat(ref offset).ToString();
+            // Formatted with the UI culture that Execute parses inputs with.
+            return bytecode.ToFloat(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
         }
 
         protected override XElement ToXElement(XElement xelement)

@@ -101,7 +101,7 @@ namespace Tumbleweed.ViewModels
         {
             offset += 1 + 18;
 
-            return bytecode.ToInt32(ref offset).ToString();
+            return bytecode.ToInt32(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
         }
     }
 }

@@ -222,7 +222,7 @@ namespace Tumbleweed.ViewModels
         {
             offset += 37;
             offset += outputIndex * 4;
-            return bytecode.ToFloat(ref offset).ToString();
+            return bytecode.ToFloat(ref offset).ToString(Thread.CurrentThread.CurrentUICulture);
         }
 
         protected override XElement ToXElement(XElement xelement)
