@@ -209,6 +209,7 @@ namespace Configuration.Sections
                 Voltage = src.Voltage,
                 Order = src.Order,
                 ImageKey = src.ImageKey,
+                DeadRangePercent = src.DeadRangePercent,
             };
 
             switch (src.Type)
