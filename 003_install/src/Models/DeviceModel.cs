@@ -198,8 +198,8 @@ namespace install.Models
             set => Set(ref installationCompleted, value);
         }
         /// <summary>
-        /// Set by InstallProgramm when a setup step exits with a nonzero code. It also stops
-        /// IncrementProgress early and keeps completion from being set.
+        /// Set by InstallProgramm when a setup step exits with a nonzero code or any step throws.
+        /// It also stops IncrementProgress early and keeps completion from being set.
         /// </summary>
         public bool InstallationError
         {
@@ -323,6 +323,7 @@ namespace install.Models
             }
             catch (Exception ex)
             {
+                InstallationError = true;
             }
         }        
         /// <summary>
