@@ -24,12 +24,12 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
 
         public byte[] ToByteArray()
         {
-            // The output length follows the encoded name; "BT1" gives 3 name bytes plus protocols,
-            // 4 in all.
+            // The name fills the fixed 20-byte field FromByteArray reads, zero-padded or cut, and
+            // protocols follows it, 21 bytes in all; "BT1" gives 3 name bytes and 17 zeros.
             byte[] nameBytes = Encoding.UTF8.GetBytes(this.Name);
-            byte[] arr = new byte[nameBytes.Length + 1];
-            Array.Copy(nameBytes, 0, arr, 0, nameBytes.Length);
-            arr[nameBytes.Length] = this.Protocols;
+            byte[] arr = new byte[20 + 1];
+            Array.Copy(nameBytes, 0, arr, 0, Math.Min(nameBytes.Length, 20));
+            arr[20] = this.Protocols;
             return arr;
         }
     }
