@@ -353,7 +353,7 @@ namespace ELRITOR.Model.ElritorDIN_Models.Osc
                 {
                     string signame = "";
 
-                    if (oscillogram.TypeDevice == DevicesIris.ElritorDIN)
+                    if (oscillogram.TypeDevice == DevicesIris.IrisClassic)
                     {
                         // Discrete names come from the shared list by id, with "D_" plus the
                         // position as fallback.
@@ -387,12 +387,12 @@ namespace ELRITOR.Model.ElritorDIN_Models.Osc
                     {
                         if (i < oscillogram.DiCount)
                         {
-                            signame = $"{GetModuleNameById((uint)oscillogram.signalIdList[index])}_DI{i}. {oscillogram.DiNames[i]}";
+                            signame = $"{GetModuleNameById((uint)oscillogram.signalIdList[index])}_DI{i}. {(i < oscillogram.DiNames.Count ? oscillogram.DiNames[i] : "")}";
                         }
                         else if (i < oscillogram.DiCount + oscillogram.DoCount)
                         {
                             int dIndex = i - oscillogram.DiCount;
-                            signame = $"{GetModuleNameById((uint)oscillogram.signalIdList[index])}_DO{dIndex}. {oscillogram.DoNames[dIndex]}";
+                            signame = $"{GetModuleNameById((uint)oscillogram.signalIdList[index])}_DO{dIndex}. {(dIndex < oscillogram.DoNames.Count ? oscillogram.DoNames[dIndex] : "")}";
                         }
                         else
                         {
