@@ -460,7 +460,7 @@ namespace ELRITOR.Infrastructure.Func0x41.UserTypes
                 int clientStart = offset + 30 + i * 5;
 
                 // IP-адрес
-                Clients[i].IPAddress = ModbusConvert.ToUInt32(bytes, clientStart, SwapFormat.BigEndianByteSwap);
+                Clients[i].IPAddress = ModbusConvert.ToUInt32(bytes, clientStart, SwapFormat.LittleEndian);
                 // Права доступа
                 var permission = bytes[clientStart + 4];
                 // Only the lowest three bits of the permission byte are used. Each bit becomes a
