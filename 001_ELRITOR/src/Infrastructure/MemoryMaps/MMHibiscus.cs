@@ -92,18 +92,21 @@ namespace ELRITOR.Infrastructure.MemoryMaps
                 switch (address)
                 {
                     // With versionCardData 1 the map is shifted into high addresses: 0x100..0x130
-                    // move by 0xFD20, so 0x0107 becomes 0xFE27 and 0x0130 becomes 0xFE50.
+                    // move by 0xFCE0, so 0x0100 becomes 0xFDE0 (where the device search reads the
+                    // ID), 0x0107 becomes 0xFDE7 and 0x0130 becomes 0xFE10.
                     case var addr when (addr >= 0x100 && addr <= 0x12B) || (addr == 0x130)|| (addr >= 0x12C && addr <= 0x12F):
-                        return (ushort)(address + 0xFD20);
-                    // This block moves by 0xFD1F, one less than the block above, so 0x0132 maps to
-                    // 0xFE51 and follows right after the remapped 0x0130.
+                        return (ushort)(address + 0xFCE0);
+                    // This block moves by 0xFCDF, one less than the block above, so 0x0132 maps to
+                    // 0xFE11 and follows right after the remapped 0x0130.
                     case var addr when (addr >= 0x132 && addr <= 0x138):
-                        return (ushort)(address + 0xFD1F);
-                    // The 0x140..0x17F block moves by 0xFD18, so 0x0140 becomes 0xFE58.
+                        return (ushort)(address + 0xFCDF);
+                    // The 0x140..0x17F block moves by 0xFCD8, so 0x0140 becomes 0xFE18 and 0x017F
+                    // becomes 0xFE57.
                     case var addr when (addr >= 0x140 && addr <= 0x17F):
-                        return (ushort)(address + 0xFD18);
-                    // 0x1FD..0x1FF move by 0xFC5B, so 0x01FD becomes 0xFE58 and 0x01FF becomes
-                    // 0xFE5A.
+                        return (ushort)(address + 0xFCD8);
+                    // 0x1FD..0x1FF move by 0xFC5B and follow right after the remapped 0x017F, so
+                    // 0x01FD becomes 0xFE58 and 0x01FF becomes 0xFE5A (where the device search
+                    // reads the interface).
                     case 0x1FD:
                         return (ushort)(address + 0xFC5B);
                     case 0x1FE:
