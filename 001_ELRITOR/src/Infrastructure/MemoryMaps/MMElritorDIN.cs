@@ -823,9 +823,9 @@ namespace ELRITOR.Infrastructure.MemoryMaps
         {
             bool[] fldo = new bool[256];
 
-            // 0xA401 is outside every range listed in GetActualAddressCardData, so under layout
-            // version 1 this reads address 0.
-            MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(GetActualAddressCardData(0xA401), 16, out var buffer);
+            // 0xA401 is outside every range listed in GetActualAddressCardData, so it is read as
+            // is, like 0xA200 in GetStateFLAO.
+            MB_ErrorCodes retCode = modbus.ReadHoldingRegisters(0xA401, 16, out var buffer);
             if (retCode == MB_ErrorCodes.NO_ERROR)
             {
                 if (buffer != null)

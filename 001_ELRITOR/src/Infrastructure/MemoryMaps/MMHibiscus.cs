@@ -607,12 +607,12 @@ namespace ELRITOR.Infrastructure.MemoryMaps
 
             // 2.1 Запрос на чтение состояния ДО (Адрес 0xA401, 16 регистров)
             bool[] fLDO = new bool[256];
-            // 0xA401 has no rule in map 1, so with versionCardData 1 GetActualAddressCardData
-            // turns it into 0x0000.
+            // 0xA401 lies outside the data map, so it is read as is, without translation, like
+            // 0xA200 in GetStateFLAO.
             ushort doStateAddress = 0xA401;
             ushort doStateCount = 16;
 
-            if (modbus.ReadHoldingRegisters(GetActualAddressCardData(doStateAddress), doStateCount, out byte[] doStateResponse) == MB_ErrorCodes.NO_ERROR && doStateResponse != null)
+            if (modbus.ReadHoldingRegisters(doStateAddress, doStateCount, out byte[] doStateResponse) == MB_ErrorCodes.NO_ERROR && doStateResponse != null)
             {
                 for (int i = 0; i < 16; i++)
                 {
