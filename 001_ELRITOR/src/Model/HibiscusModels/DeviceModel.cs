@@ -380,8 +380,8 @@ namespace ELRITOR.Model.HibiscusModels
         {
             get => _ModbusClient;
             // Assigning a client resets every connection flag and builds a new MMHibiscus around
-            // it. It then reads register 0xFFFF straight away to get the card version; the read's
-            // error code is not checked before data is indexed.
+            // it. It then reads register 0xFFFF straight away to get the card version; a failed
+            // or short read leaves the version at 0 until the poll loop reads it.
             set
             {
                 _ModbusClient = value;
@@ -390,8 +390,8 @@ namespace ELRITOR.Model.HibiscusModels
                 connectionLossMessageShown = false;
                 isDisconnecting = false;
                 byte[] data;
-                _ModbusClient.ReadHoldingRegisters(0xffff, 1, out data);
-                MMHibiscus.versionCardData = data[1];
+                if (_ModbusClient.ReadHoldingRegisters(0xffff, 1, out data) == MB_ErrorCodes.NO_ERROR && data.Length > 1)
+                    MMHibiscus.versionCardData = data[1];
             }
         }
 
