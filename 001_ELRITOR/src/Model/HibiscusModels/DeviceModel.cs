@@ -2052,24 +2052,28 @@ namespace ELRITOR.Model.HibiscusModels
                 // обработка успешного чтения
                 if (errSvr == MB_ErrorCodes.NO_ERROR)
                 {
-                    // The fixed indexes 0–3 follow the order in which GetSignalsExtensionModule
-                    // adds the DI, DO, AI and AO ranges. A range is added only when that section's
-                    // count is above zero.
+                    // The ranges follow the order in which GetSignalsExtensionModule adds the DI,
+                    // DO, AI and AO ranges. A range is added only when that section's count is
+                    // above zero, so signalIndex advances only past sections that have one.
+                    var signalIndex = 0;
                     for (int i = 0; i < DInpExt1.DInputs.Count; i++)
                     {
-                        DInpExt1.DInputs[i].State = signalsRead[0].SignalValueAndTypeList[i].Value == 1;
+                        DInpExt1.DInputs[i].State = signalsRead[signalIndex].SignalValueAndTypeList[i].Value == 1;
                     }
+                    if (DInpExt1.Count > 0) signalIndex++;
                     for (int i = 0; i < DOutExt1.DOutputs.Count; i++)
                     {
-                        DOutExt1.DOutputs[i].State = signalsRead[1].SignalValueAndTypeList[i].Value == 1;
+                        DOutExt1.DOutputs[i].State = signalsRead[signalIndex].SignalValueAndTypeList[i].Value == 1;
                     }
+                    if (DOutExt1.Count > 0) signalIndex++;
                     for (int i = 0; i < AInpExt1.AInputs.Count; i++)
                     {
-                        AInpExt1.AInputs[i].ValueAInp = (float)signalsRead[2].SignalValueAndTypeList[i].Value;
+                        AInpExt1.AInputs[i].ValueAInp = (float)signalsRead[signalIndex].SignalValueAndTypeList[i].Value;
                     }
+                    if (AInpExt1.Count > 0) signalIndex++;
                     for (int i = 0; i < AOutExt1.AOutputs.Count; i++)
                     {
-                        AOutExt1.AOutputs[i].ValueAOut = (float)signalsRead[3].SignalValueAndTypeList[i].Value;
+                        AOutExt1.AOutputs[i].ValueAOut = (float)signalsRead[signalIndex].SignalValueAndTypeList[i].Value;
                     }
                 }
             }
