@@ -2272,10 +2272,14 @@ namespace ELRITOR.Model.HibiscusModels
 
                     // включить обновление кругом
                     ShouldStopUpdate = false;
-                    // A new poll thread is started on every successful parse. ShouldStopUpdate is
-                    // cleared just before, so the loop does not exit immediately.
-                    UpdateThread = new Thread(UpdateDataFromDevice);
-                    UpdateThread.Start();
+                    // A poll thread is started only when none is running, so the recursive parse
+                    // or GenerateTestConfig above does not leave two on one connection. The running
+                    // one keeps going because ShouldStopUpdate is cleared just before.
+                    if (UpdateThread?.IsAlive != true)
+                    {
+                        UpdateThread = new Thread(UpdateDataFromDevice);
+                        UpdateThread.Start();
+                    }
                     NotifyPropertyChanged(null);
 
                     using (FileStream fs = new FileStream(fileNameParse, FileMode.OpenOrCreate, FileAccess.Write))
@@ -2355,8 +2359,11 @@ namespace ELRITOR.Model.HibiscusModels
 
             // включить обновление кругом
             ShouldStopUpdate = false;
-            UpdateThread = new Thread(UpdateDataFromDevice);
-            UpdateThread.Start();
+            if (UpdateThread?.IsAlive != true)
+            {
+                UpdateThread = new Thread(UpdateDataFromDevice);
+                UpdateThread.Start();
+            }
         }
 
         /// <summary>
