@@ -2,8 +2,8 @@
  * Models a block of telesignals read from consecutive Modbus addresses, together with its list of
  * individual entries. Each entry's address is derived as Address plus its index times CountBytes,
  * the step that the chosen data type gives. Changing Address or SelectedTypeData recalculates all
- * entries. Count grows or shrinks the list at its end, up to 125 entries. ListTeleSignal holds one
- * entry's address and its input label.
+ * entries. Count grows or shrinks the list at its end, up to 125 registers (entries times
+ * CountBytes). ListTeleSignal holds one entry's address and its input label.
  */
 using ELRITOR.Dialogs;
 using System.Collections.ObjectModel;
@@ -139,9 +139,9 @@ namespace ELRITOR.Model.HibiscusModels
             get { return listTeleSignals.Count; }
             set
             {
-                // A value over 125 shows an error and leaves the list unchanged. Values up to 125
-                // are applied.
-                if (value > 125)
+                // A count whose registers (count times CountBytes) exceed 125 shows an error and
+                // leaves the list unchanged. Counts within 125 registers are applied.
+                if (value * CountBytes > 125)
                 {
                     ErrorModalDialog.ShowErrorMessage("Максимальное количество регистров - 125");
                     return;

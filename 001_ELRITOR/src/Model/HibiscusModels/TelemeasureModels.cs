@@ -121,10 +121,10 @@ public class TeleMeasure : Notifier
         get => listTeleMeasures.Count;
         set
         {
-            // Values above 125 are rejected with an error dialog and the list keeps its current
-            // size; zero or negative values are not checked here, and zero or less empties the
-            // list.
-            if (value > 125)
+            // A count whose registers (count times CountBytes) exceed 125 is rejected with an
+            // error dialog and the list keeps its current size; zero or negative values are not
+            // checked here, and zero or less empties the list.
+            if (value * CountBytes > 125)
             {
                 ELRITOR.Dialogs.ErrorModalDialog.ShowErrorMessage("Максимальное количество регистров - 125");
                 return;
