@@ -23,7 +23,8 @@ namespace ELRITOR.ModelView {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         private ModbusClient ModbusClient;
         /// <summary>
-        /// The running search; a connection waits for it, so that its workers free the ports first.
+        /// The running search; a connection waits for it, and a new search is offered only once it
+        /// ends, so that its workers free the ports first.
         /// </summary>
         private Task searchTask = Task.CompletedTask;
         public ConnectionParam ConnectionParam {
@@ -371,7 +372,7 @@ namespace ELRITOR.ModelView {
         /// <param name="p">
         /// Данный объект не используется
         /// </param>
-        private bool CanSearchDeviceCommandExecuted(object p) => (isRS485Check || isEthernetCheck || isUSBCheck) && IsShouldSearchDevice;
+        private bool CanSearchDeviceCommandExecuted(object p) => (isRS485Check || isEthernetCheck || isUSBCheck) && IsShouldSearchDevice && searchTask.IsCompleted;
 
         /// <summary>
         /// Выполняет команду по нажатию кнопки "Найти устройства" и начинает поиск устройств
