@@ -355,17 +355,18 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                             num = (ushort)Math.Min(10, numOfAllFiles - i);
                             res = model.MMElritorDINDevice.ReadInfoAboutLogFilesOnRS(numInterface, i, num, out var logsFileInfo);
 
+                            // A failed read ends the download with its error; the next
+                            // UpdateInfoLogs finds the list short and reloads it.
                             if (res == MB_ErrorCodes.NO_ERROR)
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     LogFileInfoList.AddRange(logsFileInfo);
                                 }));
-                                // On a failed read i is not advanced, so the same block is
-                                // requested again until it succeeds or the loop is left by one of
-                                // the checks above.
                                 i += num;
                             }
+                            else
+                                return res;
                         }
                         IsAllLogDownloaded = true;
                     }

@@ -427,8 +427,8 @@ public class USPDJournalViewModel : Notifier
                         errorCode = model.MMHibiscus.ReadInfoAboutLogFilesOnRS(numInterface, readCountBytes, step, out List<LogFileInfo> logsFileInfo);
 
 
-                        // On a failed page readCountBytes does not advance, so the same page is
-                        // retried indefinitely until it succeeds or the interface changes.
+                        // A failed page ends the download with its error. The model's next poll
+                        // calls UpdateInfoLogs again, and the short list then makes it reload.
                         if (errorCode == MB_ErrorCodes.NO_ERROR)
                         {
                             Application.Current.Dispatcher.Invoke(() =>
@@ -437,6 +437,8 @@ public class USPDJournalViewModel : Notifier
                             });
                             readCountBytes += step;
                         }
+                        else
+                            return errorCode;
                     }
                     IsAllLogDownloaded = true;
 
