@@ -651,9 +651,8 @@ public class USPDJournalViewModel : Notifier
                 mb_errorCode = model.MMHibiscus.Func0x41.GetEventLog(TypeJournal.JournalMessage, startRecord, readRecords, lastRecord, out var events);
                 if (mb_errorCode != MB_ErrorCodes.NO_ERROR)
                 {
-                    // A failed chunk replaces the collection with null, so later reads of
-                    // EventMessageElements throw.
-                    EventMessageElements = null!;
+                    // A failed chunk keeps the records already added, so a later export resumes
+                    // after them.
                     return (int)mb_errorCode;
                 }
 
