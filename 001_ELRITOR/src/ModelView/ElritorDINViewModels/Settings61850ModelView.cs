@@ -650,6 +650,9 @@ namespace ELRITOR.ModelView.ElritorDINViewModels
                     ErrorModalDialog.ShowErrorMessage("В файле отсутствует секция Iec61850Cid с моделью.");
                     return;
                 }
+                // A model that does not parse as SCL throws here, before anything is written, and
+                // the catch below reports it.
+                SCL.Deserialize(iec61850CidSection.FileData);
 
                 Iec61850Cid.OriginalFileName = string.IsNullOrEmpty(iec61850CidSection.OriginalFileName)
                     ? "iec61850.cid"
