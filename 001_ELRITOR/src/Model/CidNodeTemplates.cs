@@ -22,6 +22,12 @@ namespace ELRITOR.Model
     /// </summary>
     private SCL SCL;
 
+    /// <summary>
+    /// The target SCL's own EnumType definitions, kept by RebuildDevicesAndTemplates before it
+    /// clears them; an enum type the template lacks is copied back from here.
+    /// </summary>
+    private List<EnumType> loadedEnumTypes = new List<EnumType>();
+
     private NodeBase LDDevices { get; set; } = new NodeBase("");
 
     public NodeLD EmptyLogicalDevice { get; set; }
@@ -432,7 +438,8 @@ namespace ELRITOR.Model
 
     /// <summary>
     /// Rewrites the devices and all type templates of sCL from the node tree; LDevices, all four
-    /// template lists and GSE are cleared first, so anything not in the tree is lost.
+    /// template lists and GSE are cleared first, so anything not in the tree is lost. Enum types
+    /// the tree uses come back from the template, or from sCL's own when the template lacks them.
     /// </summary>
     public void RebuildDevicesAndTemplates(NodeBase nodeLDevices, SCL sCL)
     {
@@ -440,6 +447,7 @@ namespace ELRITOR.Model
       sCL.DataTypeTemplates.LNodeType.Clear();
       sCL.DataTypeTemplates.DOType.Clear();
       sCL.DataTypeTemplates.DAType.Clear();
+      loadedEnumTypes = sCL.DataTypeTemplates.EnumType.ToList();
       sCL.DataTypeTemplates.EnumType.Clear();
       sCL.Communication.SubNetwork.ConnectedAP.GSE.Clear();
       foreach (NodeLD item in nodeLDevices.ChildNodes)
@@ -564,15 +572,15 @@ namespace ELRITOR.Model
                         }
                       }
                     }
-                    // Enum types are imported from the template SCL instead of being added as a
-                    // DAType.
+                    // Enum types are imported from the template SCL, or the loaded file's own,
+                    // instead of being added as a DAType.
                     if (item10.BType == "Enum")
                     {
                       // If BType is Enum
                       if (sCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == item10.Type) == null)
                       {
-                        // there is no such EnumType, if we find it in templates we import it
-                        EnumType EnumType = this.SCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == item10.Type);
+                        // there is no such EnumType, if we find it in templates or the loaded file we import it
+                        EnumType EnumType = this.SCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == item10.Type) ?? loadedEnumTypes.FirstOrDefault(r => r.Id == item10.Type);
                         if (EnumType != null)
                         {
                           sCL.DataTypeTemplates.EnumType.Add(EnumType);
@@ -749,15 +757,15 @@ namespace ELRITOR.Model
         BType = nodeData.BType, Type = nodeData.Type, Name = nodeData.Name, Dchg = nodeData.Dchg, Dupd = nodeData.Dupd, Qchg = nodeData.Qchg, Fc = nodeData.FCSCL
       };
 
-      // Enum attributes never create a DAType; only the EnumType is imported from the template
-      // when missing.
+      // Enum attributes never create a DAType; only the EnumType is imported from the template,
+      // or the loaded file's own, when missing.
       if (dA.BType == "Enum")
       {
         // If DA is Enum 
         if (sCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == dA.Type) == null)
         {
-          // there is no such EnumType, if we find it in templates we import it
-          EnumType EnumType = this.SCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == dA.Type);
+          // there is no such EnumType, if we find it in templates or the loaded file we import it
+          EnumType EnumType = this.SCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == dA.Type) ?? loadedEnumTypes.FirstOrDefault(r => r.Id == dA.Type);
           if (EnumType != null)
           {
             sCL.DataTypeTemplates.EnumType.Add(EnumType);
@@ -872,8 +880,8 @@ namespace ELRITOR.Model
         // If BDA is Enum 
         if (sCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == bDA.Type) == null)
         {
-          // there is no such EnumType, if we find it in templates we import it
-          EnumType EnumType = this.SCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == bDA.Type);
+          // there is no such EnumType, if we find it in templates or the loaded file we import it
+          EnumType EnumType = this.SCL.DataTypeTemplates.EnumType.FirstOrDefault(r => r.Id == bDA.Type) ?? loadedEnumTypes.FirstOrDefault(r => r.Id == bDA.Type);
           if (EnumType != null)
           {
             sCL.DataTypeTemplates.EnumType.Add(EnumType);
