@@ -1376,6 +1376,11 @@ namespace ELRITOR.Model.HibiscusModels
                 // включение монитроинг 
                 while (IsMonitoringShowing)
                 {
+                    // загрузка извне, отдыхаем
+                    while (IsShouldStopForTime)
+                    {
+                        Thread.Sleep(1500);
+                    }
                     CheckConnection();
                     if (MMHibiscus == null || isDisconnecting)
                     {
