@@ -593,7 +593,7 @@ namespace ELRITOR.Model.ElritorDIN_Models
             catch (Exception ex)
             {
                 Logger.Trace("Ошибка записи конфигурации: " + ex.Message);
-                return null;
+                return new ProgressWindowError(ProgressWindowErrorCode.Failure, "Ошибка записи конфигурации: " + ex.Message);
             }
             finally
             {

@@ -3117,9 +3117,9 @@ namespace ELRITOR.Model.HibiscusModels
 
                 return progressResult;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                return new ProgressWindowError(ProgressWindowErrorCode.Failure, "Ошибка загрузки конфигурации: " + ex.Message);
             }
             finally
             {
