@@ -499,7 +499,9 @@ class HibiscusModelView : Notifier
 
             if (NeedUploadConfigAfterEscapeFCandC == true)
             {
-                model.UploadConfigurationFile();
+                var uploadResult = model.UploadConfigurationFile();
+                if (uploadResult != null)
+                    model.CheckErrors(uploadResult, true);
                 NeedUploadConfigAfterEscapeFCandC = false;
             }
 
